@@ -1,0 +1,51 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Data.SqlClient;
+using System.Windows.Interop;
+using WPF = System.Windows.Controls;
+using System.Security.Cryptography;
+using System.Windows.Threading;
+using Microsoft.Win32;
+using VSLT_Tools;
+using VSLT_Tools.VSLTData;
+
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace IxbeRia
+{
+    /// <summary>
+    /// Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : System.Windows.Window
+    {
+        /// <summary>
+        /// Refreshes the summary tables without blocking the UI, then optionally lists the runs and
+        /// re-enables the run buttons.
+        /// </summary>
+        private async void LoadCoreTables(bool loadRunList)
+        {
+            Cursor crs = this.Cursor;
+
+            tsslMessage.Content = "Updating the Core Info Table asynchronously.....";
+
+            // Code after this await resumes on the UI thread, so the controls below can be set
+            // directly. If the update throws, the buttons stay disabled.
+            await re.UpdateTheCoreInfoTablesAsync();
+
+            tsslMessage.Content = "Completed the update";
+
+            if (loadRunList)
+            {
+                PopulateDataGridWithRuns();
+            }
+
+            this.btnGetRuns.IsEnabled = true;
+            this.btnGenerateFiltered.IsEnabled = true;
+
+            this.Cursor = crs;
+        }
+    }
+}
