@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using NorvoTro.SqlTools; //TalkToSql
-using NorvoTro.SqlUtilities;
-using NorvoTro.FormattingTools; //Tuple
 using System.Drawing;
-using NorvoTro.GeneralTools;
 
 namespace ReportingEngine
 {

@@ -6,7 +6,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Drawing;
 
-using NorvoTro.GeneralTools;
 using NorvoTro.SqlTools;
 
 namespace ReportingEngine

@@ -585,12 +585,12 @@ AND MachineName NOT IN
                         info.sampleRate = myDataReader.IsDBNull(myDataReader.GetOrdinal("SampleInterval")) ? 0 : myDataReader.GetInt32(myDataReader.GetOrdinal("SampleInterval"));
 
                         info.resultTypes = info.resultTypes |
-                            (myDataReader.GetBoolean(myDataReader.GetOrdinal("IsLocalRun")) ? ResultTypesStoredInLoadTest.IsLocal : 0) |
+                            (myDataReader.GetBoolean(myDataReader.GetOrdinal("IsLocalRun")) ? ResultTypesStoredInLoadTest.IsLocalRun : 0) |
                             (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_TestAborted")) ? ResultTypesStoredInLoadTest.TestAborted : 0) |
                             (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_ContainsDetailedTimingInfo")) ? ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo : 0) |
                             (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_ContainsPages")) ? ResultTypesStoredInLoadTest.ContainsPages : 0) |
                             (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_ContainsTransactions")) ? ResultTypesStoredInLoadTest.ContainsTransactions : 0) |
-                            (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_ContainsStepLoadProfile")) ? ResultTypesStoredInLoadTest.StepLoadProfile : 0);
+                            (myDataReader.GetBoolean(myDataReader.GetOrdinal("FLAG_ContainsStepLoadProfile")) ? ResultTypesStoredInLoadTest.ContainsStepLoad : 0);
 
                         //Get the blob that stores the binary of the XML from the file
                         System.IO.MemoryStream blob = new System.IO.MemoryStream((byte[])myDataReader.GetValue(myDataReader.GetOrdinal("LoadTest")));
