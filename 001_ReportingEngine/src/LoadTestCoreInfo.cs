@@ -47,7 +47,11 @@ namespace ReportingEngine
         /// <summary>
         /// Test run contained step load information
         /// </summary>
-        ContainsStepLoad = 0x80
+        ContainsStepLoad = 0x80,
+        /// <summary>
+        /// The run's perfmon counters hold every machine's, so the agents need not be listed apart.
+        /// </summary>
+        AllMachinePerfmonCounters = 0x100
     }
     /// <summary>
     /// Core facts of one load test run, with its scorecard and machine lists, used to fill report

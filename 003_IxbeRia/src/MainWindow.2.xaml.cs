@@ -15,6 +15,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 
 using IxbeRia;
 using IxbeRia.Properties;
+using ReportingEngine;
 
 using System.Xml;
 
@@ -415,16 +416,6 @@ namespace IxbeRia
       }//end for
 
       return results.Rows.Count;
-    }
-
-    /// <summary>
-    /// Doubles single quotes so a value can sit inside a SQL string literal
-    /// </summary>
-    /// <param name="value"></param>
-    /// <returns></returns>
-    private static string EscapeSqlLiteral(string value)
-    {
-      return value == null ? null : value.Replace("'", "''");
     }
 
 

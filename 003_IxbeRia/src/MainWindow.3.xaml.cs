@@ -336,8 +336,10 @@ namespace IxbeRia
 
         private void LoadPerfmonCounters()
         {
-
-
+            tvPerfmonCounters.Items.Clear();
+            BuildInitialLoadTestTreeViewItems(currentlyHighlightedRunId);
+            BuildInitialComputerTreeViewItems(currentlyHighlightedRunId);
+            tabPerfmonTreeView.IsSelected = true;
         }
 
         // ***************************************************************************************
@@ -579,7 +581,7 @@ namespace IxbeRia
         private void AddTransactionTimingTable_GroupedByName_ToReport()
         {
             // Perform and display the results of the query.
-            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.TransactionResults))
+            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions))
             {
                 // Quotes in the filter text are doubled to stay inside a SQL string literal.
                 // "NULL" is passed as text, so it lands in the command as the SQL keyword.
@@ -608,7 +610,7 @@ namespace IxbeRia
         private void AddPageTimingTable_GroupedByName_ToReport()
         {
             // Perform and display the results of the query.
-            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.PageResults))
+            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages))
             {
                 // Same quoting and "NULL" handling as the transaction query.
                 string sqlCmd = string.Format(ReportingEngine.TSL_ReportingEngine.Sql_PAGERESULTS_GROUPEDBYNAME, currentlyHighlightedRunId, "NULL", "NULL", tbTableFilterString.Text.Replace("'", "''"), Properties.Settings.Default.numTopSlowest);

@@ -381,7 +381,7 @@ namespace IxbeRia
 
             // first, validate the DB has the info needed to run those queries (needs to be logged at the 'all' or
             // 'everything' level and the ResultTypesStoredInLoadTest for this test run needs to include the Test_Times
-            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.TestTimes) ==
+            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ==
                 0)
                 return;
 
@@ -454,9 +454,9 @@ namespace IxbeRia
             // test, validate the DB has the info needed to run those queries 
             // (needs to be logged at the 'all' or 'everything' level, and the ResultTypesStoredInLoadTest
             // for this test run needs to include the Test_Times AND TransactionResults
-            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.TestTimes) ==
+            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ==
                 0 ||
-                (re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.Transactions) ==
+                (re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsTransactions) ==
                 0)
                 return;
 
@@ -523,9 +523,9 @@ namespace IxbeRia
             // test, validate the DB has the info needed to run those queries 
             // (needs to be logged at the 'all' or 'everything' level, and the ResultTypesStoredInLoadTest
             // for this test run needs to include the Test_Times AND PageResults
-            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.TestTimes) ==
+            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ==
                 0 ||
-                (re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.Pages) == 0)
+                (re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsPages) == 0)
                 return;
 
             // if that all checks out, split the test run into chunks where load is constant
@@ -591,7 +591,7 @@ namespace IxbeRia
             // test, validate the DB has the info needed to run those queries 
             // (needs to be logged at the 'all' or 'everything' level, and the ResultTypesStoredInLoadTest
             // for this test run needs to include the Test_Times
-            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.TestTimes) ==
+            if ((re.listOfRuns[currentlyHighlightedRunId].resultTypes & ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ==
                 0)
                 return;
 
@@ -713,28 +713,12 @@ namespace IxbeRia
         #region UpdateDbAndCoreInfoTables
 
         /// <summary>
-        /// Runs the check on a pool task, then the engine update in a continuation. The update
-        /// starts once the check finishes, whatever it returned. The try covers only the starting
-        /// of the tasks; exceptions thrown inside them stay on the tasks.
+        /// Called once the version check and install have run on the window's thread. LoadCoreTables
+        /// updates the core info tables on a pool task and sets the window's controls once it ends.
         /// </summary>
-        private async void UpdateDbAndCoreInfoTables(bool loadRunList)
+        private void UpdateDbAndCoreInfoTables(bool loadRunList)
         {
-            Task<bool> connectivityAndVersionCheck;
-            Task<string> updateInfoTables;
-            string results;
-
-            try
-            {
-                connectivityAndVersionCheck = Task.Factory.StartNew(() =>
-                    CheckConnectivityAndDBVersion(loadRunList));
-                connectivityAndVersionCheck.ContinueWith(nextTask =>
-                    updateInfoTables =
-                        Task.Factory.StartNew(() => re.UpdateReportingEngine(out results)));
-            }
-            catch (Exception exc)
-            {
-                MessageBox.Show(exc.ToString());
-            }
+            LoadCoreTables(loadRunList);
         }
 
         #endregion
@@ -822,7 +806,8 @@ namespace IxbeRia
 
         private void SaveAppSettings()
         {
-            // Set to true on every save, whatever was chosen in the first-run dialog.
+            // Set to true on every save; SaveConfigValues then writes the Configuration tab's value,
+            // which the first-run dialog sets from its "Do not show this again" box.
             Properties.Settings.Default.ApplicationHasBeenConfigured = true;
             settings.SaveConfigValues();
 

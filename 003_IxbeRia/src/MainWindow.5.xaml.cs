@@ -69,7 +69,7 @@ namespace IxbeRia
                             tbTableFilterString.Text = Node.InnerText;
                             break;
                         case "intervalColumnSelectedValue":
-                            cbNameFilterSelectedValue.SelectedValue = Node.InnerText;
+                            intervalColumnSelectedValue.SelectedValue = Node.InnerText;
                             break;
                         case "tbIntervalValue":
                             tbIntervalValue.Text = Node.InnerText;
@@ -143,7 +143,7 @@ namespace IxbeRia
                             Node.InnerText = tbTableFilterString.Text;
                             break;
                         case "intervalColumnSelectedValue":
-                            Node.InnerText = cbNameFilterSelectedValue.SelectedValue.ToString();
+                            Node.InnerText = intervalColumnSelectedValue.SelectedValue.ToString();
                             break;
                         case "tbIntervalValue":
                             Node.InnerText = tbIntervalValue.Text;
@@ -382,7 +382,7 @@ namespace IxbeRia
             DataTable transactionItems = new DataTable();
 
             //only performs a perfmon export if the transaction type exists within the run
-            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.Transactions) == true)
+            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions) == true)
             {
                 DateTime tts_start_time = DateTime.Now;
 
@@ -470,7 +470,7 @@ namespace IxbeRia
         private void AddCorePageTableAndChartToReport()
         {
             //only performs a perfmon export if the page details type exists within the run
-            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.PageDetails))
+            if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages))
             {
                 DateTime tts_start_time = DateTime.Now;
                 DataTable pageItems = new DataTable();
@@ -662,7 +662,13 @@ namespace IxbeRia
         }
 
 
-        private void InitializeHelpFileTopics() { }
+        private void InitializeHelpFileTopics()
+        {
+            lvHelpTopics.ItemsSource = new[] { "Getting Started", "Editing DefaultChartingObjects", "Editing ExtendedSettings",
+                "Main Screen", "SQL Changes", "Options Ribbon", "Home Ribbon", "Tables Ribbon", "Charts Ribbon", "Perfmon Ribbon",
+                "Sample: Update DB", "Sample: Summary Results", "Sample: Build Report", "Sample: Scenario and Run Info",
+                "Sample: Database Information", "Results Differences", "Results Storage", "Warmup and Cooldown" };
+        }
 
         private void ChangeDisplayedHelpTopic()
         {

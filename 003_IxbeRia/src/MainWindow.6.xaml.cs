@@ -15,7 +15,7 @@ using System.Windows.Forms.DataVisualization.Charting;
 using System.Runtime.InteropServices;
 using System.Windows.Controls;
 using System.Windows.Forms;
-using NorvoTro;
+using SqlTools = NorvoTro.SqlTools;
 using ReportGenerator;
 using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
@@ -476,7 +476,7 @@ namespace IxbeRia
 
             // Interval tables are built only when intervals are toggled on and the run stored
             // percentile data; otherwise the summary table is shown.
-            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.PERCENTILESTATS);
+            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo);
 
             DataTable dataTable = new DataTable();
             tabDataGrid.IsSelected = true;
@@ -501,7 +501,7 @@ namespace IxbeRia
             bool useIntervals = btnToggleUseIntervals.IsChecked.Value;
 
             // currentlyHighlightedRunId must be a key in listOfRuns, or the lookup throws.
-            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.PERCENTILESTATS);
+            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo);
 
             DataTable dataTable = new DataTable();
             tabDataGrid.IsSelected = true;
@@ -525,7 +525,7 @@ namespace IxbeRia
         {
             bool useIntervals = btnToggleUseIntervals.IsChecked.Value;
 
-            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.PERCENTILESTATS);
+            bool hasPercentileData = re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo);
 
             DataTable dataTable = new DataTable();
             tabDataGrid.IsSelected = true;
@@ -563,12 +563,9 @@ namespace IxbeRia
             {
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_TRANSACTIONRESULTS_GROUPEDBYNAME,
                     currentlyHighlightedRunId,
+                    "NULL",
+                    "NULL",
                      tbTableFilterString.Text.Replace("'", "''"),
-                    "NULL",
-                    "NULL",
-                    0,
-                    0,
-                    includeWarmup,
                     Properties.Settings.Default.numTopSlowest);
 
                 // Create and fill a data table
@@ -608,17 +605,11 @@ namespace IxbeRia
 
             // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
             {
-                // This query text takes one more argument than the others: {7} is "NULL" and the
-                // top-slowest count moves to {8}.
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_PAGERESULTS_GROUPEDBYNAME,
                                                         currentlyHighlightedRunId,
+                                                        "NULL",
+                                                        "NULL",
                                                         tbTableFilterString.Text.Replace("'", "''"),
-                                                        "NULL",
-                                                        "NULL",
-                                                        includeFailed, // includeFailed
-                                                        0, // useintervals
-                                                        includeWarmup, // includeWarmup
-                                                        "NULL",
                     Properties.Settings.Default.numTopSlowest);
 
                 // Create and fill a data table
@@ -649,7 +640,26 @@ namespace IxbeRia
 
             Cursor = System.Windows.Input.Cursors.Wait;
 
+            tabDataGrid.IsSelected = true;
+
+            // The name filter is a LIKE pattern on the counter name.
+            string queryString = String.Format(Sql_SUMMARY_PERFMONCOUNTERS, currentlyHighlightedRunId, tbTableFilterString.Text.Replace("'", "''"));
+
+            DataTable _table;
+            SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
+            System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+
+            AddDebugTimingInfo(pass, "--GenerateRunData_PERFMON  " + queryString);
+
+            mostRecentSqlQuery = queryString;
+
+            dgRunResults.ItemsSource = _table.AsDataView();
+
             Cursor = oldCursor;
+
+            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, _table.Rows.Count);
+
+            CopyRunResultsTableToClipboard();
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using System.Windows.Documents;
 using System.Windows.Forms.DataVisualization.Charting;
 using System.Windows.Media;
 using NorvoTro;
-using NorvoTro.Common;
 using NorvoTro.SqlTools;
 using IxbeRia.Properties;
 using System.Xml.XPath;
@@ -135,7 +134,7 @@ namespace IxbeRia
         }
         private void btnMenuHelpTopic4_Click(object sender, RoutedEventArgs e)
         {
-            LoadHelpFile(@"HelpFiles\", ".rtf");
+            LoadHelpFile(@"HelpFiles\02_SQL Changes.rtf", ".rtf");
         }
         private void lvHelpTopics_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
@@ -401,6 +400,11 @@ namespace IxbeRia
             {
                 startDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 00:00:00";
                 endDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 23:59:59";
+            }
+            else if (_runs == RunsToRetrieve.SelectedRange)
+            {
+                startDate = selectedRuns.Min(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 00:00:00";
+                endDate = selectedRuns.Max(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 23:59:59";
             }
 
             string sqlCommand = string.Format(TSL_ReportingEngine.Sql_DAILYSTATUSRUNLIST, startDate, endDate);

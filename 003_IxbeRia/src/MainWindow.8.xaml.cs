@@ -26,6 +26,10 @@ namespace IxbeRia
  @"EXEC TSL_prc_Summary_PageResults @runId = {0}, @NameFilter = {1},
             @StartOffset = {2}, @EndOffset = {3}, @IncludeFailedPages = {4}, @OrderByAverageTime = {5}, @IncludeWarmupCooldown = {6}, @NumberOfRows = {7}";
 #endregion
+        public static readonly string Sql_SUMMARY_PERFMONCOUNTERS =
+#region“Sql_SUMMARY_PERFMONCOUNTERS”
+ @"EXEC TSL_prc_Summary_PerfmonCounters @RunId = {0}, @NameFilter = N'{1}'";
+#endregion
 
         public static readonly string Sql_GETPERFMON_PAGESAMPLES =
 #region“Sql_GETPERFMON_PAGESAMPLES”
@@ -328,6 +332,7 @@ ORDER BY LoadTestRunId ASC
         /// </summary>
         private void InitializeComponent()
         {
+            NameScope.SetNameScope(this, new NameScope());
             Loaded += Window_Loaded;
             Closing += Window_Closing;
 
@@ -350,139 +355,141 @@ ORDER BY LoadTestRunId ASC
             Grid.SetRow(RibbonWin, 0);
             Grid.SetColumnSpan(RibbonWin, 3);
 
-            mbHelp = new RibbonMenuButton();
-            btnMenuHelpTopic0 = NewRibbonMenuItem(btnMenuHelpTopic0_Click);
-            btnMenuHelpTopic1 = NewRibbonMenuItem(btnMenuHelpTopic1_Click);
-            btnMenuHelpTopic2 = NewRibbonMenuItem(btnMenuHelpTopic2_Click);
-            btnMenuHelpTopic3 = NewRibbonMenuItem(btnMenuHelpTopic3_Click);
-            btnMenuHelpTopic4 = NewRibbonMenuItem(btnMenuHelpTopic4_Click);
+            mbHelp = new RibbonMenuButton { Label = "Help" };
+            btnMenuHelpTopic0 = NewRibbonMenuItem("Getting Started", btnMenuHelpTopic0_Click);
+            btnMenuHelpTopic1 = NewRibbonMenuItem("Results Differences", btnMenuHelpTopic1_Click);
+            btnMenuHelpTopic2 = NewRibbonMenuItem("Results Storage", btnMenuHelpTopic2_Click);
+            btnMenuHelpTopic3 = NewRibbonMenuItem("Warmup and Cooldown", btnMenuHelpTopic3_Click);
+            btnMenuHelpTopic4 = NewRibbonMenuItem("SQL Changes", btnMenuHelpTopic4_Click);
             AddItems(mbHelp, btnMenuHelpTopic0, btnMenuHelpTopic1, btnMenuHelpTopic2, btnMenuHelpTopic3, btnMenuHelpTopic4);
             RibbonWin.HelpPaneContent = mbHelp;
 
             // Options tab
-            RibbonTabOptions = new RibbonTab();
-            Configuration = new RibbonGroup();
-            btnOptionsSet = NewRibbonButton(btnOptionsSet_Click);
-            btnOptionsSave = NewRibbonButton(btnOptionsSave_Click);
-            btnUpdateSqlCode = NewRibbonButton(btnUpdateSqlCode_Click);
+            RibbonTabOptions = new RibbonTab { Header = "Options" };
+            Configuration = new RibbonGroup { Header = "Configuration" };
+            btnOptionsSet = NewRibbonButton("Apply Options", btnOptionsSet_Click);
+            btnOptionsSave = NewRibbonButton("Save Options", btnOptionsSave_Click);
+            btnUpdateSqlCode = NewRibbonButton("Update SQL Code", btnUpdateSqlCode_Click);
             AddItems(Configuration, btnOptionsSet, btnOptionsSave, btnUpdateSqlCode);
-            Debugging = new RibbonGroup();
-            btnResetAppConfig = NewRibbonButton(btnResetAppConfig_Click);
+            Debugging = new RibbonGroup { Header = "Debugging" };
+            btnResetAppConfig = NewRibbonButton("Reset Options", btnResetAppConfig_Click);
             AddItems(Debugging, btnResetAppConfig);
-            SaveAndFormatGroup = new RibbonGroup();
-            tltFileNameForTemplate = new RibbonTwoLineText();
-            tbFileNameForTemplate = new RibbonTextBox();
-            cbTemplateFileType = new RibbonComboBox();
-            btnLoadRunResults = NewRibbonButton(btnLoadRunResults_Click);
-            btnSaveRunResults = NewRibbonButton(btnSaveRunResults_Click);
+            SaveAndFormatGroup = new RibbonGroup { Header = "Report Template" };
+            tltFileNameForTemplate = new RibbonTwoLineText { Text = "Template File" };
+            tbFileNameForTemplate = new RibbonTextBox { Label = "File Name" };
+            cbTemplateFileType = new RibbonComboBox { Label = "File Type" };
+            AddItems(cbTemplateFileType, NewRibbonGallery(".rtf", ".xaml"));
+            btnLoadRunResults = NewRibbonButton("Load Template", btnLoadRunResults_Click);
+            btnSaveRunResults = NewRibbonButton("Save Template", btnSaveRunResults_Click);
             AddItems(SaveAndFormatGroup, tltFileNameForTemplate, tbFileNameForTemplate, cbTemplateFileType, btnLoadRunResults, btnSaveRunResults);
-            ApplicationStuff = new RibbonGroup();
-            btnDatabaseInformation = NewRibbonButton(btnDatabaseInformation_Click);
+            ApplicationStuff = new RibbonGroup { Header = "Database" };
+            btnDatabaseInformation = NewRibbonButton("Database Information", btnDatabaseInformation_Click);
             AddItems(ApplicationStuff, btnDatabaseInformation);
             AddItems(RibbonTabOptions, Configuration, Debugging, SaveAndFormatGroup, ApplicationStuff);
 
             // Home tab
-            RibbonTabHome = new RibbonTab();
-            RunsGroup = new RibbonGroup();
-            btnExit = NewRibbonButton(btnExit_Click);
-            btnGetRuns = NewRibbonButton(btnGetRuns_Click);
+            RibbonTabHome = new RibbonTab { Header = "Home" };
+            RunsGroup = new RibbonGroup { Header = "Runs" };
+            btnExit = NewRibbonButton("Exit", btnExit_Click);
+            btnGetRuns = NewRibbonButton("Get Runs", btnGetRuns_Click);
             AddItems(RunsGroup, btnExit, btnGetRuns);
-            InfoGroup = new RibbonGroup();
-            btnShowRunResults = NewRibbonButton(btnShowRunResults_Click);
-            btnShowLoadTest = NewRibbonButton(btnShowLoadTest_Click);
-            btnShowAnalysisNotes = NewRibbonButton(btnShowAnalysisNotes_Click);
-            btnSaveLoadTestFile = NewRibbonButton(btnSaveLoadTestFile_Click);
+            InfoGroup = new RibbonGroup { Header = "Run Info" };
+            btnShowRunResults = NewRibbonButton("Show Run Results", btnShowRunResults_Click);
+            btnShowLoadTest = NewRibbonButton("Show Load Test", btnShowLoadTest_Click);
+            btnShowAnalysisNotes = NewRibbonButton("Show Analysis Notes", btnShowAnalysisNotes_Click);
+            btnSaveLoadTestFile = NewRibbonButton("Save Load Test File", btnSaveLoadTestFile_Click);
             AddItems(InfoGroup, btnShowRunResults, btnShowLoadTest, btnShowAnalysisNotes, btnSaveLoadTestFile);
-            ReportGroup = new RibbonGroup();
-            btnGenerateReport = NewRibbonButton(btnGenerateReport_Click);
-            btnPrintReport = NewRibbonButton(btnPrintReport_Click);
-            btnSaveReport = NewRibbonButton(btnSaveReport_Click);
-            btnAddTestIntervalTablesToReportTab = NewRibbonButton(btnAddTestIntervalTablesToReportTab_Click);
-            btnAddTransIntervalTablesToReportTab = NewRibbonButton(btnAddTransIntervalTablesToReportTab_Click);
-            btnAddPageIntervalTablesToReportTab = NewRibbonButton(btnAddPageIntervalTablesToReportTab_Click);
-            btnAddPerfmonIntervalTablesToReportTab = NewRibbonButton(btnAddPerfmonIntervalTablesToReportTab_Click);
+            ReportGroup = new RibbonGroup { Header = "Report" };
+            btnGenerateReport = NewRibbonButton("Generate Report", btnGenerateReport_Click);
+            btnPrintReport = NewRibbonButton("Print Report", btnPrintReport_Click);
+            btnSaveReport = NewRibbonButton("Save Report", btnSaveReport_Click);
+            btnAddTestIntervalTablesToReportTab = NewRibbonButton("Add Test Intervals", btnAddTestIntervalTablesToReportTab_Click);
+            btnAddTransIntervalTablesToReportTab = NewRibbonButton("Add Transaction Intervals", btnAddTransIntervalTablesToReportTab_Click);
+            btnAddPageIntervalTablesToReportTab = NewRibbonButton("Add Page Intervals", btnAddPageIntervalTablesToReportTab_Click);
+            btnAddPerfmonIntervalTablesToReportTab = NewRibbonButton("Add Perfmon Intervals", btnAddPerfmonIntervalTablesToReportTab_Click);
             AddItems(ReportGroup, btnGenerateReport, btnPrintReport, btnSaveReport,
                 btnAddTestIntervalTablesToReportTab, btnAddTransIntervalTablesToReportTab,
                 btnAddPageIntervalTablesToReportTab, btnAddPerfmonIntervalTablesToReportTab);
-            ScoreCardGroup = new RibbonGroup();
-            btnGetScorecard = NewRibbonButton(btnGetScorecard_Click);
-            cbUsePerfmonForScorecard = new RibbonCheckBox();
+            ScoreCardGroup = new RibbonGroup { Header = "Scorecard" };
+            btnGetScorecard = NewRibbonButton("Get Scorecard", btnGetScorecard_Click);
+            cbUsePerfmonForScorecard = new RibbonCheckBox { Label = "Use Perfmon" };
             AddItems(ScoreCardGroup, btnGetScorecard, cbUsePerfmonForScorecard);
-            RunSummaryReportsByFilterGroup = new RibbonGroup();
-            btnGenerateFiltered = NewRibbonButton(btnGenerateFiltered_Click);
-            cbNameFilter = new RibbonComboBox();
-            cbNameFilterSelectedValue = new RibbonGallery();
+            RunSummaryReportsByFilterGroup = new RibbonGroup { Header = "Runs Filtered" };
+            btnGenerateFiltered = NewRibbonButton("Get Runs Filtered", btnGenerateFiltered_Click);
+            cbNameFilter = new RibbonComboBox { Label = "Column" };
+            cbNameFilterSelectedValue = NewRibbonGallery("LoadTestName", "Description", "LoadTestRunId", "StartTime", "RunDuration",
+                "RunSettingUsed", "ControllerName", "Outcome");
             AddItems(cbNameFilter, cbNameFilterSelectedValue);
-            cbComparisonAdjective = new RibbonComboBox();
-            cbComparisonAdjectiveSelectedValue = new RibbonGallery();
+            cbComparisonAdjective = new RibbonComboBox { Label = "Comparison" };
+            cbComparisonAdjectiveSelectedValue = NewRibbonGallery("=", "!=", "LIKE", "NOT LIKE", "<", ">");
             AddItems(cbComparisonAdjective, cbComparisonAdjectiveSelectedValue);
-            tbComparisonPhrase = new RibbonTextBox();
+            tbComparisonPhrase = new RibbonTextBox { Label = "Phrase" };
             AddItems(RunSummaryReportsByFilterGroup, btnGenerateFiltered, cbNameFilter, cbComparisonAdjective, tbComparisonPhrase);
-            RunSummaryReportsByDateGroup = new RibbonGroup();
-            btnToday = NewRibbonButton(btnToday_Click);
-            btnHighlightedDay = NewRibbonButton(btnHighlighted_Click);
-            btnHighlightedRange = NewRibbonButton(btnHighlightedRange_Click);
+            RunSummaryReportsByDateGroup = new RibbonGroup { Header = "Runs By Date" };
+            btnToday = NewRibbonButton("Today", btnToday_Click);
+            btnHighlightedDay = NewRibbonButton("Highlighted Day", btnHighlighted_Click);
+            btnHighlightedRange = NewRibbonButton("Highlighted Range", btnHighlightedRange_Click);
             AddItems(RunSummaryReportsByDateGroup, btnToday, btnHighlightedDay, btnHighlightedRange);
             AddItems(RibbonTabHome, RunsGroup, InfoGroup, ReportGroup, ScoreCardGroup, RunSummaryReportsByFilterGroup, RunSummaryReportsByDateGroup);
 
             // Tables tab
-            RibbonTabTables = new RibbonTab();
-            tqrSingleRunGroup = new RibbonGroup();
-            btnToggleIncludeFailed = new RibbonToggleButton();
+            RibbonTabTables = new RibbonTab { Header = "Tables" };
+            tqrSingleRunGroup = new RibbonGroup { Header = "Single Run Tables" };
+            btnToggleIncludeFailed = new RibbonToggleButton { Label = "Include Failed" };
             btnToggleIncludeFailed.Click += srIncludeFailed_Click;
-            btnToggleIncludeWarmup = new RibbonToggleButton();
-            btnToggleCombineNames = new RibbonToggleButton();
+            btnToggleIncludeWarmup = new RibbonToggleButton { Label = "Include Warmup" };
+            btnToggleCombineNames = new RibbonToggleButton { Label = "Combine Names" };
             btnToggleCombineNames.Click += srCombineNames_Click;
-            btnGenTest = NewRibbonButton(srGenTest_Click);
-            btnGenTransaction = NewRibbonButton(srGenTransaction_Click);
-            btnGenPage = NewRibbonButton(srGenPage_Click);
-            btnGenPerfmon = NewRibbonButton(srGenPerfmon_Click);
-            tbTableFilterString = new RibbonTextBox();
-            btnToggleUseIntervals = new RibbonToggleButton();
+            btnGenTest = NewRibbonButton("Gen Test", srGenTest_Click);
+            btnGenTransaction = NewRibbonButton("Gen Transaction", srGenTransaction_Click);
+            btnGenPage = NewRibbonButton("Gen Page", srGenPage_Click);
+            btnGenPerfmon = NewRibbonButton("Gen Perfmon", srGenPerfmon_Click);
+            tbTableFilterString = new RibbonTextBox { Label = "Name Filter" };
+            btnToggleUseIntervals = new RibbonToggleButton { Label = "Use Intervals" };
             btnToggleUseIntervals.Click += srUseIntervals_Click;
-            cbIntervalColumn = new RibbonComboBox();
-            intervalColumnSelectedValue = new RibbonGallery();
+            cbIntervalColumn = new RibbonComboBox { Label = "Interval Column" };
+            intervalColumnSelectedValue = NewRibbonGallery("Minimum", "Average", "Maximum");
             AddItems(cbIntervalColumn, intervalColumnSelectedValue);
-            tbIntervalValue = new RibbonTextBox();
+            tbIntervalValue = new RibbonTextBox { Label = "Interval (sec)" };
             AddItems(tqrSingleRunGroup, btnToggleIncludeFailed, btnToggleIncludeWarmup, btnToggleCombineNames,
                 btnGenTest, btnGenTransaction, btnGenPage, btnGenPerfmon,
                 tbTableFilterString, btnToggleUseIntervals, cbIntervalColumn, tbIntervalValue);
             AddItems(RibbonTabTables, tqrSingleRunGroup);
 
             // Charts tab
-            RibbonTabCharts = new RibbonTab();
-            OptionsGroup = new RibbonGroup();
-            cbMachines = new RibbonComboBox();
+            RibbonTabCharts = new RibbonTab { Header = "Charts" };
+            OptionsGroup = new RibbonGroup { Header = "Chart Options" };
+            cbMachines = new RibbonComboBox { Label = "Machines" };
             AddItems(OptionsGroup, cbMachines);
-            CreateGroup = new RibbonGroup();
-            mbSingleRun = new RibbonMenuButton();
-            btnMenuSingleRunCPU = new RibbonMenuItem();
+            CreateGroup = new RibbonGroup { Header = "Create" };
+            mbSingleRun = new RibbonMenuButton { Label = "Single Run" };
+            btnMenuSingleRunCPU = new RibbonMenuItem { Header = "CPU" };
             AddItems(mbSingleRun, btnMenuSingleRunCPU);
-            mbMultiRun = new RibbonMenuButton();
-            TestTheCharting = NewRibbonButton(TestTheCharting_Click);
-            btnSaveChartAsBitmap = NewRibbonButton(btnSaveChartAsBitmap_Click);
+            mbMultiRun = new RibbonMenuButton { Label = "Multiple Runs" };
+            TestTheCharting = NewRibbonButton("Test The Charting", TestTheCharting_Click);
+            btnSaveChartAsBitmap = NewRibbonButton("Save Chart As Bitmap", btnSaveChartAsBitmap_Click);
             AddItems(CreateGroup, mbSingleRun, mbMultiRun, TestTheCharting, btnSaveChartAsBitmap);
-            ChartTemplateGroup = new RibbonGroup();
-            btnChartLoadTemplate = NewRibbonButton(btnChartLoadTemplate_Click);
-            btnChartSaveTemplate = NewRibbonButton(btnChartSaveTemplate_Click);
+            ChartTemplateGroup = new RibbonGroup { Header = "Chart Template" };
+            btnChartLoadTemplate = NewRibbonButton("Load Chart Template", btnChartLoadTemplate_Click);
+            btnChartSaveTemplate = NewRibbonButton("Save Chart Template", btnChartSaveTemplate_Click);
             AddItems(ChartTemplateGroup, btnChartLoadTemplate, btnChartSaveTemplate);
             AddItems(RibbonTabCharts, OptionsGroup, CreateGroup, ChartTemplateGroup);
 
             // Perfmon tab
-            RibbonTabPerfmon = new RibbonTab();
-            PerfmonGroup = new RibbonGroup();
-            btnPerfmonCountsForRun = NewRibbonButton(btnPerfmonCountsForRun_Click);
-            btnLoadPerfCounters = NewRibbonButton(btnLoadPerfCounters_Click);
-            btnImportPerfCounters = NewRibbonButton(btnImportPerfCounters_Click);
+            RibbonTabPerfmon = new RibbonTab { Header = "Perfmon" };
+            PerfmonGroup = new RibbonGroup { Header = "Perfmon Counters" };
+            btnPerfmonCountsForRun = NewRibbonButton("Counts For Run", btnPerfmonCountsForRun_Click);
+            btnLoadPerfCounters = NewRibbonButton("Load Perf Counters", btnLoadPerfCounters_Click);
+            btnImportPerfCounters = NewRibbonButton("Import Perf Counters", btnImportPerfCounters_Click);
             AddItems(PerfmonGroup, btnPerfmonCountsForRun, btnLoadPerfCounters, btnImportPerfCounters);
-            PalGroup = new RibbonGroup();
-            tltPalMachineName = new RibbonTwoLineText();
-            cbPalMachine = new RibbonComboBox();
+            PalGroup = new RibbonGroup { Header = "Export" };
+            tltPalMachineName = new RibbonTwoLineText { Text = "Machine" };
+            cbPalMachine = new RibbonComboBox { Label = "Machine" };
             cbPalMachineName = new RibbonGallery();
             AddItems(cbPalMachine, cbPalMachineName);
-            tbPalMachineName = new RibbonTextBox();
-            btnExportPerfCounters = NewRibbonButton(btnExportPerfCounters_Click);
-            btnRunPal = new RibbonButton();
+            tbPalMachineName = new RibbonTextBox { Label = "Machine Name" };
+            btnExportPerfCounters = NewRibbonButton("Export Perf Counters", btnExportPerfCounters_Click);
+            btnRunPal = new RibbonButton { Label = "Run PAL" };
             AddItems(PalGroup, tltPalMachineName, cbPalMachine, tbPalMachineName, btnExportPerfCounters, btnRunPal);
             AddItems(RibbonTabPerfmon, PerfmonGroup, PalGroup);
 
@@ -495,14 +502,14 @@ ORDER BY LoadTestRunId ASC
             Grid.SetColumn(tcData, 0);
             dgMainResults = new DataGrid();
             dgMainResults.SelectionChanged += dgMainResults_SelectionChanged;
-            tabMainResults = new TabItem { Content = dgMainResults };
+            tabMainResults = new TabItem { Header = "Runs", Content = dgMainResults };
             lvHelpTopics = new ListView();
             lvHelpTopics.SelectionChanged += lvHelpTopics_SelectionChanged;
-            tabHelpFileTopics = new TabItem { Content = lvHelpTopics };
+            tabHelpFileTopics = new TabItem { Header = "Help Topics", Content = lvHelpTopics };
             tvPerfmonCounters = new TreeView();
             tvPerfmonCounters.AddHandler(TreeViewItem.ExpandedEvent, new RoutedEventHandler(tvPerfmonCounters_Expanded));
             tvPerfmonCounters.AddHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(tvPerfmonCounters_Selected));
-            tabPerfmonTreeView = new TabItem { Content = tvPerfmonCounters };
+            tabPerfmonTreeView = new TabItem { Header = "Perfmon Counters", Content = tvPerfmonCounters };
             AddItems(tcData, tabMainResults, tabHelpFileTopics, tabPerfmonTreeView);
             mainGrid.Children.Add(tcData);
 
@@ -529,20 +536,21 @@ ORDER BY LoadTestRunId ASC
             mainPanel.Children.Add(rtbEditingToolBar);
             rtbResults = new RichTextBox();
             mainPanel.Children.Add(rtbResults);
-            tabRichTextBox = new TabItem { Content = mainPanel };
+            tabRichTextBox = new TabItem { Header = "Report", Content = mainPanel };
             dgRunResults = new DataGrid();
-            tabDataGrid = new TabItem { Content = dgRunResults };
+            tabDataGrid = new TabItem { Header = "Run Results", Content = dgRunResults };
             tabDataGrid.SourceUpdated += DataGridTab_SourceUpdated;
             MyWinformChart = new System.Windows.Forms.DataVisualization.Charting.Chart();
-            tabChartControl = new TabItem { Content = new System.Windows.Forms.Integration.WindowsFormsHost { Child = MyWinformChart } };
+            RegisterName("MyWinformChart", MyWinformChart);
+            tabChartControl = new TabItem { Header = "Chart", Content = new System.Windows.Forms.Integration.WindowsFormsHost { Child = MyWinformChart } };
             ApplicationSettingsPropertyGrid = new Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid();
-            tabConfiguration = new TabItem { Content = ApplicationSettingsPropertyGrid };
+            tabConfiguration = new TabItem { Header = "Configuration", Content = ApplicationSettingsPropertyGrid };
             ObjectValidationPropertyGrid = new Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid();
-            tabListOfRunsValidation = new TabItem { Content = ObjectValidationPropertyGrid };
+            tabListOfRunsValidation = new TabItem { Header = "Run Properties", Content = ObjectValidationPropertyGrid };
             ChartPropertyGrid = new Xceed.Wpf.Toolkit.PropertyGrid.PropertyGrid();
-            tabChartStyleProperties = new TabItem { Content = ChartPropertyGrid };
+            tabChartStyleProperties = new TabItem { Header = "Chart Properties", Content = ChartPropertyGrid };
             wbResults = new WebBrowser();
-            tabScrollViewer = new TabItem { Content = wbResults };
+            tabScrollViewer = new TabItem { Header = "Web View", Content = wbResults };
             AddItems(tcDisplay, tabRichTextBox, tabDataGrid, tabChartControl, tabConfiguration,
                 tabListOfRunsValidation, tabChartStyleProperties, tabScrollViewer);
             mainGrid.Children.Add(tcDisplay);
@@ -587,18 +595,25 @@ ORDER BY LoadTestRunId ASC
             Content = mainGrid;
         }
 
-        private static RibbonButton NewRibbonButton(RoutedEventHandler click)
+        private static RibbonButton NewRibbonButton(string label, RoutedEventHandler click)
         {
-            RibbonButton button = new RibbonButton();
+            RibbonButton button = new RibbonButton { Label = label };
             button.Click += click;
             return button;
         }
 
-        private static RibbonMenuItem NewRibbonMenuItem(RoutedEventHandler click)
+        private static RibbonMenuItem NewRibbonMenuItem(string header, RoutedEventHandler click)
         {
-            RibbonMenuItem item = new RibbonMenuItem();
+            RibbonMenuItem item = new RibbonMenuItem { Header = header };
             item.Click += click;
             return item;
+        }
+
+        private static RibbonGallery NewRibbonGallery(params string[] items)
+        {
+            RibbonGallery gallery = new RibbonGallery();
+            gallery.Items.Add(new RibbonGalleryCategory { ItemsSource = items });
+            return gallery;
         }
 
         private static void AddItems(ItemsControl parent, params object[] items)

@@ -9,10 +9,6 @@ using WPF = System.Windows.Controls;
 using System.Security.Cryptography;
 using System.Windows.Threading;
 using Microsoft.Win32;
-using VSLT_Tools;
-using VSLT_Tools.VSLTData;
-
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace IxbeRia
 {

@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace IxbeRia
 {
-public partial class MainWindow : System.Windows.Window, System.Windows.Markup.IComponentConnector
+public partial class MainWindow : System.Windows.Window
 {
     private void AddQuickTextToReport(string textString)
     {
@@ -566,12 +566,12 @@ public partial class MainWindow : System.Windows.Window, System.Windows.Markup.I
 
             tsslTestAborted.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.TestAborted) ? 1.0 : 0.3;
             tsslIsLocalRun.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.IsLocalRun) ? 1.0 : 0.3;
-            tsslHasPageResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.HasPageResults) ? 1.0 : 0.3;
-            tsslHasTransactionResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.HasTransactionResults) ? 1.0 : 0.3;
-            tsslHasTimingResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.HasTimingResults) ? 1.0 : 0.3;
-            tsslHasStepLoad.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.HasStepLoadConfigured) ? 1.0 : 0.3;
-            tsslHasAnalysisNotes.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.HasAnalysisNotes) ? 1.0 : 0.3;
-            tsslLoadTestFailed.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.LoadTestDidNotPass) ? 1.0 : 0.3;
+            tsslHasPageResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsPages) ? 1.0 : 0.3;
+            tsslHasTransactionResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsTransactions) ? 1.0 : 0.3;
+            tsslHasTimingResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ? 1.0 : 0.3;
+            tsslHasStepLoad.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsStepLoad) ? 1.0 : 0.3;
+            tsslHasAnalysisNotes.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsAnalysisNotes) ? 1.0 : 0.3;
+            tsslLoadTestFailed.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.LoadTestParsingFailed) ? 1.0 : 0.3;
         }
 
         // This runs on both branches, so the content-dependent buttons always follow the icons

@@ -1,0 +1,986 @@
+// Stands in for SQL Server in the tests: parses T-SQL batches into statements.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace System.Data.SqlClient
+{
+    internal sealed class Parser
+    {
+        static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
+        {
+            "ADD","ALL","ALTER","AND","ANY","AS","ASC","BEGIN","BETWEEN","BREAK","BY","CASE","CLOSE","COMMIT","CONTINUE",
+            "CREATE","CROSS","CURSOR","DEALLOCATE","DECLARE","DEFAULT","DELETE","DESC","DISTINCT","DROP","ELSE","END",
+            "ESCAPE","EXCEPT","EXEC","EXECUTE","EXISTS","FETCH","FOR","FROM","FULL","GO","GOTO","GROUP","HAVING","IF","IN",
+            "INNER","INSERT","INTERSECT","INTO","IS","JOIN","LEFT","LIKE","NOT","NULL","ON","OPEN","OPTION","OR","ORDER",
+            "OUTER","OVER","PRINT","PROC","PROCEDURE","RAISERROR","RETURN","RIGHT","ROLLBACK","SELECT","SET","SOME","TABLE",
+            "THEN","THROW","TOP","TRUNCATE","UNION","UPDATE","USE","VALUES","WHEN","WHERE","WHILE","WITH"
+        };
+
+        readonly string sql;
+        readonly List<Token> toks;
+        int pos;
+
+        public Parser(string text)
+        {
+            sql = text;
+            toks = Lexer.Tokenize(text);
+        }
+
+        public static List<Stmt> ParseBatch(string text)
+        {
+            var p = new Parser(text);
+            var list = new List<Stmt>();
+            while (p.Peek().Kind != Tok.End)
+            {
+                var s = p.ParseStatement();
+                if (s != null) list.Add(s);
+            }
+            return list;
+        }
+
+        Token Peek(int k = 0) => toks[Math.Min(pos + k, toks.Count - 1)];
+        Token Next() => toks[Math.Min(pos++, toks.Count - 1)];
+        bool Accept(string word) { if (Peek().Is(word)) { pos++; return true; } return false; }
+        bool AcceptOp(string op) { if (Peek().IsOp(op)) { pos++; return true; } return false; }
+        void Expect(string word) { if (!Accept(word)) throw Syntax(); }
+        void ExpectOp(string op) { if (!AcceptOp(op)) throw Syntax(); }
+        SqlException Syntax() => new SqlException("Incorrect syntax near '" + Peek() + "'.");
+        static SqlException Unsupported(string what) => new SqlException("The SQL Server stand-in does not run " + what + ".");
+        static bool IsReserved(Token t) => t.Kind == Tok.Ident && !t.Quoted && Reserved.Contains(t.Text);
+
+        string Ident()
+        {
+            var t = Peek();
+            if (t.Kind != Tok.Ident || IsReserved(t)) throw Syntax();
+            pos++;
+            return t.Text;
+        }
+
+        // Object names: schema and database parts are dropped, sys.* and INFORMATION_SCHEMA.* keep theirs.
+        string ObjectName()
+        {
+            var parts = new List<string> { Ident() };
+            while (Peek().IsOp("."))
+            {
+                pos++;
+                if (Peek().IsOp(".")) { parts.Add(""); continue; }
+                parts.Add(Ident());
+            }
+            return NormalizeName(parts);
+        }
+
+        public static string NormalizeName(IList<string> parts)
+        {
+            string last = parts[parts.Count - 1];
+            if (parts.Count >= 2)
+            {
+                string schema = parts[parts.Count - 2];
+                if (schema.Equals("sys", StringComparison.OrdinalIgnoreCase)) return "sys." + last.ToLowerInvariant();
+                if (schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) return "INFORMATION_SCHEMA." + last.ToUpperInvariant();
+            }
+            return last;
+        }
+
+        // ---------------------------------------------------------------- statements
+
+        Stmt ParseStatement()
+        {
+            var t = Peek();
+            if (t.IsOp(";")) { pos++; return null; }
+            if (t.IsOp("(")) return new SelectStmt { Q = ParseQuery() };
+            if (t.Kind != Tok.Ident || t.Quoted) throw Syntax();
+            switch (t.Text.ToUpperInvariant())
+            {
+                case "BEGIN":
+                    pos++;
+                    if (Accept("TRAN") || Accept("TRANSACTION"))
+                    {
+                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
+                        return new NoopStmt();
+                    }
+                    if (Peek().Is("TRY")) throw Unsupported("BEGIN TRY");
+                    var block = new BlockStmt();
+                    while (!Peek().Is("END"))
+                    {
+                        if (Peek().Kind == Tok.End) throw Syntax();
+                        var s = ParseStatement();
+                        if (s != null) block.Body.Add(s);
+                    }
+                    pos++;
+                    return block;
+                case "IF":
+                    {
+                        pos++;
+                        var st = new IfStmt { Cond = ParseExpr() };
+                        st.Then = ParseBody();
+                        while (Peek().IsOp(";")) pos++;
+                        if (Accept("ELSE")) st.Else = ParseBody();
+                        return st;
+                    }
+                case "WHILE":
+                    pos++;
+                    return new WhileStmt { Cond = ParseExpr(), Body = ParseBody() };
+                case "DECLARE": return ParseDeclare();
+                case "SET": return ParseSet();
+                case "SELECT": return new SelectStmt { Q = ParseQuery() };
+                case "INSERT": return ParseInsert();
+                case "UPDATE": return ParseUpdate();
+                case "DELETE": return ParseDelete();
+                case "CREATE": return ParseCreate(false);
+                case "ALTER": return ParseCreate(true);
+                case "DROP": return ParseDrop();
+                case "EXEC":
+                case "EXECUTE": return ParseExec();
+                case "RETURN":
+                    pos++;
+                    return new ReturnStmt { Value = IsExprStart(Peek()) ? ParseExpr() : null };
+                case "OPEN":
+                case "CLOSE":
+                case "DEALLOCATE":
+                    pos++;
+                    Accept("GLOBAL");
+                    return new CursorStmt { Op = t.Text.ToUpperInvariant(), Name = Ident() };
+                case "FETCH":
+                    {
+                        pos++;
+                        if (!Accept("NEXT") && (Peek().Is("PRIOR") || Peek().Is("FIRST") || Peek().Is("LAST") || Peek().Is("ABSOLUTE") || Peek().Is("RELATIVE")))
+                            throw Unsupported("FETCH " + Peek());
+                        Accept("FROM");
+                        Accept("GLOBAL");
+                        var st = new CursorStmt { Op = "FETCH", Name = Ident() };
+                        if (Accept("INTO"))
+                        {
+                            do
+                            {
+                                if (Peek().Kind != Tok.Var) throw Syntax();
+                                st.Into.Add(Next().Text.ToLowerInvariant());
+                            } while (AcceptOp(","));
+                        }
+                        return st;
+                    }
+                case "TRUNCATE":
+                    pos++;
+                    Expect("TABLE");
+                    return new TruncateStmt { Table = ObjectName() };
+                case "PRINT":
+                    pos++;
+                    return new PrintStmt { Value = ParseExpr() };
+                case "BREAK": pos++; return new BreakStmt();
+                case "CONTINUE": pos++; return new BreakStmt { Continue = true };
+                case "RAISERROR":
+                    {
+                        pos++;
+                        ExpectOp("(");
+                        var st = new RaiseStmt { Msg = ParseExpr() };
+                        ExpectOp(",");
+                        st.Severity = ParseExpr();
+                        ExpectOp(",");
+                        ParseExpr();
+                        while (AcceptOp(",")) st.Args.Add(ParseExpr());
+                        ExpectOp(")");
+                        if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
+                        return st;
+                    }
+                case "THROW":
+                    {
+                        pos++;
+                        ParseExpr();
+                        ExpectOp(",");
+                        var st = new RaiseStmt { Msg = ParseExpr(), Severity = new Lit { Value = 16L } };
+                        ExpectOp(",");
+                        ParseExpr();
+                        return st;
+                    }
+                case "COMMIT":
+                    pos++;
+                    if (Accept("TRAN") || Accept("TRANSACTION") || Accept("WORK"))
+                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
+                    return new NoopStmt();
+                case "USE":
+                    pos++;
+                    Ident();
+                    return new NoopStmt();
+                default:
+                    throw Unsupported("the statement beginning with '" + t.Text + "'");
+            }
+        }
+
+        Stmt ParseBody()
+        {
+            while (Peek().IsOp(";")) pos++;
+            var s = ParseStatement();
+            if (s == null) throw Syntax();
+            return s;
+        }
+
+        Stmt ParseDeclare()
+        {
+            pos++;
+            if (Peek().Kind == Tok.Ident)
+            {
+                string name = Ident();
+                while (!Peek().Is("FOR"))
+                {
+                    if (Peek().Kind == Tok.End) throw Syntax();
+                    pos++;
+                }
+                pos++;
+                var q = ParseQuery();
+                if (Accept("FOR")) { Expect("READ"); Expect("ONLY"); }
+                return new DeclareCursorStmt { Name = name, Q = q };
+            }
+            var st = new DeclareStmt();
+            do
+            {
+                if (Peek().Kind != Tok.Var) throw Syntax();
+                string name = Next().Text.ToLowerInvariant();
+                Accept("AS");
+                if (Peek().Is("TABLE") || Peek().Is("CURSOR")) throw Unsupported("DECLARE " + name + " " + Peek().Text);
+                var type = ParseType();
+                Expr init = null;
+                if (AcceptOp("=")) init = ParseExpr();
+                st.Vars.Add((name, type, init));
+            } while (AcceptOp(","));
+            return st;
+        }
+
+        Stmt ParseSet()
+        {
+            pos++;
+            if (Peek().Kind == Tok.Var)
+            {
+                string name = Next().Text.ToLowerInvariant();
+                var op = Next();
+                if (op.Kind != Tok.Op || !(op.Text == "=" || (op.Text.Length == 2 && op.Text[1] == '=' && op.Text != "<=" && op.Text != ">=" && op.Text != "!=")))
+                    throw Syntax();
+                return new SetVarStmt { Name = name, Op = op.Text, Value = ParseExpr() };
+            }
+            string option = Ident().ToUpperInvariant();
+            if (option == "TRANSACTION")
+            {
+                Expect("ISOLATION");
+                Expect("LEVEL");
+                Ident();
+                if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
+                return new NoopStmt();
+            }
+            while (AcceptOp(",")) Ident();
+            var v = Next();
+            if (v.Kind == Tok.End) throw Syntax();
+            if (option == "ROWCOUNT" && v.Text != "0") throw Unsupported("SET ROWCOUNT");
+            return new SetOptionStmt { Option = option, On = v.Is("ON") };
+        }
+
+        Stmt ParseInsert()
+        {
+            pos++;
+            Accept("INTO");
+            var st = new InsertStmt { Table = ObjectName() };
+            if (Peek().IsOp("(") && !Peek(1).Is("SELECT"))
+            {
+                pos++;
+                st.Cols = new List<string>();
+                do st.Cols.Add(Ident()); while (AcceptOp(","));
+                ExpectOp(")");
+            }
+            if (Accept("VALUES"))
+            {
+                st.Rows = new List<List<Expr>>();
+                do
+                {
+                    ExpectOp("(");
+                    var row = new List<Expr>();
+                    do row.Add(Peek().Is("DEFAULT") ? (Expr)SkipDefault() : ParseExpr()); while (AcceptOp(","));
+                    ExpectOp(")");
+                    st.Rows.Add(row);
+                } while (AcceptOp(","));
+            }
+            else if (Peek().Is("EXEC") || Peek().Is("EXECUTE")) st.Exec = (ExecStmt)ParseExec();
+            else if (Accept("DEFAULT")) { Expect("VALUES"); st.Rows = new List<List<Expr>> { new List<Expr>() }; st.Cols = new List<string>(); }
+            else st.Q = ParseQuery();
+            return st;
+        }
+
+        DefaultArg SkipDefault() { pos++; return new DefaultArg(); }
+
+        Stmt ParseUpdate()
+        {
+            pos++;
+            var st = new UpdateStmt { Target = ObjectName() };
+            SkipHints();
+            Expect("SET");
+            do
+            {
+                string col;
+                if (Peek().Kind == Tok.Var) col = Next().Text.ToLowerInvariant();
+                else
+                {
+                    var parts = new List<string> { Ident() };
+                    while (AcceptOp(".")) parts.Add(Ident());
+                    col = parts[parts.Count - 1];
+                }
+                var op = Next();
+                if (op.Kind != Tok.Op || !op.Text.EndsWith("=", StringComparison.Ordinal) || op.Text == "<=" || op.Text == ">=" || op.Text == "!=")
+                    throw Syntax();
+                st.Sets.Add((col, op.Text, Peek().Is("DEFAULT") ? SkipDefault() : ParseExpr()));
+            } while (AcceptOp(","));
+            if (Accept("FROM")) st.From = ParseFromList();
+            if (Accept("WHERE")) st.Where = ParseExpr();
+            return st;
+        }
+
+        Stmt ParseDelete()
+        {
+            pos++;
+            if (Peek().Is("TOP")) throw Unsupported("DELETE TOP");
+            Accept("FROM");
+            var st = new DeleteStmt { Target = ObjectName() };
+            if (Accept("FROM")) st.From = ParseFromList();
+            if (Accept("WHERE")) st.Where = ParseExpr();
+            return st;
+        }
+
+        Stmt ParseCreate(bool alter)
+        {
+            var start = Next();
+            if (Accept("TABLE"))
+            {
+                if (alter) throw Unsupported("ALTER TABLE");
+                return ParseCreateTable();
+            }
+            if (Accept("VIEW"))
+            {
+                var v = new CreateViewStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
+                if (Peek().IsOp("(")) throw Unsupported("a column list on CREATE VIEW");
+                if (Accept("WITH")) Ident();
+                Expect("AS");
+                v.Q = ParseQuery();
+                while (AcceptOp(";")) { }
+                if (Peek().Kind != Tok.End) throw Syntax();
+                return v;
+            }
+            if (Accept("PROC") || Accept("PROCEDURE"))
+            {
+                var p = new CreateProcStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
+                bool paren = AcceptOp("(");
+                while (Peek().Kind == Tok.Var)
+                {
+                    var d = new ParamDef { Name = Next().Text.ToLowerInvariant() };
+                    Accept("AS");
+                    d.Type = ParseType();
+                    Accept("VARYING");
+                    if (AcceptOp("=")) d.Default = ParseArgValue();
+                    if (Accept("OUTPUT") || Accept("OUT")) d.Output = true;
+                    Accept("READONLY");
+                    p.Params.Add(d);
+                    if (!AcceptOp(",")) break;
+                }
+                if (paren) ExpectOp(")");
+                if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
+                Expect("AS");
+                while (Peek().Kind != Tok.End)
+                {
+                    var s = ParseStatement();
+                    if (s != null) p.Body.Add(s);
+                }
+                return p;
+            }
+            bool unique = Accept("UNIQUE");
+            if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
+            if (!alter && Accept("INDEX"))
+            {
+                var ix = new CreateIndexStmt { Unique = unique, Name = Ident() };
+                Expect("ON");
+                ix.Table = ObjectName();
+                ExpectOp("(");
+                do { ix.Cols.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
+                ExpectOp(")");
+                if (Peek().Is("INCLUDE")) { pos++; ExpectOp("("); do Ident(); while (AcceptOp(",")); ExpectOp(")"); }
+                SkipWithAndOn();
+                return ix;
+            }
+            throw Unsupported((alter ? "ALTER " : "CREATE ") + Peek());
+        }
+
+        Stmt ParseCreateTable()
+        {
+            var st = new CreateTableStmt { Name = ObjectName() };
+            ExpectOp("(");
+            do
+            {
+                if (Peek().IsOp(")")) break;
+                if (Accept("CONSTRAINT")) Ident();
+                if (Accept("PRIMARY"))
+                {
+                    Expect("KEY");
+                    if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
+                    ExpectOp("(");
+                    do { st.Pk.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
+                    ExpectOp(")");
+                    SkipWithAndOn();
+                    continue;
+                }
+                if (Peek().Is("UNIQUE") || Peek().Is("FOREIGN") || Peek().Is("CHECK") || Peek().Is("INDEX"))
+                {
+                    throw Unsupported("table constraint " + Peek());
+                }
+                var c = new ColumnDef { Name = Ident(), Type = ParseType() };
+                while (true)
+                {
+                    if (Accept("NOT")) { Expect("NULL"); c.NotNull = true; }
+                    else if (Accept("NULL")) { }
+                    else if (Accept("IDENTITY"))
+                    {
+                        c.Identity = true;
+                        if (AcceptOp("("))
+                        {
+                            if (Next().Text != "1" || !AcceptOp(",") || Next().Text != "1") throw Unsupported("IDENTITY other than (1,1)");
+                            ExpectOp(")");
+                        }
+                    }
+                    else if (Accept("PRIMARY")) { Expect("KEY"); if (!Accept("CLUSTERED")) Accept("NONCLUSTERED"); c.Pk = true; }
+                    else if (Accept("CONSTRAINT")) Ident();
+                    else if (Accept("DEFAULT")) c.Default = ParseUnary();
+                    else if (Accept("COLLATE")) Ident();
+                    else break;
+                }
+                st.Cols.Add(c);
+            } while (AcceptOp(","));
+            ExpectOp(")");
+            SkipWithAndOn();
+            if (Accept("TEXTIMAGE_ON")) Ident();
+            return st;
+        }
+
+        void SkipWithAndOn()
+        {
+            if (Peek().Is("WITH") && Peek(1).IsOp("("))
+            {
+                pos += 2;
+                int depth = 1;
+                while (depth > 0 && Peek().Kind != Tok.End)
+                {
+                    var t = Next();
+                    if (t.IsOp("(")) depth++;
+                    else if (t.IsOp(")")) depth--;
+                }
+            }
+            if (Accept("ON")) Ident();
+        }
+
+        Stmt ParseDrop()
+        {
+            pos++;
+            var st = new DropStmt();
+            if (Accept("TABLE")) st.Kind = "U";
+            else if (Accept("VIEW")) st.Kind = "V";
+            else if (Accept("PROC") || Accept("PROCEDURE")) st.Kind = "P";
+            else throw Unsupported("DROP " + Peek());
+            if (Peek().Is("IF")) { pos++; Expect("EXISTS"); st.IfExists = true; }
+            do st.Names.Add(ObjectName()); while (AcceptOp(","));
+            return st;
+        }
+
+        Stmt ParseExec()
+        {
+            pos++;
+            var st = new ExecStmt();
+            if (AcceptOp("("))
+            {
+                st.Dynamic = ParseExpr();
+                ExpectOp(")");
+                return st;
+            }
+            if (Peek().Kind == Tok.Var && Peek(1).IsOp("="))
+            {
+                st.ReturnVar = Next().Text.ToLowerInvariant();
+                pos++;
+            }
+            if (Peek().Kind == Tok.Var) throw Unsupported("EXEC of a procedure named by a variable");
+            st.Proc = ObjectName();
+            if (!IsArgStart(Peek())) return st;
+            do
+            {
+                string name = null;
+                if (Peek().Kind == Tok.Var && Peek(1).IsOp("="))
+                {
+                    name = Next().Text.ToLowerInvariant();
+                    pos++;
+                }
+                var value = ParseArgValue();
+                bool output = Accept("OUTPUT") || Accept("OUT");
+                st.Args.Add((name, value, output));
+            } while (AcceptOp(","));
+            return st;
+        }
+
+        static bool IsArgStart(Token t) =>
+            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("-") || t.IsOp("+")
+            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("DEFAULT")));
+
+        // A procedure argument or parameter default: a literal, a variable, NULL, DEFAULT or a bare word.
+        Expr ParseArgValue()
+        {
+            var t = Peek();
+            if (t.Kind == Tok.Var) { pos++; return new VarRef { Name = t.Text.ToLowerInvariant() }; }
+            if (t.Is("DEFAULT")) { pos++; return new DefaultArg(); }
+            if (t.Is("NULL")) { pos++; return new Lit(); }
+            if (t.Kind == Tok.Ident && !IsReserved(t))
+            {
+                pos++;
+                return new Lit { Value = t.Text, Type = new TypeSpec("nvarchar", 4000) };
+            }
+            return ParseUnary();
+        }
+
+        TypeSpec ParseType()
+        {
+            var t = Peek();
+            if (t.Kind != Tok.Ident) throw Syntax();
+            pos++;
+            string name = t.Text;
+            if (name.Equals("double", StringComparison.OrdinalIgnoreCase) && Accept("PRECISION")) name = "float";
+            var ts = new TypeSpec(name);
+            if (AcceptOp("("))
+            {
+                if (Accept("MAX")) ts.Max = true;
+                else
+                {
+                    ts.P = int.Parse(Next().Text, CultureInfo.InvariantCulture);
+                    if (AcceptOp(",")) ts.S = int.Parse(Next().Text, CultureInfo.InvariantCulture);
+                }
+                ExpectOp(")");
+            }
+            return ts;
+        }
+
+        // ---------------------------------------------------------------- queries
+
+        public Query ParseQuery()
+        {
+            if (Peek().Is("WITH")) throw Unsupported("common table expressions (WITH)");
+            var q = new Query();
+            q.Cores.Add(ParseQueryTerm());
+            while (true)
+            {
+                if (Accept("UNION")) q.Ops.Add(Accept("ALL") ? "UNION ALL" : "UNION");
+                else if (Accept("EXCEPT")) q.Ops.Add("EXCEPT");
+                else if (Accept("INTERSECT")) q.Ops.Add("INTERSECT");
+                else break;
+                q.Cores.Add(ParseQueryTerm());
+            }
+            if (Accept("ORDER"))
+            {
+                Expect("BY");
+                q.OrderBy = ParseOrderList();
+            }
+            if (Peek().Is("OPTION") || (Peek().Is("FOR") && (Peek(1).Is("XML") || Peek(1).Is("JSON")))) throw Unsupported(Peek().Text + " " + Peek(1).Text);
+            return q;
+        }
+
+        List<OrderItem> ParseOrderList()
+        {
+            var list = new List<OrderItem>();
+            do
+            {
+                var item = new OrderItem { E = ParseExpr() };
+                if (Accept("DESC")) item.Desc = true; else Accept("ASC");
+                list.Add(item);
+            } while (AcceptOp(","));
+            if (Peek().Is("OFFSET")) throw Unsupported("OFFSET");
+            return list;
+        }
+
+        SelectCore ParseQueryTerm()
+        {
+            if (AcceptOp("("))
+            {
+                var nested = ParseQuery();
+                ExpectOp(")");
+                return new SelectCore { Nested = nested };
+            }
+            Expect("SELECT");
+            var c = new SelectCore();
+            if (Accept("DISTINCT")) c.Distinct = true; else Accept("ALL");
+            if (Accept("TOP"))
+            {
+                if (AcceptOp("(")) { c.Top = ParseExpr(); ExpectOp(")"); }
+                else if (Peek().Kind == Tok.Num || Peek().Kind == Tok.Var) c.Top = ParsePrimary();
+                else throw Syntax();
+                if (Peek().Is("PERCENT")) throw Unsupported("TOP PERCENT");
+                if (Peek().Is("WITH") && Peek(1).Is("TIES")) throw Unsupported("TOP WITH TIES");
+            }
+            do c.Items.Add(ParseSelectItem()); while (AcceptOp(","));
+            if (Accept("INTO")) c.Into = ObjectName();
+            if (Accept("FROM")) c.From = ParseFromList();
+            if (Accept("WHERE")) c.Where = ParseExpr();
+            if (Accept("GROUP"))
+            {
+                Expect("BY");
+                do c.GroupBy.Add(ParseExpr()); while (AcceptOp(","));
+            }
+            if (Accept("HAVING")) c.Having = ParseExpr();
+            return c;
+        }
+
+        SelectItem ParseSelectItem()
+        {
+            var t = Peek();
+            if (t.Kind == Tok.Var && Peek(1).Kind == Tok.Op && Peek(1).Text.EndsWith("=", StringComparison.Ordinal)
+                && Peek(1).Text != "<=" && Peek(1).Text != ">=" && Peek(1).Text != "!=")
+            {
+                pos++;
+                string op = Next().Text;
+                var e = ParseExpr();
+                if (op != "=") e = new Binary { Op = op.Substring(0, 1), L = new VarRef { Name = t.Text.ToLowerInvariant() }, R = e };
+                return new SelectItem { AssignVar = t.Text.ToLowerInvariant(), E = e };
+            }
+            if ((t.Kind == Tok.Ident && !IsReserved(t) || t.Kind == Tok.Str) && Peek(1).IsOp("="))
+            {
+                pos += 2;
+                return new SelectItem { Alias = t.Text, E = ParseExpr() };
+            }
+            var item = new SelectItem { E = ParseExpr() };
+            if (Accept("AS"))
+            {
+                var a = Next();
+                if (a.Kind != Tok.Ident && a.Kind != Tok.Str) throw Syntax();
+                item.Alias = a.Text;
+            }
+            else if ((Peek().Kind == Tok.Ident && !IsReserved(Peek())) || Peek().Kind == Tok.Str)
+                item.Alias = Next().Text;
+            return item;
+        }
+
+        List<TableRef> ParseFromList()
+        {
+            var list = new List<TableRef>();
+            do list.Add(ParseTableRef()); while (AcceptOp(","));
+            return list;
+        }
+
+        TableRef ParseTableRef()
+        {
+            var left = ParseTablePrimary();
+            while (true)
+            {
+                string kind;
+                if (Accept("JOIN")) kind = "INNER";
+                else if (Peek().Is("INNER") && Peek(1).Is("JOIN")) { pos += 2; kind = "INNER"; }
+                else if (Peek().Is("LEFT") || Peek().Is("RIGHT") || Peek().Is("FULL"))
+                {
+                    kind = Next().Text.ToUpperInvariant();
+                    Accept("OUTER");
+                    Expect("JOIN");
+                }
+                else if (Peek().Is("CROSS") && Peek(1).Is("JOIN")) { pos += 2; kind = "CROSS"; }
+                else if ((Peek().Is("CROSS") || Peek().Is("OUTER")) && Peek(1).Is("APPLY")) throw Unsupported("APPLY");
+                else break;
+                var right = ParseTablePrimary();
+                Expr on = null;
+                if (kind != "CROSS") { Expect("ON"); on = ParseExpr(); }
+                left = new JoinRef { L = left, R = right, Kind = kind, On = on };
+            }
+            return left;
+        }
+
+        TableRef ParseTablePrimary()
+        {
+            if (AcceptOp("("))
+            {
+                if (Peek().Is("SELECT") || Peek().IsOp("("))
+                {
+                    var q = ParseQuery();
+                    ExpectOp(")");
+                    Accept("AS");
+                    var d = new DerivedTable { Q = q, Alias = Ident() };
+                    if (Peek().IsOp("(")) throw Unsupported("a column list on a derived table");
+                    return d;
+                }
+                var inner = ParseTableRef();
+                ExpectOp(")");
+                return inner;
+            }
+            var nt = new NamedTable { Name = ObjectName() };
+            if (Peek().IsOp("(")) throw Unsupported("table-valued function " + nt.Name);
+            if (Accept("AS")) nt.Alias = Ident();
+            else if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) nt.Alias = Ident();
+            SkipHints();
+            return nt;
+        }
+
+        void SkipHints()
+        {
+            if (Peek().Is("WITH") && Peek(1).IsOp("("))
+            {
+                pos += 2;
+                do Ident(); while (AcceptOp(","));
+                ExpectOp(")");
+            }
+        }
+
+        // ---------------------------------------------------------------- expressions
+
+        static bool IsExprStart(Token t) =>
+            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("(") || t.IsOp("-") || t.IsOp("+") || t.IsOp("~")
+            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("CASE") || t.Is("EXISTS") || t.Is("NOT")));
+
+        public Expr ParseExpr()
+        {
+            var l = ParseAnd();
+            while (Accept("OR")) l = new Binary { Op = "OR", L = l, R = ParseAnd() };
+            return l;
+        }
+
+        Expr ParseAnd()
+        {
+            var l = ParseNot();
+            while (Accept("AND")) l = new Binary { Op = "AND", L = l, R = ParseNot() };
+            return l;
+        }
+
+        Expr ParseNot()
+        {
+            if (Accept("NOT")) return new Unary { Op = "NOT", Arg = ParseNot() };
+            return ParsePredicate();
+        }
+
+        Expr ParsePredicate()
+        {
+            if (Accept("EXISTS"))
+            {
+                ExpectOp("(");
+                var q = ParseQuery();
+                ExpectOp(")");
+                return new ExistsExpr { Sub = q };
+            }
+            var l = ParseAdditive();
+            while (true)
+            {
+                var t = Peek();
+                if (t.Kind == Tok.Op && (t.Text == "=" || t.Text == "<>" || t.Text == "!=" || t.Text == "<" || t.Text == ">"
+                    || t.Text == "<=" || t.Text == ">=" || t.Text == "!<" || t.Text == "!>"))
+                {
+                    pos++;
+                    string op = t.Text == "!=" ? "<>" : t.Text == "!<" ? ">=" : t.Text == "!>" ? "<=" : t.Text;
+                    if (Peek().Is("ANY") || Peek().Is("ALL") || Peek().Is("SOME")) throw Unsupported(Peek().Text);
+                    l = new Binary { Op = op, L = l, R = ParseAdditive() };
+                    continue;
+                }
+                bool not = false;
+                if (t.Is("NOT") && (Peek(1).Is("IN") || Peek(1).Is("LIKE") || Peek(1).Is("BETWEEN"))) { pos++; not = true; }
+                if (Accept("IN"))
+                {
+                    ExpectOp("(");
+                    var e = new InExpr { E = l, Not = not };
+                    if (Peek().Is("SELECT")) e.Sub = ParseQuery();
+                    else { e.List = new List<Expr>(); do e.List.Add(ParseExpr()); while (AcceptOp(",")); }
+                    ExpectOp(")");
+                    l = e;
+                }
+                else if (Accept("LIKE"))
+                {
+                    var e = new LikeExpr { E = l, Not = not, Pattern = ParseAdditive() };
+                    if (Accept("ESCAPE")) e.Escape = ParseAdditive();
+                    l = e;
+                }
+                else if (Accept("BETWEEN"))
+                {
+                    var e = new Between { E = l, Not = not, Lo = ParseAdditive() };
+                    Expect("AND");
+                    e.Hi = ParseAdditive();
+                    l = e;
+                }
+                else if (Accept("IS"))
+                {
+                    bool n = Accept("NOT");
+                    Expect("NULL");
+                    l = new IsNullExpr { E = l, Not = n };
+                }
+                else break;
+            }
+            return l;
+        }
+
+        Expr ParseAdditive()
+        {
+            var l = ParseMultiplicative();
+            while (true)
+            {
+                var t = Peek();
+                if (t.Kind == Tok.Op && (t.Text == "+" || t.Text == "-" || t.Text == "&" || t.Text == "|" || t.Text == "^"))
+                {
+                    pos++;
+                    l = new Binary { Op = t.Text, L = l, R = ParseMultiplicative() };
+                }
+                else return l;
+            }
+        }
+
+        Expr ParseMultiplicative()
+        {
+            var l = ParseUnary();
+            while (true)
+            {
+                var t = Peek();
+                if (t.Kind == Tok.Op && (t.Text == "*" || t.Text == "/" || t.Text == "%"))
+                {
+                    pos++;
+                    l = new Binary { Op = t.Text, L = l, R = ParseUnary() };
+                }
+                else return l;
+            }
+        }
+
+        Expr ParseUnary()
+        {
+            var t = Peek();
+            if (t.IsOp("-") || t.IsOp("+") || t.IsOp("~"))
+            {
+                pos++;
+                var arg = ParseUnary();
+                if (t.Text == "+") return arg;
+                if (t.Text == "-" && arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
+                if (t.Text == "-" && arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
+                return new Unary { Op = t.Text, Arg = arg };
+            }
+            return ParsePrimary();
+        }
+
+        Expr ParsePrimary()
+        {
+            var t = Next();
+            switch (t.Kind)
+            {
+                case Tok.Num: return NumberLiteral(t.Text);
+                case Tok.Str: return new Lit { Value = t.Text, Type = new TypeSpec(t.Unicode ? "nvarchar" : "varchar", Math.Max(1, t.Text.Length)) };
+                case Tok.Bin:
+                    {
+                        string hex = t.Text.Length % 2 == 1 ? "0" + t.Text : t.Text;
+                        return new Lit { Value = Convert.FromHexString(hex), Type = new TypeSpec("varbinary", Math.Max(1, hex.Length / 2)) };
+                    }
+                case Tok.Var: return new VarRef { Name = t.Text.ToLowerInvariant() };
+                case Tok.Op:
+                    if (t.Text == "(")
+                    {
+                        if (Peek().Is("SELECT"))
+                        {
+                            var q = ParseQuery();
+                            ExpectOp(")");
+                            return new SubqueryExpr { Sub = q };
+                        }
+                        var e = ParseExpr();
+                        ExpectOp(")");
+                        return e;
+                    }
+                    if (t.Text == "*") return new ColRef { Parts = new[] { "*" } };
+                    break;
+                case Tok.Ident:
+                    if (!t.Quoted)
+                    {
+                        string word = t.Text.ToUpperInvariant();
+                        if (word == "NULL") return new Lit();
+                        if (word == "CASE") return ParseCase();
+                        if (word == "CAST" && Peek().IsOp("("))
+                        {
+                            pos++;
+                            var c = new CastExpr { Arg = ParseExpr() };
+                            Expect("AS");
+                            c.To = ParseType();
+                            ExpectOp(")");
+                            return c;
+                        }
+                        if (word == "CONVERT" && Peek().IsOp("("))
+                        {
+                            pos++;
+                            var c = new CastExpr { To = ParseType() };
+                            ExpectOp(",");
+                            c.Arg = ParseExpr();
+                            if (AcceptOp(",")) c.Style = ParseExpr();
+                            ExpectOp(")");
+                            return c;
+                        }
+                        if (word == "CURRENT_TIMESTAMP") return new FuncCall { Name = "getdate" };
+                        if (IsReserved(t) && !(Peek().IsOp("(") && (word == "LEFT" || word == "RIGHT"))) { pos--; throw Syntax(); }
+                    }
+                    if (Peek().IsOp("(") && !t.Quoted) return ParseCall(t.Text);
+                    var parts = new List<string> { t.Text };
+                    while (Peek().IsOp("."))
+                    {
+                        pos++;
+                        if (AcceptOp("*")) { parts.Add("*"); break; }
+                        if (Peek().IsOp(".")) { parts.Add(""); continue; }
+                        parts.Add(Ident());
+                    }
+                    return new ColRef { Parts = parts.ToArray() };
+            }
+            pos--;
+            throw Syntax();
+        }
+
+        static Lit NumberLiteral(string text)
+        {
+            if (text.IndexOfAny(new[] { 'e', 'E' }) >= 0)
+                return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("float") };
+            int dot = text.IndexOf('.');
+            if (dot >= 0)
+                return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", Math.Max(1, text.Length - 1), text.Length - dot - 1) };
+            if (long.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out long v))
+                return new Lit { Value = v, Type = new TypeSpec(v > int.MaxValue ? "bigint" : "int") };
+            return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", text.Length, 0) };
+        }
+
+        Expr ParseCase()
+        {
+            var c = new CaseExpr();
+            if (!Peek().Is("WHEN")) c.Operand = ParseExpr();
+            while (Accept("WHEN"))
+            {
+                var w = ParseExpr();
+                Expect("THEN");
+                c.Whens.Add((w, ParseExpr()));
+            }
+            if (c.Whens.Count == 0) throw Syntax();
+            if (Accept("ELSE")) c.Else = ParseExpr();
+            Expect("END");
+            return c;
+        }
+
+        Expr ParseCall(string name)
+        {
+            pos++; // (
+            var f = new FuncCall { Name = name.ToLowerInvariant() };
+            if (AcceptOp("*")) f.StarArg = true;
+            else if (!Peek().IsOp(")"))
+            {
+                if (Accept("DISTINCT")) f.Distinct = true; else Accept("ALL");
+                do f.Args.Add(ParseExpr()); while (AcceptOp(","));
+            }
+            ExpectOp(")");
+            if (Accept("OVER"))
+            {
+                f.HasOver = true;
+                ExpectOp("(");
+                if (Accept("PARTITION"))
+                {
+                    Expect("BY");
+                    f.Partition = new List<Expr>();
+                    do f.Partition.Add(ParseExpr()); while (AcceptOp(","));
+                }
+                if (Accept("ORDER"))
+                {
+                    Expect("BY");
+                    f.OverOrder = ParseOrderList();
+                }
+                if (Peek().Is("ROWS") || Peek().Is("RANGE"))
+                {
+                    f.Frame = new List<Token>();
+                    while (!Peek().IsOp(")") && Peek().Kind != Tok.End) f.Frame.Add(Next());
+                }
+                ExpectOp(")");
+            }
+            return f;
+        }
+    }
+}

@@ -1,0 +1,454 @@
+// Stands in for SQL Server in the tests: writes T-SQL queries and expressions as SQLite SQL, with variables
+// bound as parameters and T-SQL's functions, conversions and collation kept; also works out result types.
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+
+namespace System.Data.SqlClient
+{
+    internal sealed class OutCol { public string Name; public TypeSpec Type; }
+    internal sealed class Source { public string Alias, Name; public List<OutCol> Cols; }
+    internal sealed class Scope { public Scope Parent; public List<Source> Sources = new List<Source>(); }
+
+    internal sealed class Translator
+    {
+        readonly Session session;
+        readonly Frame frame;
+        public readonly Dictionary<string, object> Params = new Dictionary<string, object>();
+
+        public Translator(Session s, Frame f) { session = s; frame = f; }
+
+        public static string Q(string name) => "`" + name.Replace("`", "``") + "`";
+        static bool Eq(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+        public static string Literal(object v)
+        {
+            switch (v)
+            {
+                case null: return "NULL";
+                case long l: return l.ToString(CultureInfo.InvariantCulture);
+                case double d:
+                    string s = d.ToString("R", CultureInfo.InvariantCulture);
+                    return s.Contains('.') || s.Contains('E') ? s : s + ".0";
+                case byte[] b: return "X'" + Convert.ToHexString(b) + "'";
+                default: return "'" + v.ToString().Replace("'", "''") + "'";
+            }
+        }
+
+        // ---------------------------------------------------------------- queries
+
+        public string Query(Query q, Scope outer, out List<OutCol> cols)
+        {
+            var sb = new StringBuilder();
+            cols = null;
+            bool single = q.Cores.Count == 1;
+            Scope coreScope = null;
+            for (int i = 0; i < q.Cores.Count; i++)
+            {
+                if (i > 0) sb.Append(' ').Append(q.Ops[i - 1]).Append(' ');
+                var core = q.Cores[i];
+                string text = Core(core, outer, out var c, out coreScope);
+                if (!single && core.Top != null) text = "SELECT * FROM (" + text + " LIMIT " + Top(core.Top, outer) + ")";
+                sb.Append(text);
+                if (cols == null) cols = c;
+                else
+                {
+                    if (c.Count != cols.Count)
+                        throw new SqlException("All queries combined using a UNION, INTERSECT or EXCEPT operator must have an equal number of expressions in their target lists.");
+                    for (int k = 0; k < c.Count; k++) cols[k] = new OutCol { Name = cols[k].Name, Type = Values.Higher(cols[k].Type, c[k].Type) };
+                }
+            }
+            if (q.OrderBy.Count > 0)
+            {
+                var scope = single && coreScope != null ? coreScope : new Scope { Parent = outer };
+                sb.Append(" ORDER BY ").Append(string.Join(", ", q.OrderBy.Select(o => Expr(o.E, scope) + (o.Desc ? " DESC" : ""))));
+            }
+            if (single && q.Cores[0].Top != null) sb.Append(" LIMIT ").Append(Top(q.Cores[0].Top, outer));
+            return sb.ToString();
+        }
+
+        string Top(Expr top, Scope outer) => "tsql_cast(" + Expr(top, outer ?? new Scope()) + ", 'bigint', -1, -1, NULL, -1)";
+
+        public string Core(SelectCore c, Scope outer, out List<OutCol> cols, out Scope scope)
+        {
+            if (c.Nested != null)
+            {
+                scope = null;
+                return "SELECT * FROM (" + Query(c.Nested, outer, out cols) + ")";
+            }
+            scope = new Scope { Parent = outer };
+            string from = c.From.Count > 0 ? " FROM " + string.Join(", ", c.From.Select(t => Table(t, scope, outer))) : "";
+            cols = new List<OutCol>();
+            var items = new List<string>();
+            for (int i = 0; i < c.Items.Count; i++)
+            {
+                var item = c.Items[i];
+                if (item.E is ColRef star && star.IsStar)
+                {
+                    string qual = star.Parts.Length > 1 ? star.Parts[star.Parts.Length - 2] : null;
+                    foreach (var src in scope.Sources.Where(s => qual == null || Eq(s.Alias ?? s.Name, qual)))
+                        if (src.Cols != null) cols.AddRange(src.Cols);
+                    items.Add(qual == null ? "*" : Q(qual) + ".*");
+                    continue;
+                }
+                string name = item.Alias ?? (item.E is ColRef r ? r.Parts[r.Parts.Length - 1] : null);
+                items.Add(Expr(item.E, scope) + " AS " + Q(name ?? "__c" + i));
+                cols.Add(new OutCol { Name = name ?? "", Type = Infer(item.E, scope) });
+            }
+            var sb = new StringBuilder("SELECT ");
+            if (c.Distinct) sb.Append("DISTINCT ");
+            sb.Append(string.Join(", ", items)).Append(from);
+            if (c.Where != null) sb.Append(" WHERE ").Append(Expr(c.Where, scope));
+            if (c.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", c.GroupBy.Select(g => Expr(g, scope))));
+            if (c.Having != null) sb.Append(" HAVING ").Append(Expr(c.Having, scope));
+            return sb.ToString();
+        }
+
+        public string Table(TableRef t, Scope scope, Scope outer)
+        {
+            switch (t)
+            {
+                case NamedTable n:
+                    scope.Sources.Add(new Source { Name = n.Name, Alias = n.Alias, Cols = session.GetColumns(n.Name) });
+                    if (session.GetColumns(n.Name) == null) throw new SqlException("Invalid object name '" + n.Name + "'.");
+                    return Q(n.Name) + (n.Alias != null ? " AS " + Q(n.Alias) : "");
+                case DerivedTable d:
+                    {
+                        string sql = Query(d.Q, outer, out var cols);
+                        scope.Sources.Add(new Source { Alias = d.Alias, Cols = cols });
+                        return "(" + sql + ") AS " + Q(d.Alias);
+                    }
+                case JoinRef j:
+                    {
+                        string l = Table(j.L, scope, outer);
+                        string r = Table(j.R, scope, outer);
+                        string kind = j.Kind == "INNER" ? "JOIN" : j.Kind + " JOIN";
+                        return l + " " + kind + " " + r + (j.On != null ? " ON " + Expr(j.On, scope) : "");
+                    }
+            }
+            throw new InvalidOperationException();
+        }
+
+        public static OutCol Resolve(ColRef c, Scope sc)
+        {
+            string col = c.Parts[c.Parts.Length - 1];
+            string qual = c.Parts.Length > 1 ? c.Parts[c.Parts.Length - 2] : null;
+            for (var s = sc; s != null; s = s.Parent)
+                foreach (var src in s.Sources)
+                {
+                    if (qual != null && !Eq(src.Alias, qual) && !(src.Alias == null && Eq(src.Name, qual))) continue;
+                    var hit = src.Cols?.FirstOrDefault(x => Eq(x.Name, col));
+                    if (hit != null) return hit;
+                }
+            return null;
+        }
+
+        // ---------------------------------------------------------------- expressions
+
+        public string Expr(Expr e, Scope sc)
+        {
+            switch (e)
+            {
+                case Lit l: return Literal(l.Value);
+                case VarRef v: return Param(v.Name);
+                case ColRef c:
+                    if (c.IsStar) throw new SqlException("Incorrect syntax near '*'.");
+                    return c.Parts.Length == 1 ? Q(c.Parts[0]) : Q(c.Parts[c.Parts.Length - 2]) + "." + Q(c.Parts[c.Parts.Length - 1]);
+                case CastExpr ce:
+                    {
+                        var from = Infer(ce.Arg, sc);
+                        return Cast(Expr(ce.Arg, sc), ce.To, from, ce.Style != null ? Expr(ce.Style, sc) : "-1");
+                    }
+                case Unary u:
+                    if (u.Op == "NOT") return "(NOT " + Expr(u.Arg, sc) + ")";
+                    return "(" + u.Op + Expr(u.Arg, sc) + ")";
+                case Binary b: return Binary(b, sc);
+                case Between bt:
+                    {
+                        string x = Expr(bt.E, sc), lo = Expr(bt.Lo, sc), hi = Expr(bt.Hi, sc);
+                        var xt = Infer(bt.E, sc);
+                        string x1 = x, x2 = x;
+                        Coerce(ref x1, xt, ref lo, Infer(bt.Lo, sc));
+                        Coerce(ref x2, xt, ref hi, Infer(bt.Hi, sc));
+                        return "(" + x1 + " COLLATE NOCASE " + (bt.Not ? "NOT " : "") + "BETWEEN " + lo + " AND " + hi + ")";
+                    }
+                case InExpr ie:
+                    {
+                        string x = Expr(ie.E, sc);
+                        if (ie.Sub != null) return "(" + x + " COLLATE NOCASE " + (ie.Not ? "NOT " : "") + "IN (" + Query(ie.Sub, sc, out _) + "))";
+                        var xt = Infer(ie.E, sc);
+                        var items = ie.List.Select(i =>
+                        {
+                            string xi = x, li = Expr(i, sc);
+                            Coerce(ref xi, xt, ref li, Infer(i, sc));
+                            return li;
+                        });
+                        return "(" + x + " COLLATE NOCASE " + (ie.Not ? "NOT " : "") + "IN (" + string.Join(", ", items) + "))";
+                    }
+                case LikeExpr le:
+                    return "(" + (le.Not ? "NOT " : "") + "tsql_like(" + Expr(le.E, sc) + ", " + Expr(le.Pattern, sc) + ", " + (le.Escape != null ? Expr(le.Escape, sc) : "NULL") + "))";
+                case IsNullExpr isn: return "(" + Expr(isn.E, sc) + (isn.Not ? " IS NOT NULL)" : " IS NULL)");
+                case ExistsExpr ex: return "EXISTS (" + Query(ex.Sub, sc, out _) + ")";
+                case SubqueryExpr sq: return "(" + Query(sq.Sub, sc, out _) + ")";
+                case CaseExpr ce:
+                    {
+                        var sb = new StringBuilder("CASE");
+                        if (ce.Operand != null) sb.Append(' ').Append(Expr(ce.Operand, sc));
+                        foreach (var (w, t) in ce.Whens) sb.Append(" WHEN ").Append(Expr(w, sc)).Append(" THEN ").Append(Expr(t, sc));
+                        if (ce.Else != null) sb.Append(" ELSE ").Append(Expr(ce.Else, sc));
+                        return sb.Append(" END").ToString();
+                    }
+                case FuncCall f: return Function(f, sc);
+                case DefaultArg _: throw new SqlException("Incorrect syntax near the keyword 'DEFAULT'.");
+            }
+            throw new InvalidOperationException(e.GetType().Name);
+        }
+
+        public static string Cast(string sql, TypeSpec to, TypeSpec from, string style = "-1") =>
+            "tsql_cast(" + sql + ", '" + to.Name + "', " + (to.Max ? int.MaxValue : to.P) + ", " + to.S + ", " + Literal(from?.Name) + ", " + style + ")";
+
+        string Param(string name)
+        {
+            object value;
+            if (name.StartsWith("@@", StringComparison.Ordinal)) value = session.Global(name, frame);
+            else
+            {
+                if (frame == null || !frame.Vars.TryGetValue(name, out var v)) throw new SqlException("Must declare the scalar variable \"" + name + "\".");
+                value = v.Value;
+            }
+            var sb = new StringBuilder("@");
+            foreach (char ch in name) sb.Append(char.IsLetterOrDigit(ch) ? ch.ToString() : ch == '_' ? "__" : "_" + (int)ch);
+            string p = sb.ToString();
+            Params[p] = value;
+            return p;
+        }
+
+        TypeSpec VarType(string name)
+        {
+            if (name.StartsWith("@@", StringComparison.Ordinal))
+            {
+                switch (name)
+                {
+                    case "@@version": case "@@servername": case "@@language": return new TypeSpec("nvarchar", 128);
+                    case "@@identity": return new TypeSpec("numeric", 38, 0);
+                    default: return new TypeSpec("int");
+                }
+            }
+            return frame != null && frame.Vars.TryGetValue(name, out var v) ? v.Type : null;
+        }
+
+        // Implicit conversion of comparison operands, by T-SQL's type precedence.
+        static void Coerce(ref string l, TypeSpec lt, ref string r, TypeSpec rt)
+        {
+            if (Values.IsDate(lt) && !Values.IsDate(rt)) r = "tsql_todatetime(" + r + ")";
+            else if (Values.IsDate(rt) && !Values.IsDate(lt)) l = "tsql_todatetime(" + l + ")";
+            else if (Values.IsNumeric(lt) && Values.IsChar(rt)) r = Cast(r, lt, rt);
+            else if (Values.IsChar(lt) && Values.IsNumeric(rt)) l = Cast(l, rt, lt);
+        }
+
+        string Binary(Binary b, Scope sc)
+        {
+            string l = Expr(b.L, sc), r = Expr(b.R, sc);
+            switch (b.Op)
+            {
+                case "AND": case "OR": return "(" + l + " " + b.Op + " " + r + ")";
+                case "=": case "<>": case "<": case ">": case "<=": case ">=":
+                    Coerce(ref l, Infer(b.L, sc), ref r, Infer(b.R, sc));
+                    return "(" + l + " " + b.Op + " " + r + " COLLATE NOCASE)";
+                case "+":
+                    {
+                        var lt = Infer(b.L, sc);
+                        var rt = Infer(b.R, sc);
+                        if (Values.IsNumeric(lt) && Values.IsNumeric(rt)) return "(" + l + " + " + r + ")";
+                        if (Values.IsDate(lt) && Values.IsNumeric(rt)) return "tsql_dateadd('day', " + r + ", " + l + ")";
+                        if (Values.IsNumeric(lt) && Values.IsDate(rt)) return "tsql_dateadd('day', " + l + ", " + r + ")";
+                        if (Values.IsChar(lt) && Values.IsChar(rt)) return "(" + l + " || " + r + ")";
+                        return "tsql_add(" + l + ", " + r + ")";
+                    }
+                case "-":
+                    if (Values.IsDate(Infer(b.L, sc)) && Values.IsNumeric(Infer(b.R, sc))) return "tsql_dateadd('day', -(" + r + "), " + l + ")";
+                    return "(" + l + " - " + r + ")";
+                case "^": return "((" + l + " | " + r + ") - (" + l + " & " + r + "))";
+                default: return "(" + l + " " + b.Op + " " + r + ")";
+            }
+        }
+
+        string Function(FuncCall f, Scope sc)
+        {
+            string A(int i) => i < f.Args.Count ? Expr(f.Args[i], sc) : "NULL";
+            void Need(int min, int max)
+            {
+                if (f.Args.Count < min || f.Args.Count > max || f.StarArg && f.Name != "count" && f.Name != "count_big")
+                    throw new SqlException("The " + f.Name + " function requires " + (min == max ? min.ToString() : min + " to " + max) + " argument(s).");
+            }
+            string Unit() =>
+                f.Args.Count > 0 && f.Args[0] is ColRef u && u.Parts.Length == 1 ? "'" + Values.NormalizeUnit(u.Parts[0]) + "'"
+                : f.Args.Count > 0 && f.Args[0] is Lit ul && ul.Value is string us ? "'" + Values.NormalizeUnit(us) + "'"
+                : throw new SqlException("Invalid parameter 1 specified for " + f.Name + ".");
+            string Call(string name, int args) => name + "(" + string.Join(", ", Enumerable.Range(0, args).Select(A)) + ")";
+            string distinct = f.Distinct ? "DISTINCT " : "";
+            string over = "";
+            if (f.HasOver)
+            {
+                var parts = new List<string>();
+                if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
+                if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
+                if (f.Frame != null) parts.Add(string.Join(" ", f.Frame.Select(t => t.Text)));
+                over = " OVER (" + string.Join(" ", parts) + ")";
+            }
+            switch (f.Name)
+            {
+                case "count":
+                case "count_big":
+                    if (f.StarArg) return "count(*)" + over;
+                    Need(1, 1);
+                    return "count(" + distinct + A(0) + ")" + over;
+                case "sum": case "min": case "max":
+                    Need(1, 1);
+                    return f.Name + "(" + distinct + A(0) + ")" + over;
+                case "avg":
+                    {
+                        Need(1, 1);
+                        string avg = "avg(" + distinct + A(0) + ")" + over;
+                        return Values.IsInteger(Infer(f.Args[0], sc)) ? "CAST(" + avg + " AS INTEGER)" : avg;
+                    }
+                case "stdev": case "stdevp": case "var": case "varp":
+                    Need(1, 1);
+                    if (f.HasOver) throw new SqlException("The SQL Server stand-in does not run " + f.Name + " with OVER.");
+                    return "tsql_" + f.Name + "(" + distinct + A(0) + ")";
+                case "row_number": case "rank": case "dense_rank": case "ntile": case "lag": case "lead":
+                case "first_value": case "last_value": case "percent_rank": case "cume_dist":
+                    if (!f.HasOver) throw new SqlException("The function '" + f.Name + "' must have an OVER clause.");
+                    return f.Name + "(" + string.Join(", ", f.Args.Select(a => Expr(a, sc))) + ")" + over;
+                case "isnull":
+                    {
+                        Need(2, 2);
+                        string a0 = A(0), a1 = A(1);
+                        var t0 = Infer(f.Args[0], sc);
+                        if (t0 != null && !Values.Higher(t0, Infer(f.Args[1], sc)).Name.Equals(t0.Name)) a1 = Cast(a1, t0, Infer(f.Args[1], sc));
+                        return "ifnull(" + a0 + ", " + a1 + ")";
+                    }
+                case "coalesce":
+                    if (f.Args.Count < 2) Need(2, 99);
+                    return Call("coalesce", f.Args.Count);
+                case "nullif": Need(2, 2); return Call("nullif", 2);
+                case "iif": Need(3, 3); return "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)";
+                case "abs": Need(1, 1); return Call("abs", 1);
+                case "floor": case "ceiling": case "sqrt": case "exp": case "log": case "log10": case "sign": case "square":
+                case "len": case "datalength": case "upper": case "lower": case "ltrim": case "rtrim": case "trim": case "reverse":
+                case "isnumeric":
+                    Need(1, 1);
+                    return Call("tsql_" + f.Name, 1);
+                case "power": Need(2, 2); return Call("tsql_power", 2);
+                case "round": Need(2, 3); return Call("tsql_round", 3);
+                case "pi": Need(0, 0); return "3.141592653589793";
+                case "left": case "right": case "replicate": Need(2, 2); return Call("tsql_" + f.Name, 2);
+                case "space": Need(1, 1); return "tsql_replicate(' ', " + A(0) + ")";
+                case "substring": case "replace": Need(3, 3); return Call("tsql_" + f.Name, 3);
+                case "charindex": Need(2, 3); return Call("tsql_charindex", 3);
+                case "concat": Need(2, 254); return Call("tsql_concat", f.Args.Count);
+                case "char": case "nchar": Need(1, 1); return Call("char", 1);
+                case "ascii": case "unicode": Need(1, 1); return Call("unicode", 1);
+                case "getdate": case "sysdatetime": Need(0, 0); return "tsql_getdate()";
+                case "getutcdate": case "sysutcdatetime": Need(0, 0); return "tsql_getutcdate()";
+                case "dateadd": Need(3, 3); return "tsql_dateadd(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
+                case "datediff": Need(3, 3); return "tsql_datediff(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
+                case "datepart": Need(2, 2); return "tsql_datepart(" + Unit() + ", " + A(1) + ")";
+                case "datename": Need(2, 2); return "tsql_datename(" + Unit() + ", " + A(1) + ")";
+                case "year": case "month": case "day": Need(1, 1); return "tsql_datepart('" + f.Name + "', " + A(0) + ")";
+                case "db_name": Need(0, 0); return Literal(session.DbName);
+                case "object_id":
+                    Need(1, 2);
+                    return "(SELECT id FROM tsql_allobjects WHERE name = tsql_objname(" + A(0) + ")" + (f.Args.Count > 1 ? " AND type = rtrim(" + A(1) + ")" : "") + ")";
+                case "object_name": Need(1, 1); return "(SELECT name FROM tsql_allobjects WHERE id = " + A(0) + ")";
+                case "scope_identity": Need(0, 0); return Param("@@identity");
+                case "newid": Need(0, 0); return "tsql_newid()";
+            }
+            throw new SqlException("'" + f.Name + "' is not a recognized built-in function name.");
+        }
+
+        // ---------------------------------------------------------------- types
+
+        public TypeSpec Infer(Expr e, Scope sc)
+        {
+            switch (e)
+            {
+                case Lit l: return l.Type;
+                case VarRef v: return VarType(v.Name);
+                case ColRef c: return c.IsStar ? null : Resolve(c, sc)?.Type;
+                case CastExpr ce: return ce.To;
+                case Unary u: return u.Op == "NOT" ? null : Infer(u.Arg, sc);
+                case Binary b:
+                    switch (b.Op)
+                    {
+                        case "+": case "-":
+                            {
+                                var lt = Infer(b.L, sc);
+                                var rt = Infer(b.R, sc);
+                                if (Values.IsChar(lt) && Values.IsChar(rt)) return Values.Higher(lt, rt).Name.StartsWith("n") ? new TypeSpec("nvarchar", 4000) : new TypeSpec("varchar", 8000);
+                                return Values.Higher(lt, rt);
+                            }
+                        case "*": case "/": case "%": case "&": case "|": case "^":
+                            return Values.Higher(Infer(b.L, sc), Infer(b.R, sc));
+                        default: return null;
+                    }
+                case SubqueryExpr sq:
+                    Query(sq.Sub, sc, out var cols);
+                    return cols.Count > 0 ? cols[0].Type : null;
+                case CaseExpr ce:
+                    {
+                        TypeSpec t = null;
+                        foreach (var (_, then) in ce.Whens) t = Values.Higher(t, Infer(then, sc));
+                        return ce.Else != null ? Values.Higher(t, Infer(ce.Else, sc)) : t;
+                    }
+                case FuncCall f: return InferFunction(f, sc);
+            }
+            return null;
+        }
+
+        TypeSpec InferFunction(FuncCall f, Scope sc)
+        {
+            TypeSpec Arg(int i) => i < f.Args.Count ? Infer(f.Args[i], sc) : null;
+            TypeSpec Text(int i) { var t = Arg(i); return Values.IsChar(t) ? t : new TypeSpec("varchar", 8000); }
+            switch (f.Name)
+            {
+                case "count": case "len": case "charindex": case "datalength": case "datediff": case "datepart": case "year":
+                case "month": case "day": case "unicode": case "ascii": case "isnumeric": case "object_id":
+                    return new TypeSpec("int");
+                case "count_big": case "row_number": case "rank": case "dense_rank": case "ntile": return new TypeSpec("bigint");
+                case "sum":
+                    {
+                        var t = Arg(0);
+                        if (Values.IsInteger(t)) return new TypeSpec(t.Name == "bigint" ? "bigint" : "int");
+                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, t.S);
+                        return Values.IsFloat(t) ? new TypeSpec("float") : t;
+                    }
+                case "avg":
+                    {
+                        var t = Arg(0);
+                        if (t != null && (t.Name == "tinyint" || t.Name == "smallint" || t.Name == "bit")) return new TypeSpec("int");
+                        return t != null && t.Name == "real" ? new TypeSpec("float") : t;
+                    }
+                case "min": case "max": case "abs": case "floor": case "ceiling": case "round": case "lag": case "lead":
+                case "first_value": case "last_value": case "power": case "sign": case "nullif":
+                    return Arg(0);
+                case "stdev": case "stdevp": case "var": case "varp": case "sqrt": case "exp": case "log": case "log10":
+                case "square": case "pi": case "percent_rank": case "cume_dist":
+                    return new TypeSpec("float");
+                case "isnull": return Arg(0) ?? Arg(1);
+                case "coalesce": return f.Args.Select(a => Infer(a, sc)).Aggregate((TypeSpec)null, Values.Higher);
+                case "iif": return Values.Higher(Arg(1), Arg(2));
+                case "left": case "right": case "substring": case "replace": case "upper": case "lower": case "ltrim":
+                case "rtrim": case "trim": case "reverse": case "replicate":
+                    return Text(0);
+                case "space": case "char": return new TypeSpec("varchar", 8000);
+                case "concat": case "datename": case "db_name": case "object_name": case "nchar": return new TypeSpec("nvarchar", 4000);
+                case "getdate": case "sysdatetime": case "getutcdate": case "sysutcdatetime": case "dateadd": return new TypeSpec("datetime");
+                case "newid": return new TypeSpec("uniqueidentifier");
+                case "scope_identity": return new TypeSpec("numeric", 38, 0);
+            }
+            return null;
+        }
+    }
+}
