@@ -7,7 +7,7 @@ using System.Text;
 
 namespace System.Data.SqlClient
 {
-    internal sealed class OutCol { public string Name; public TypeSpec Type; }
+    internal sealed class OutCol { public string Name; public TypeSpec Type; public bool Identity; }
     internal sealed class Source { public string Alias, Name; public List<OutCol> Cols; }
     internal sealed class Scope { public Scope Parent; public List<Source> Sources = new List<Source>(); }
 
@@ -77,8 +77,8 @@ namespace System.Data.SqlClient
                 scope = null;
                 return "SELECT * FROM (" + Query(c.Nested, outer, out cols) + ")";
             }
-            scope = new Scope { Parent = outer };
-            string from = c.From.Count > 0 ? " FROM " + string.Join(", ", c.From.Select(t => Table(t, scope, outer))) : "";
+            var sc = scope = new Scope { Parent = outer };
+            string from = c.From.Count > 0 ? " FROM " + string.Join(", ", c.From.Select(t => Table(t, sc, outer))) : "";
             cols = new List<OutCol>();
             var items = new List<string>();
             for (int i = 0; i < c.Items.Count; i++)
@@ -87,7 +87,7 @@ namespace System.Data.SqlClient
                 if (item.E is ColRef star && star.IsStar)
                 {
                     string qual = star.Parts.Length > 1 ? star.Parts[star.Parts.Length - 2] : null;
-                    foreach (var src in scope.Sources.Where(s => qual == null || Eq(s.Alias ?? s.Name, qual)))
+                    foreach (var src in sc.Sources.Where(s => qual == null || Eq(s.Alias ?? s.Name, qual)))
                         if (src.Cols != null) cols.AddRange(src.Cols);
                     items.Add(qual == null ? "*" : Q(qual) + ".*");
                     continue;
@@ -100,7 +100,7 @@ namespace System.Data.SqlClient
             if (c.Distinct) sb.Append("DISTINCT ");
             sb.Append(string.Join(", ", items)).Append(from);
             if (c.Where != null) sb.Append(" WHERE ").Append(Expr(c.Where, scope));
-            if (c.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", c.GroupBy.Select(g => Expr(g, scope))));
+            if (c.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", c.GroupBy.Select(g => Expr(g, sc))));
             if (c.Having != null) sb.Append(" HAVING ").Append(Expr(c.Having, scope));
             return sb.ToString();
         }
@@ -110,8 +110,10 @@ namespace System.Data.SqlClient
             switch (t)
             {
                 case NamedTable n:
-                    scope.Sources.Add(new Source { Name = n.Name, Alias = n.Alias, Cols = session.GetColumns(n.Name) });
-                    if (session.GetColumns(n.Name) == null) throw new SqlException("Invalid object name '" + n.Name + "'.");
+                    {
+                        var cols = session.GetColumns(n.Name) ?? throw new SqlException("Invalid object name '" + n.Name + "'.");
+                        scope.Sources.Add(new Source { Name = n.Name, Alias = n.Alias, Cols = cols });
+                    }
                     return Q(n.Name) + (n.Alias != null ? " AS " + Q(n.Alias) : "");
                 case DerivedTable d:
                     {
@@ -270,6 +272,8 @@ namespace System.Data.SqlClient
                     if (Values.IsDate(Infer(b.L, sc)) && Values.IsNumeric(Infer(b.R, sc))) return "tsql_dateadd('day', -(" + r + "), " + l + ")";
                     return "(" + l + " - " + r + ")";
                 case "^": return "((" + l + " | " + r + ") - (" + l + " & " + r + "))";
+                case "/": return "tsql_div(" + l + ", " + r + ")";
+                case "%": return "tsql_mod(" + l + ", " + r + ")";
                 default: return "(" + l + " " + b.Op + " " + r + ")";
             }
         }
@@ -387,10 +391,14 @@ namespace System.Data.SqlClient
                                 var lt = Infer(b.L, sc);
                                 var rt = Infer(b.R, sc);
                                 if (Values.IsChar(lt) && Values.IsChar(rt)) return Values.Higher(lt, rt).Name.StartsWith("n") ? new TypeSpec("nvarchar", 4000) : new TypeSpec("varchar", 8000);
-                                return Values.Higher(lt, rt);
+                                var t = Values.Higher(lt, rt);
+                                return Values.IsExactDecimal(t) ? new TypeSpec("decimal", 38, Math.Max(Values.IsExactDecimal(lt) ? lt.S : 0, Values.IsExactDecimal(rt) ? rt.S : 0)) : t;
                             }
                         case "*": case "/": case "%": case "&": case "|": case "^":
-                            return Values.Higher(Infer(b.L, sc), Infer(b.R, sc));
+                            {
+                                var t = Values.Higher(Infer(b.L, sc), Infer(b.R, sc));
+                                return Values.IsExactDecimal(t) ? new TypeSpec("decimal", 38) : t;
+                            }
                         default: return null;
                     }
                 case SubqueryExpr sq:
@@ -428,9 +436,12 @@ namespace System.Data.SqlClient
                     {
                         var t = Arg(0);
                         if (t != null && (t.Name == "tinyint" || t.Name == "smallint" || t.Name == "bit")) return new TypeSpec("int");
+                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, Math.Max(t.S, 6));
                         return t != null && t.Name == "real" ? new TypeSpec("float") : t;
                     }
-                case "min": case "max": case "abs": case "floor": case "ceiling": case "round": case "lag": case "lead":
+                case "floor": case "ceiling":
+                    return Values.IsExactDecimal(Arg(0)) ? new TypeSpec("decimal", 38, 0) : Arg(0);
+                case "min": case "max": case "abs": case "round": case "lag": case "lead":
                 case "first_value": case "last_value": case "power": case "sign": case "nullif":
                     return Arg(0);
                 case "stdev": case "stdevp": case "var": case "varp": case "sqrt": case "exp": case "log": case "log10":

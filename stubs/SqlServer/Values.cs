@@ -91,6 +91,13 @@ namespace System.Data.SqlClient
         public static object ToClr(object v, TypeSpec t)
         {
             if (v == null || v is DBNull) return DBNull.Value;
+            if (ClrType(t) == typeof(decimal))
+            {
+                decimal d;
+                try { d = v is long l ? l : v is double dv ? System.Convert.ToDecimal(dv) : decimal.Parse(v.ToString().Trim(), NumberStyles.Float, Inv); }
+                catch (Exception e) when (e is FormatException || e is OverflowException) { throw ConversionError(v, t); }
+                return t.S >= 0 ? Math.Round(d, t.S, MidpointRounding.AwayFromZero) + new decimal(0, 0, 0, false, (byte)Math.Min(t.S, 28)) : d;
+            }
             v = Convert(v, t, null, -1);
             switch (ClrType(t).Name)
             {
@@ -101,11 +108,6 @@ namespace System.Data.SqlClient
                 case "Boolean": return System.Convert.ToInt64(v) != 0;
                 case "Single": return System.Convert.ToSingle(v);
                 case "Double": return System.Convert.ToDouble(v);
-                case "Decimal":
-                    {
-                        decimal d = v is long l ? l : System.Convert.ToDecimal((double)v);
-                        return t.S >= 0 ? Math.Round(d, t.S, MidpointRounding.AwayFromZero) : d;
-                    }
                 case "DateTime": return DateTime.ParseExact((string)v, DateFormat, Inv);
                 case "Guid": return Guid.Parse((string)v);
                 case "Byte[]": return v as byte[] ?? Encoding.UTF8.GetBytes(v.ToString());
@@ -162,6 +164,11 @@ namespace System.Data.SqlClient
         {
             if (v == null || v is DBNull) return null;
             if (to == null) return v;
+            if (v is string stored && IsNumeric(to) && (from == null || IsDate(from)) && LooksLikeStoredDate(stored))
+            {
+                double days = (DateTime.ParseExact(stored, DateFormat, Inv) - new DateTime(1900, 1, 1)).TotalDays;
+                v = IsInteger(to) ? Math.Round(days, MidpointRounding.AwayFromZero) : days;
+            }
             switch (to.Name)
             {
                 case "int": return ToInteger(v, to, int.MinValue, int.MaxValue);
@@ -437,6 +444,18 @@ namespace System.Data.SqlClient
                 return num is long ln ? ln + (long)conv : (object)(ToDouble(num, null) + ToDouble(conv, null));
             }
             return ToDouble(a, null) + ToDouble(b, null);
+        }
+
+        // '/' and '%': integers divide as integers, and a zero divisor is an error as in T-SQL.
+        public static object Divide(object a, object b, bool modulo)
+        {
+            if (a == null || b == null) return null;
+            if (a is string sa) a = long.TryParse(sa.Trim(), NumberStyles.AllowLeadingSign, Inv, out long la) ? la : (object)ToDouble(sa, null);
+            if (b is string sb) b = long.TryParse(sb.Trim(), NumberStyles.AllowLeadingSign, Inv, out long lb) ? lb : (object)ToDouble(sb, null);
+            if (b is long zl && zl == 0 || b is double zd && zd == 0) throw new SqlException("Divide by zero error encountered.");
+            if (a is long x && b is long y) return modulo ? x % y : x / y;
+            double dx = ToDouble(a, null), dy = ToDouble(b, null);
+            return modulo ? dx % dy : dx / dy;
         }
 
         static readonly ConcurrentDictionary<string, Regex> LikeCache = new ConcurrentDictionary<string, Regex>();

@@ -1,0 +1,846 @@
+// Stands in for SQL Server in the tests: one connection's session. It runs T-SQL batches statement by
+// statement (variables, control flow, cursors, procedures) and hands each query to SQLite as translated SQL.
+// Tables, views and procedures are listed in tsql_objects, which sysobjects and sys.objects show.
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Microsoft.Data.Sqlite;
+
+namespace System.Data.SqlClient
+{
+    internal sealed class Variable { public TypeSpec Type; public object Value; }
+
+    internal sealed class Frame
+    {
+        public readonly Dictionary<string, Variable> Vars = new Dictionary<string, Variable>();
+        public long RowCount;
+        public object ReturnValue;
+        public readonly List<string> TempTables = new List<string>();
+    }
+
+    internal sealed class RawResult { public List<OutCol> Cols; public List<object[]> Rows = new List<object[]>(); }
+
+    internal sealed class Cursor { public Query Q; public List<object[]> Rows; public int Pos; public bool Open; }
+
+    internal enum Flow { Normal, Break, Continue, Return }
+
+    internal sealed class Session : IDisposable
+    {
+        readonly SqliteConnection db;
+        public readonly string DbName;
+        public List<RawResult> Results = new List<RawResult>();
+        public long RowsAffected;
+        public bool Counted;
+        bool noCount;
+        long fetchStatus = -1;
+        object lastIdentity;
+        int depth;
+        readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
+        readonly Dictionary<string, List<OutCol>> columns = new Dictionary<string, List<OutCol>>(StringComparer.OrdinalIgnoreCase);
+
+        public Session(string file, string dbName)
+        {
+            DbName = dbName;
+            db = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file, Pooling = false }.ToString());
+            db.Open();
+            Functions.Register(db);
+            Run(@"PRAGMA foreign_keys = OFF;
+CREATE TABLE IF NOT EXISTS tsql_objects (id integer PRIMARY KEY AUTOINCREMENT, name nvarchar(128) COLLATE NOCASE NOT NULL,
+  type char(2) COLLATE NOCASE NOT NULL, crdate datetime NOT NULL, definition ntext, columns ntext);
+CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
+  UNION ALL SELECT -rowid, name, 'U' FROM temp.sqlite_master WHERE type = 'table' AND name LIKE '#%';", null);
+            foreach (var (name, select, _) in SystemViews)
+                Run("CREATE TEMP VIEW " + Translator.Q(name) + " AS " + select.Replace("@catalog", Translator.Literal(dbName)), null);
+        }
+
+        // The system views that may be read, computed from tsql_objects, with their T-SQL column types.
+        static readonly (string Name, string Select, string Columns)[] SystemViews =
+        {
+            ("sysobjects", "SELECT name, id, type AS xtype, 1 AS uid, 0 AS parent_obj, crdate, crdate AS refdate, type, 0 AS category FROM main.tsql_objects",
+                "name nvarchar(128), id int, xtype char(2), uid smallint, parent_obj int, crdate datetime, refdate datetime, type char(2), category int"),
+            ("sys.objects", "SELECT name, id AS object_id, NULL AS principal_id, 1 AS schema_id, 0 AS parent_object_id, type, "
+                + "CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, "
+                + "crdate AS create_date, crdate AS modify_date, 0 AS is_ms_shipped FROM main.tsql_objects", ObjectColumns),
+            ("sys.tables", "SELECT * FROM `sys.objects` WHERE type = 'U'", ObjectColumns),
+            ("sys.views", "SELECT * FROM `sys.objects` WHERE type = 'V'", ObjectColumns),
+            ("sys.procedures", "SELECT * FROM `sys.objects` WHERE type = 'P'", ObjectColumns),
+            ("INFORMATION_SCHEMA.TABLES", "SELECT @catalog AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, "
+                + "CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM main.tsql_objects WHERE type IN ('U', 'V')",
+                "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), TABLE_TYPE varchar(10)"),
+            ("INFORMATION_SCHEMA.COLUMNS", "SELECT @catalog AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, p.name AS COLUMN_NAME, "
+                + "p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, "
+                + "tsql_typename(p.type) AS DATA_TYPE FROM main.tsql_objects AS o JOIN pragma_table_info(o.name, 'main') AS p WHERE o.type IN ('U', 'V')",
+                "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), COLUMN_NAME nvarchar(128), ORDINAL_POSITION int, "
+                + "COLUMN_DEFAULT nvarchar(4000), IS_NULLABLE varchar(3), DATA_TYPE nvarchar(128)"),
+        };
+
+        const string ObjectColumns = "name nvarchar(128), object_id int, principal_id int, schema_id int, parent_object_id int, type char(2), "
+            + "type_desc nvarchar(60), create_date datetime, modify_date datetime, is_ms_shipped bit";
+
+        public void Dispose() => db.Dispose();
+
+        // ---------------------------------------------------------------- running SQLite
+
+        int Run(string sql, Dictionary<string, object> ps)
+        {
+            using (var cmd = Command(sql, ps)) return cmd.ExecuteNonQuery();
+        }
+
+        SqliteCommand Command(string sql, Dictionary<string, object> ps)
+        {
+            var cmd = db.CreateCommand();
+            cmd.CommandText = sql;
+            if (ps != null)
+                foreach (var p in ps) cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
+            return cmd;
+        }
+
+        object Scalar(string sql, Dictionary<string, object> ps)
+        {
+            using (var cmd = Command(sql, ps))
+            {
+                object v = cmd.ExecuteScalar();
+                return v is DBNull ? null : v;
+            }
+        }
+
+        RawResult Fetch(string sql, Dictionary<string, object> ps, List<OutCol> cols)
+        {
+            var r = new RawResult();
+            using (var cmd = Command(sql, ps))
+            using (var reader = cmd.ExecuteReader())
+            {
+                int n = reader.FieldCount;
+                if (cols == null || cols.Count != n)
+                {
+                    cols = new List<OutCol>();
+                    for (int i = 0; i < n; i++)
+                    {
+                        string name = reader.GetName(i);
+                        cols.Add(new OutCol { Name = name.StartsWith("__c", StringComparison.Ordinal) ? "" : name });
+                    }
+                }
+                while (reader.Read())
+                {
+                    var row = new object[n];
+                    for (int i = 0; i < n; i++)
+                    {
+                        object v = reader.GetValue(i);
+                        row[i] = v is DBNull ? null : v;
+                    }
+                    r.Rows.Add(row);
+                }
+            }
+            r.Cols = cols.Select((c, i) => new OutCol { Name = c.Name, Type = c.Type ?? TypeOfValues(r.Rows, i) }).ToList();
+            return r;
+        }
+
+        // The type of a result column whose T-SQL type is not known from the query: read from the values.
+        static TypeSpec TypeOfValues(List<object[]> rows, int i)
+        {
+            bool any = false, allLong = true, allNum = true, allDate = true, big = false;
+            foreach (var row in rows)
+            {
+                switch (row[i])
+                {
+                    case null: continue;
+                    case long l: allDate = false; big |= l < int.MinValue || l > int.MaxValue; break;
+                    case double _: allLong = false; allDate = false; break;
+                    case string s: allLong = false; allNum = false; allDate &= Values.LooksLikeStoredDate(s); break;
+                    case byte[] _: return new TypeSpec("varbinary") { Max = true };
+                }
+                any = true;
+            }
+            if (!any) return new TypeSpec("int");
+            if (allLong) return new TypeSpec(big ? "bigint" : "int");
+            if (allNum) return new TypeSpec("float");
+            return allDate ? new TypeSpec("datetime") : new TypeSpec("nvarchar") { Max = true };
+        }
+
+        static SqlException Translate(SqliteException e)
+        {
+            string m = e.Message;
+            int q = m.IndexOf(": '", StringComparison.Ordinal);
+            if (m.StartsWith("SQLite Error", StringComparison.Ordinal) && q > 0 && m.EndsWith("'.", StringComparison.Ordinal)) m = m.Substring(q + 3, m.Length - q - 5);
+            string Tail(string prefix) => m.StartsWith(prefix, StringComparison.Ordinal) ? m.Substring(prefix.Length).Trim() : null;
+            string t;
+            if ((t = Tail("no such table:")) != null) return new SqlException("Invalid object name '" + t.Replace("main.", "") + "'.");
+            if ((t = Tail("no such column:")) != null) return new SqlException("Invalid column name '" + t.Substring(t.LastIndexOf('.') + 1) + "'.");
+            if ((t = Tail("ambiguous column name:")) != null) return new SqlException("Ambiguous column name '" + t.Substring(t.LastIndexOf('.') + 1) + "'.");
+            if ((t = Tail("UNIQUE constraint failed:")) != null)
+            {
+                string table = t.Split('.')[0];
+                return new SqlException("Violation of PRIMARY KEY constraint 'PK_" + table + "'. Cannot insert duplicate key in object 'dbo." + table + "'.");
+            }
+            if ((t = Tail("NOT NULL constraint failed:")) != null)
+            {
+                string[] p = t.Split('.');
+                return new SqlException("Cannot insert the value NULL into column '" + p[p.Length - 1] + "', table '" + p[0] + "'; column does not allow nulls. INSERT fails.");
+            }
+            return new SqlException(m);
+        }
+
+        // ---------------------------------------------------------------- batches
+
+        public void Execute(string sql, IEnumerable<KeyValuePair<string, object>> parameters)
+        {
+            Results = new List<RawResult>();
+            RowsAffected = 0;
+            Counted = false;
+            var frame = new Frame();
+            foreach (var p in parameters)
+            {
+                string name = (p.Key.StartsWith("@", StringComparison.Ordinal) ? p.Key : "@" + p.Key).ToLowerInvariant();
+                frame.Vars[name] = new Variable { Type = Values.TypeOfClr(p.Value), Value = Values.FromClr(p.Value) };
+            }
+            Run("BEGIN", null);
+            try
+            {
+                ExecList(Parser.ParseBatch(sql), frame);
+            }
+            catch (SqliteException e)
+            {
+                throw Translate(e);
+            }
+            finally
+            {
+                try { Run("COMMIT", null); } catch (SqliteException) { }
+            }
+        }
+
+        Flow ExecList(List<Stmt> list, Frame f)
+        {
+            foreach (var s in list)
+            {
+                var flow = Exec(s, f);
+                if (flow != Flow.Normal) return flow;
+            }
+            return Flow.Normal;
+        }
+
+        void Count(long n, Frame f)
+        {
+            f.RowCount = n;
+            if (!noCount) { RowsAffected += n; Counted = true; }
+        }
+
+        public object Global(string name, Frame f)
+        {
+            switch (name)
+            {
+                case "@@rowcount": return f?.RowCount ?? 0L;
+                case "@@fetch_status": return fetchStatus;
+                case "@@identity": return lastIdentity;
+                case "@@version": return "SQL Server stand-in on SQLite " + db.ServerVersion;
+                case "@@servername": return Environment.MachineName;
+                case "@@error": case "@@trancount": return 0L;
+                case "@@nestlevel": return (long)depth;
+                case "@@spid": return 51L;
+                case "@@language": return "us_english";
+                case "@@datefirst": return 7L;
+            }
+            throw new SqlException("Must declare the scalar variable \"" + name + "\".");
+        }
+
+        object Eval(Expr e, Frame f, out TypeSpec type)
+        {
+            if (e is Lit l) { type = l.Type; return l.Value; }
+            var tr = new Translator(this, f);
+            var scope = new Scope();
+            string sql = "SELECT " + tr.Expr(e, scope);
+            type = tr.Infer(e, scope);
+            return Scalar(sql, tr.Params);
+        }
+
+        bool EvalCond(Expr e, Frame f)
+        {
+            var tr = new Translator(this, f);
+            return Scalar("SELECT CASE WHEN " + tr.Expr(e, new Scope()) + " THEN 1 ELSE 0 END", tr.Params) is long v && v == 1;
+        }
+
+        static void Assign(Variable v, object value, TypeSpec from) => v.Value = Values.Convert(value, v.Type, from, -1);
+
+        Variable Var(Frame f, string name) =>
+            f.Vars.TryGetValue(name, out var v) ? v : throw new SqlException("Must declare the scalar variable \"" + name + "\".");
+
+        Flow Exec(Stmt s, Frame f)
+        {
+            switch (s)
+            {
+                case BlockStmt b: return ExecList(b.Body, f);
+                case IfStmt i:
+                    if (EvalCond(i.Cond, f)) return Exec(i.Then, f);
+                    return i.Else != null ? Exec(i.Else, f) : Flow.Normal;
+                case WhileStmt w:
+                    while (EvalCond(w.Cond, f))
+                    {
+                        var flow = Exec(w.Body, f);
+                        if (flow == Flow.Break) break;
+                        if (flow == Flow.Return) return flow;
+                    }
+                    return Flow.Normal;
+                case DeclareStmt d:
+                    foreach (var (name, type, init) in d.Vars)
+                    {
+                        if (f.Vars.ContainsKey(name))
+                            throw new SqlException("The variable name '" + name + "' has already been declared. Variable names must be unique within a query batch or stored procedure.");
+                        var v = new Variable { Type = type };
+                        if (init != null) Assign(v, Eval(init, f, out var t), t);
+                        f.Vars[name] = v;
+                    }
+                    return Flow.Normal;
+                case DeclareCursorStmt dc:
+                    if (cursors.ContainsKey(dc.Name)) throw new SqlException("A cursor with the name '" + dc.Name + "' already exists.");
+                    cursors[dc.Name] = new Cursor { Q = dc.Q };
+                    return Flow.Normal;
+                case SetVarStmt sv:
+                    {
+                        var v = Var(f, sv.Name);
+                        Expr e = sv.Op == "=" ? sv.Value : new Binary { Op = sv.Op.Substring(0, 1), L = new VarRef { Name = sv.Name }, R = sv.Value };
+                        Assign(v, Eval(e, f, out var t), t);
+                        return Flow.Normal;
+                    }
+                case SetOptionStmt so:
+                    if (so.Option == "NOCOUNT") noCount = so.On;
+                    return Flow.Normal;
+                case NoopStmt _: return Flow.Normal;
+                case PrintStmt p: Eval(p.Value, f, out _); return Flow.Normal;
+                case SelectStmt sel: Select(sel.Q, f); return Flow.Normal;
+                case InsertStmt ins: Insert(ins, f); return Flow.Normal;
+                case UpdateStmt up: Update(up, f); return Flow.Normal;
+                case DeleteStmt del: Delete(del, f); return Flow.Normal;
+                case TruncateStmt tr:
+                    RequireTable(tr.Table);
+                    Run("DELETE FROM " + Translator.Q(tr.Table), null);
+                    if (Scalar("SELECT count(*) FROM sqlite_master WHERE name = 'sqlite_sequence'", null) is long seq && seq > 0)
+                        Run("DELETE FROM sqlite_sequence WHERE name = @n", new Dictionary<string, object> { ["@n"] = tr.Table });
+                    return Flow.Normal;
+                case CreateTableStmt ct: CreateTable(ct, f); return Flow.Normal;
+                case CreateViewStmt cv: CreateView(cv); return Flow.Normal;
+                case CreateProcStmt cp: CreateProc(cp); return Flow.Normal;
+                case CreateIndexStmt ci:
+                    RequireTable(ci.Table);
+                    Run("CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Translator.Q(ci.Table + "." + ci.Name) + " ON " + Translator.Q(ci.Table)
+                        + " (" + string.Join(", ", ci.Cols.Select(Translator.Q)) + ")", null);
+                    return Flow.Normal;
+                case DropStmt dr: Drop(dr); return Flow.Normal;
+                case ExecStmt ex: Exec(ex, f); return Flow.Normal;
+                case ReturnStmt r:
+                    f.ReturnValue = r.Value != null ? Values.Convert(Eval(r.Value, f, out var rt), new TypeSpec("int"), rt, -1) : 0L;
+                    return Flow.Return;
+                case BreakStmt br: return br.Continue ? Flow.Continue : Flow.Break;
+                case CursorStmt cs: CursorOp(cs, f); return Flow.Normal;
+                case RaiseStmt rs:
+                    {
+                        object msg = Eval(rs.Msg, f, out var mt);
+                        if (!(msg is string text)) throw new SqlException("The SQL Server stand-in runs RAISERROR and THROW with message text only.");
+                        foreach (var a in rs.Args)
+                        {
+                            object av = Eval(a, f, out var at);
+                            int k = text.IndexOf('%');
+                            if (k >= 0 && k + 1 < text.Length) text = text.Substring(0, k) + Values.ToText(av ?? "(null)", at, -1) + text.Substring(k + 2);
+                        }
+                        if (Values.ToDouble(Eval(rs.Severity, f, out _), null) >= 11) throw new SqlException(text);
+                        return Flow.Normal;
+                    }
+            }
+            throw new SqlException("The SQL Server stand-in does not run " + s.GetType().Name + ".");
+        }
+
+        // ---------------------------------------------------------------- catalog
+
+        public List<OutCol> GetColumns(string name)
+        {
+            if (columns.TryGetValue(name, out var cached)) return cached;
+            List<OutCol> list = null;
+            var sys = SystemViews.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
+            if (sys.Name != null)
+                list = sys.Columns.Split(", ").Select(c => c.Split(' ')).Select(p => new OutCol { Name = p[0], Type = Values.ParseDecl(p[1]) }).ToList();
+            else if (!name.StartsWith("#", StringComparison.Ordinal))
+            {
+                using (var cmd = Command("SELECT columns FROM tsql_objects WHERE name = @n AND type = 'V'", new Dictionary<string, object> { ["@n"] = name }))
+                    if (cmd.ExecuteScalar() is string stored)
+                        list = stored.Split('\n', StringSplitOptions.RemoveEmptyEntries)
+                            .Select(line => line.Split('\t')).Select(p => new OutCol { Name = p[0], Type = Values.ParseDecl(p[1]) }).ToList();
+            }
+            if (list == null)
+            {
+                list = new List<OutCol>();
+                string sql = name.StartsWith("#", StringComparison.Ordinal) ? "SELECT name, type FROM pragma_table_info(@n, 'temp')" : "SELECT name, type FROM pragma_table_info(@n)";
+                using (var cmd = Command(sql, new Dictionary<string, object> { ["@n"] = name }))
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read())
+                    {
+                        string decl = r.GetString(1);
+                        list.Add(new OutCol { Name = r.GetString(0), Type = Values.ParseDecl(decl), Identity = decl.Equals("integer", StringComparison.OrdinalIgnoreCase) });
+                    }
+                if (list.Count == 0) list = null;
+            }
+            columns[name] = list;
+            return list;
+        }
+
+        List<OutCol> RequireTable(string name) => GetColumns(name) ?? throw new SqlException("Invalid object name '" + name + "'.");
+
+        string ObjectType(string name) =>
+            Scalar("SELECT type FROM tsql_objects WHERE name = @n", new Dictionary<string, object> { ["@n"] = name }) as string;
+
+        void CheckNew(string name)
+        {
+            if (ObjectType(name) != null) throw new SqlException("There is already an object named '" + name + "' in the database.");
+        }
+
+        void AddObject(string name, string type, string definition, string cols)
+        {
+            Run("INSERT INTO tsql_objects (name, type, crdate, definition, columns) VALUES (@n, @t, tsql_getdate(), @d, @c)",
+                new Dictionary<string, object> { ["@n"] = name, ["@t"] = type, ["@d"] = definition, ["@c"] = cols });
+            columns.Clear();
+        }
+
+        void CreateTable(CreateTableStmt ct, Frame f)
+        {
+            bool temp = ct.Name.StartsWith("#", StringComparison.Ordinal);
+            if (temp ? GetColumns(ct.Name) != null : ObjectType(ct.Name) != null)
+                throw new SqlException("There is already an object named '" + ct.Name + "' in the database.");
+            var tr = new Translator(this, null);
+            var defs = new List<string>();
+            var identity = ct.Cols.FirstOrDefault(c => c.Identity);
+            var pk = ct.Pk.Count > 0 ? ct.Pk : ct.Cols.Where(c => c.Pk).Select(c => c.Name).ToList();
+            foreach (var c in ct.Cols)
+            {
+                var sb = new StringBuilder(Translator.Q(c.Name)).Append(' ');
+                if (c.Identity)
+                {
+                    if (!Values.IsInteger(c.Type)) throw new SqlException("Identity column '" + c.Name + "' must be of data type int, bigint, smallint, tinyint, or decimal or numeric with a scale of 0.");
+                    sb.Append("integer PRIMARY KEY AUTOINCREMENT");
+                }
+                else
+                {
+                    sb.Append(Values.SqliteDecl(c.Type));
+                    if (Values.IsChar(c.Type)) sb.Append(" COLLATE NOCASE");
+                    if (c.NotNull) sb.Append(" NOT NULL");
+                }
+                if (c.Default != null)
+                    sb.Append(" DEFAULT (").Append(NeedsFix(c.Type) ? Translator.Cast(tr.Expr(c.Default, new Scope()), c.Type, tr.Infer(c.Default, new Scope())) : tr.Expr(c.Default, new Scope())).Append(')');
+                defs.Add(sb.ToString());
+            }
+            if (pk.Count > 0 && !(identity != null && pk.Count == 1 && pk[0].Equals(identity.Name, StringComparison.OrdinalIgnoreCase)))
+                defs.Add((identity != null ? "UNIQUE (" : "PRIMARY KEY (") + string.Join(", ", pk.Select(Translator.Q)) + ")");
+            Run("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Translator.Q(ct.Name) + " (" + string.Join(", ", defs) + ")", null);
+            columns.Clear();
+            if (temp) f.TempTables.Add(ct.Name);
+            else AddObject(ct.Name, "U", null, null);
+        }
+
+        void CreateView(CreateViewStmt cv)
+        {
+            if (cv.Alter)
+            {
+                if (ObjectType(cv.Name) != "V") throw new SqlException("Invalid object name '" + cv.Name + "'.");
+                Drop(new DropStmt { Kind = "V", Names = { cv.Name } });
+            }
+            else CheckNew(cv.Name);
+            var tr = new Translator(this, null);
+            string sql = tr.Query(cv.Q, null, out var cols);
+            for (int i = 0; i < cols.Count; i++)
+            {
+                if (cols[i].Name == "") throw new SqlException("Create View or Function failed because no column name was specified for column " + (i + 1) + ".");
+                if (cols.Take(i).Any(c => c.Name.Equals(cols[i].Name, StringComparison.OrdinalIgnoreCase)))
+                    throw new SqlException("Column names in each view or function must be unique. Column name '" + cols[i].Name + "' in view or function '" + cv.Name + "' is specified more than once.");
+            }
+            Run("CREATE VIEW " + Translator.Q(cv.Name) + " AS " + sql, null);
+            AddObject(cv.Name, "V", cv.Text, string.Concat(cols.Select(c => c.Name + "\t" + c.Type + "\n")));
+        }
+
+        void CreateProc(CreateProcStmt cp)
+        {
+            if (cp.Alter)
+            {
+                if (ObjectType(cp.Name) != "P") throw new SqlException("Invalid object name '" + cp.Name + "'.");
+                Run("UPDATE tsql_objects SET definition = @d WHERE name = @n", new Dictionary<string, object> { ["@n"] = cp.Name, ["@d"] = cp.Text });
+                return;
+            }
+            CheckNew(cp.Name);
+            AddObject(cp.Name, "P", cp.Text, null);
+        }
+
+        void Drop(DropStmt d)
+        {
+            string word = d.Kind == "U" ? "table" : d.Kind == "V" ? "view" : "procedure";
+            foreach (string name in d.Names)
+            {
+                if (d.Kind == "U" && name.StartsWith("#", StringComparison.Ordinal))
+                {
+                    if (GetColumns(name) == null)
+                    {
+                        if (d.IfExists) continue;
+                        throw new SqlException("Cannot drop the table '" + name + "', because it does not exist or you do not have permission.");
+                    }
+                    Run("DROP TABLE temp." + Translator.Q(name), null);
+                    columns.Clear();
+                    continue;
+                }
+                if (!string.Equals(ObjectType(name), d.Kind, StringComparison.OrdinalIgnoreCase))
+                {
+                    if (d.IfExists) continue;
+                    throw new SqlException("Cannot drop the " + word + " '" + name + "', because it does not exist or you do not have permission.");
+                }
+                if (d.Kind != "P") Run("DROP " + word.ToUpperInvariant() + " main." + Translator.Q(name), null);
+                Run("DELETE FROM tsql_objects WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
+                columns.Clear();
+            }
+        }
+
+        // ---------------------------------------------------------------- queries and changes
+
+        void Select(Query q, Frame f)
+        {
+            var first = q.Cores[0];
+            bool assigns = first.Items.Any(i => i.AssignVar != null);
+            if (assigns && first.Items.Any(i => i.AssignVar == null))
+                throw new SqlException("A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.");
+            var tr = new Translator(this, f);
+            string sql = tr.Query(q, null, out var cols);
+            var raw = Fetch(sql, tr.Params, cols);
+            f.RowCount = raw.Rows.Count;
+            if (assigns)
+            {
+                if (raw.Rows.Count == 0) return;
+                var last = raw.Rows[raw.Rows.Count - 1];
+                for (int i = 0; i < first.Items.Count; i++) Assign(Var(f, first.Items[i].AssignVar), last[i], raw.Cols[i].Type);
+            }
+            else if (first.Into != null)
+            {
+                var ct = new CreateTableStmt { Name = first.Into };
+                for (int i = 0; i < raw.Cols.Count; i++)
+                {
+                    if (raw.Cols[i].Name == "") throw new SqlException("An object or column name is missing or empty. For SELECT INTO statements, verify each column has a name.");
+                    ct.Cols.Add(new ColumnDef { Name = raw.Cols[i].Name, Type = raw.Cols[i].Type });
+                }
+                CreateTable(ct, f);
+                InsertRows(first.Into, ct.Cols.Select(c => c.Name).ToList(), raw.Rows);
+                Count(raw.Rows.Count, f);
+            }
+            else Results.Add(raw);
+        }
+
+        // Types that SQLite's column affinity alone does not store as T-SQL would.
+        static bool NeedsFix(TypeSpec t) => Values.IsInteger(t) || Values.IsExactDecimal(t) || Values.IsDate(t) || t?.Name == "uniqueidentifier";
+
+        void InsertRows(string table, List<string> cols, List<object[]> rows)
+        {
+            var tcols = RequireTable(table);
+            string sql = "INSERT INTO " + Translator.Q(table) + " (" + string.Join(", ", cols.Select(Translator.Q)) + ") VALUES ("
+                + string.Join(", ", cols.Select((c, i) => "@p" + i)) + ")";
+            using (var cmd = Command(sql, null))
+            {
+                var types = cols.Select(c => tcols.First(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase)).Type).ToList();
+                var ps = cols.Select((c, i) => cmd.Parameters.Add("@p" + i, SqliteType.Text)).ToList();
+                foreach (var row in rows)
+                {
+                    for (int i = 0; i < cols.Count; i++)
+                    {
+                        object v = Values.Convert(row[i], types[i], null, -1);
+                        ps[i].SqliteType = v is long ? SqliteType.Integer : v is double ? SqliteType.Real : v is byte[] ? SqliteType.Blob : SqliteType.Text;
+                        ps[i].Value = v ?? DBNull.Value;
+                    }
+                    cmd.ExecuteNonQuery();
+                }
+            }
+        }
+
+        // Bulk copy: the table's columns matched by position, as SQL Server does without mappings.
+        public void BulkInsert(string table, DataTable data)
+        {
+            var tcols = GetColumns(table);
+            if (tcols == null || table.StartsWith("#", StringComparison.Ordinal)) throw new InvalidOperationException("Cannot access destination table '" + table + "'.");
+            if (data.Columns.Count > tcols.Count) throw new InvalidOperationException("The given ColumnMapping does not match up with any column in the source or destination.");
+            var targets = tcols.Take(data.Columns.Count).ToList();
+            var rows = new List<object[]>();
+            foreach (DataRow row in data.Rows)
+            {
+                if (row.RowState == DataRowState.Deleted) continue;
+                var values = new object[targets.Count];
+                for (int i = 0; i < targets.Count; i++)
+                {
+                    try { values[i] = Values.Convert(Values.FromClr(row[i]), targets[i].Type, null, -1); }
+                    catch (SqlException)
+                    {
+                        throw new InvalidOperationException("The given value of type " + data.Columns[i].DataType.Name + " from the data source cannot be converted to type "
+                            + targets[i].Type.Name + " of the specified target column.");
+                    }
+                }
+                rows.Add(values);
+            }
+            var keep = Enumerable.Range(0, targets.Count).Where(i => !targets[i].Identity).ToList();
+            Run("BEGIN", null);
+            try
+            {
+                InsertRows(table, keep.Select(i => targets[i].Name).ToList(), rows.Select(r => keep.Select(i => r[i]).ToArray()).ToList());
+                Run("COMMIT", null);
+            }
+            catch (SqliteException e)
+            {
+                Run("ROLLBACK", null);
+                throw new InvalidOperationException(Translate(e).Message);
+            }
+        }
+
+        void Insert(InsertStmt ins, Frame f)
+        {
+            var tcols = RequireTable(ins.Table);
+            List<string> cols = ins.Cols ?? tcols.Where(c => !c.Identity).Select(c => c.Name).ToList();
+            foreach (string c in cols)
+            {
+                var col = tcols.FirstOrDefault(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase)) ?? throw new SqlException("Invalid column name '" + c + "'.");
+                if (col.Identity) throw new SqlException("Cannot insert explicit value for identity column in table '" + ins.Table + "' when IDENTITY_INSERT is set to OFF.");
+            }
+            string target = "INSERT INTO " + Translator.Q(ins.Table);
+            string ColList(IEnumerable<string> names) => " (" + string.Join(", ", names.Select(Translator.Q)) + ")";
+            long before = Scalar("SELECT ifnull(max(rowid), 0) FROM " + Translator.Q(ins.Table), null) is long b ? b : 0;
+            Run("SAVEPOINT tsql_insert", null);
+            try
+            {
+                long n = 0;
+                if (ins.Rows != null)
+                {
+                    foreach (var row in ins.Rows)
+                        if (row.Count != cols.Count)
+                            throw new SqlException("There are " + (row.Count < cols.Count ? "fewer" : "more") + " columns in the INSERT statement than values specified in the VALUES clause. The number of values in the VALUES clause must match the number of columns specified in the INSERT statement.");
+                    var tr = new Translator(this, f);
+                    if (ins.Rows.Any(r => r.Any(e => e is DefaultArg)) || ins.Rows.Count > 500)
+                    {
+                        foreach (var row in ins.Rows)
+                        {
+                            var keep = Enumerable.Range(0, cols.Count).Where(i => !(row[i] is DefaultArg)).ToList();
+                            var rtr = new Translator(this, f);
+                            n += Run(keep.Count == 0 ? target + " DEFAULT VALUES"
+                                : target + ColList(keep.Select(i => cols[i])) + " VALUES (" + string.Join(", ", keep.Select(i => rtr.Expr(row[i], new Scope()))) + ")", rtr.Params);
+                        }
+                    }
+                    else
+                    {
+                        string values = string.Join(", ", ins.Rows.Select(r => "(" + string.Join(", ", r.Select(e => tr.Expr(e, new Scope()))) + ")"));
+                        n = Run(cols.Count == 0 ? target + " DEFAULT VALUES" : target + ColList(cols) + " VALUES " + values, tr.Params);
+                    }
+                }
+                else if (ins.Q != null)
+                {
+                    var tr = new Translator(this, f);
+                    string sql = tr.Query(ins.Q, null, out var qcols);
+                    if (qcols.Count != cols.Count)
+                        throw new SqlException("The select list for the INSERT statement contains " + (qcols.Count < cols.Count ? "fewer" : "more") + " items than the insert list. The number of SELECT values must match the number of INSERT columns.");
+                    n = Run(target + ColList(cols) + " " + sql, tr.Params);
+                }
+                else
+                {
+                    var saved = Results;
+                    Results = new List<RawResult>();
+                    Exec(ins.Exec, f);
+                    var produced = Results;
+                    Results = saved;
+                    foreach (var r in produced)
+                    {
+                        if (r.Cols.Count != cols.Count) throw new SqlException("Column name or number of supplied values does not match table definition.");
+                        InsertRows(ins.Table, cols, r.Rows);
+                        n += r.Rows.Count;
+                    }
+                }
+                var fix = cols.Select(c => tcols.First(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase))).Where(c => NeedsFix(c.Type)).ToList();
+                if (fix.Count > 0 && n > 0)
+                    Run("UPDATE " + Translator.Q(ins.Table) + " SET " + string.Join(", ", fix.Select(c => Translator.Q(c.Name) + " = " + Translator.Cast(Translator.Q(c.Name), c.Type, null)))
+                        + " WHERE rowid > " + before, null);
+                Run("RELEASE tsql_insert", null);
+                if (n > 0 && tcols.Any(c => c.Identity)) lastIdentity = Scalar("SELECT last_insert_rowid()", null);
+                Count(n, f);
+            }
+            catch
+            {
+                Run("ROLLBACK TO tsql_insert", null);
+                Run("RELEASE tsql_insert", null);
+                throw;
+            }
+        }
+
+        Source FindTarget(string target, Scope scope) =>
+            scope.Sources.FirstOrDefault(s => string.Equals(s.Alias, target, StringComparison.OrdinalIgnoreCase))
+            ?? scope.Sources.FirstOrDefault(s => s.Alias == null && string.Equals(s.Name, target, StringComparison.OrdinalIgnoreCase))
+            ?? throw new SqlException("The object name '" + target + "' in the UPDATE or DELETE is not found in the FROM clause.");
+
+        void Update(UpdateStmt up, Frame f)
+        {
+            var tr = new Translator(this, f);
+            var scope = new Scope();
+            string table, from = null, targetRef;
+            if (up.From.Count == 0)
+            {
+                table = up.Target;
+                scope.Sources.Add(new Source { Name = table, Cols = RequireTable(table) });
+                targetRef = Translator.Q(table);
+            }
+            else
+            {
+                from = string.Join(", ", up.From.Select(t => tr.Table(t, scope, null)));
+                var src = FindTarget(up.Target, scope);
+                if (src.Name == null) throw new SqlException("The target of an UPDATE must be a table.");
+                table = src.Name;
+                targetRef = Translator.Q(src.Alias ?? src.Name);
+            }
+            var tcols = RequireTable(table);
+            var sets = new List<string>();
+            for (int i = 0; i < up.Sets.Count; i++)
+            {
+                var (col, op, value) = up.Sets[i];
+                if (col.StartsWith("@", StringComparison.Ordinal)) throw new SqlException("The SQL Server stand-in does not run UPDATE ... SET " + col + ".");
+                var tc = tcols.FirstOrDefault(t => t.Name.Equals(col, StringComparison.OrdinalIgnoreCase)) ?? throw new SqlException("Invalid column name '" + col + "'.");
+                string v;
+                if (value is DefaultArg) throw new SqlException("The SQL Server stand-in does not run UPDATE ... SET " + col + " = DEFAULT.");
+                {
+                    Expr e = op == "=" ? value : new Binary { Op = op.Substring(0, 1), L = new ColRef { Parts = new[] { col } }, R = value };
+                    v = tr.Expr(e, scope);
+                    if (NeedsFix(tc.Type)) v = Translator.Cast(v, tc.Type, tr.Infer(e, scope));
+                }
+                sets.Add(from == null ? Translator.Q(tc.Name) + " = " + v : v + " AS " + Translator.Q("__v" + i));
+            }
+            string sql;
+            if (from == null)
+                sql = "UPDATE " + Translator.Q(table) + " SET " + string.Join(", ", sets) + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "");
+            else
+                sql = "UPDATE " + Translator.Q(table) + " SET " + string.Join(", ", up.Sets.Select((s, i) => Translator.Q(s.Col) + " = __s." + Translator.Q("__v" + i)))
+                    + " FROM (SELECT " + targetRef + ".rowid AS __rid, " + string.Join(", ", sets) + " FROM " + from
+                    + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "") + ") AS __s WHERE " + Translator.Q(table) + ".rowid = __s.__rid";
+            Count(Run(sql, tr.Params), f);
+        }
+
+        void Delete(DeleteStmt del, Frame f)
+        {
+            var tr = new Translator(this, f);
+            var scope = new Scope();
+            string sql;
+            if (del.From.Count == 0)
+            {
+                scope.Sources.Add(new Source { Name = del.Target, Cols = RequireTable(del.Target) });
+                sql = "DELETE FROM " + Translator.Q(del.Target) + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "");
+            }
+            else
+            {
+                string from = string.Join(", ", del.From.Select(t => tr.Table(t, scope, null)));
+                var src = FindTarget(del.Target, scope);
+                if (src.Name == null) throw new SqlException("The target of a DELETE must be a table.");
+                sql = "DELETE FROM " + Translator.Q(src.Name) + " WHERE rowid IN (SELECT " + Translator.Q(src.Alias ?? src.Name) + ".rowid FROM " + from
+                    + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "") + ")";
+            }
+            Count(Run(sql, tr.Params), f);
+        }
+
+        // ---------------------------------------------------------------- procedures and cursors
+
+        void Exec(ExecStmt ex, Frame f)
+        {
+            if (ex.Dynamic != null)
+            {
+                object text = Eval(ex.Dynamic, f, out _);
+                var inner = new Frame();
+                ExecList(Parser.ParseBatch(Values.ToText(text ?? "", null, -1)), inner);
+                f.RowCount = inner.RowCount;
+                return;
+            }
+            string definition = Scalar("SELECT definition FROM tsql_objects WHERE name = @n AND type = 'P'", new Dictionary<string, object> { ["@n"] = ex.Proc }) as string;
+            if (definition == null) throw new SqlException("Could not find stored procedure '" + ex.Proc + "'.");
+            var proc = (CreateProcStmt)Parser.ParseBatch(definition)[0];
+            var pf = new Frame();
+            var given = new bool[proc.Params.Count];
+            bool named = false;
+            for (int i = 0; i < ex.Args.Count; i++)
+            {
+                var (name, value, _) = ex.Args[i];
+                int k;
+                if (name == null)
+                {
+                    if (named) throw new SqlException("Must pass parameter number " + (i + 1) + " and subsequent parameters as '@name = value'. After the form '@name = value' has been used, all subsequent parameters must be passed in the form '@name = value'.");
+                    k = i;
+                    if (k >= proc.Params.Count) throw new SqlException("Procedure or function " + proc.Name + " has too many arguments specified.");
+                }
+                else
+                {
+                    named = true;
+                    k = proc.Params.FindIndex(p => p.Name == name);
+                    if (k < 0) throw new SqlException(name + " is not a parameter for procedure " + proc.Name + ".");
+                }
+                if (value is DefaultArg) continue;
+                var p2 = proc.Params[k];
+                var v = new Variable { Type = p2.Type };
+                Assign(v, Eval(value, f, out var t), t);
+                pf.Vars[p2.Name] = v;
+                given[k] = true;
+            }
+            for (int k = 0; k < proc.Params.Count; k++)
+            {
+                if (given[k]) continue;
+                var p = proc.Params[k];
+                if (p.Default == null) throw new SqlException("Procedure or function '" + proc.Name + "' expects parameter '" + p.Name + "', which was not supplied.");
+                var v = new Variable { Type = p.Type };
+                Assign(v, Eval(p.Default, f, out var t), t);
+                pf.Vars[p.Name] = v;
+            }
+            if (depth >= 32) throw new SqlException("Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
+            depth++;
+            bool savedNoCount = noCount;
+            try
+            {
+                ExecList(proc.Body, pf);
+            }
+            finally
+            {
+                depth--;
+                noCount = savedNoCount;
+                foreach (string t in pf.TempTables)
+                    if (GetColumns(t) != null) { Run("DROP TABLE temp." + Translator.Q(t), null); columns.Clear(); }
+            }
+            foreach (var (name, value, output) in ex.Args)
+            {
+                if (!output || !(value is VarRef target)) continue;
+                int k = name == null ? ex.Args.FindIndex(a => a.Value == value) : proc.Params.FindIndex(p => p.Name == name);
+                if (proc.Params[k].Output) Assign(Var(f, target.Name), pf.Vars[proc.Params[k].Name].Value, proc.Params[k].Type);
+            }
+            if (ex.ReturnVar != null) Assign(Var(f, ex.ReturnVar), pf.ReturnValue ?? 0L, new TypeSpec("int"));
+            f.RowCount = pf.RowCount;
+        }
+
+        void CursorOp(CursorStmt cs, Frame f)
+        {
+            if (!cursors.TryGetValue(cs.Name, out var c)) throw new SqlException("A cursor with the name '" + cs.Name + "' does not exist.");
+            switch (cs.Op)
+            {
+                case "OPEN":
+                    {
+                        if (c.Open) throw new SqlException("The cursor is already open.");
+                        var tr = new Translator(this, f);
+                        string sql = tr.Query(c.Q, null, out var cols);
+                        c.Rows = Fetch(sql, tr.Params, cols).Rows;
+                        c.Pos = 0;
+                        c.Open = true;
+                        break;
+                    }
+                case "FETCH":
+                    if (!c.Open) throw new SqlException("The cursor is not open.");
+                    if (c.Pos >= c.Rows.Count) { fetchStatus = -1; break; }
+                    var row = c.Rows[c.Pos++];
+                    if (cs.Into.Count != row.Length)
+                        throw new SqlException("Cursorfetch: The number of variables declared in the INTO list must match that of selected columns.");
+                    for (int i = 0; i < row.Length; i++) Assign(Var(f, cs.Into[i]), row[i], null);
+                    fetchStatus = 0;
+                    break;
+                case "CLOSE":
+                    if (!c.Open) throw new SqlException("The cursor is not open.");
+                    c.Open = false;
+                    break;
+                case "DEALLOCATE":
+                    cursors.Remove(cs.Name);
+                    break;
+            }
+        }
+    }
+}
