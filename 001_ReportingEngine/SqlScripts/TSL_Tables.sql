@@ -38,8 +38,8 @@ INNER JOIN LoadTestScenario AS s ON s.LoadTestRunId = c.LoadTestRunId AND s.Scen
 GO
 
 /* Timing statistics of one item type ('Test', 'Transaction' or 'Page') of a run, from the detail
-   timings whose name contains @NameFilter and that started at or after @StartOffset and before
-   @EndOffset seconds; a NULL leaves that bound open. Failed iterations and warm-up and cool-down
+   timings whose name contains @NameFilter (NULL, or the word NULL that the quoted calls pass, for
+   all) and that started at or after @StartOffset and before @EndOffset seconds; a NULL leaves that bound open. Failed iterations and warm-up and cool-down
    are left out unless asked for. Percentiles are nearest-rank. @Layout picks the columns:
    1 test summary, 2 transaction summary, 3 page summary, 4 interval, 5 grouped by name,
    6 name and average. Rows are ordered by average time (slowest first) or by name. */
@@ -68,7 +68,7 @@ BEGIN
 		, CASE WHEN @Layout = 5 THEN '' ELSE TestCaseName END, ElapsedTime
 	FROM TSL_View_TimingDetails
 	WHERE LoadTestRunId = @runId AND ItemType = @ItemType
-		AND (@NameFilter IS NULL OR Name LIKE '%' + @NameFilter + '%')
+		AND (NULLIF(@NameFilter, 'NULL') IS NULL OR Name LIKE '%' + @NameFilter + '%')
 		AND (@StartOffset IS NULL OR TimeOffset >= @StartOffset)
 		AND (@EndOffset IS NULL OR TimeOffset < @EndOffset)
 		AND (@IncludeFailed = 1 OR Passed = 1)

@@ -275,7 +275,7 @@ namespace IxbeRia
         ser.Points.Add(new DataPoint()
         {
           AxisLabel = "Run " + results.Rows[i][0].ToString(),
-          YValues = new double[] { Convert.ToDouble(results.Rows[i][1]) }
+          YValues = new double[] { Convert.ToDouble(results.Rows[i][2]) }
         });
       }
       chart.Series.Add(ser);
@@ -290,7 +290,7 @@ namespace IxbeRia
         ser.Points.Add(new DataPoint()
         {
           AxisLabel = "Run " + results.Rows[i][0].ToString(),
-          YValues = new double[] { Convert.ToDouble(results.Rows[i][1]) }
+          YValues = new double[] { Convert.ToDouble(results.Rows[i][3]) }
         });
       }
       chart.Series.Add(ser);

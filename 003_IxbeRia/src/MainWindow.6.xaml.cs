@@ -642,12 +642,20 @@ namespace IxbeRia
 
             tabDataGrid.IsSelected = true;
 
-            // The name filter is a LIKE pattern on the counter name.
-            string queryString = String.Format(Sql_SUMMARY_PERFMONCOUNTERS, currentlyHighlightedRunId, tbTableFilterString.Text.Replace("'", "''"));
-
-            DataTable _table;
-            SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-            System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+            // The procedure lists the counters whose name contains the name filter.
+            string queryString = Sql_SUMMARY_PERFMONCOUNTERS;
+            DataTable _table = new DataTable();
+            DateTime startProcessingTime = DateTime.Now;
+            using (SqlConnection conn = new SqlConnection(re.sqlConn))
+            {
+                conn.Open();
+                SqlCommand myCommand = new SqlCommand(queryString, conn);
+                myCommand.CommandTimeout = re.cmdTimeout;
+                myCommand.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
+                myCommand.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
+                _table.Load(myCommand.ExecuteReader());
+            }
+            System.TimeSpan pass = DateTime.Now - startProcessingTime;
 
             AddDebugTimingInfo(pass, "--GenerateRunData_PERFMON  " + queryString);
 

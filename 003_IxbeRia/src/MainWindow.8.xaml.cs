@@ -28,7 +28,7 @@ namespace IxbeRia
 #endregion
         public static readonly string Sql_SUMMARY_PERFMONCOUNTERS =
 #region“Sql_SUMMARY_PERFMONCOUNTERS”
- @"EXEC TSL_prc_Summary_PerfmonCounters @RunId = {0}, @NameFilter = N'{1}'";
+ @"EXEC TSL_prc_Summary_PerfmonCounters @RunId = @RunId, @NameFilter = @NameFilter";
 #endregion
 
         public static readonly string Sql_GETPERFMON_PAGESAMPLES =
@@ -448,7 +448,8 @@ ORDER BY LoadTestRunId ASC
             btnToggleUseIntervals = new RibbonToggleButton { Label = "Use Intervals" };
             btnToggleUseIntervals.Click += srUseIntervals_Click;
             cbIntervalColumn = new RibbonComboBox { Label = "Interval Column" };
-            intervalColumnSelectedValue = NewRibbonGallery("Minimum", "Average", "Maximum");
+            intervalColumnSelectedValue = NewRibbonGallery("Count", "Minimum", "Average", "Maximum", "StandardDeviation",
+                "Percentile90", "Percentile95");
             AddItems(cbIntervalColumn, intervalColumnSelectedValue);
             tbIntervalValue = new RibbonTextBox { Label = "Interval (sec)" };
             AddItems(tqrSingleRunGroup, btnToggleIncludeFailed, btnToggleIncludeWarmup, btnToggleCombineNames,

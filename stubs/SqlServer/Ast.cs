@@ -60,7 +60,7 @@ namespace System.Data.SqlClient
     internal sealed class IfStmt : Stmt { public Expr Cond; public Stmt Then, Else; }
     internal sealed class WhileStmt : Stmt { public Expr Cond; public Stmt Body; }
     internal sealed class DeclareStmt : Stmt { public List<(string Name, TypeSpec Type, Expr Init)> Vars = new List<(string, TypeSpec, Expr)>(); }
-    internal sealed class DeclareCursorStmt : Stmt { public string Name; public Query Q; }
+    internal sealed class DeclareCursorStmt : Stmt { public string Name; public Query Q; public bool Local; }
     internal sealed class SetVarStmt : Stmt { public string Name, Op; public Expr Value; }
     internal sealed class SetOptionStmt : Stmt { public string Option; public bool On; }
     internal sealed class NoopStmt : Stmt { }

@@ -17,6 +17,13 @@ namespace System.Data.SqlClient
             "THEN","THROW","TOP","TRUNCATE","UNION","UPDATE","USE","VALUES","WHEN","WHERE","WHILE","WITH"
         };
 
+        static readonly HashSet<string> KnownTypes = new HashSet<string>
+        {
+            "int", "integer", "bigint", "smallint", "tinyint", "bit", "real", "float", "decimal", "dec", "numeric", "money", "smallmoney",
+            "datetime", "date", "smalldatetime", "datetime2", "char", "varchar", "nchar", "nvarchar", "text", "ntext", "sysname",
+            "uniqueidentifier", "varbinary", "binary", "image"
+        };
+
         readonly string sql;
         readonly List<Token> toks;
         int pos;
@@ -220,15 +227,16 @@ namespace System.Data.SqlClient
             if (Peek().Kind == Tok.Ident)
             {
                 string name = Ident();
+                bool local = false;
                 while (!Peek().Is("FOR"))
                 {
                     if (Peek().Kind == Tok.End) throw Syntax();
-                    pos++;
+                    local |= Next().Is("LOCAL");
                 }
                 pos++;
                 var q = ParseQuery();
                 if (Accept("FOR")) { Expect("READ"); Expect("ONLY"); }
-                return new DeclareCursorStmt { Name = name, Q = q };
+                return new DeclareCursorStmt { Name = name, Q = q, Local = local };
             }
             var st = new DeclareStmt();
             do
@@ -541,7 +549,11 @@ namespace System.Data.SqlClient
             pos++;
             string name = t.Text;
             if (name.Equals("double", StringComparison.OrdinalIgnoreCase) && Accept("PRECISION")) name = "float";
+            if (name.Equals("integer", StringComparison.OrdinalIgnoreCase)) name = "int";
+            if (name.Equals("dec", StringComparison.OrdinalIgnoreCase)) name = "decimal";
             var ts = new TypeSpec(name);
+            if (!KnownTypes.Contains(ts.Name)) throw new SqlException("Cannot find data type " + name + ".");
+            if (ts.Name == "sysname") return new TypeSpec("nvarchar", 128);
             if (AcceptOp("("))
             {
                 if (Accept("MAX")) ts.Max = true;

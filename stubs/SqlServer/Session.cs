@@ -18,6 +18,7 @@ namespace System.Data.SqlClient
         public long RowCount;
         public object ReturnValue;
         public readonly List<string> TempTables = new List<string>();
+        public readonly List<string> LocalCursors = new List<string>();
     }
 
     internal sealed class RawResult { public List<OutCol> Cols; public List<object[]> Rows = new List<object[]>(); }
@@ -50,10 +51,16 @@ namespace System.Data.SqlClient
 CREATE TABLE IF NOT EXISTS tsql_objects (id integer PRIMARY KEY AUTOINCREMENT, name nvarchar(128) COLLATE NOCASE NOT NULL,
   type char(2) COLLATE NOCASE NOT NULL, crdate datetime NOT NULL, definition ntext, columns ntext);
 CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
-  UNION ALL SELECT -rowid, name, 'U' FROM temp.sqlite_master WHERE type = 'table' AND name LIKE '#%';", null);
+  UNION ALL SELECT -rowid, name, 'U' FROM temp.sqlite_master WHERE type = 'table' AND name LIKE '#%';
+CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", null);
             foreach (var (name, select, _) in SystemViews)
-                Run("CREATE TEMP VIEW " + Translator.Q(name) + " AS " + select.Replace("@catalog", Translator.Literal(dbName)), null);
+                Run("CREATE TEMP VIEW " + Translator.Q(name) + " AS " + select.Replace("@catalog", Translator.Literal(dbName))
+                    .Replace("@started", Translator.Literal(started.ToString(Values.DateFormat, CultureInfo.InvariantCulture)))
+                    .Replace("@cpus", Environment.ProcessorCount.ToString(CultureInfo.InvariantCulture))
+                    .Replace("@memory", (GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / 1024).ToString(CultureInfo.InvariantCulture)), null);
         }
+
+        readonly DateTime started = DateTime.Now;
 
         // The system views that may be read, computed from tsql_objects, with their T-SQL column types.
         static readonly (string Name, string Select, string Columns)[] SystemViews =
@@ -74,7 +81,27 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
                 + "tsql_typename(p.type) AS DATA_TYPE FROM main.tsql_objects AS o JOIN pragma_table_info(o.name, 'main') AS p WHERE o.type IN ('U', 'V')",
                 "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), COLUMN_NAME nvarchar(128), ORDINAL_POSITION int, "
                 + "COLUMN_DEFAULT nvarchar(4000), IS_NULLABLE varchar(3), DATA_TYPE nvarchar(128)"),
+            ("sys.databases", "SELECT @catalog AS name, 5 AS database_id, ifnull((SELECT min(crdate) FROM main.tsql_objects), @started) AS create_date, "
+                + "150 AS compatibility_level, 'SIMPLE' AS recovery_model_desc, 'ONLINE' AS state_desc "
+                + "UNION ALL SELECT 'tempdb', 2, @started, 150, 'SIMPLE', 'ONLINE'",
+                "name nvarchar(128), database_id int, create_date datetime, compatibility_level tinyint, recovery_model_desc nvarchar(60), state_desc nvarchar(60)"),
+            ("sys.dm_os_sys_info", "SELECT @cpus AS cpu_count, @memory AS physical_memory_kb", "cpu_count int, physical_memory_kb bigint"),
+            ("sys.partitions", "SELECT object_id * 65536 + index_id AS partition_id, object_id, index_id, 1 AS partition_number, rows FROM temp.tsql_rowcounts",
+                "partition_id bigint, object_id int, index_id int, partition_number int, rows bigint"),
         };
+
+        // sys.partitions gives each table's row count at the time a statement reads it.
+        public void CountRows()
+        {
+            Run("DELETE FROM temp.tsql_rowcounts", null);
+            var tables = new List<(long, string)>();
+            using (var cmd = Command("SELECT id, name FROM main.tsql_objects WHERE type = 'U'", null))
+            using (var r = cmd.ExecuteReader())
+                while (r.Read()) tables.Add((r.GetInt64(0), r.GetString(1)));
+            foreach (var (id, name) in tables)
+                Run("INSERT INTO temp.tsql_rowcounts SELECT @id, CASE WHEN EXISTS (SELECT * FROM pragma_table_info(@n, 'main') WHERE pk > 0) THEN 1 ELSE 0 END, "
+                    + "(SELECT count(*) FROM main." + Translator.Q(name) + ")", new Dictionary<string, object> { ["@id"] = id, ["@n"] = name });
+        }
 
         const string ObjectColumns = "name nvarchar(128), object_id int, principal_id int, schema_id int, parent_object_id int, type char(2), "
             + "type_desc nvarchar(60), create_date datetime, modify_date datetime, is_ms_shipped bit";
@@ -206,6 +233,7 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
             }
             finally
             {
+                foreach (string c in frame.LocalCursors) cursors.Remove(c);
                 try { Run("COMMIT", null); } catch (SqliteException) { }
             }
         }
@@ -294,6 +322,7 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
                 case DeclareCursorStmt dc:
                     if (cursors.ContainsKey(dc.Name)) throw new SqlException("A cursor with the name '" + dc.Name + "' already exists.");
                     cursors[dc.Name] = new Cursor { Q = dc.Q };
+                    if (dc.Local) f.LocalCursors.Add(dc.Name);
                     return Flow.Normal;
                 case SetVarStmt sv:
                     {
@@ -356,8 +385,7 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
             if (columns.TryGetValue(name, out var cached)) return cached;
             List<OutCol> list = null;
             var sys = SystemViews.FirstOrDefault(v => v.Name.Equals(name, StringComparison.OrdinalIgnoreCase));
-            if (sys.Name != null)
-                list = sys.Columns.Split(", ").Select(c => c.Split(' ')).Select(p => new OutCol { Name = p[0], Type = Values.ParseDecl(p[1]) }).ToList();
+            if (sys.Name != null) list = ParseColumns(sys.Columns);
             else if (!name.StartsWith("#", StringComparison.Ordinal))
             {
                 using (var cmd = Command("SELECT columns FROM tsql_objects WHERE name = @n AND type = 'V'", new Dictionary<string, object> { ["@n"] = name }))
@@ -743,10 +771,18 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
             {
                 object text = Eval(ex.Dynamic, f, out _);
                 var inner = new Frame();
-                ExecList(Parser.ParseBatch(Values.ToText(text ?? "", null, -1)), inner);
+                try
+                {
+                    ExecList(Parser.ParseBatch(Values.ToText(text ?? "", null, -1)), inner);
+                }
+                finally
+                {
+                    EndScope(inner);
+                }
                 f.RowCount = inner.RowCount;
                 return;
             }
+            if (SystemProcedure(ex, f)) return;
             string definition = Scalar("SELECT definition FROM tsql_objects WHERE name = @n AND type = 'P'", new Dictionary<string, object> { ["@n"] = ex.Proc }) as string;
             if (definition == null) throw new SqlException("Could not find stored procedure '" + ex.Proc + "'.");
             var proc = (CreateProcStmt)Parser.ParseBatch(definition)[0];
@@ -796,8 +832,7 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
             {
                 depth--;
                 noCount = savedNoCount;
-                foreach (string t in pf.TempTables)
-                    if (GetColumns(t) != null) { Run("DROP TABLE temp." + Translator.Q(t), null); columns.Clear(); }
+                EndScope(pf);
             }
             foreach (var (name, value, output) in ex.Args)
             {
@@ -807,6 +842,68 @@ CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
             }
             if (ex.ReturnVar != null) Assign(Var(f, ex.ReturnVar), pf.ReturnValue ?? 0L, new TypeSpec("int"));
             f.RowCount = pf.RowCount;
+        }
+
+        // Temporary tables and local cursors of a procedure or of EXEC('...') end with it.
+        void EndScope(Frame f)
+        {
+            foreach (string c in f.LocalCursors) cursors.Remove(c);
+            foreach (string t in f.TempTables)
+                if (GetColumns(t) != null) { Run("DROP TABLE temp." + Translator.Q(t), null); columns.Clear(); }
+        }
+
+        static List<OutCol> ParseColumns(string spec) =>
+            spec.Split(", ").Select(c => c.Split(' ')).Select(p => new OutCol { Name = p[0], Type = Values.ParseDecl(p[1]) }).ToList();
+
+        // xp_fixeddrives and sp_helpdb, answered from the stand-in's own files.
+        bool SystemProcedure(ExecStmt ex, Frame f)
+        {
+            string proc = ex.Proc.ToLowerInvariant();
+            if (proc != "xp_fixeddrives" && proc != "sp_helpdb") return false;
+            if (ex.Args.Count > (proc == "sp_helpdb" ? 1 : 0) || ex.Args.Any(a => a.Name != null && a.Name != "@dbname"))
+                throw new SqlException("Procedure or function " + ex.Proc + " has too many arguments specified.");
+            string file = db.DataSource;
+            if (proc == "xp_fixeddrives")
+            {
+                var drive = new DriveInfo(Path.GetPathRoot(file));
+                Results.Add(new RawResult
+                {
+                    Cols = ParseColumns("drive nchar(1), MB_free int"),
+                    Rows = { new object[] { drive.Name.Substring(0, 1), drive.AvailableFreeSpace / 1048576 } },
+                });
+                Results[Results.Count - 1].Cols[1].Name = "MB free";
+                return true;
+            }
+            string wanted = ex.Args.Count > 0 ? Values.ToText(Eval(ex.Args[0].Value, f, out _) ?? "", null, -1) : null;
+            object created = Scalar("SELECT min(crdate) FROM main.tsql_objects", null) ?? started.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
+            long Bytes(string schema) => (long)Scalar("PRAGMA " + schema + ".page_count", null) * (long)Scalar("PRAGMA " + schema + ".page_size", null);
+            var dbs = new[]
+            {
+                (Name: DbName, Id: 5L, Created: Values.ToDate(created), File: file, Logical: DbName, Bytes: Bytes("main")),
+                (Name: "tempdb", Id: 2L, Created: started, File: "", Logical: "tempdev", Bytes: Bytes("temp")),
+            }.Where(d => wanted == null || d.Name.Equals(wanted, StringComparison.OrdinalIgnoreCase)).ToList();
+            if (dbs.Count == 0)
+                throw new SqlException("The database '" + wanted + "' does not exist. Supply a valid database name. To see available databases, use sys.databases.");
+            var info = new RawResult { Cols = ParseColumns("name nvarchar(128), db_size nvarchar(13), owner nvarchar(128), dbid smallint, created nvarchar(11), status nvarchar(600), compatibility_level tinyint") };
+            foreach (var d in dbs)
+                info.Rows.Add(new object[]
+                {
+                    d.Name, (d.Bytes / 1048576.0).ToString("F2", CultureInfo.InvariantCulture).PadLeft(10) + " MB", Environment.UserName, d.Id,
+                    Values.ToText(d.Created.ToString(Values.DateFormat, CultureInfo.InvariantCulture), new TypeSpec("datetime"), 0).Substring(0, 11),
+                    "Status=ONLINE, Updateability=READ_WRITE, UserAccess=MULTI_USER, Recovery=SIMPLE, Collation=SQL_Latin1_General_CP1_CI_AS", 150L,
+                });
+            Results.Add(info);
+            if (wanted != null)
+            {
+                var d = dbs[0];
+                Results.Add(new RawResult
+                {
+                    Cols = ParseColumns("name nvarchar(128), fileid smallint, filename nvarchar(260), filegroup nvarchar(128), size nvarchar(18), maxsize nvarchar(18), growth nvarchar(18), usage varchar(9)"),
+                    Rows = { new object[] { d.Logical, 1L, d.File, "PRIMARY", d.Bytes / 1024 + " KB", "Unlimited", (long)Scalar("PRAGMA page_size", null) / 1024 + " KB", "data only" } },
+                });
+            }
+            f.RowCount = dbs.Count;
+            return true;
         }
 
         void CursorOp(CursorStmt cs, Frame f)

@@ -112,6 +112,7 @@ namespace System.Data.SqlClient
                 case NamedTable n:
                     {
                         var cols = session.GetColumns(n.Name) ?? throw new SqlException("Invalid object name '" + n.Name + "'.");
+                        if (n.Name == "sys.partitions") session.CountRows();
                         scope.Sources.Add(new Source { Name = n.Name, Alias = n.Alias, Cols = cols });
                     }
                     return Q(n.Name) + (n.Alias != null ? " AS " + Q(n.Alias) : "");
@@ -132,10 +133,12 @@ namespace System.Data.SqlClient
             throw new InvalidOperationException();
         }
 
+        static string Qualifier(ColRef c) => Parser.NormalizeName(c.Parts.Take(c.Parts.Length - 1).ToList());
+
         public static OutCol Resolve(ColRef c, Scope sc)
         {
             string col = c.Parts[c.Parts.Length - 1];
-            string qual = c.Parts.Length > 1 ? c.Parts[c.Parts.Length - 2] : null;
+            string qual = c.Parts.Length > 1 ? Qualifier(c) : null;
             for (var s = sc; s != null; s = s.Parent)
                 foreach (var src in s.Sources)
                 {
@@ -156,7 +159,7 @@ namespace System.Data.SqlClient
                 case VarRef v: return Param(v.Name);
                 case ColRef c:
                     if (c.IsStar) throw new SqlException("Incorrect syntax near '*'.");
-                    return c.Parts.Length == 1 ? Q(c.Parts[0]) : Q(c.Parts[c.Parts.Length - 2]) + "." + Q(c.Parts[c.Parts.Length - 1]);
+                    return c.Parts.Length == 1 ? Q(c.Parts[0]) : Q(Qualifier(c)) + "." + Q(c.Parts[c.Parts.Length - 1]);
                 case CastExpr ce:
                     {
                         var from = Infer(ce.Arg, sc);

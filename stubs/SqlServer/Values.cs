@@ -2,6 +2,7 @@
 // (long, double, string, byte[] or null). Dates are kept as text 'yyyy-MM-dd HH:mm:ss.fff', so that they
 // compare and sort as dates.
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -46,6 +47,7 @@ namespace System.Data.SqlClient
             string name = head.Trim().Split(' ')[0];
             if (name == "integer") name = "int";
             var t = new TypeSpec(name);
+            if (paren < 0 && (IsChar(t) || IsBinary(t))) t.Max = true;
             if (paren >= 0)
             {
                 string[] args = decl.Substring(paren + 1).TrimEnd(')', ' ').Split(',');
@@ -98,6 +100,7 @@ namespace System.Data.SqlClient
                 catch (Exception e) when (e is FormatException || e is OverflowException) { throw ConversionError(v, t); }
                 return t.S >= 0 ? Math.Round(d, t.S, MidpointRounding.AwayFromZero) + new decimal(0, 0, 0, false, (byte)Math.Min(t.S, 28)) : d;
             }
+            if (ClrType(t) == typeof(string)) return v as string ?? ToText(v, null, -1);
             v = Convert(v, t, null, -1);
             switch (ClrType(t).Name)
             {
@@ -196,7 +199,11 @@ namespace System.Data.SqlClient
                         if (Math.Abs(d) >= (decimal)Math.Pow(10, p - s)) throw new SqlException("Arithmetic overflow error converting " + (from?.Name ?? "expression") + " to data type numeric.");
                         return (double)d;
                     }
-                case "datetime": case "smalldatetime": case "datetime2": return ToDateText(v);
+                case "datetime": case "smalldatetime": case "datetime2":
+                    if (v is string styled && style > 0 && StyleFormats.TryGetValue(style, out string sf)
+                        && DateTime.TryParseExact(styled.Trim(), sf, Inv, DateTimeStyles.None, out DateTime parsed))
+                        return parsed.ToString(DateFormat, Inv);
+                    return ToDateText(v);
                 case "date":
                     {
                         string text = ToDateText(v);
@@ -212,6 +219,7 @@ namespace System.Data.SqlClient
                     {
                         string text = ToText(v, from, style);
                         int max = to.Max || to.Name.Contains("text") ? int.MaxValue : to.P >= 0 ? to.P : 30;
+                        if (v is long && text.Length > max) return "*";
                         return text.Length > max ? text.Substring(0, max) : text;
                     }
                     throw new SqlException("Type " + to.Name + " is not a defined system type.");
@@ -309,30 +317,20 @@ namespace System.Data.SqlClient
             }
         }
 
+        static readonly Dictionary<long, string> StyleFormats = new Dictionary<long, string>
+        {
+            [1] = "MM/dd/yy", [101] = "MM/dd/yyyy", [102] = "yyyy.MM.dd", [103] = "dd/MM/yyyy", [104] = "dd.MM.yyyy", [105] = "dd-MM-yyyy",
+            [106] = "dd MMM yyyy", [107] = "MMM dd, yyyy", [8] = "HH:mm:ss", [108] = "HH:mm:ss", [110] = "MM-dd-yyyy", [111] = "yyyy/MM/dd",
+            [112] = "yyyyMMdd", [114] = "HH:mm:ss:fff", [20] = "yyyy-MM-dd HH:mm:ss", [120] = "yyyy-MM-dd HH:mm:ss", [21] = DateFormat,
+            [25] = DateFormat, [121] = DateFormat, [126] = "yyyy-MM-ddTHH:mm:ss.fff",
+        };
+
         static string FormatDate(DateTime d, long style)
         {
-            string ampm = d.ToString("h:mmtt", Inv).PadLeft(7);
-            switch (style)
-            {
-                case 0: case 100: return d.ToString("MMM", Inv) + " " + d.Day.ToString(Inv).PadLeft(2) + " " + d.Year + " " + ampm;
-                case 1: return d.ToString("MM/dd/yy", Inv);
-                case 101: return d.ToString("MM/dd/yyyy", Inv);
-                case 102: return d.ToString("yyyy.MM.dd", Inv);
-                case 103: return d.ToString("dd/MM/yyyy", Inv);
-                case 104: return d.ToString("dd.MM.yyyy", Inv);
-                case 105: return d.ToString("dd-MM-yyyy", Inv);
-                case 106: return d.ToString("dd MMM yyyy", Inv);
-                case 107: return d.ToString("MMM dd, yyyy", Inv);
-                case 8: case 108: return d.ToString("HH:mm:ss", Inv);
-                case 110: return d.ToString("MM-dd-yyyy", Inv);
-                case 111: return d.ToString("yyyy/MM/dd", Inv);
-                case 112: return d.ToString("yyyyMMdd", Inv);
-                case 114: return d.ToString("HH:mm:ss:fff", Inv);
-                case 20: case 120: return d.ToString("yyyy-MM-dd HH:mm:ss", Inv);
-                case 21: case 25: case 121: return d.ToString(DateFormat, Inv);
-                case 126: return d.ToString("yyyy-MM-ddTHH:mm:ss.fff", Inv);
-                default: throw new SqlException(style + " is not a valid style number when converting from datetime to a character string.");
-            }
+            if (style == 0 || style == 100)
+                return d.ToString("MMM", Inv) + " " + d.Day.ToString(Inv).PadLeft(2) + " " + d.Year + " " + d.ToString("h:mmtt", Inv).PadLeft(7);
+            if (StyleFormats.TryGetValue(style, out string format)) return d.ToString(format, Inv);
+            throw new SqlException(style + " is not a valid style number when converting from datetime to a character string.");
         }
 
         // ------------------------------------------------------------------ date functions
