@@ -32,15 +32,17 @@ namespace IxbeRia
                 counts[(int)Math.Floor((point.YValues[0] - minValue) / SegmentIntervalWidth)]++;
             }
 
+            // The histogram gets a chart area of its own, so it can stand beside a data series of any type.
+            string chartArea = chartControl.ChartAreas.Add(histogramSeriesName).Name;
             Series histogramSeries = new Series(histogramSeriesName);
             histogramSeries.ChartType = SeriesChartType.Column;
-            histogramSeries.ChartArea = dataSeries.ChartArea;
+            histogramSeries.ChartArea = chartArea;
             histogramSeries["PointWidth"] = "1";
             chartControl.Series.Add(histogramSeries);
 
             Series percentSeries = new Series(histogramSeriesName + " %");
             percentSeries.ChartType = SeriesChartType.Line;
-            percentSeries.ChartArea = dataSeries.ChartArea;
+            percentSeries.ChartArea = chartArea;
             percentSeries.YAxisType = AxisType.Secondary;
             if (ShowPercentOnSecondaryYAxis)
                 chartControl.Series.Add(percentSeries);

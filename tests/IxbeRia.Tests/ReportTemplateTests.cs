@@ -61,7 +61,7 @@ namespace IxbeRia.Tests
             foreach (LoadTestCoreInfo run in engine.listOfRuns.Values)
             {
                 string report = run.UpdateMainReportStringWithValues(template, engine.GetSummaryTimingResultsForReport(run.runId, false), "{{", "}}");
-                File.WriteAllText("/tmp/overview-" + run.runId + ".xaml", report); Assert.DoesNotContain("{{", report);
+                Assert.DoesNotContain("{{", report);
                 Assert.Equal("Section", XDocument.Parse(report).Root.Name.LocalName);
             }
         }
