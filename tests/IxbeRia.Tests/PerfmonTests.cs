@@ -11,7 +11,7 @@ using Xunit;
 namespace IxbeRia.Tests
 {
     /// <summary>
-    /// Perfmon import (E7), export (E8) and the window's perfmon queries (W11) on runs 21 and 22 of
+    /// Perfmon import, export and the window's perfmon queries on runs 21 and 22 of
     /// Perfmon.sql: 20 intervals of 15 s from 10:00:00, run 21 holding counters of CTRL1.
     /// </summary>
     public class PerfmonTests
