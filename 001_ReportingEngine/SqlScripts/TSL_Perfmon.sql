@@ -95,7 +95,7 @@ BEGIN
 		DATEADD(day, CAST((MIN(SampleTimeStamp100nSec) - 94354848000000000) / 864000000000 AS int), '19000101')))
 	FROM #samples GROUP BY TestRunIntervalId
 
-	-- A column a counter path; only ids and quoted names go into the statement
+	-- A column a counter path (its first 128 characters, the most a column name holds); only ids and quoted names go into the statement
 	DECLARE @sql nvarchar(max), @id int, @path nvarchar(1000)
 	SET @sql = 'SELECT t.SampleTime AS [(PDH-CSV 4.0)]'
 	DECLARE cur CURSOR FOR SELECT DISTINCT InstanceId, CounterPath FROM #samples ORDER BY InstanceId
@@ -103,7 +103,7 @@ BEGIN
 	FETCH NEXT FROM cur INTO @id, @path
 	WHILE @@FETCH_STATUS = 0
 	BEGIN
-		SET @sql = @sql + ', MAX(CASE WHEN s.InstanceId = ' + CAST(@id AS varchar(12)) + ' THEN s.ComputedValue END) AS [' + REPLACE(@path, ']', ']]') + ']'
+		SET @sql = @sql + ', MAX(CASE WHEN s.InstanceId = ' + CAST(@id AS varchar(12)) + ' THEN s.ComputedValue END) AS [' + REPLACE(LEFT(@path, 128), ']', ']]') + ']'
 		FETCH NEXT FROM cur INTO @id, @path
 	END
 	CLOSE cur

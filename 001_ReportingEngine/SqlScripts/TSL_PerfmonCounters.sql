@@ -7,9 +7,9 @@ CREATE PROCEDURE TSL_prc_Summary_PerfmonCounters
 	@NameFilter nvarchar(255) = NULL
 AS
 SELECT cat.MachineName, cat.CategoryName, c.CounterName, i.InstanceName
-	, CAST(MIN(s.ComputedValue) AS decimal(15,3)) AS [Min]
-	, CAST(AVG(s.ComputedValue) AS decimal(15,3)) AS [Avg]
-	, CAST(MAX(s.ComputedValue) AS decimal(15,3)) AS [Max]
+	, CAST(MIN(s.ComputedValue) AS decimal(28,3)) AS [Min]
+	, CAST(AVG(s.ComputedValue) AS decimal(28,3)) AS [Avg]
+	, CAST(MAX(s.ComputedValue) AS decimal(28,3)) AS [Max]
 FROM LoadTestPerformanceCounterCategory AS cat
 INNER JOIN LoadTestPerformanceCounter AS c ON c.LoadTestRunId = cat.LoadTestRunId AND c.CounterCategoryId = cat.CounterCategoryId
 INNER JOIN LoadTestPerformanceCounterInstance AS i ON i.LoadTestRunId = c.LoadTestRunId AND i.CounterId = c.CounterId

@@ -82,7 +82,7 @@ BEGIN
 		, MIN(CASE WHEN r.Rn * 100 >= n.Qty * 90 THEN r.T END)
 		, MIN(CASE WHEN r.Rn * 100 >= n.Qty * 95 THEN r.T END)
 	FROM (SELECT Id, Name, T, ROW_NUMBER() OVER (PARTITION BY Id, Name ORDER BY T) AS Rn FROM #d) AS r
-	INNER JOIN (SELECT Id, Name, ScenarioName, TestCaseName, COUNT(*) AS Qty FROM #d
+	INNER JOIN (SELECT Id, Name, ScenarioName, TestCaseName, COUNT_BIG(*) AS Qty FROM #d
 		GROUP BY Id, Name, ScenarioName, TestCaseName) AS n ON n.Id = r.Id AND n.Name = r.Name
 	GROUP BY n.Id, n.Name, n.ScenarioName, n.TestCaseName, n.Qty
 
