@@ -86,6 +86,20 @@ namespace IxbeRia.Tests
             Assert.Equal(new List<int> { 0, 5 }, series.GetTestIntervalKeysForCharting());
         }
 
+        [Fact]
+        public void ShallowCopiesShareTheirValuesAndAddSeriesKeepsTheSeriesItself()
+        {
+            TSL_ChartingDataSeries series = new TSL_ChartingDataSeries { name = "CPU", testIntervalValues = new DataTable() };
+            TSL_ChartingDataSeries copy = series.ShallowCopy();
+            copy.name = "Memory";
+            TSL_ChartingDataSingleChart chart = new TSL_ChartingDataSingleChart();
+            chart.AddSeries(ref series);
+
+            Assert.Equal("CPU", series.name);
+            Assert.Same(series.testIntervalValues, copy.testIntervalValues);
+            Assert.Same(series, Assert.Single(chart.SingleChartDataCollection));
+        }
+
         [Theory]
         [InlineData(347, 1000)]
         [InlineData(1000, 10000)]
