@@ -140,10 +140,13 @@ BEGIN
 	WHERE LoadTestRunId NOT IN (SELECT LoadTestRunId FROM TSL_LoadTestCoreInfo)
 
 	INSERT INTO TSL_ScoreCardMachineCPU (LoadTestRunId, MachineName, InstanceId, Qty, [Min], [Avg], [Max])
-	SELECT s.LoadTestRunId, s.MachineName, s.InstanceId, COUNT(s.ComputedValue), MIN(s.ComputedValue), AVG(s.ComputedValue), MAX(s.ComputedValue)
-	FROM LoadTestComputedCounterSample AS s INNER JOIN #newRuns AS n ON n.LoadTestRunId = s.LoadTestRunId
-	WHERE s.CategoryName = 'Processor' AND s.CounterName = '% Processor Time' AND s.InstanceName = '_Total'
-	GROUP BY s.LoadTestRunId, s.MachineName, s.InstanceId
+	SELECT s.LoadTestRunId, cat.MachineName, s.InstanceId, COUNT(s.ComputedValue), MIN(s.ComputedValue), AVG(s.ComputedValue), MAX(s.ComputedValue)
+	FROM LoadTestPerformanceCounterSample AS s INNER JOIN #newRuns AS n ON n.LoadTestRunId = s.LoadTestRunId
+	INNER JOIN LoadTestPerformanceCounterInstance AS i ON i.LoadTestRunId = s.LoadTestRunId AND i.InstanceId = s.InstanceId
+	INNER JOIN LoadTestPerformanceCounter AS c ON c.LoadTestRunId = i.LoadTestRunId AND c.CounterId = i.CounterId
+	INNER JOIN LoadTestPerformanceCounterCategory AS cat ON cat.LoadTestRunId = c.LoadTestRunId AND cat.CounterCategoryId = c.CounterCategoryId
+	WHERE cat.CategoryName = 'Processor' AND c.CounterName = '% Processor Time' AND i.InstanceName = '_Total'
+	GROUP BY s.LoadTestRunId, cat.MachineName, s.InstanceId
 
 	INSERT INTO TSL_ScoreCardMachineAvailableMB (LoadTestRunId, MachineName, [Min], [Avg], [Max])
 	SELECT s.LoadTestRunId, s.MachineName, MIN(s.ComputedValue), AVG(s.ComputedValue), MAX(s.ComputedValue)

@@ -54,9 +54,10 @@ BEGIN
 	WHERE NOT EXISTS (SELECT * FROM LoadTestPerformanceCounter AS p
 		WHERE p.LoadTestRunId = @RunId AND p.CounterCategoryId = s.CounterCategoryId AND p.CounterName = s.counterName)
 
-	-- An instance a staging row, with the id its samples were written with
+	-- An instance a staging row, with the id its samples were written with and their average as its cumulative value
 	INSERT INTO LoadTestPerformanceCounterInstance (LoadTestRunId, CounterId, InstanceId, InstanceName, CumulativeValue)
-	SELECT @RunId, p.CounterId, t.instanceId, t.instanceName, t.cumulativeValue
+	SELECT @RunId, p.CounterId, t.instanceId, t.instanceName
+		,(SELECT AVG(s.ComputedValue) FROM LoadTestPerformanceCounterSample AS s WHERE s.LoadTestRunId = @RunId AND s.InstanceId = t.instanceId)
 	FROM TSL_StagingTableForPerfmonImports AS t
 	INNER JOIN LoadTestPerformanceCounterCategory AS c
 		ON c.LoadTestRunId = @RunId AND c.MachineName = t.machineName AND c.CategoryName = t.categoryName

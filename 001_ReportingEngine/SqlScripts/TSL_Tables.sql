@@ -261,11 +261,12 @@ GO
 CREATE PROCEDURE TSL_prc_PerfCounterValuesByInstanceId
 	@RunId int, @InstanceId int
 AS
-SELECT CAST(s.ComputedValue AS real) AS ComputedValue, DATEDIFF(second, r.StartTime, s.IntervalEndTime) AS [Test Time]
-FROM LoadTestComputedCounterSample AS s
+SELECT CAST(s.ComputedValue AS real) AS ComputedValue, DATEDIFF(second, r.StartTime, t.IntervalEndTime) AS [Test Time]
+FROM LoadTestPerformanceCounterSample AS s
+INNER JOIN LoadTestRunInterval AS t ON t.LoadTestRunId = s.LoadTestRunId AND t.TestRunIntervalId = s.TestRunIntervalId
 INNER JOIN LoadTestRun AS r ON r.LoadTestRunId = s.LoadTestRunId
 WHERE s.LoadTestRunId = @RunId AND s.InstanceId = @InstanceId
-ORDER BY s.IntervalEndTime
+ORDER BY t.IntervalEndTime
 GO
 
 --START CODE--
@@ -297,13 +298,16 @@ GO
 CREATE PROCEDURE TSL_prc_PerfCounterValuesFromPageSamples
 	@RunId int, @RequestUri nvarchar(2048), @RequestId int = NULL
 AS
-SELECT CAST(s.ComputedValue AS real) AS ComputedValue, DATEDIFF(second, r.StartTime, s.IntervalEndTime) AS [Test Time]
-FROM LoadTestComputedCounterSample AS s
+SELECT CAST(s.ComputedValue AS real) AS ComputedValue, DATEDIFF(second, r.StartTime, t.IntervalEndTime) AS [Test Time]
+FROM LoadTestPerformanceCounterSample AS s
+INNER JOIN LoadTestRunInterval AS t ON t.LoadTestRunId = s.LoadTestRunId AND t.TestRunIntervalId = s.TestRunIntervalId
 INNER JOIN LoadTestRun AS r ON r.LoadTestRunId = s.LoadTestRunId
 INNER JOIN LoadTestPerformanceCounterInstance AS i ON i.LoadTestRunId = s.LoadTestRunId AND i.InstanceId = s.InstanceId
-WHERE s.LoadTestRunId = @RunId AND s.CategoryName = 'LoadTest:Page' AND s.CounterName = 'Avg. Page Time'
-	AND s.InstanceName = @RequestUri AND (@RequestId IS NULL OR i.LoadTestItemId = @RequestId)
-ORDER BY s.IntervalEndTime
+INNER JOIN LoadTestPerformanceCounter AS c ON c.LoadTestRunId = i.LoadTestRunId AND c.CounterId = i.CounterId
+INNER JOIN LoadTestPerformanceCounterCategory AS cat ON cat.LoadTestRunId = c.LoadTestRunId AND cat.CounterCategoryId = c.CounterCategoryId
+WHERE s.LoadTestRunId = @RunId AND cat.CategoryName = 'LoadTest:Page' AND c.CounterName = 'Avg. Page Time'
+	AND i.InstanceName = @RequestUri AND (@RequestId IS NULL OR i.LoadTestItemId = @RequestId)
+ORDER BY t.IntervalEndTime
 GO
 
 /* Every perfmon counter instance of every run with its machine, category, counter and instance

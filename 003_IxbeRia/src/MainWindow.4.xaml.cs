@@ -842,6 +842,12 @@ namespace IxbeRia
         /// </summary>
         private void LoadAppSettings()
         {
+            Properties.Settings.Default.FolderToStoreResults =
+                Properties.Settings.Default.FolderToStoreResults.Replace("<My Documents>",
+                    Environment.GetFolderPath(Environment.SpecialFolder.Personal));
+            Properties.Settings.Default.ChartTemplateLocation =
+                Properties.Settings.Default.ChartTemplateLocation.Replace("<My Documents>",
+                    Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             settings = new AppConfiguration();
             settings.GetConfigValues();
             ApplicationSettingsPropertyGrid.SelectedObject = settings;
@@ -849,12 +855,6 @@ namespace IxbeRia
             tsslEngineVersion.Content = String.Format(Msg_REPORTINGENGINEVERSION, settings.CurrentVersion);
 
             // Make sure the Results directory exists and create it if it doesn't exist
-            Properties.Settings.Default.FolderToStoreResults =
-                Properties.Settings.Default.FolderToStoreResults.Replace("<My Documents>",
-                    Environment.GetFolderPath(Environment.SpecialFolder.Personal));
-            Properties.Settings.Default.ChartTemplateLocation =
-                Properties.Settings.Default.ChartTemplateLocation.Replace("<My Documents>",
-                    Environment.GetFolderPath(Environment.SpecialFolder.Personal));
             // The template folder is created only when the results folder is missing.
             // CreateDirectory does nothing if the folder already exists.
             if (!Directory.Exists(Properties.Settings.Default.FolderToStoreResults))
@@ -878,7 +878,7 @@ namespace IxbeRia
         {
             Properties.Settings.Default.Reset();
 
-            settings.GetConfigValues(); // Now move that info back into the settings window
+            LoadAppSettings(); // Now move that info back into the settings window
             if (re != null)
                 UpdateTheReportingEngineConfigValues();
         }

@@ -30,10 +30,7 @@ namespace IxbeRia
             // timeouts.
             tts = new TalkToSql(Properties.Settings.Default.sqlConn, Properties.Settings.Default.ConnectionTimeout, Properties.Settings.Default.CommandTimeout);
 
-            // hacked, does not verify existing values in database are right
-            re.sqlConn = Properties.Settings.Default.sqlConn;
-            re.connTimeout = Properties.Settings.Default.ConnectionTimeout;
-            re.cmdTimeout = Properties.Settings.Default.CommandTimeout;
+            re.UpdateSqlConfigSettings(Properties.Settings.Default.sqlConn, Properties.Settings.Default.ConnectionTimeout, Properties.Settings.Default.CommandTimeout, false);
             re.minimumPointsForConstantInterval = Properties.Settings.Default.minimumPointsForConstantInterval;
             re.minimumSecondsForConstantInterval = Properties.Settings.Default.minimumSecondsForConstantInterval;
             re.IgnoreUserNameFromAnalysisNotes = Properties.Settings.Default.IgnoreUserNameFromAnalysisNotes;

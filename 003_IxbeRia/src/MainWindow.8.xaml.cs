@@ -536,6 +536,7 @@ ORDER BY LoadTestRunId ASC
             DockPanel.SetDock(rtbEditingToolBar, Dock.Top);
             mainPanel.Children.Add(rtbEditingToolBar);
             rtbResults = new RichTextBox();
+            rtbResults.TextChanged += rtbResults_TextChanged;
             mainPanel.Children.Add(rtbResults);
             tabRichTextBox = new TabItem { Header = "Report", Content = mainPanel };
             dgRunResults = new DataGrid();

@@ -223,8 +223,8 @@ CREATE TABLE LoadTestPerformanceCounterSample (
 GO
 CREATE VIEW LoadTestComputedCounterSample AS
 SELECT s.LoadTestRunId, s.TestRunIntervalId, i.IntervalStartTime, i.IntervalEndTime,
-    cat.MachineName, cat.CategoryName, c.CounterName, inst.InstanceName, s.InstanceId,
-    inst.LoadTestItemId, s.ComputedValue, s.ThresholdRuleResult
+    cat.MachineName, cat.CategoryName, c.CounterName, inst.InstanceName,
+    s.ComputedValue, s.ThresholdRuleResult
 FROM LoadTestPerformanceCounterSample AS s
 INNER JOIN LoadTestRunInterval AS i
     ON i.LoadTestRunId = s.LoadTestRunId AND i.TestRunIntervalId = s.TestRunIntervalId
@@ -237,7 +237,7 @@ INNER JOIN LoadTestPerformanceCounterCategory AS cat
 GO
 CREATE VIEW LoadTestComputedCounterSummary AS
 SELECT inst.LoadTestRunId, cat.MachineName, cat.CategoryName, c.CounterName, inst.InstanceName,
-    inst.InstanceId, inst.LoadTestItemId, inst.CumulativeValue, inst.OverallThresholdRuleResult
+    inst.CumulativeValue, inst.OverallThresholdRuleResult
 FROM LoadTestPerformanceCounterInstance AS inst
 INNER JOIN LoadTestPerformanceCounter AS c
     ON c.LoadTestRunId = inst.LoadTestRunId AND c.CounterId = inst.CounterId

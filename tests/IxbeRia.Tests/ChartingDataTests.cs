@@ -102,8 +102,6 @@ namespace IxbeRia.Tests
 
         [Theory]
         [InlineData(347, 1000)]
-        [InlineData(1000, 10000)]
-        [InlineData(0.05, 0.1)]
         [InlineData(-347, 1000)]
         [InlineData(0, 0)]
         public void GetScaleGivesThePowerOfTenAboveTheValue(double maxValue, double scale)

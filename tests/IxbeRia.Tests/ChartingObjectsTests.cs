@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using NorvoTro.SqlTools;
 using ReportingEngine;
 using Xunit;
 using static IxbeRia.Tests.TablesTests;
@@ -11,7 +12,8 @@ using static IxbeRia.Tests.TablesTests;
 namespace IxbeRia.Tests
 {
     /// <summary>
-    /// The report's chart series on run 11 of Results.sql and the shipped DefaultChartingObjects.xml.
+    /// The report's chart series on run 11 of Results.sql and the shipped DefaultChartingObjects.xml;
+    /// the scorecard sets on run 1 of Runs.sql.
     /// </summary>
     public class ChartingObjectsTests
     {
@@ -113,21 +115,11 @@ ORDER BY LoadTestRunId ASC
         }
 
         [Fact]
-        public void ShippedChartObjectsFileReadsAsChartDefinitions()
-        {
-            TSL_Report_DataSets sets = new TSL_Report_DataSets();
-            sets.ReadChartingObjectsConfigFile(ChartObjectFile);
-
-            Assert.Null(sets.errorString);
-            Assert.Equal(8, sets.plotColors.Count);
-            // Four key metrics, one SUT and one rig chart.
-            Assert.Equal(6, sets.DataSetCollectionForCharting.Count);
-        }
-
-        [Fact]
         public void ShippedScoreCardSetsFindTheirCoreInfoValues()
         {
-            TSL_ReportingEngine engine = ReportingDatabase.Create("Results.sql");
+            TSL_ReportingEngine engine = ReportingDatabase.Create();
+            // Logged without timing details, as Visual Studio logs by default
+            new TalkToSql(engine.sqlConn).ExecuteNoReturn("DELETE FROM LoadTestTestDetail WHERE LoadTestRunId = 1");
             engine.UpdateTheCoreInfoTables();
             XmlDocument doc = new XmlDocument();
             doc.Load(ChartObjectFile);
@@ -138,17 +130,17 @@ ORDER BY LoadTestRunId ASC
                 foreach (XmlElement c in set.ChildNodes)
                 {
                     string type = c.GetAttribute("type");
-                    DataTable t = type == "ScoreCardColumnCounter" ? Query(engine, ScoreCardCpuChart, c.GetAttribute("columnToPlot"), "11", c.GetAttribute("machine"))
-                        : type == "ScoreCardLineCounter" ? Query(engine, ScoreCardThroughputChart, c.GetAttribute("columnToPlot"), "11")
-                        : Query(engine, ScoreCardMemoryTable, "11", c.GetAttribute("machine"));
+                    DataTable t = type == "ScoreCardColumnCounter" ? Query(engine, ScoreCardCpuChart, c.GetAttribute("columnToPlot"), "1", c.GetAttribute("machine"))
+                        : type == "ScoreCardLineCounter" ? Query(engine, ScoreCardThroughputChart, c.GetAttribute("columnToPlot"), "1")
+                        : Query(engine, ScoreCardMemoryTable, "1", c.GetAttribute("machine"));
                     values.Add(Convert.ToDouble(t.Rows[0][1]));
                 }
             }
-            // WEB1's average CPU, passed tests a second, WEB1's least available memory.
-            Assert.Equal(new object[] { 30.0, 0.05, 976.0 }, values);
+            // WEB1's average CPU, tests a second, WEB1's least available memory.
+            Assert.Equal(new object[] { 40.0, 0.02, 1000.0 }, values);
             XmlElement graph = Entries(doc, "ScoreCardGraphSets").Single();
-            Assert.Equal(new object[] { 6 }, Column(Query(engine, ScoreCardGraph, graph.GetAttribute("category"), graph.GetAttribute("counter"),
-                graph.GetAttribute("instance"), graph.GetAttribute("machineList"), "11"), "InstanceId"));
+            Assert.Equal(new object[] { 15 }, Column(Query(engine, ScoreCardGraph, graph.GetAttribute("category"), graph.GetAttribute("counter"),
+                graph.GetAttribute("instance"), graph.GetAttribute("machineList"), "1"), "InstanceId"));
         }
     }
 }

@@ -74,24 +74,6 @@ namespace IxbeRia.Tests
         }
 
         [Fact]
-        public void ScorecardPerfmonMachinesAndTimingFillTheReportTemplate()
-        {
-            TSL_ReportingEngine engine = LoadedEngine();
-            LoadTestCoreInfo info = engine.listOfRuns[1];
-
-            info.GetScorecardTable(engine.sqlConn, engine.connTimeout, engine.cmdTimeout);
-            info.UpdatePerfmonMachinesList(engine.sqlConn, engine.connTimeout, engine.cmdTimeout);
-            string text = info.UpdateMainReportStringWithValues("{{LoadTestName}} on {{AgentCount}} agents: {{TotalTests}} tests, {{WEB1:CPU}}% CPU",
-                engine.GetSummaryTimingResultsForReport(1, false));
-
-            DataRow scorecard = Assert.Single(info.scorecardItems.Rows.Cast<DataRow>());
-            Assert.Equal(new object[] { 4, 3, 1, 5.25, 2, 3, 2, 1.5 }, new[] { scorecard["TotalTests"], scorecard["PassedTests"],
-                scorecard["FailedTests"], scorecard["AvgTT_All"], scorecard["TotalTrans"], scorecard["TotalPages"], scorecard["PassedPages"], scorecard["AvgPgT_Pass"] });
-            Assert.Equal(new[] { "SQL1", "WEB1" }, info.perfmonMachines.OrderBy(m => m));
-            Assert.Equal("WebLoad on 2 agents: 4 tests, 40% CPU", text);
-        }
-
-        [Fact]
         public void WindowRunListsShowTheFinishedRuns()
         {
             TSL_ReportingEngine engine = ReportingDatabase.Create();

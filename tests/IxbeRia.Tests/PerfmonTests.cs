@@ -71,6 +71,20 @@ WHERE s.LoadTestRunId = {runId} AND c.MachineName = 'WEB1' GROUP BY c.CategoryNa
             Assert.Equal("0", Rows(re, "SELECT COUNT(*) FROM TSL_StagingTableForPerfmonImports"));
         }
 
+        [Fact]
+        public void ImportedProcessorTimeIsTheMachinesAverageCpuOfTheRun()
+        {
+            // Run 1 of Runs.sql: 24 intervals of 10 s from 2026-03-02 10:00:00, whose perfmon machines are read
+            var re = ReportingDatabase.Create();
+            int runStart = (int)(new DateTime(2026, 3, 2, 10, 0, 0) - RunStart).TotalSeconds;
+            Import(re, 1, WriteCsv(runStart - 10, 10, 27, @"\\CACHE-1\Processor(_Total)\% Processor Time"));
+            re.UpdateTheCoreInfoTables();
+            re.GetAllCoreLoadTestInfo();
+
+            // The samples inside the run are 2 to 24
+            Assert.Equal(13.0, re.GetSummaryTimingResultsForReportAsTable(1).Rows[0]["CACHE-1:CPU"]);
+        }
+
         [Theory]
         [InlineData(-15, 10, @"\\WEB1\Memory\Available MBytes", "Sample Rate of data file was incorrect. Please rebuild CSV file.\r\nTestRunSampleRate = 15; CSVSampleRate = 10")]
         [InlineData(86400, 15, @"\\WEB1\Memory\Available MBytes", "No data added since the sample times for data (01/06/2026 10:00:00.000 to 01/06/2026 10:05:30.000) was outside the range of the test times")]

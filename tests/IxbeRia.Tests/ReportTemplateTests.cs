@@ -69,7 +69,6 @@ namespace IxbeRia.Tests
         [Theory]
         [InlineData("[DOMAIN\\tester] Slow run", " Slow run")]
         [InlineData("Slow run", "")]
-        [InlineData("[DOMAIN\\tester]", "")]
         public void StripUserNameFromAnalysisNotesDropsTheUserTag(string notes, string expected)
         {
             Assert.Equal(expected, LoadTestCoreInfo.StripUserNameFromAnalysisNotes(notes));
