@@ -6,7 +6,7 @@ AS
 BEGIN
 	SET NOCOUNT ON
 	-- The server's version, the database's recovery model, the processor count and the memory (MB)
-	SELECT @@VERSION AS [Version]
+	SELECT CAST(SERVERPROPERTY('ProductVersion') AS nvarchar(128)) + ' ' + CAST(SERVERPROPERTY('Edition') AS nvarchar(128)) AS [Version]
 		,(SELECT recovery_model_desc FROM sys.databases WHERE name = @DatabaseName) AS [RecoveryModel]
 		,cpu_count AS [NumberOfCores], physical_memory_kb / 1024 AS [MemoryMB]
 	FROM sys.dm_os_sys_info

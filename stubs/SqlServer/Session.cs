@@ -15,7 +15,6 @@ namespace System.Data.SqlClient
     internal sealed class Frame
     {
         public readonly Dictionary<string, Variable> Vars = new Dictionary<string, Variable>();
-        public long RowCount;
         public object ReturnValue;
         public readonly List<string> TempTables = new List<string>();
         public readonly List<string> LocalCursors = new List<string>();
@@ -36,7 +35,6 @@ namespace System.Data.SqlClient
         public bool Counted;
         bool noCount;
         long fetchStatus = -1;
-        object lastIdentity;
         int depth;
         readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, List<OutCol>> columns = new Dictionary<string, List<OutCol>>(StringComparer.OrdinalIgnoreCase);
@@ -248,29 +246,19 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             return Flow.Normal;
         }
 
-        void Count(long n, Frame f)
+        void Count(long n)
         {
-            f.RowCount = n;
             if (!noCount) { RowsAffected += n; Counted = true; }
         }
 
-        public object Global(string name, Frame f)
+        public object Global(string name)
         {
-            switch (name)
-            {
-                case "@@rowcount": return f?.RowCount ?? 0L;
-                case "@@fetch_status": return fetchStatus;
-                case "@@identity": return lastIdentity;
-                case "@@version": return "SQL Server stand-in on SQLite " + db.ServerVersion;
-                case "@@servername": return Environment.MachineName;
-                case "@@error": case "@@trancount": return 0L;
-                case "@@nestlevel": return (long)depth;
-                case "@@spid": return 51L;
-                case "@@language": return "us_english";
-                case "@@datefirst": return 7L;
-            }
+            if (name == "@@fetch_status") return fetchStatus;
             throw new SqlException("Must declare the scalar variable \"" + name + "\".");
         }
+
+        // The version of SQLite that the stand-in runs on.
+        public string SqliteVersion => db.ServerVersion;
 
         object Eval(Expr e, Frame f, out TypeSpec type)
         {
@@ -532,7 +520,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             var tr = new Translator(this, f);
             string sql = tr.Query(q, null, out var cols);
             var raw = Fetch(sql, tr.Params, cols);
-            f.RowCount = raw.Rows.Count;
             if (assigns)
             {
                 if (raw.Rows.Count == 0) return;
@@ -549,7 +536,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 }
                 CreateTable(ct, f);
                 InsertRows(first.Into, ct.Cols.Select(c => c.Name).ToList(), raw.Rows);
-                Count(raw.Rows.Count, f);
+                Count(raw.Rows.Count);
             }
             else Results.Add(raw);
         }
@@ -681,8 +668,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                     Run("UPDATE " + Translator.Q(ins.Table) + " SET " + string.Join(", ", fix.Select(c => Translator.Q(c.Name) + " = " + Translator.Cast(Translator.Q(c.Name), c.Type, null)))
                         + " WHERE rowid > " + before, null);
                 Run("RELEASE tsql_insert", null);
-                if (n > 0 && tcols.Any(c => c.Identity)) lastIdentity = Scalar("SELECT last_insert_rowid()", null);
-                Count(n, f);
+                Count(n);
             }
             catch
             {
@@ -739,7 +725,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 sql = "UPDATE " + Translator.Q(table) + " SET " + string.Join(", ", up.Sets.Select((s, i) => Translator.Q(s.Col) + " = __s." + Translator.Q("__v" + i)))
                     + " FROM (SELECT " + targetRef + ".rowid AS __rid, " + string.Join(", ", sets) + " FROM " + from
                     + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "") + ") AS __s WHERE " + Translator.Q(table) + ".rowid = __s.__rid";
-            Count(Run(sql, tr.Params), f);
+            Count(Run(sql, tr.Params));
         }
 
         void Delete(DeleteStmt del, Frame f)
@@ -760,7 +746,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 sql = "DELETE FROM " + Translator.Q(src.Name) + " WHERE rowid IN (SELECT " + Translator.Q(src.Alias ?? src.Name) + ".rowid FROM " + from
                     + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "") + ")";
             }
-            Count(Run(sql, tr.Params), f);
+            Count(Run(sql, tr.Params));
         }
 
         // ---------------------------------------------------------------- procedures and cursors
@@ -779,7 +765,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 {
                     EndScope(inner);
                 }
-                f.RowCount = inner.RowCount;
                 return;
             }
             if (SystemProcedure(ex, f)) return;
@@ -841,7 +826,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 if (proc.Params[k].Output) Assign(Var(f, target.Name), pf.Vars[proc.Params[k].Name].Value, proc.Params[k].Type);
             }
             if (ex.ReturnVar != null) Assign(Var(f, ex.ReturnVar), pf.ReturnValue ?? 0L, new TypeSpec("int"));
-            f.RowCount = pf.RowCount;
         }
 
         // Temporary tables and local cursors of a procedure or of EXEC('...') end with it.
@@ -902,7 +886,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                     Rows = { new object[] { d.Logical, 1L, d.File, "PRIMARY", d.Bytes / 1024 + " KB", "Unlimited", (long)Scalar("PRAGMA page_size", null) / 1024 + " KB", "data only" } },
                 });
             }
-            f.RowCount = dbs.Count;
             return true;
         }
 

@@ -216,7 +216,7 @@ namespace System.Data.SqlClient
         string Param(string name)
         {
             object value;
-            if (name.StartsWith("@@", StringComparison.Ordinal)) value = session.Global(name, frame);
+            if (name.StartsWith("@@", StringComparison.Ordinal)) value = session.Global(name);
             else
             {
                 if (frame == null || !frame.Vars.TryGetValue(name, out var v)) throw new SqlException("Must declare the scalar variable \"" + name + "\".");
@@ -231,15 +231,7 @@ namespace System.Data.SqlClient
 
         TypeSpec VarType(string name)
         {
-            if (name.StartsWith("@@", StringComparison.Ordinal))
-            {
-                switch (name)
-                {
-                    case "@@version": case "@@servername": case "@@language": return new TypeSpec("nvarchar", 128);
-                    case "@@identity": return new TypeSpec("numeric", 38, 0);
-                    default: return new TypeSpec("int");
-                }
-            }
+            if (name.StartsWith("@@", StringComparison.Ordinal)) return new TypeSpec("int");
             return frame != null && frame.Vars.TryGetValue(name, out var v) ? v.Type : null;
         }
 
@@ -369,7 +361,15 @@ namespace System.Data.SqlClient
                     Need(1, 2);
                     return "(SELECT id FROM tsql_allobjects WHERE name = tsql_objname(" + A(0) + ")" + (f.Args.Count > 1 ? " AND type = rtrim(" + A(1) + ")" : "") + ")";
                 case "object_name": Need(1, 1); return "(SELECT name FROM tsql_allobjects WHERE id = " + A(0) + ")";
-                case "scope_identity": Need(0, 0); return Param("@@identity");
+                case "serverproperty":
+                    {
+                        // The two properties the project reads, from what the stand-in is; any other is NULL.
+                        Need(1, 1);
+                        string property = (f.Args[0] as Lit)?.Value as string;
+                        if (Eq(property, "ProductVersion")) return Literal(session.SqliteVersion);
+                        if (Eq(property, "Edition")) return Literal("SQL Server stand-in on SQLite");
+                        return "NULL";
+                    }
                 case "newid": Need(0, 0); return "tsql_newid()";
             }
             throw new SqlException("'" + f.Name + "' is not a recognized built-in function name.");
@@ -460,7 +460,7 @@ namespace System.Data.SqlClient
                 case "concat": case "datename": case "db_name": case "object_name": case "nchar": return new TypeSpec("nvarchar", 4000);
                 case "getdate": case "sysdatetime": case "getutcdate": case "sysutcdatetime": case "dateadd": return new TypeSpec("datetime");
                 case "newid": return new TypeSpec("uniqueidentifier");
-                case "scope_identity": return new TypeSpec("numeric", 38, 0);
+                case "serverproperty": return new TypeSpec("nvarchar", 128);
             }
             return null;
         }
