@@ -61,32 +61,6 @@ CREATE TABLE WebLoadTestRequestMap (
     RequestUri nvarchar(2048) NOT NULL,
     PRIMARY KEY (LoadTestRunId, RequestId)
 )
-CREATE TABLE LoadTestBrowsers (
-    LoadTestRunId int NOT NULL,
-    BrowserId int NOT NULL,
-    BrowserName nvarchar(64) NOT NULL,
-    PRIMARY KEY (LoadTestRunId, BrowserId)
-)
-CREATE TABLE LoadTestNetworks (
-    LoadTestRunId int NOT NULL,
-    NetworkId int NOT NULL,
-    NetworkName nvarchar(64) NOT NULL,
-    PRIMARY KEY (LoadTestRunId, NetworkId)
-)
-CREATE TABLE LoadTestTestSummaryData (
-    LoadTestRunId int NOT NULL,
-    TestCaseId int NOT NULL,
-    TestsRun int NOT NULL,
-    Average float NULL,
-    Minimum float NULL,
-    Maximum float NULL,
-    Percentile90 float NULL,
-    Percentile95 float NULL,
-    Percentile99 float NULL,
-    Median float NULL,
-    StandardDeviation float NULL,
-    PRIMARY KEY (LoadTestRunId, TestCaseId)
-)
 CREATE TABLE LoadTestTransactionSummaryData (
     LoadTestRunId int NOT NULL,
     TransactionId int NOT NULL,
@@ -253,29 +227,4 @@ LEFT JOIN LoadTestRunAgent AS a ON a.LoadTestRunId = m.LoadTestRunId AND a.Agent
 LEFT JOIN LoadTestCase AS tc ON tc.LoadTestRunId = m.LoadTestRunId AND tc.TestCaseId = m.TestCaseId
 LEFT JOIN LoadTestScenario AS sc ON sc.LoadTestRunId = tc.LoadTestRunId AND sc.ScenarioId = tc.ScenarioId
 LEFT JOIN LoadTestMessageType AS mt ON mt.MessageType = m.MessageType
-GO
-CREATE VIEW LoadTestTestResults AS
-SELECT t.LoadTestRunId, sc.ScenarioName, tc.TestCaseName, t.TestCaseId, t.TestsRun, t.Average,
-    t.Minimum, t.Maximum, t.Percentile90, t.Percentile95, t.Percentile99, t.Median, t.StandardDeviation
-FROM LoadTestTestSummaryData AS t
-INNER JOIN LoadTestCase AS tc ON tc.LoadTestRunId = t.LoadTestRunId AND tc.TestCaseId = t.TestCaseId
-INNER JOIN LoadTestScenario AS sc ON sc.LoadTestRunId = tc.LoadTestRunId AND sc.ScenarioId = tc.ScenarioId
-GO
-CREATE VIEW LoadTestTransactionResults AS
-SELECT t.LoadTestRunId, sc.ScenarioName, tc.TestCaseName, tr.TransactionName, t.TransactionId,
-    t.TransactionCount, t.Average, t.Minimum, t.Maximum, t.Percentile90, t.Percentile95, t.Percentile99,
-    t.Median, t.StandardDeviation, t.AvgTransactionTime
-FROM LoadTestTransactionSummaryData AS t
-INNER JOIN WebLoadTestTransaction AS tr ON tr.LoadTestRunId = t.LoadTestRunId AND tr.TransactionId = t.TransactionId
-INNER JOIN LoadTestCase AS tc ON tc.LoadTestRunId = tr.LoadTestRunId AND tc.TestCaseId = tr.TestCaseId
-INNER JOIN LoadTestScenario AS sc ON sc.LoadTestRunId = tc.LoadTestRunId AND sc.ScenarioId = tc.ScenarioId
-GO
-CREATE VIEW LoadTestPageResults AS
-SELECT p.LoadTestRunId, sc.ScenarioName, tc.TestCaseName, rm.RequestUri, p.PageId, p.PageCount,
-    p.Average, p.Minimum, p.Maximum, p.Percentile90, p.Percentile95, p.Percentile99, p.Median,
-    p.StandardDeviation
-FROM LoadTestPageSummaryData AS p
-INNER JOIN WebLoadTestRequestMap AS rm ON rm.LoadTestRunId = p.LoadTestRunId AND rm.RequestId = p.PageId
-INNER JOIN LoadTestCase AS tc ON tc.LoadTestRunId = rm.LoadTestRunId AND tc.TestCaseId = rm.TestCaseId
-INNER JOIN LoadTestScenario AS sc ON sc.LoadTestRunId = tc.LoadTestRunId AND sc.ScenarioId = tc.ScenarioId
 GO

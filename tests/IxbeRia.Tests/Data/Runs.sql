@@ -91,8 +91,6 @@ INSERT INTO LoadTestTransactionDetail (LoadTestRunId, TransactionDetailId, TestD
 VALUES (1, 1, 3, '2026-03-02T10:02:31', 1, 3.0, 2.5, 1), (1, 2, 4, '2026-03-02T10:03:11', 1, 5.0, 4.5, 1)
 INSERT INTO LoadTestPageDetail (LoadTestRunId, PageDetailId, TestDetailId, TimeStamp, PageId, ResponseTime, InMeasurementInterval)
 VALUES (1, 1, 1, '2026-03-02T10:00:21', 1, 1.0, 1), (1, 2, 2, '2026-03-02T10:01:01', 1, 2.0, 1), (1, 3, 4, '2026-03-02T10:03:12', 1, 6.0, 1)
-INSERT INTO LoadTestTestSummaryData (LoadTestRunId, TestCaseId, TestsRun, Average, Minimum, Maximum)
-VALUES (1, 1, 2, 3.0, 2.0, 4.0), (1, 2, 2, 7.0, 6.0, 8.0)
 INSERT INTO LoadTestTransactionSummaryData (LoadTestRunId, TransactionId, TransactionCount, Average, Minimum, Maximum, AvgTransactionTime)
 VALUES (1, 1, 2, 4.0, 3.0, 5.0, 3.5)
 INSERT INTO LoadTestPageSummaryData (LoadTestRunId, PageId, PageCount, Average, Minimum, Maximum)
