@@ -40,7 +40,7 @@ namespace System.Data.SqlClient
         public Query Nested;    // a parenthesised query used as a term of a UNION
         public bool Distinct; public Expr Top;
         public List<SelectItem> Items = new List<SelectItem>();
-        public string Into; public List<TableRef> From = new List<TableRef>();
+        public List<TableRef> From = new List<TableRef>();
         public Expr Where, Having; public List<Expr> GroupBy = new List<Expr>();
     }
     internal sealed class Query
@@ -59,48 +59,37 @@ namespace System.Data.SqlClient
     internal sealed class BlockStmt : Stmt { public List<Stmt> Body = new List<Stmt>(); }
     internal sealed class IfStmt : Stmt { public Expr Cond; public Stmt Then, Else; }
     internal sealed class WhileStmt : Stmt { public Expr Cond; public Stmt Body; }
-    internal sealed class DeclareStmt : Stmt { public List<(string Name, TypeSpec Type, Expr Init)> Vars = new List<(string, TypeSpec, Expr)>(); }
-    internal sealed class DeclareCursorStmt : Stmt { public string Name; public Query Q; public bool Local; }
-    internal sealed class SetVarStmt : Stmt { public string Name, Op; public Expr Value; }
-    internal sealed class SetOptionStmt : Stmt { public string Option; public bool On; }
-    internal sealed class NoopStmt : Stmt { }
+    internal sealed class DeclareStmt : Stmt { public List<(string Name, TypeSpec Type)> Vars = new List<(string, TypeSpec)>(); }
+    internal sealed class DeclareCursorStmt : Stmt { public string Name; public Query Q; }
+    internal sealed class SetVarStmt : Stmt { public string Name; public Expr Value; }
+    internal sealed class SetNoCountStmt : Stmt { public bool On; }
     internal sealed class SelectStmt : Stmt { public Query Q; }
     internal sealed class InsertStmt : Stmt
     {
-        public string Table; public List<string> Cols; public List<List<Expr>> Rows; public Query Q; public ExecStmt Exec;
+        public string Table; public List<string> Cols; public List<List<Expr>> Rows; public Query Q;
     }
     internal sealed class UpdateStmt : Stmt
     {
-        public string Target; public List<(string Col, string Op, Expr Value)> Sets = new List<(string, string, Expr)>();
-        public List<TableRef> From = new List<TableRef>(); public Expr Where;
+        public string Target; public List<(string Col, Expr Value)> Sets = new List<(string, Expr)>(); public Expr Where;
     }
-    internal sealed class DeleteStmt : Stmt { public string Target; public List<TableRef> From = new List<TableRef>(); public Expr Where; }
+    internal sealed class DeleteStmt : Stmt { public string Target; public Expr Where; }
     internal sealed class ColumnDef
     {
-        public string Name; public TypeSpec Type; public bool NotNull, Identity, Pk; public Expr Default;
+        public string Name; public TypeSpec Type; public bool NotNull, Pk;
     }
     internal sealed class CreateTableStmt : Stmt { public string Name; public List<ColumnDef> Cols = new List<ColumnDef>(); public List<string> Pk = new List<string>(); }
-    internal sealed class CreateViewStmt : Stmt { public string Name, Text; public Query Q; public bool Alter; }
-    internal sealed class ParamDef { public string Name; public TypeSpec Type; public Expr Default; public bool Output; }
+    internal sealed class CreateViewStmt : Stmt { public string Name; public Query Q; }
+    internal sealed class ParamDef { public string Name; public TypeSpec Type; public Expr Default; }
     internal sealed class CreateProcStmt : Stmt
     {
-        public string Name, Text; public bool Alter;
+        public string Name, Text;
         public List<ParamDef> Params = new List<ParamDef>(); public List<Stmt> Body = new List<Stmt>();
     }
-    internal sealed class CreateIndexStmt : Stmt { public string Name, Table; public List<string> Cols = new List<string>(); public bool Unique; }
-    internal sealed class DropStmt : Stmt { public string Kind; public List<string> Names = new List<string>(); public bool IfExists; }
+    internal sealed class DropStmt : Stmt { public string Kind, Name; }
     internal sealed class ExecStmt : Stmt
     {
-        public string Proc, ReturnVar; public Expr Dynamic;
-        public List<(string Name, Expr Value, bool Output)> Args = new List<(string, Expr, bool)>();
+        public string Proc; public Expr Dynamic;
+        public List<(string Name, Expr Value)> Args = new List<(string, Expr)>();
     }
-    internal sealed class ReturnStmt : Stmt { public Expr Value; }
     internal sealed class CursorStmt : Stmt { public string Op, Name; public List<string> Into = new List<string>(); }
-    internal sealed class TruncateStmt : Stmt { public string Table; }
-    internal sealed class RaiseStmt : Stmt { public Expr Msg, Severity; public List<Expr> Args = new List<Expr>(); }
-    internal sealed class BreakStmt : Stmt { public bool Continue; }
-    internal sealed class PrintStmt : Stmt { public Expr Value; }
-
-    // DEFAULT given as an EXEC argument.
-    internal sealed class DefaultArg : Expr { }
 }

@@ -95,18 +95,11 @@ namespace System.Data.SqlClient
         {
             var t = Peek();
             if (t.IsOp(";")) { pos++; return null; }
-            if (t.IsOp("(")) return new SelectStmt { Q = ParseQuery() };
             if (t.Kind != Tok.Ident || t.Quoted) throw Syntax();
             switch (t.Text.ToUpperInvariant())
             {
                 case "BEGIN":
                     pos++;
-                    if (Accept("TRAN") || Accept("TRANSACTION"))
-                    {
-                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                        return new NoopStmt();
-                    }
-                    if (Peek().Is("TRY")) throw Unsupported("BEGIN TRY");
                     var block = new BlockStmt();
                     while (!Peek().Is("END"))
                     {
@@ -134,80 +127,29 @@ namespace System.Data.SqlClient
                 case "INSERT": return ParseInsert();
                 case "UPDATE": return ParseUpdate();
                 case "DELETE": return ParseDelete();
-                case "CREATE": return ParseCreate(false);
-                case "ALTER": return ParseCreate(true);
+                case "CREATE": return ParseCreate();
                 case "DROP": return ParseDrop();
                 case "EXEC":
                 case "EXECUTE": return ParseExec();
-                case "RETURN":
-                    pos++;
-                    return new ReturnStmt { Value = IsExprStart(Peek()) ? ParseExpr() : null };
                 case "OPEN":
                 case "CLOSE":
                 case "DEALLOCATE":
                     pos++;
-                    Accept("GLOBAL");
                     return new CursorStmt { Op = t.Text.ToUpperInvariant(), Name = Ident() };
                 case "FETCH":
                     {
                         pos++;
-                        if (!Accept("NEXT") && (Peek().Is("PRIOR") || Peek().Is("FIRST") || Peek().Is("LAST") || Peek().Is("ABSOLUTE") || Peek().Is("RELATIVE")))
-                            throw Unsupported("FETCH " + Peek());
-                        Accept("FROM");
-                        Accept("GLOBAL");
+                        Expect("NEXT");
+                        Expect("FROM");
                         var st = new CursorStmt { Op = "FETCH", Name = Ident() };
-                        if (Accept("INTO"))
+                        Expect("INTO");
+                        do
                         {
-                            do
-                            {
-                                if (Peek().Kind != Tok.Var) throw Syntax();
-                                st.Into.Add(Next().Text.ToLowerInvariant());
-                            } while (AcceptOp(","));
-                        }
+                            if (Peek().Kind != Tok.Var) throw Syntax();
+                            st.Into.Add(Next().Text.ToLowerInvariant());
+                        } while (AcceptOp(","));
                         return st;
                     }
-                case "TRUNCATE":
-                    pos++;
-                    Expect("TABLE");
-                    return new TruncateStmt { Table = ObjectName() };
-                case "PRINT":
-                    pos++;
-                    return new PrintStmt { Value = ParseExpr() };
-                case "BREAK": pos++; return new BreakStmt();
-                case "CONTINUE": pos++; return new BreakStmt { Continue = true };
-                case "RAISERROR":
-                    {
-                        pos++;
-                        ExpectOp("(");
-                        var st = new RaiseStmt { Msg = ParseExpr() };
-                        ExpectOp(",");
-                        st.Severity = ParseExpr();
-                        ExpectOp(",");
-                        ParseExpr();
-                        while (AcceptOp(",")) st.Args.Add(ParseExpr());
-                        ExpectOp(")");
-                        if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
-                        return st;
-                    }
-                case "THROW":
-                    {
-                        pos++;
-                        ParseExpr();
-                        ExpectOp(",");
-                        var st = new RaiseStmt { Msg = ParseExpr(), Severity = new Lit { Value = 16L } };
-                        ExpectOp(",");
-                        ParseExpr();
-                        return st;
-                    }
-                case "COMMIT":
-                    pos++;
-                    if (Accept("TRAN") || Accept("TRANSACTION") || Accept("WORK"))
-                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                    return new NoopStmt();
-                case "USE":
-                    pos++;
-                    Ident();
-                    return new NoopStmt();
                 default:
                     throw Unsupported("the statement beginning with '" + t.Text + "'");
             }
@@ -227,28 +169,15 @@ namespace System.Data.SqlClient
             if (Peek().Kind == Tok.Ident)
             {
                 string name = Ident();
-                bool local = false;
-                while (!Peek().Is("FOR"))
-                {
-                    if (Peek().Kind == Tok.End) throw Syntax();
-                    local |= Next().Is("LOCAL");
-                }
-                pos++;
-                var q = ParseQuery();
-                if (Accept("FOR")) { Expect("READ"); Expect("ONLY"); }
-                return new DeclareCursorStmt { Name = name, Q = q, Local = local };
+                Expect("CURSOR");
+                Expect("FOR");
+                return new DeclareCursorStmt { Name = name, Q = ParseQuery() };
             }
             var st = new DeclareStmt();
             do
             {
                 if (Peek().Kind != Tok.Var) throw Syntax();
-                string name = Next().Text.ToLowerInvariant();
-                Accept("AS");
-                if (Peek().Is("TABLE") || Peek().Is("CURSOR")) throw Unsupported("DECLARE " + name + " " + Peek().Text);
-                var type = ParseType();
-                Expr init = null;
-                if (AcceptOp("=")) init = ParseExpr();
-                st.Vars.Add((name, type, init));
+                st.Vars.Add((Next().Text.ToLowerInvariant(), ParseType()));
             } while (AcceptOp(","));
             return st;
         }
@@ -259,35 +188,22 @@ namespace System.Data.SqlClient
             if (Peek().Kind == Tok.Var)
             {
                 string name = Next().Text.ToLowerInvariant();
-                var op = Next();
-                if (op.Kind != Tok.Op || !(op.Text == "=" || (op.Text.Length == 2 && op.Text[1] == '=' && op.Text != "<=" && op.Text != ">=" && op.Text != "!=")))
-                    throw Syntax();
-                return new SetVarStmt { Name = name, Op = op.Text, Value = ParseExpr() };
+                ExpectOp("=");
+                return new SetVarStmt { Name = name, Value = ParseExpr() };
             }
-            string option = Ident().ToUpperInvariant();
-            if (option == "TRANSACTION")
-            {
-                Expect("ISOLATION");
-                Expect("LEVEL");
-                Ident();
-                if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                return new NoopStmt();
-            }
-            while (AcceptOp(",")) Ident();
+            Expect("NOCOUNT");
             var v = Next();
             if (v.Kind == Tok.End) throw Syntax();
-            if (option == "ROWCOUNT" && v.Text != "0") throw Unsupported("SET ROWCOUNT");
-            return new SetOptionStmt { Option = option, On = v.Is("ON") };
+            return new SetNoCountStmt { On = v.Is("ON") };
         }
 
         Stmt ParseInsert()
         {
             pos++;
-            Accept("INTO");
+            Expect("INTO");
             var st = new InsertStmt { Table = ObjectName() };
-            if (Peek().IsOp("(") && !Peek(1).Is("SELECT"))
+            if (AcceptOp("("))
             {
-                pos++;
                 st.Cols = new List<string>();
                 do st.Cols.Add(Ident()); while (AcceptOp(","));
                 ExpectOp(")");
@@ -299,41 +215,26 @@ namespace System.Data.SqlClient
                 {
                     ExpectOp("(");
                     var row = new List<Expr>();
-                    do row.Add(Peek().Is("DEFAULT") ? (Expr)SkipDefault() : ParseExpr()); while (AcceptOp(","));
+                    do row.Add(ParseExpr()); while (AcceptOp(","));
                     ExpectOp(")");
                     st.Rows.Add(row);
                 } while (AcceptOp(","));
             }
-            else if (Peek().Is("EXEC") || Peek().Is("EXECUTE")) st.Exec = (ExecStmt)ParseExec();
-            else if (Accept("DEFAULT")) { Expect("VALUES"); st.Rows = new List<List<Expr>> { new List<Expr>() }; st.Cols = new List<string>(); }
             else st.Q = ParseQuery();
             return st;
         }
-
-        DefaultArg SkipDefault() { pos++; return new DefaultArg(); }
 
         Stmt ParseUpdate()
         {
             pos++;
             var st = new UpdateStmt { Target = ObjectName() };
-            SkipHints();
             Expect("SET");
             do
             {
-                string col;
-                if (Peek().Kind == Tok.Var) col = Next().Text.ToLowerInvariant();
-                else
-                {
-                    var parts = new List<string> { Ident() };
-                    while (AcceptOp(".")) parts.Add(Ident());
-                    col = parts[parts.Count - 1];
-                }
-                var op = Next();
-                if (op.Kind != Tok.Op || !op.Text.EndsWith("=", StringComparison.Ordinal) || op.Text == "<=" || op.Text == ">=" || op.Text == "!=")
-                    throw Syntax();
-                st.Sets.Add((col, op.Text, Peek().Is("DEFAULT") ? SkipDefault() : ParseExpr()));
+                string col = Ident();
+                ExpectOp("=");
+                st.Sets.Add((col, ParseExpr()));
             } while (AcceptOp(","));
-            if (Accept("FROM")) st.From = ParseFromList();
             if (Accept("WHERE")) st.Where = ParseExpr();
             return st;
         }
@@ -341,74 +242,40 @@ namespace System.Data.SqlClient
         Stmt ParseDelete()
         {
             pos++;
-            if (Peek().Is("TOP")) throw Unsupported("DELETE TOP");
-            Accept("FROM");
+            Expect("FROM");
             var st = new DeleteStmt { Target = ObjectName() };
-            if (Accept("FROM")) st.From = ParseFromList();
             if (Accept("WHERE")) st.Where = ParseExpr();
             return st;
         }
 
-        Stmt ParseCreate(bool alter)
+        Stmt ParseCreate()
         {
             var start = Next();
-            if (Accept("TABLE"))
-            {
-                if (alter) throw Unsupported("ALTER TABLE");
-                return ParseCreateTable();
-            }
+            if (Accept("TABLE")) return ParseCreateTable();
             if (Accept("VIEW"))
             {
-                var v = new CreateViewStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
-                if (Peek().IsOp("(")) throw Unsupported("a column list on CREATE VIEW");
-                if (Accept("WITH")) Ident();
+                var v = new CreateViewStmt { Name = ObjectName() };
                 Expect("AS");
                 v.Q = ParseQuery();
-                while (AcceptOp(";")) { }
-                if (Peek().Kind != Tok.End) throw Syntax();
                 return v;
             }
-            if (Accept("PROC") || Accept("PROCEDURE"))
+            Expect("PROCEDURE");
+            var p = new CreateProcStmt { Name = ObjectName(), Text = sql.Substring(start.Start) };
+            while (Peek().Kind == Tok.Var)
             {
-                var p = new CreateProcStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
-                bool paren = AcceptOp("(");
-                while (Peek().Kind == Tok.Var)
-                {
-                    var d = new ParamDef { Name = Next().Text.ToLowerInvariant() };
-                    Accept("AS");
-                    d.Type = ParseType();
-                    Accept("VARYING");
-                    if (AcceptOp("=")) d.Default = ParseArgValue();
-                    if (Accept("OUTPUT") || Accept("OUT")) d.Output = true;
-                    Accept("READONLY");
-                    p.Params.Add(d);
-                    if (!AcceptOp(",")) break;
-                }
-                if (paren) ExpectOp(")");
-                if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
-                Expect("AS");
-                while (Peek().Kind != Tok.End)
-                {
-                    var s = ParseStatement();
-                    if (s != null) p.Body.Add(s);
-                }
-                return p;
+                var d = new ParamDef { Name = Next().Text.ToLowerInvariant() };
+                d.Type = ParseType();
+                if (AcceptOp("=")) d.Default = ParseArgValue();
+                p.Params.Add(d);
+                if (!AcceptOp(",")) break;
             }
-            bool unique = Accept("UNIQUE");
-            if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
-            if (!alter && Accept("INDEX"))
+            Expect("AS");
+            while (Peek().Kind != Tok.End)
             {
-                var ix = new CreateIndexStmt { Unique = unique, Name = Ident() };
-                Expect("ON");
-                ix.Table = ObjectName();
-                ExpectOp("(");
-                do { ix.Cols.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
-                ExpectOp(")");
-                if (Peek().Is("INCLUDE")) { pos++; ExpectOp("("); do Ident(); while (AcceptOp(",")); ExpectOp(")"); }
-                SkipWithAndOn();
-                return ix;
+                var s = ParseStatement();
+                if (s != null) p.Body.Add(s);
             }
-            throw Unsupported((alter ? "ALTER " : "CREATE ") + Peek());
+            return p;
         }
 
         Stmt ParseCreateTable()
@@ -417,64 +284,26 @@ namespace System.Data.SqlClient
             ExpectOp("(");
             do
             {
-                if (Peek().IsOp(")")) break;
-                if (Accept("CONSTRAINT")) Ident();
                 if (Accept("PRIMARY"))
                 {
                     Expect("KEY");
-                    if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
                     ExpectOp("(");
-                    do { st.Pk.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
+                    do st.Pk.Add(Ident()); while (AcceptOp(","));
                     ExpectOp(")");
-                    SkipWithAndOn();
                     continue;
-                }
-                if (Peek().Is("UNIQUE") || Peek().Is("FOREIGN") || Peek().Is("CHECK") || Peek().Is("INDEX"))
-                {
-                    throw Unsupported("table constraint " + Peek());
                 }
                 var c = new ColumnDef { Name = Ident(), Type = ParseType() };
                 while (true)
                 {
                     if (Accept("NOT")) { Expect("NULL"); c.NotNull = true; }
                     else if (Accept("NULL")) { }
-                    else if (Accept("IDENTITY"))
-                    {
-                        c.Identity = true;
-                        if (AcceptOp("("))
-                        {
-                            if (Next().Text != "1" || !AcceptOp(",") || Next().Text != "1") throw Unsupported("IDENTITY other than (1,1)");
-                            ExpectOp(")");
-                        }
-                    }
-                    else if (Accept("PRIMARY")) { Expect("KEY"); if (!Accept("CLUSTERED")) Accept("NONCLUSTERED"); c.Pk = true; }
-                    else if (Accept("CONSTRAINT")) Ident();
-                    else if (Accept("DEFAULT")) c.Default = ParseUnary();
-                    else if (Accept("COLLATE")) Ident();
+                    else if (Accept("PRIMARY")) { Expect("KEY"); c.Pk = true; }
                     else break;
                 }
                 st.Cols.Add(c);
             } while (AcceptOp(","));
             ExpectOp(")");
-            SkipWithAndOn();
-            if (Accept("TEXTIMAGE_ON")) Ident();
             return st;
-        }
-
-        void SkipWithAndOn()
-        {
-            if (Peek().Is("WITH") && Peek(1).IsOp("("))
-            {
-                pos += 2;
-                int depth = 1;
-                while (depth > 0 && Peek().Kind != Tok.End)
-                {
-                    var t = Next();
-                    if (t.IsOp("(")) depth++;
-                    else if (t.IsOp(")")) depth--;
-                }
-            }
-            if (Accept("ON")) Ident();
         }
 
         Stmt ParseDrop()
@@ -483,10 +312,8 @@ namespace System.Data.SqlClient
             var st = new DropStmt();
             if (Accept("TABLE")) st.Kind = "U";
             else if (Accept("VIEW")) st.Kind = "V";
-            else if (Accept("PROC") || Accept("PROCEDURE")) st.Kind = "P";
-            else throw Unsupported("DROP " + Peek());
-            if (Peek().Is("IF")) { pos++; Expect("EXISTS"); st.IfExists = true; }
-            do st.Names.Add(ObjectName()); while (AcceptOp(","));
+            else { Expect("PROCEDURE"); st.Kind = "P"; }
+            st.Name = ObjectName();
             return st;
         }
 
@@ -500,12 +327,6 @@ namespace System.Data.SqlClient
                 ExpectOp(")");
                 return st;
             }
-            if (Peek().Kind == Tok.Var && Peek(1).IsOp("="))
-            {
-                st.ReturnVar = Next().Text.ToLowerInvariant();
-                pos++;
-            }
-            if (Peek().Kind == Tok.Var) throw Unsupported("EXEC of a procedure named by a variable");
             st.Proc = ObjectName();
             if (!IsArgStart(Peek())) return st;
             do
@@ -516,23 +337,19 @@ namespace System.Data.SqlClient
                     name = Next().Text.ToLowerInvariant();
                     pos++;
                 }
-                var value = ParseArgValue();
-                bool output = Accept("OUTPUT") || Accept("OUT");
-                st.Args.Add((name, value, output));
+                st.Args.Add((name, ParseArgValue()));
             } while (AcceptOp(","));
             return st;
         }
 
         static bool IsArgStart(Token t) =>
-            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("-") || t.IsOp("+")
-            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("DEFAULT")));
+            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL")));
 
-        // A procedure argument or parameter default: a literal, a variable, NULL, DEFAULT or a bare word.
+        // A procedure argument or parameter default: a literal, a variable, NULL or a bare word.
         Expr ParseArgValue()
         {
             var t = Peek();
             if (t.Kind == Tok.Var) { pos++; return new VarRef { Name = t.Text.ToLowerInvariant() }; }
-            if (t.Is("DEFAULT")) { pos++; return new DefaultArg(); }
             if (t.Is("NULL")) { pos++; return new Lit(); }
             if (t.Kind == Tok.Ident && !IsReserved(t))
             {
@@ -624,7 +441,6 @@ namespace System.Data.SqlClient
                 if (Peek().Is("WITH") && Peek(1).Is("TIES")) throw Unsupported("TOP WITH TIES");
             }
             do c.Items.Add(ParseSelectItem()); while (AcceptOp(","));
-            if (Accept("INTO")) c.Into = ObjectName();
             if (Accept("FROM")) c.From = ParseFromList();
             if (Accept("WHERE")) c.Where = ParseExpr();
             if (Accept("GROUP"))

@@ -15,16 +15,12 @@ namespace System.Data.SqlClient
     internal sealed class Frame
     {
         public readonly Dictionary<string, Variable> Vars = new Dictionary<string, Variable>();
-        public object ReturnValue;
         public readonly List<string> TempTables = new List<string>();
-        public readonly List<string> LocalCursors = new List<string>();
     }
 
     internal sealed class RawResult { public List<OutCol> Cols; public List<object[]> Rows = new List<object[]>(); }
 
-    internal sealed class Cursor { public Query Q; public List<object[]> Rows; public int Pos; public bool Open; }
-
-    internal enum Flow { Normal, Break, Continue, Return }
+    internal sealed class Cursor { public Query Q; public List<object[]> Rows; public int Pos; }
 
     internal sealed class Session : IDisposable
     {
@@ -35,7 +31,6 @@ namespace System.Data.SqlClient
         public bool Counted;
         bool noCount;
         long fetchStatus = -1;
-        int depth;
         readonly Dictionary<string, Cursor> cursors = new Dictionary<string, Cursor>(StringComparer.OrdinalIgnoreCase);
         readonly Dictionary<string, List<OutCol>> columns = new Dictionary<string, List<OutCol>>(StringComparer.OrdinalIgnoreCase);
 
@@ -231,19 +226,13 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             }
             finally
             {
-                foreach (string c in frame.LocalCursors) cursors.Remove(c);
                 try { Run("COMMIT", null); } catch (SqliteException) { }
             }
         }
 
-        Flow ExecList(List<Stmt> list, Frame f)
+        void ExecList(List<Stmt> list, Frame f)
         {
-            foreach (var s in list)
-            {
-                var flow = Exec(s, f);
-                if (flow != Flow.Normal) return flow;
-            }
-            return Flow.Normal;
+            foreach (var s in list) Exec(s, f);
         }
 
         void Count(long n)
@@ -281,87 +270,34 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         Variable Var(Frame f, string name) =>
             f.Vars.TryGetValue(name, out var v) ? v : throw new SqlException("Must declare the scalar variable \"" + name + "\".");
 
-        Flow Exec(Stmt s, Frame f)
+        void Exec(Stmt s, Frame f)
         {
             switch (s)
             {
-                case BlockStmt b: return ExecList(b.Body, f);
+                case BlockStmt b: ExecList(b.Body, f); return;
                 case IfStmt i:
-                    if (EvalCond(i.Cond, f)) return Exec(i.Then, f);
-                    return i.Else != null ? Exec(i.Else, f) : Flow.Normal;
+                    if (EvalCond(i.Cond, f)) Exec(i.Then, f);
+                    else if (i.Else != null) Exec(i.Else, f);
+                    return;
                 case WhileStmt w:
-                    while (EvalCond(w.Cond, f))
-                    {
-                        var flow = Exec(w.Body, f);
-                        if (flow == Flow.Break) break;
-                        if (flow == Flow.Return) return flow;
-                    }
-                    return Flow.Normal;
+                    while (EvalCond(w.Cond, f)) Exec(w.Body, f);
+                    return;
                 case DeclareStmt d:
-                    foreach (var (name, type, init) in d.Vars)
-                    {
-                        if (f.Vars.ContainsKey(name))
-                            throw new SqlException("The variable name '" + name + "' has already been declared. Variable names must be unique within a query batch or stored procedure.");
-                        var v = new Variable { Type = type };
-                        if (init != null) Assign(v, Eval(init, f, out var t), t);
-                        f.Vars[name] = v;
-                    }
-                    return Flow.Normal;
-                case DeclareCursorStmt dc:
-                    if (cursors.ContainsKey(dc.Name)) throw new SqlException("A cursor with the name '" + dc.Name + "' already exists.");
-                    cursors[dc.Name] = new Cursor { Q = dc.Q };
-                    if (dc.Local) f.LocalCursors.Add(dc.Name);
-                    return Flow.Normal;
-                case SetVarStmt sv:
-                    {
-                        var v = Var(f, sv.Name);
-                        Expr e = sv.Op == "=" ? sv.Value : new Binary { Op = sv.Op.Substring(0, 1), L = new VarRef { Name = sv.Name }, R = sv.Value };
-                        Assign(v, Eval(e, f, out var t), t);
-                        return Flow.Normal;
-                    }
-                case SetOptionStmt so:
-                    if (so.Option == "NOCOUNT") noCount = so.On;
-                    return Flow.Normal;
-                case NoopStmt _: return Flow.Normal;
-                case PrintStmt p: Eval(p.Value, f, out _); return Flow.Normal;
-                case SelectStmt sel: Select(sel.Q, f); return Flow.Normal;
-                case InsertStmt ins: Insert(ins, f); return Flow.Normal;
-                case UpdateStmt up: Update(up, f); return Flow.Normal;
-                case DeleteStmt del: Delete(del, f); return Flow.Normal;
-                case TruncateStmt tr:
-                    RequireTable(tr.Table);
-                    Run("DELETE FROM " + Translator.Q(tr.Table), null);
-                    if (Scalar("SELECT count(*) FROM sqlite_master WHERE name = 'sqlite_sequence'", null) is long seq && seq > 0)
-                        Run("DELETE FROM sqlite_sequence WHERE name = @n", new Dictionary<string, object> { ["@n"] = tr.Table });
-                    return Flow.Normal;
-                case CreateTableStmt ct: CreateTable(ct, f); return Flow.Normal;
-                case CreateViewStmt cv: CreateView(cv); return Flow.Normal;
-                case CreateProcStmt cp: CreateProc(cp); return Flow.Normal;
-                case CreateIndexStmt ci:
-                    RequireTable(ci.Table);
-                    Run("CREATE " + (ci.Unique ? "UNIQUE " : "") + "INDEX " + Translator.Q(ci.Table + "." + ci.Name) + " ON " + Translator.Q(ci.Table)
-                        + " (" + string.Join(", ", ci.Cols.Select(Translator.Q)) + ")", null);
-                    return Flow.Normal;
-                case DropStmt dr: Drop(dr); return Flow.Normal;
-                case ExecStmt ex: Exec(ex, f); return Flow.Normal;
-                case ReturnStmt r:
-                    f.ReturnValue = r.Value != null ? Values.Convert(Eval(r.Value, f, out var rt), new TypeSpec("int"), rt, -1) : 0L;
-                    return Flow.Return;
-                case BreakStmt br: return br.Continue ? Flow.Continue : Flow.Break;
-                case CursorStmt cs: CursorOp(cs, f); return Flow.Normal;
-                case RaiseStmt rs:
-                    {
-                        object msg = Eval(rs.Msg, f, out var mt);
-                        if (!(msg is string text)) throw new SqlException("The SQL Server stand-in runs RAISERROR and THROW with message text only.");
-                        foreach (var a in rs.Args)
-                        {
-                            object av = Eval(a, f, out var at);
-                            int k = text.IndexOf('%');
-                            if (k >= 0 && k + 1 < text.Length) text = text.Substring(0, k) + Values.ToText(av ?? "(null)", at, -1) + text.Substring(k + 2);
-                        }
-                        if (Values.ToDouble(Eval(rs.Severity, f, out _), null) >= 11) throw new SqlException(text);
-                        return Flow.Normal;
-                    }
+                    foreach (var (name, type) in d.Vars) f.Vars[name] = new Variable { Type = type };
+                    return;
+                case DeclareCursorStmt dc: cursors[dc.Name] = new Cursor { Q = dc.Q }; return;
+                case SetVarStmt sv: Assign(Var(f, sv.Name), Eval(sv.Value, f, out var t), t); return;
+                case SetNoCountStmt nc: noCount = nc.On; return;
+                case SelectStmt sel: Select(sel.Q, f); return;
+                case InsertStmt ins: Insert(ins, f); return;
+                case UpdateStmt up: Update(up, f); return;
+                case DeleteStmt del: Delete(del, f); return;
+                case CreateTableStmt ct: CreateTable(ct, f); return;
+                case CreateViewStmt cv: CreateView(cv); return;
+                case CreateProcStmt cp: CreateProc(cp); return;
+                case DropStmt dr: Drop(dr); return;
+                case ExecStmt ex: Exec(ex, f); return;
+                case CursorStmt cs: CursorOp(cs, f); return;
             }
             throw new SqlException("The SQL Server stand-in does not run " + s.GetType().Name + ".");
         }
@@ -389,8 +325,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 using (var r = cmd.ExecuteReader())
                     while (r.Read())
                     {
-                        string decl = r.GetString(1);
-                        list.Add(new OutCol { Name = r.GetString(0), Type = Values.ParseDecl(decl), Identity = decl.Equals("integer", StringComparison.OrdinalIgnoreCase) });
+                        list.Add(new OutCol { Name = r.GetString(0), Type = Values.ParseDecl(r.GetString(1)) });
                     }
                 if (list.Count == 0) list = null;
             }
@@ -420,30 +355,17 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             bool temp = ct.Name.StartsWith("#", StringComparison.Ordinal);
             if (temp ? GetColumns(ct.Name) != null : ObjectType(ct.Name) != null)
                 throw new SqlException("There is already an object named '" + ct.Name + "' in the database.");
-            var tr = new Translator(this, null);
             var defs = new List<string>();
-            var identity = ct.Cols.FirstOrDefault(c => c.Identity);
             var pk = ct.Pk.Count > 0 ? ct.Pk : ct.Cols.Where(c => c.Pk).Select(c => c.Name).ToList();
             foreach (var c in ct.Cols)
             {
                 var sb = new StringBuilder(Translator.Q(c.Name)).Append(' ');
-                if (c.Identity)
-                {
-                    if (!Values.IsInteger(c.Type)) throw new SqlException("Identity column '" + c.Name + "' must be of data type int, bigint, smallint, tinyint, or decimal or numeric with a scale of 0.");
-                    sb.Append("integer PRIMARY KEY AUTOINCREMENT");
-                }
-                else
-                {
-                    sb.Append(Values.SqliteDecl(c.Type));
-                    if (Values.IsChar(c.Type)) sb.Append(" COLLATE NOCASE");
-                    if (c.NotNull) sb.Append(" NOT NULL");
-                }
-                if (c.Default != null)
-                    sb.Append(" DEFAULT (").Append(NeedsFix(c.Type) ? Translator.Cast(tr.Expr(c.Default, new Scope()), c.Type, tr.Infer(c.Default, new Scope())) : tr.Expr(c.Default, new Scope())).Append(')');
+                sb.Append(Values.SqliteDecl(c.Type));
+                if (Values.IsChar(c.Type)) sb.Append(" COLLATE NOCASE");
+                if (c.NotNull) sb.Append(" NOT NULL");
                 defs.Add(sb.ToString());
             }
-            if (pk.Count > 0 && !(identity != null && pk.Count == 1 && pk[0].Equals(identity.Name, StringComparison.OrdinalIgnoreCase)))
-                defs.Add((identity != null ? "UNIQUE (" : "PRIMARY KEY (") + string.Join(", ", pk.Select(Translator.Q)) + ")");
+            if (pk.Count > 0) defs.Add("PRIMARY KEY (" + string.Join(", ", pk.Select(Translator.Q)) + ")");
             Run("CREATE " + (temp ? "TEMP " : "") + "TABLE " + Translator.Q(ct.Name) + " (" + string.Join(", ", defs) + ")", null);
             columns.Clear();
             if (temp) f.TempTables.Add(ct.Name);
@@ -452,61 +374,34 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
 
         void CreateView(CreateViewStmt cv)
         {
-            if (cv.Alter)
-            {
-                if (ObjectType(cv.Name) != "V") throw new SqlException("Invalid object name '" + cv.Name + "'.");
-                Drop(new DropStmt { Kind = "V", Names = { cv.Name } });
-            }
-            else CheckNew(cv.Name);
+            CheckNew(cv.Name);
             var tr = new Translator(this, null);
             string sql = tr.Query(cv.Q, null, out var cols);
-            for (int i = 0; i < cols.Count; i++)
-            {
-                if (cols[i].Name == "") throw new SqlException("Create View or Function failed because no column name was specified for column " + (i + 1) + ".");
-                if (cols.Take(i).Any(c => c.Name.Equals(cols[i].Name, StringComparison.OrdinalIgnoreCase)))
-                    throw new SqlException("Column names in each view or function must be unique. Column name '" + cols[i].Name + "' in view or function '" + cv.Name + "' is specified more than once.");
-            }
             Run("CREATE VIEW " + Translator.Q(cv.Name) + " AS " + sql, null);
-            AddObject(cv.Name, "V", cv.Text, string.Concat(cols.Select(c => c.Name + "\t" + c.Type + "\n")));
+            AddObject(cv.Name, "V", null, string.Concat(cols.Select(c => c.Name + "\t" + c.Type + "\n")));
         }
 
         void CreateProc(CreateProcStmt cp)
         {
-            if (cp.Alter)
-            {
-                if (ObjectType(cp.Name) != "P") throw new SqlException("Invalid object name '" + cp.Name + "'.");
-                Run("UPDATE tsql_objects SET definition = @d WHERE name = @n", new Dictionary<string, object> { ["@n"] = cp.Name, ["@d"] = cp.Text });
-                return;
-            }
             CheckNew(cp.Name);
             AddObject(cp.Name, "P", cp.Text, null);
         }
 
         void Drop(DropStmt d)
         {
-            string word = d.Kind == "U" ? "table" : d.Kind == "V" ? "view" : "procedure";
-            foreach (string name in d.Names)
+            string word = d.Kind == "U" ? "table" : d.Kind == "V" ? "view" : "procedure", name = d.Name;
+            if (d.Kind == "U" && name.StartsWith("#", StringComparison.Ordinal))
             {
-                if (d.Kind == "U" && name.StartsWith("#", StringComparison.Ordinal))
-                {
-                    if (GetColumns(name) == null)
-                    {
-                        if (d.IfExists) continue;
-                        throw new SqlException("Cannot drop the table '" + name + "', because it does not exist or you do not have permission.");
-                    }
-                    Run("DROP TABLE temp." + Translator.Q(name), null);
-                    columns.Clear();
-                    continue;
-                }
-                if (!string.Equals(ObjectType(name), d.Kind, StringComparison.OrdinalIgnoreCase))
-                {
-                    if (d.IfExists) continue;
-                    throw new SqlException("Cannot drop the " + word + " '" + name + "', because it does not exist or you do not have permission.");
-                }
-                if (d.Kind != "P") Run("DROP " + word.ToUpperInvariant() + " main." + Translator.Q(name), null);
-                Run("DELETE FROM tsql_objects WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
+                if (GetColumns(name) == null) throw new SqlException("Cannot drop the table '" + name + "', because it does not exist or you do not have permission.");
+                Run("DROP TABLE temp." + Translator.Q(name), null);
                 columns.Clear();
+                return;
             }
+            if (!string.Equals(ObjectType(name), d.Kind, StringComparison.OrdinalIgnoreCase))
+                throw new SqlException("Cannot drop the " + word + " '" + name + "', because it does not exist or you do not have permission.");
+            if (d.Kind != "P") Run("DROP " + word.ToUpperInvariant() + " main." + Translator.Q(name), null);
+            Run("DELETE FROM tsql_objects WHERE name = @n", new Dictionary<string, object> { ["@n"] = name });
+            columns.Clear();
         }
 
         // ---------------------------------------------------------------- queries and changes
@@ -515,8 +410,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         {
             var first = q.Cores[0];
             bool assigns = first.Items.Any(i => i.AssignVar != null);
-            if (assigns && first.Items.Any(i => i.AssignVar == null))
-                throw new SqlException("A SELECT statement that assigns a value to a variable must not be combined with data-retrieval operations.");
             var tr = new Translator(this, f);
             string sql = tr.Query(q, null, out var cols);
             var raw = Fetch(sql, tr.Params, cols);
@@ -526,23 +419,11 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 var last = raw.Rows[raw.Rows.Count - 1];
                 for (int i = 0; i < first.Items.Count; i++) Assign(Var(f, first.Items[i].AssignVar), last[i], raw.Cols[i].Type);
             }
-            else if (first.Into != null)
-            {
-                var ct = new CreateTableStmt { Name = first.Into };
-                for (int i = 0; i < raw.Cols.Count; i++)
-                {
-                    if (raw.Cols[i].Name == "") throw new SqlException("An object or column name is missing or empty. For SELECT INTO statements, verify each column has a name.");
-                    ct.Cols.Add(new ColumnDef { Name = raw.Cols[i].Name, Type = raw.Cols[i].Type });
-                }
-                CreateTable(ct, f);
-                InsertRows(first.Into, ct.Cols.Select(c => c.Name).ToList(), raw.Rows);
-                Count(raw.Rows.Count);
-            }
             else Results.Add(raw);
         }
 
         // Types that SQLite's column affinity alone does not store as T-SQL would.
-        static bool NeedsFix(TypeSpec t) => Values.IsInteger(t) || Values.IsExactDecimal(t) || Values.IsDate(t) || t?.Name == "uniqueidentifier";
+        static bool NeedsFix(TypeSpec t) => Values.IsInteger(t) || Values.IsExactDecimal(t) || Values.IsDate(t);
 
         void InsertRows(string table, List<string> cols, List<object[]> rows)
         {
@@ -589,11 +470,10 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 }
                 rows.Add(values);
             }
-            var keep = Enumerable.Range(0, targets.Count).Where(i => !targets[i].Identity).ToList();
             Run("BEGIN", null);
             try
             {
-                InsertRows(table, keep.Select(i => targets[i].Name).ToList(), rows.Select(r => keep.Select(i => r[i]).ToArray()).ToList());
+                InsertRows(table, targets.Select(c => c.Name).ToList(), rows);
                 Run("COMMIT", null);
             }
             catch (SqliteException e)
@@ -606,62 +486,31 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         void Insert(InsertStmt ins, Frame f)
         {
             var tcols = RequireTable(ins.Table);
-            List<string> cols = ins.Cols ?? tcols.Where(c => !c.Identity).Select(c => c.Name).ToList();
+            List<string> cols = ins.Cols ?? tcols.Select(c => c.Name).ToList();
             foreach (string c in cols)
-            {
-                var col = tcols.FirstOrDefault(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase)) ?? throw new SqlException("Invalid column name '" + c + "'.");
-                if (col.Identity) throw new SqlException("Cannot insert explicit value for identity column in table '" + ins.Table + "' when IDENTITY_INSERT is set to OFF.");
-            }
+                if (!tcols.Any(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase))) throw new SqlException("Invalid column name '" + c + "'.");
             string target = "INSERT INTO " + Translator.Q(ins.Table);
             string ColList(IEnumerable<string> names) => " (" + string.Join(", ", names.Select(Translator.Q)) + ")";
             long before = Scalar("SELECT ifnull(max(rowid), 0) FROM " + Translator.Q(ins.Table), null) is long b ? b : 0;
             Run("SAVEPOINT tsql_insert", null);
             try
             {
-                long n = 0;
+                long n;
+                var tr = new Translator(this, f);
                 if (ins.Rows != null)
                 {
                     foreach (var row in ins.Rows)
                         if (row.Count != cols.Count)
                             throw new SqlException("There are " + (row.Count < cols.Count ? "fewer" : "more") + " columns in the INSERT statement than values specified in the VALUES clause. The number of values in the VALUES clause must match the number of columns specified in the INSERT statement.");
-                    var tr = new Translator(this, f);
-                    if (ins.Rows.Any(r => r.Any(e => e is DefaultArg)) || ins.Rows.Count > 500)
-                    {
-                        foreach (var row in ins.Rows)
-                        {
-                            var keep = Enumerable.Range(0, cols.Count).Where(i => !(row[i] is DefaultArg)).ToList();
-                            var rtr = new Translator(this, f);
-                            n += Run(keep.Count == 0 ? target + " DEFAULT VALUES"
-                                : target + ColList(keep.Select(i => cols[i])) + " VALUES (" + string.Join(", ", keep.Select(i => rtr.Expr(row[i], new Scope()))) + ")", rtr.Params);
-                        }
-                    }
-                    else
-                    {
-                        string values = string.Join(", ", ins.Rows.Select(r => "(" + string.Join(", ", r.Select(e => tr.Expr(e, new Scope()))) + ")"));
-                        n = Run(cols.Count == 0 ? target + " DEFAULT VALUES" : target + ColList(cols) + " VALUES " + values, tr.Params);
-                    }
+                    string values = string.Join(", ", ins.Rows.Select(r => "(" + string.Join(", ", r.Select(e => tr.Expr(e, new Scope()))) + ")"));
+                    n = Run(target + ColList(cols) + " VALUES " + values, tr.Params);
                 }
-                else if (ins.Q != null)
+                else
                 {
-                    var tr = new Translator(this, f);
                     string sql = tr.Query(ins.Q, null, out var qcols);
                     if (qcols.Count != cols.Count)
                         throw new SqlException("The select list for the INSERT statement contains " + (qcols.Count < cols.Count ? "fewer" : "more") + " items than the insert list. The number of SELECT values must match the number of INSERT columns.");
                     n = Run(target + ColList(cols) + " " + sql, tr.Params);
-                }
-                else
-                {
-                    var saved = Results;
-                    Results = new List<RawResult>();
-                    Exec(ins.Exec, f);
-                    var produced = Results;
-                    Results = saved;
-                    foreach (var r in produced)
-                    {
-                        if (r.Cols.Count != cols.Count) throw new SqlException("Column name or number of supplied values does not match table definition.");
-                        InsertRows(ins.Table, cols, r.Rows);
-                        n += r.Rows.Count;
-                    }
                 }
                 var fix = cols.Select(c => tcols.First(t => t.Name.Equals(c, StringComparison.OrdinalIgnoreCase))).Where(c => NeedsFix(c.Type)).ToList();
                 if (fix.Count > 0 && n > 0)
@@ -678,53 +527,21 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             }
         }
 
-        Source FindTarget(string target, Scope scope) =>
-            scope.Sources.FirstOrDefault(s => string.Equals(s.Alias, target, StringComparison.OrdinalIgnoreCase))
-            ?? scope.Sources.FirstOrDefault(s => s.Alias == null && string.Equals(s.Name, target, StringComparison.OrdinalIgnoreCase))
-            ?? throw new SqlException("The object name '" + target + "' in the UPDATE or DELETE is not found in the FROM clause.");
-
         void Update(UpdateStmt up, Frame f)
         {
             var tr = new Translator(this, f);
             var scope = new Scope();
-            string table, from = null, targetRef;
-            if (up.From.Count == 0)
-            {
-                table = up.Target;
-                scope.Sources.Add(new Source { Name = table, Cols = RequireTable(table) });
-                targetRef = Translator.Q(table);
-            }
-            else
-            {
-                from = string.Join(", ", up.From.Select(t => tr.Table(t, scope, null)));
-                var src = FindTarget(up.Target, scope);
-                if (src.Name == null) throw new SqlException("The target of an UPDATE must be a table.");
-                table = src.Name;
-                targetRef = Translator.Q(src.Alias ?? src.Name);
-            }
-            var tcols = RequireTable(table);
+            var tcols = RequireTable(up.Target);
+            scope.Sources.Add(new Source { Name = up.Target, Cols = tcols });
             var sets = new List<string>();
-            for (int i = 0; i < up.Sets.Count; i++)
+            foreach (var (col, value) in up.Sets)
             {
-                var (col, op, value) = up.Sets[i];
-                if (col.StartsWith("@", StringComparison.Ordinal)) throw new SqlException("The SQL Server stand-in does not run UPDATE ... SET " + col + ".");
                 var tc = tcols.FirstOrDefault(t => t.Name.Equals(col, StringComparison.OrdinalIgnoreCase)) ?? throw new SqlException("Invalid column name '" + col + "'.");
-                string v;
-                if (value is DefaultArg) throw new SqlException("The SQL Server stand-in does not run UPDATE ... SET " + col + " = DEFAULT.");
-                {
-                    Expr e = op == "=" ? value : new Binary { Op = op.Substring(0, 1), L = new ColRef { Parts = new[] { col } }, R = value };
-                    v = tr.Expr(e, scope);
-                    if (NeedsFix(tc.Type)) v = Translator.Cast(v, tc.Type, tr.Infer(e, scope));
-                }
-                sets.Add(from == null ? Translator.Q(tc.Name) + " = " + v : v + " AS " + Translator.Q("__v" + i));
+                string v = tr.Expr(value, scope);
+                if (NeedsFix(tc.Type)) v = Translator.Cast(v, tc.Type, tr.Infer(value, scope));
+                sets.Add(Translator.Q(tc.Name) + " = " + v);
             }
-            string sql;
-            if (from == null)
-                sql = "UPDATE " + Translator.Q(table) + " SET " + string.Join(", ", sets) + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "");
-            else
-                sql = "UPDATE " + Translator.Q(table) + " SET " + string.Join(", ", up.Sets.Select((s, i) => Translator.Q(s.Col) + " = __s." + Translator.Q("__v" + i)))
-                    + " FROM (SELECT " + targetRef + ".rowid AS __rid, " + string.Join(", ", sets) + " FROM " + from
-                    + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "") + ") AS __s WHERE " + Translator.Q(table) + ".rowid = __s.__rid";
+            string sql = "UPDATE " + Translator.Q(up.Target) + " SET " + string.Join(", ", sets) + (up.Where != null ? " WHERE " + tr.Expr(up.Where, scope) : "");
             Count(Run(sql, tr.Params));
         }
 
@@ -732,20 +549,8 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         {
             var tr = new Translator(this, f);
             var scope = new Scope();
-            string sql;
-            if (del.From.Count == 0)
-            {
-                scope.Sources.Add(new Source { Name = del.Target, Cols = RequireTable(del.Target) });
-                sql = "DELETE FROM " + Translator.Q(del.Target) + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "");
-            }
-            else
-            {
-                string from = string.Join(", ", del.From.Select(t => tr.Table(t, scope, null)));
-                var src = FindTarget(del.Target, scope);
-                if (src.Name == null) throw new SqlException("The target of a DELETE must be a table.");
-                sql = "DELETE FROM " + Translator.Q(src.Name) + " WHERE rowid IN (SELECT " + Translator.Q(src.Alias ?? src.Name) + ".rowid FROM " + from
-                    + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "") + ")";
-            }
+            scope.Sources.Add(new Source { Name = del.Target, Cols = RequireTable(del.Target) });
+            string sql = "DELETE FROM " + Translator.Q(del.Target) + (del.Where != null ? " WHERE " + tr.Expr(del.Where, scope) : "");
             Count(Run(sql, tr.Params));
         }
 
@@ -773,24 +578,12 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             var proc = (CreateProcStmt)Parser.ParseBatch(definition)[0];
             var pf = new Frame();
             var given = new bool[proc.Params.Count];
-            bool named = false;
             for (int i = 0; i < ex.Args.Count; i++)
             {
-                var (name, value, _) = ex.Args[i];
-                int k;
-                if (name == null)
-                {
-                    if (named) throw new SqlException("Must pass parameter number " + (i + 1) + " and subsequent parameters as '@name = value'. After the form '@name = value' has been used, all subsequent parameters must be passed in the form '@name = value'.");
-                    k = i;
-                    if (k >= proc.Params.Count) throw new SqlException("Procedure or function " + proc.Name + " has too many arguments specified.");
-                }
-                else
-                {
-                    named = true;
-                    k = proc.Params.FindIndex(p => p.Name == name);
-                    if (k < 0) throw new SqlException(name + " is not a parameter for procedure " + proc.Name + ".");
-                }
-                if (value is DefaultArg) continue;
+                var (name, value) = ex.Args[i];
+                int k = name == null ? i : proc.Params.FindIndex(p => p.Name == name);
+                if (k < 0) throw new SqlException(name + " is not a parameter for procedure " + proc.Name + ".");
+                if (k >= proc.Params.Count) throw new SqlException("Procedure or function " + proc.Name + " has too many arguments specified.");
                 var p2 = proc.Params[k];
                 var v = new Variable { Type = p2.Type };
                 Assign(v, Eval(value, f, out var t), t);
@@ -806,8 +599,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 Assign(v, Eval(p.Default, f, out var t), t);
                 pf.Vars[p.Name] = v;
             }
-            if (depth >= 32) throw new SqlException("Maximum stored procedure, function, trigger, or view nesting level exceeded (limit 32).");
-            depth++;
             bool savedNoCount = noCount;
             try
             {
@@ -815,23 +606,14 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             }
             finally
             {
-                depth--;
                 noCount = savedNoCount;
                 EndScope(pf);
             }
-            foreach (var (name, value, output) in ex.Args)
-            {
-                if (!output || !(value is VarRef target)) continue;
-                int k = name == null ? ex.Args.FindIndex(a => a.Value == value) : proc.Params.FindIndex(p => p.Name == name);
-                if (proc.Params[k].Output) Assign(Var(f, target.Name), pf.Vars[proc.Params[k].Name].Value, proc.Params[k].Type);
-            }
-            if (ex.ReturnVar != null) Assign(Var(f, ex.ReturnVar), pf.ReturnValue ?? 0L, new TypeSpec("int"));
         }
 
-        // Temporary tables and local cursors of a procedure or of EXEC('...') end with it.
+        // Temporary tables of a procedure or of EXEC('...') end with it.
         void EndScope(Frame f)
         {
-            foreach (string c in f.LocalCursors) cursors.Remove(c);
             foreach (string t in f.TempTables)
                 if (GetColumns(t) != null) { Run("DROP TABLE temp." + Translator.Q(t), null); columns.Clear(); }
         }
@@ -896,26 +678,20 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             {
                 case "OPEN":
                     {
-                        if (c.Open) throw new SqlException("The cursor is already open.");
                         var tr = new Translator(this, f);
                         string sql = tr.Query(c.Q, null, out var cols);
                         c.Rows = Fetch(sql, tr.Params, cols).Rows;
                         c.Pos = 0;
-                        c.Open = true;
                         break;
                     }
                 case "FETCH":
-                    if (!c.Open) throw new SqlException("The cursor is not open.");
                     if (c.Pos >= c.Rows.Count) { fetchStatus = -1; break; }
                     var row = c.Rows[c.Pos++];
-                    if (cs.Into.Count != row.Length)
-                        throw new SqlException("Cursorfetch: The number of variables declared in the INTO list must match that of selected columns.");
                     for (int i = 0; i < row.Length; i++) Assign(Var(f, cs.Into[i]), row[i], null);
                     fetchStatus = 0;
                     break;
                 case "CLOSE":
-                    if (!c.Open) throw new SqlException("The cursor is not open.");
-                    c.Open = false;
+                    c.Rows = null;
                     break;
                 case "DEALLOCATE":
                     cursors.Remove(cs.Name);

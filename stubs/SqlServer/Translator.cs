@@ -7,7 +7,7 @@ using System.Text;
 
 namespace System.Data.SqlClient
 {
-    internal sealed class OutCol { public string Name; public TypeSpec Type; public bool Identity; }
+    internal sealed class OutCol { public string Name; public TypeSpec Type; }
     internal sealed class Source { public string Alias, Name; public List<OutCol> Cols; }
     internal sealed class Scope { public Scope Parent; public List<Source> Sources = new List<Source>(); }
 
@@ -205,7 +205,6 @@ namespace System.Data.SqlClient
                         return sb.Append(" END").ToString();
                     }
                 case FuncCall f: return Function(f, sc);
-                case DefaultArg _: throw new SqlException("Incorrect syntax near the keyword 'DEFAULT'.");
             }
             throw new InvalidOperationException(e.GetType().Name);
         }
