@@ -19,15 +19,14 @@ namespace System.Data.SqlClient
     internal sealed class ColRef : Expr { public string[] Parts; public bool IsStar => Parts[Parts.Length - 1] == "*"; }
     internal sealed class FuncCall : Expr
     {
-        public string Name; public List<Expr> Args = new List<Expr>(); public bool Distinct, StarArg;
-        public List<Expr> Partition; public List<OrderItem> OverOrder; public List<Token> Frame; public bool HasOver;
+        public string Name; public List<Expr> Args = new List<Expr>(); public bool StarArg;
+        public List<Expr> Partition; public List<OrderItem> OverOrder; public bool HasOver;
     }
-    internal sealed class CastExpr : Expr { public Expr Arg; public TypeSpec To; public Expr Style; }
+    internal sealed class CastExpr : Expr { public Expr Arg; public TypeSpec To; }
     internal sealed class Unary : Expr { public string Op; public Expr Arg; }
     internal sealed class Binary : Expr { public string Op; public Expr L, R; }
-    internal sealed class Between : Expr { public Expr E, Lo, Hi; public bool Not; }
     internal sealed class InExpr : Expr { public Expr E; public List<Expr> List; public Query Sub; public bool Not; }
-    internal sealed class LikeExpr : Expr { public Expr E, Pattern, Escape; public bool Not; }
+    internal sealed class LikeExpr : Expr { public Expr E, Pattern; public bool Not; }
     internal sealed class IsNullExpr : Expr { public Expr E; public bool Not; }
     internal sealed class ExistsExpr : Expr { public Query Sub; }
     internal sealed class SubqueryExpr : Expr { public Query Sub; }
@@ -37,11 +36,10 @@ namespace System.Data.SqlClient
     internal sealed class SelectItem { public Expr E; public string Alias; public string AssignVar; }
     internal sealed class SelectCore
     {
-        public Query Nested;    // a parenthesised query used as a term of a UNION
         public bool Distinct; public Expr Top;
         public List<SelectItem> Items = new List<SelectItem>();
-        public List<TableRef> From = new List<TableRef>();
-        public Expr Where, Having; public List<Expr> GroupBy = new List<Expr>();
+        public TableRef From;
+        public Expr Where; public List<Expr> GroupBy = new List<Expr>();
     }
     internal sealed class Query
     {

@@ -35,7 +35,7 @@ namespace System.Data.SqlClient
             F3(db, "tsql_datediff", (u, a, b) => Values.DateDiff((string)u, a, b));
             F2(db, "tsql_datepart", (u, d) => Values.DatePart((string)u, d));
             F2(db, "tsql_datename", (u, d) => Values.DateName((string)u, d));
-            F3(db, "tsql_like", Values.Like);
+            F2(db, "tsql_like", Values.Like);
             F3(db, "tsql_round", Values.Round);
             F3(db, "tsql_substring", Values.Substring);
             F3(db, "tsql_charindex", Values.CharIndex);

@@ -9,12 +9,10 @@ namespace System.Data.SqlClient
     {
         static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "ADD","ALL","ALTER","AND","ANY","AS","ASC","BEGIN","BETWEEN","BREAK","BY","CASE","CLOSE","COMMIT","CONTINUE",
-            "CREATE","CROSS","CURSOR","DEALLOCATE","DECLARE","DEFAULT","DELETE","DESC","DISTINCT","DROP","ELSE","END",
-            "ESCAPE","EXCEPT","EXEC","EXECUTE","EXISTS","FETCH","FOR","FROM","FULL","GO","GOTO","GROUP","HAVING","IF","IN",
-            "INNER","INSERT","INTERSECT","INTO","IS","JOIN","LEFT","LIKE","NOT","NULL","ON","OPEN","OPTION","OR","ORDER",
-            "OUTER","OVER","PRINT","PROC","PROCEDURE","RAISERROR","RETURN","RIGHT","ROLLBACK","SELECT","SET","SOME","TABLE",
-            "THEN","THROW","TOP","TRUNCATE","UNION","UPDATE","USE","VALUES","WHEN","WHERE","WHILE","WITH"
+            "AND","AS","ASC","BEGIN","BY","CASE","CLOSE","CREATE","CURSOR","DEALLOCATE","DECLARE","DELETE","DESC","DISTINCT",
+            "DROP","ELSE","END","EXEC","EXECUTE","EXISTS","FETCH","FOR","FROM","GO","GROUP","IF","IN","INNER","INSERT","INTO",
+            "IS","JOIN","LEFT","LIKE","NOT","NULL","ON","OPEN","OR","ORDER","OVER","PROCEDURE","SELECT","SET","TABLE","THEN",
+            "TOP","UNION","UPDATE","VALUES","WHEN","WHERE","WHILE"
         };
 
         static readonly HashSet<string> KnownTypes = new HashSet<string>
@@ -68,12 +66,7 @@ namespace System.Data.SqlClient
         string ObjectName()
         {
             var parts = new List<string> { Ident() };
-            while (Peek().IsOp("."))
-            {
-                pos++;
-                if (Peek().IsOp(".")) { parts.Add(""); continue; }
-                parts.Add(Ident());
-            }
+            while (AcceptOp(".")) parts.Add(Ident());
             return NormalizeName(parts);
         }
 
@@ -388,15 +381,11 @@ namespace System.Data.SqlClient
 
         public Query ParseQuery()
         {
-            if (Peek().Is("WITH")) throw Unsupported("common table expressions (WITH)");
             var q = new Query();
             q.Cores.Add(ParseQueryTerm());
-            while (true)
+            while (Accept("UNION"))
             {
-                if (Accept("UNION")) q.Ops.Add(Accept("ALL") ? "UNION ALL" : "UNION");
-                else if (Accept("EXCEPT")) q.Ops.Add("EXCEPT");
-                else if (Accept("INTERSECT")) q.Ops.Add("INTERSECT");
-                else break;
+                q.Ops.Add(Accept("ALL") ? "UNION ALL" : "UNION");
                 q.Cores.Add(ParseQueryTerm());
             }
             if (Accept("ORDER"))
@@ -404,7 +393,6 @@ namespace System.Data.SqlClient
                 Expect("BY");
                 q.OrderBy = ParseOrderList();
             }
-            if (Peek().Is("OPTION") || (Peek().Is("FOR") && (Peek(1).Is("XML") || Peek(1).Is("JSON")))) throw Unsupported(Peek().Text + " " + Peek(1).Text);
             return q;
         }
 
@@ -417,57 +405,38 @@ namespace System.Data.SqlClient
                 if (Accept("DESC")) item.Desc = true; else Accept("ASC");
                 list.Add(item);
             } while (AcceptOp(","));
-            if (Peek().Is("OFFSET")) throw Unsupported("OFFSET");
             return list;
         }
 
         SelectCore ParseQueryTerm()
         {
-            if (AcceptOp("("))
-            {
-                var nested = ParseQuery();
-                ExpectOp(")");
-                return new SelectCore { Nested = nested };
-            }
             Expect("SELECT");
             var c = new SelectCore();
-            if (Accept("DISTINCT")) c.Distinct = true; else Accept("ALL");
+            if (Accept("DISTINCT")) c.Distinct = true;
             if (Accept("TOP"))
             {
                 if (AcceptOp("(")) { c.Top = ParseExpr(); ExpectOp(")"); }
-                else if (Peek().Kind == Tok.Num || Peek().Kind == Tok.Var) c.Top = ParsePrimary();
+                else if (Peek().Kind == Tok.Num) c.Top = ParsePrimary();
                 else throw Syntax();
-                if (Peek().Is("PERCENT")) throw Unsupported("TOP PERCENT");
-                if (Peek().Is("WITH") && Peek(1).Is("TIES")) throw Unsupported("TOP WITH TIES");
             }
             do c.Items.Add(ParseSelectItem()); while (AcceptOp(","));
-            if (Accept("FROM")) c.From = ParseFromList();
+            if (Accept("FROM")) c.From = ParseTableRef();
             if (Accept("WHERE")) c.Where = ParseExpr();
             if (Accept("GROUP"))
             {
                 Expect("BY");
                 do c.GroupBy.Add(ParseExpr()); while (AcceptOp(","));
             }
-            if (Accept("HAVING")) c.Having = ParseExpr();
             return c;
         }
 
         SelectItem ParseSelectItem()
         {
             var t = Peek();
-            if (t.Kind == Tok.Var && Peek(1).Kind == Tok.Op && Peek(1).Text.EndsWith("=", StringComparison.Ordinal)
-                && Peek(1).Text != "<=" && Peek(1).Text != ">=" && Peek(1).Text != "!=")
-            {
-                pos++;
-                string op = Next().Text;
-                var e = ParseExpr();
-                if (op != "=") e = new Binary { Op = op.Substring(0, 1), L = new VarRef { Name = t.Text.ToLowerInvariant() }, R = e };
-                return new SelectItem { AssignVar = t.Text.ToLowerInvariant(), E = e };
-            }
-            if ((t.Kind == Tok.Ident && !IsReserved(t) || t.Kind == Tok.Str) && Peek(1).IsOp("="))
+            if (t.Kind == Tok.Var && Peek(1).IsOp("="))
             {
                 pos += 2;
-                return new SelectItem { Alias = t.Text, E = ParseExpr() };
+                return new SelectItem { AssignVar = t.Text.ToLowerInvariant(), E = ParseExpr() };
             }
             var item = new SelectItem { E = ParseExpr() };
             if (Accept("AS"))
@@ -476,16 +445,7 @@ namespace System.Data.SqlClient
                 if (a.Kind != Tok.Ident && a.Kind != Tok.Str) throw Syntax();
                 item.Alias = a.Text;
             }
-            else if ((Peek().Kind == Tok.Ident && !IsReserved(Peek())) || Peek().Kind == Tok.Str)
-                item.Alias = Next().Text;
             return item;
-        }
-
-        List<TableRef> ParseFromList()
-        {
-            var list = new List<TableRef>();
-            do list.Add(ParseTableRef()); while (AcceptOp(","));
-            return list;
         }
 
         TableRef ParseTableRef()
@@ -494,21 +454,12 @@ namespace System.Data.SqlClient
             while (true)
             {
                 string kind;
-                if (Accept("JOIN")) kind = "INNER";
-                else if (Peek().Is("INNER") && Peek(1).Is("JOIN")) { pos += 2; kind = "INNER"; }
-                else if (Peek().Is("LEFT") || Peek().Is("RIGHT") || Peek().Is("FULL"))
-                {
-                    kind = Next().Text.ToUpperInvariant();
-                    Accept("OUTER");
-                    Expect("JOIN");
-                }
-                else if (Peek().Is("CROSS") && Peek(1).Is("JOIN")) { pos += 2; kind = "CROSS"; }
-                else if ((Peek().Is("CROSS") || Peek().Is("OUTER")) && Peek(1).Is("APPLY")) throw Unsupported("APPLY");
+                if (Peek().Is("INNER") && Peek(1).Is("JOIN")) { pos += 2; kind = "INNER"; }
+                else if (Peek().Is("LEFT") && Peek(1).Is("JOIN")) { pos += 2; kind = "LEFT"; }
                 else break;
                 var right = ParseTablePrimary();
-                Expr on = null;
-                if (kind != "CROSS") { Expect("ON"); on = ParseExpr(); }
-                left = new JoinRef { L = left, R = right, Kind = kind, On = on };
+                Expect("ON");
+                left = new JoinRef { L = left, R = right, Kind = kind, On = ParseExpr() };
             }
             return left;
         }
@@ -517,42 +468,17 @@ namespace System.Data.SqlClient
         {
             if (AcceptOp("("))
             {
-                if (Peek().Is("SELECT") || Peek().IsOp("("))
-                {
-                    var q = ParseQuery();
-                    ExpectOp(")");
-                    Accept("AS");
-                    var d = new DerivedTable { Q = q, Alias = Ident() };
-                    if (Peek().IsOp("(")) throw Unsupported("a column list on a derived table");
-                    return d;
-                }
-                var inner = ParseTableRef();
+                var q = ParseQuery();
                 ExpectOp(")");
-                return inner;
+                Expect("AS");
+                return new DerivedTable { Q = q, Alias = Ident() };
             }
             var nt = new NamedTable { Name = ObjectName() };
-            if (Peek().IsOp("(")) throw Unsupported("table-valued function " + nt.Name);
             if (Accept("AS")) nt.Alias = Ident();
-            else if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) nt.Alias = Ident();
-            SkipHints();
             return nt;
         }
 
-        void SkipHints()
-        {
-            if (Peek().Is("WITH") && Peek(1).IsOp("("))
-            {
-                pos += 2;
-                do Ident(); while (AcceptOp(","));
-                ExpectOp(")");
-            }
-        }
-
         // ---------------------------------------------------------------- expressions
-
-        static bool IsExprStart(Token t) =>
-            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("(") || t.IsOp("-") || t.IsOp("+") || t.IsOp("~")
-            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("CASE") || t.Is("EXISTS") || t.Is("NOT")));
 
         public Expr ParseExpr()
         {
@@ -588,16 +514,15 @@ namespace System.Data.SqlClient
             {
                 var t = Peek();
                 if (t.Kind == Tok.Op && (t.Text == "=" || t.Text == "<>" || t.Text == "!=" || t.Text == "<" || t.Text == ">"
-                    || t.Text == "<=" || t.Text == ">=" || t.Text == "!<" || t.Text == "!>"))
+                    || t.Text == "<=" || t.Text == ">="))
                 {
                     pos++;
-                    string op = t.Text == "!=" ? "<>" : t.Text == "!<" ? ">=" : t.Text == "!>" ? "<=" : t.Text;
-                    if (Peek().Is("ANY") || Peek().Is("ALL") || Peek().Is("SOME")) throw Unsupported(Peek().Text);
+                    string op = t.Text == "!=" ? "<>" : t.Text;
                     l = new Binary { Op = op, L = l, R = ParseAdditive() };
                     continue;
                 }
                 bool not = false;
-                if (t.Is("NOT") && (Peek(1).Is("IN") || Peek(1).Is("LIKE") || Peek(1).Is("BETWEEN"))) { pos++; not = true; }
+                if (t.Is("NOT") && (Peek(1).Is("IN") || Peek(1).Is("LIKE"))) { pos++; not = true; }
                 if (Accept("IN"))
                 {
                     ExpectOp("(");
@@ -607,19 +532,7 @@ namespace System.Data.SqlClient
                     ExpectOp(")");
                     l = e;
                 }
-                else if (Accept("LIKE"))
-                {
-                    var e = new LikeExpr { E = l, Not = not, Pattern = ParseAdditive() };
-                    if (Accept("ESCAPE")) e.Escape = ParseAdditive();
-                    l = e;
-                }
-                else if (Accept("BETWEEN"))
-                {
-                    var e = new Between { E = l, Not = not, Lo = ParseAdditive() };
-                    Expect("AND");
-                    e.Hi = ParseAdditive();
-                    l = e;
-                }
+                else if (Accept("LIKE")) l = new LikeExpr { E = l, Not = not, Pattern = ParseAdditive() };
                 else if (Accept("IS"))
                 {
                     bool n = Accept("NOT");
@@ -637,7 +550,7 @@ namespace System.Data.SqlClient
             while (true)
             {
                 var t = Peek();
-                if (t.Kind == Tok.Op && (t.Text == "+" || t.Text == "-" || t.Text == "&" || t.Text == "|" || t.Text == "^"))
+                if (t.Kind == Tok.Op && (t.Text == "+" || t.Text == "-"))
                 {
                     pos++;
                     l = new Binary { Op = t.Text, L = l, R = ParseMultiplicative() };
@@ -663,15 +576,12 @@ namespace System.Data.SqlClient
 
         Expr ParseUnary()
         {
-            var t = Peek();
-            if (t.IsOp("-") || t.IsOp("+") || t.IsOp("~"))
+            if (AcceptOp("-"))
             {
-                pos++;
                 var arg = ParseUnary();
-                if (t.Text == "+") return arg;
-                if (t.Text == "-" && arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
-                if (t.Text == "-" && arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
-                return new Unary { Op = t.Text, Arg = arg };
+                if (arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
+                if (arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
+                return new Unary { Op = "-", Arg = arg };
             }
             return ParsePrimary();
         }
@@ -683,11 +593,6 @@ namespace System.Data.SqlClient
             {
                 case Tok.Num: return NumberLiteral(t.Text);
                 case Tok.Str: return new Lit { Value = t.Text, Type = new TypeSpec(t.Unicode ? "nvarchar" : "varchar", Math.Max(1, t.Text.Length)) };
-                case Tok.Bin:
-                    {
-                        string hex = t.Text.Length % 2 == 1 ? "0" + t.Text : t.Text;
-                        return new Lit { Value = Convert.FromHexString(hex), Type = new TypeSpec("varbinary", Math.Max(1, hex.Length / 2)) };
-                    }
                 case Tok.Var: return new VarRef { Name = t.Text.ToLowerInvariant() };
                 case Tok.Op:
                     if (t.Text == "(")
@@ -719,28 +624,11 @@ namespace System.Data.SqlClient
                             ExpectOp(")");
                             return c;
                         }
-                        if (word == "CONVERT" && Peek().IsOp("("))
-                        {
-                            pos++;
-                            var c = new CastExpr { To = ParseType() };
-                            ExpectOp(",");
-                            c.Arg = ParseExpr();
-                            if (AcceptOp(",")) c.Style = ParseExpr();
-                            ExpectOp(")");
-                            return c;
-                        }
-                        if (word == "CURRENT_TIMESTAMP") return new FuncCall { Name = "getdate" };
-                        if (IsReserved(t) && !(Peek().IsOp("(") && (word == "LEFT" || word == "RIGHT"))) { pos--; throw Syntax(); }
+                        if (IsReserved(t) && !(Peek().IsOp("(") && word == "LEFT")) { pos--; throw Syntax(); }
                     }
                     if (Peek().IsOp("(") && !t.Quoted) return ParseCall(t.Text);
                     var parts = new List<string> { t.Text };
-                    while (Peek().IsOp("."))
-                    {
-                        pos++;
-                        if (AcceptOp("*")) { parts.Add("*"); break; }
-                        if (Peek().IsOp(".")) { parts.Add(""); continue; }
-                        parts.Add(Ident());
-                    }
+                    while (AcceptOp(".")) parts.Add(Ident());
                     return new ColRef { Parts = parts.ToArray() };
             }
             pos--;
@@ -749,14 +637,11 @@ namespace System.Data.SqlClient
 
         static Lit NumberLiteral(string text)
         {
-            if (text.IndexOfAny(new[] { 'e', 'E' }) >= 0)
-                return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("float") };
             int dot = text.IndexOf('.');
             if (dot >= 0)
                 return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", Math.Max(1, text.Length - 1), text.Length - dot - 1) };
-            if (long.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out long v))
-                return new Lit { Value = v, Type = new TypeSpec(v > int.MaxValue ? "bigint" : "int") };
-            return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", text.Length, 0) };
+            long v = long.Parse(text, NumberStyles.None, CultureInfo.InvariantCulture);
+            return new Lit { Value = v, Type = new TypeSpec(v > int.MaxValue ? "bigint" : "int") };
         }
 
         Expr ParseCase()
@@ -781,10 +666,7 @@ namespace System.Data.SqlClient
             var f = new FuncCall { Name = name.ToLowerInvariant() };
             if (AcceptOp("*")) f.StarArg = true;
             else if (!Peek().IsOp(")"))
-            {
-                if (Accept("DISTINCT")) f.Distinct = true; else Accept("ALL");
                 do f.Args.Add(ParseExpr()); while (AcceptOp(","));
-            }
             ExpectOp(")");
             if (Accept("OVER"))
             {
@@ -800,11 +682,6 @@ namespace System.Data.SqlClient
                 {
                     Expect("BY");
                     f.OverOrder = ParseOrderList();
-                }
-                if (Peek().Is("ROWS") || Peek().Is("RANGE"))
-                {
-                    f.Frame = new List<Token>();
-                    while (!Peek().IsOp(")") && Peek().Kind != Tok.End) f.Frame.Add(Next());
                 }
                 ExpectOp(")");
             }

@@ -48,20 +48,18 @@ namespace System.Data.SqlClient
             {
                 if (i > 0) sb.Append(' ').Append(q.Ops[i - 1]).Append(' ');
                 var core = q.Cores[i];
-                string text = Core(core, outer, out var c, out coreScope);
-                if (!single && core.Top != null) text = "SELECT * FROM (" + text + " LIMIT " + Top(core.Top, outer) + ")";
-                sb.Append(text);
+                sb.Append(Core(core, outer, out var c, out coreScope));
                 if (cols == null) cols = c;
                 else
                 {
                     if (c.Count != cols.Count)
-                        throw new SqlException("All queries combined using a UNION, INTERSECT or EXCEPT operator must have an equal number of expressions in their target lists.");
+                        throw new SqlException("All queries combined using a UNION operator must have an equal number of expressions in their target lists.");
                     for (int k = 0; k < c.Count; k++) cols[k] = new OutCol { Name = cols[k].Name, Type = Values.Higher(cols[k].Type, c[k].Type) };
                 }
             }
             if (q.OrderBy.Count > 0)
             {
-                var scope = single && coreScope != null ? coreScope : new Scope { Parent = outer };
+                var scope = single ? coreScope : new Scope { Parent = outer };
                 sb.Append(" ORDER BY ").Append(string.Join(", ", q.OrderBy.Select(o => Expr(o.E, scope) + (o.Desc ? " DESC" : ""))));
             }
             if (single && q.Cores[0].Top != null) sb.Append(" LIMIT ").Append(Top(q.Cores[0].Top, outer));
@@ -72,13 +70,8 @@ namespace System.Data.SqlClient
 
         public string Core(SelectCore c, Scope outer, out List<OutCol> cols, out Scope scope)
         {
-            if (c.Nested != null)
-            {
-                scope = null;
-                return "SELECT * FROM (" + Query(c.Nested, outer, out cols) + ")";
-            }
             var sc = scope = new Scope { Parent = outer };
-            string from = c.From.Count > 0 ? " FROM " + string.Join(", ", c.From.Select(t => Table(t, sc, outer))) : "";
+            string from = c.From != null ? " FROM " + Table(c.From, sc, outer) : "";
             cols = new List<OutCol>();
             var items = new List<string>();
             for (int i = 0; i < c.Items.Count; i++)
@@ -86,10 +79,8 @@ namespace System.Data.SqlClient
                 var item = c.Items[i];
                 if (item.E is ColRef star && star.IsStar)
                 {
-                    string qual = star.Parts.Length > 1 ? star.Parts[star.Parts.Length - 2] : null;
-                    foreach (var src in sc.Sources.Where(s => qual == null || Eq(s.Alias ?? s.Name, qual)))
-                        if (src.Cols != null) cols.AddRange(src.Cols);
-                    items.Add(qual == null ? "*" : Q(qual) + ".*");
+                    foreach (var src in sc.Sources) cols.AddRange(src.Cols);
+                    items.Add("*");
                     continue;
                 }
                 string name = item.Alias ?? (item.E is ColRef r ? r.Parts[r.Parts.Length - 1] : null);
@@ -101,7 +92,6 @@ namespace System.Data.SqlClient
             sb.Append(string.Join(", ", items)).Append(from);
             if (c.Where != null) sb.Append(" WHERE ").Append(Expr(c.Where, scope));
             if (c.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", c.GroupBy.Select(g => Expr(g, sc))));
-            if (c.Having != null) sb.Append(" HAVING ").Append(Expr(c.Having, scope));
             return sb.ToString();
         }
 
@@ -126,8 +116,7 @@ namespace System.Data.SqlClient
                     {
                         string l = Table(j.L, scope, outer);
                         string r = Table(j.R, scope, outer);
-                        string kind = j.Kind == "INNER" ? "JOIN" : j.Kind + " JOIN";
-                        return l + " " + kind + " " + r + (j.On != null ? " ON " + Expr(j.On, scope) : "");
+                        return l + " " + (j.Kind == "INNER" ? "JOIN" : "LEFT JOIN") + " " + r + " ON " + Expr(j.On, scope);
                     }
             }
             throw new InvalidOperationException();
@@ -163,21 +152,12 @@ namespace System.Data.SqlClient
                 case CastExpr ce:
                     {
                         var from = Infer(ce.Arg, sc);
-                        return Cast(Expr(ce.Arg, sc), ce.To, from, ce.Style != null ? Expr(ce.Style, sc) : "-1");
+                        return Cast(Expr(ce.Arg, sc), ce.To, from);
                     }
                 case Unary u:
                     if (u.Op == "NOT") return "(NOT " + Expr(u.Arg, sc) + ")";
                     return "(" + u.Op + Expr(u.Arg, sc) + ")";
                 case Binary b: return Binary(b, sc);
-                case Between bt:
-                    {
-                        string x = Expr(bt.E, sc), lo = Expr(bt.Lo, sc), hi = Expr(bt.Hi, sc);
-                        var xt = Infer(bt.E, sc);
-                        string x1 = x, x2 = x;
-                        Coerce(ref x1, xt, ref lo, Infer(bt.Lo, sc));
-                        Coerce(ref x2, xt, ref hi, Infer(bt.Hi, sc));
-                        return "(" + x1 + " COLLATE NOCASE " + (bt.Not ? "NOT " : "") + "BETWEEN " + lo + " AND " + hi + ")";
-                    }
                 case InExpr ie:
                     {
                         string x = Expr(ie.E, sc);
@@ -192,7 +172,7 @@ namespace System.Data.SqlClient
                         return "(" + x + " COLLATE NOCASE " + (ie.Not ? "NOT " : "") + "IN (" + string.Join(", ", items) + "))";
                     }
                 case LikeExpr le:
-                    return "(" + (le.Not ? "NOT " : "") + "tsql_like(" + Expr(le.E, sc) + ", " + Expr(le.Pattern, sc) + ", " + (le.Escape != null ? Expr(le.Escape, sc) : "NULL") + "))";
+                    return "(" + (le.Not ? "NOT " : "") + "tsql_like(" + Expr(le.E, sc) + ", " + Expr(le.Pattern, sc) + "))";
                 case IsNullExpr isn: return "(" + Expr(isn.E, sc) + (isn.Not ? " IS NOT NULL)" : " IS NULL)");
                 case ExistsExpr ex: return "EXISTS (" + Query(ex.Sub, sc, out _) + ")";
                 case SubqueryExpr sq: return "(" + Query(sq.Sub, sc, out _) + ")";
@@ -256,16 +236,9 @@ namespace System.Data.SqlClient
                     {
                         var lt = Infer(b.L, sc);
                         var rt = Infer(b.R, sc);
-                        if (Values.IsNumeric(lt) && Values.IsNumeric(rt)) return "(" + l + " + " + r + ")";
-                        if (Values.IsDate(lt) && Values.IsNumeric(rt)) return "tsql_dateadd('day', " + r + ", " + l + ")";
-                        if (Values.IsNumeric(lt) && Values.IsDate(rt)) return "tsql_dateadd('day', " + l + ", " + r + ")";
                         if (Values.IsChar(lt) && Values.IsChar(rt)) return "(" + l + " || " + r + ")";
-                        return "tsql_add(" + l + ", " + r + ")";
+                        return "(" + l + " + " + r + ")";
                     }
-                case "-":
-                    if (Values.IsDate(Infer(b.L, sc)) && Values.IsNumeric(Infer(b.R, sc))) return "tsql_dateadd('day', -(" + r + "), " + l + ")";
-                    return "(" + l + " - " + r + ")";
-                case "^": return "((" + l + " | " + r + ") - (" + l + " & " + r + "))";
                 case "/": return "tsql_div(" + l + ", " + r + ")";
                 case "%": return "tsql_mod(" + l + ", " + r + ")";
                 default: return "(" + l + " " + b.Op + " " + r + ")";
@@ -285,14 +258,12 @@ namespace System.Data.SqlClient
                 : f.Args.Count > 0 && f.Args[0] is Lit ul && ul.Value is string us ? "'" + Values.NormalizeUnit(us) + "'"
                 : throw new SqlException("Invalid parameter 1 specified for " + f.Name + ".");
             string Call(string name, int args) => name + "(" + string.Join(", ", Enumerable.Range(0, args).Select(A)) + ")";
-            string distinct = f.Distinct ? "DISTINCT " : "";
             string over = "";
             if (f.HasOver)
             {
                 var parts = new List<string>();
                 if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
                 if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
-                if (f.Frame != null) parts.Add(string.Join(" ", f.Frame.Select(t => t.Text)));
                 over = " OVER (" + string.Join(" ", parts) + ")";
             }
             switch (f.Name)
@@ -301,20 +272,20 @@ namespace System.Data.SqlClient
                 case "count_big":
                     if (f.StarArg) return "count(*)" + over;
                     Need(1, 1);
-                    return "count(" + distinct + A(0) + ")" + over;
+                    return "count(" + A(0) + ")" + over;
                 case "sum": case "min": case "max":
                     Need(1, 1);
-                    return f.Name + "(" + distinct + A(0) + ")" + over;
+                    return f.Name + "(" + A(0) + ")" + over;
                 case "avg":
                     {
                         Need(1, 1);
-                        string avg = "avg(" + distinct + A(0) + ")" + over;
+                        string avg = "avg(" + A(0) + ")" + over;
                         return Values.IsInteger(Infer(f.Args[0], sc)) ? "CAST(" + avg + " AS INTEGER)" : avg;
                     }
                 case "stdev": case "stdevp": case "var": case "varp":
                     Need(1, 1);
                     if (f.HasOver) throw new SqlException("The SQL Server stand-in does not run " + f.Name + " with OVER.");
-                    return "tsql_" + f.Name + "(" + distinct + A(0) + ")";
+                    return "tsql_" + f.Name + "(" + A(0) + ")";
                 case "row_number": case "rank": case "dense_rank": case "ntile": case "lag": case "lead":
                 case "first_value": case "last_value": case "percent_rank": case "cume_dist":
                     if (!f.HasOver) throw new SqlException("The function '" + f.Name + "' must have an OVER clause.");

@@ -459,18 +459,16 @@ namespace System.Data.SqlClient
         static readonly ConcurrentDictionary<string, Regex> LikeCache = new ConcurrentDictionary<string, Regex>();
 
         // LIKE with T-SQL's wildcards (%, _, [set], [^set]) and a case-insensitive collation.
-        public static object Like(object value, object pattern, object escape)
+        public static object Like(object value, object pattern)
         {
             if (value == null || pattern == null) return null;
             string v = ToText(value, null, -1), p = ToText(pattern, null, -1);
-            string esc = escape as string;
-            var rx = LikeCache.GetOrAdd(p + "\u0001" + esc, _ =>
+            var rx = LikeCache.GetOrAdd(p, _ =>
             {
                 var sb = new StringBuilder("^");
                 for (int i = 0; i < p.Length; i++)
                 {
                     char c = p[i];
-                    if (!string.IsNullOrEmpty(esc) && c == esc[0] && i + 1 < p.Length) { sb.Append(Regex.Escape(p[++i].ToString())); continue; }
                     if (c == '%') sb.Append(".*");
                     else if (c == '_') sb.Append('.');
                     else if (c == '[')
