@@ -255,41 +255,35 @@ namespace System.Data.SqlClient
             }
             string Unit() =>
                 f.Args.Count > 0 && f.Args[0] is ColRef u && u.Parts.Length == 1 ? "'" + Values.NormalizeUnit(u.Parts[0]) + "'"
-                : f.Args.Count > 0 && f.Args[0] is Lit ul && ul.Value is string us ? "'" + Values.NormalizeUnit(us) + "'"
                 : throw new SqlException("Invalid parameter 1 specified for " + f.Name + ".");
             string Call(string name, int args) => name + "(" + string.Join(", ", Enumerable.Range(0, args).Select(A)) + ")";
-            string over = "";
-            if (f.HasOver)
-            {
-                var parts = new List<string>();
-                if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
-                if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
-                over = " OVER (" + string.Join(" ", parts) + ")";
-            }
             switch (f.Name)
             {
                 case "count":
                 case "count_big":
-                    if (f.StarArg) return "count(*)" + over;
+                    if (f.StarArg) return "count(*)";
                     Need(1, 1);
-                    return "count(" + A(0) + ")" + over;
+                    return "count(" + A(0) + ")";
                 case "sum": case "min": case "max":
                     Need(1, 1);
-                    return f.Name + "(" + A(0) + ")" + over;
+                    return f.Name + "(" + A(0) + ")";
                 case "avg":
                     {
                         Need(1, 1);
-                        string avg = "avg(" + A(0) + ")" + over;
+                        string avg = "avg(" + A(0) + ")";
                         return Values.IsInteger(Infer(f.Args[0], sc)) ? "CAST(" + avg + " AS INTEGER)" : avg;
                     }
-                case "stdev": case "stdevp": case "var": case "varp":
+                case "stdev":
                     Need(1, 1);
-                    if (f.HasOver) throw new SqlException("The SQL Server stand-in does not run " + f.Name + " with OVER.");
-                    return "tsql_" + f.Name + "(" + A(0) + ")";
-                case "row_number": case "rank": case "dense_rank": case "ntile": case "lag": case "lead":
-                case "first_value": case "last_value": case "percent_rank": case "cume_dist":
-                    if (!f.HasOver) throw new SqlException("The function '" + f.Name + "' must have an OVER clause.");
-                    return f.Name + "(" + string.Join(", ", f.Args.Select(a => Expr(a, sc))) + ")" + over;
+                    return "tsql_stdev(" + A(0) + ")";
+                case "row_number":
+                    {
+                        if (!f.HasOver) throw new SqlException("The function 'row_number' must have an OVER clause.");
+                        var parts = new List<string>();
+                        if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
+                        if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
+                        return "row_number() OVER (" + string.Join(" ", parts) + ")";
+                    }
                 case "isnull":
                     {
                         Need(2, 2);
@@ -298,39 +292,17 @@ namespace System.Data.SqlClient
                         if (t0 != null && !Values.Higher(t0, Infer(f.Args[1], sc)).Name.Equals(t0.Name)) a1 = Cast(a1, t0, Infer(f.Args[1], sc));
                         return "ifnull(" + a0 + ", " + a1 + ")";
                     }
-                case "coalesce":
-                    if (f.Args.Count < 2) Need(2, 99);
-                    return Call("coalesce", f.Args.Count);
                 case "nullif": Need(2, 2); return Call("nullif", 2);
-                case "iif": Need(3, 3); return "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)";
-                case "abs": Need(1, 1); return Call("abs", 1);
-                case "floor": case "ceiling": case "sqrt": case "exp": case "log": case "log10": case "sign": case "square":
-                case "len": case "datalength": case "upper": case "lower": case "ltrim": case "rtrim": case "trim": case "reverse":
-                case "isnumeric":
-                    Need(1, 1);
-                    return Call("tsql_" + f.Name, 1);
-                case "power": Need(2, 2); return Call("tsql_power", 2);
-                case "round": Need(2, 3); return Call("tsql_round", 3);
-                case "pi": Need(0, 0); return "3.141592653589793";
-                case "left": case "right": case "replicate": Need(2, 2); return Call("tsql_" + f.Name, 2);
-                case "space": Need(1, 1); return "tsql_replicate(' ', " + A(0) + ")";
-                case "substring": case "replace": Need(3, 3); return Call("tsql_" + f.Name, 3);
-                case "charindex": Need(2, 3); return Call("tsql_charindex", 3);
-                case "concat": Need(2, 254); return Call("tsql_concat", f.Args.Count);
-                case "char": case "nchar": Need(1, 1); return Call("char", 1);
-                case "ascii": case "unicode": Need(1, 1); return Call("unicode", 1);
-                case "getdate": case "sysdatetime": Need(0, 0); return "tsql_getdate()";
-                case "getutcdate": case "sysutcdatetime": Need(0, 0); return "tsql_getutcdate()";
+                case "lower": Need(1, 1); return Call("tsql_lower", 1);
+                case "left": Need(2, 2); return Call("tsql_left", 2);
+                case "replace": Need(3, 3); return Call("tsql_replace", 3);
+                case "getdate": Need(0, 0); return "tsql_getdate()";
+                case "getutcdate": Need(0, 0); return "tsql_getutcdate()";
                 case "dateadd": Need(3, 3); return "tsql_dateadd(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
                 case "datediff": Need(3, 3); return "tsql_datediff(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
-                case "datepart": Need(2, 2); return "tsql_datepart(" + Unit() + ", " + A(1) + ")";
-                case "datename": Need(2, 2); return "tsql_datename(" + Unit() + ", " + A(1) + ")";
-                case "year": case "month": case "day": Need(1, 1); return "tsql_datepart('" + f.Name + "', " + A(0) + ")";
-                case "db_name": Need(0, 0); return Literal(session.DbName);
                 case "object_id":
                     Need(1, 2);
                     return "(SELECT id FROM tsql_allobjects WHERE name = tsql_objname(" + A(0) + ")" + (f.Args.Count > 1 ? " AND type = rtrim(" + A(1) + ")" : "") + ")";
-                case "object_name": Need(1, 1); return "(SELECT name FROM tsql_allobjects WHERE id = " + A(0) + ")";
                 case "serverproperty":
                     {
                         // The two properties the project reads, from what the stand-in is; any other is NULL.
@@ -340,7 +312,6 @@ namespace System.Data.SqlClient
                         if (Eq(property, "Edition")) return Literal("SQL Server stand-in on SQLite");
                         return "NULL";
                     }
-                case "newid": Need(0, 0); return "tsql_newid()";
             }
             throw new SqlException("'" + f.Name + "' is not a recognized built-in function name.");
         }
@@ -394,42 +365,28 @@ namespace System.Data.SqlClient
             TypeSpec Text(int i) { var t = Arg(i); return Values.IsChar(t) ? t : new TypeSpec("varchar", 8000); }
             switch (f.Name)
             {
-                case "count": case "len": case "charindex": case "datalength": case "datediff": case "datepart": case "year":
-                case "month": case "day": case "unicode": case "ascii": case "isnumeric": case "object_id":
+                case "count": case "datediff": case "object_id":
                     return new TypeSpec("int");
-                case "count_big": case "row_number": case "rank": case "dense_rank": case "ntile": return new TypeSpec("bigint");
+                case "count_big": case "row_number": return new TypeSpec("bigint");
                 case "sum":
                     {
                         var t = Arg(0);
                         if (Values.IsInteger(t)) return new TypeSpec(t.Name == "bigint" ? "bigint" : "int");
-                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, t.S);
                         return Values.IsFloat(t) ? new TypeSpec("float") : t;
                     }
                 case "avg":
                     {
                         var t = Arg(0);
-                        if (t != null && (t.Name == "tinyint" || t.Name == "smallint" || t.Name == "bit")) return new TypeSpec("int");
-                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, Math.Max(t.S, 6));
                         return t != null && t.Name == "real" ? new TypeSpec("float") : t;
                     }
-                case "floor": case "ceiling":
-                    return Values.IsExactDecimal(Arg(0)) ? new TypeSpec("decimal", 38, 0) : Arg(0);
-                case "min": case "max": case "abs": case "round": case "lag": case "lead":
-                case "first_value": case "last_value": case "power": case "sign": case "nullif":
+                case "min": case "max": case "nullif":
                     return Arg(0);
-                case "stdev": case "stdevp": case "var": case "varp": case "sqrt": case "exp": case "log": case "log10":
-                case "square": case "pi": case "percent_rank": case "cume_dist":
+                case "stdev":
                     return new TypeSpec("float");
                 case "isnull": return Arg(0) ?? Arg(1);
-                case "coalesce": return f.Args.Select(a => Infer(a, sc)).Aggregate((TypeSpec)null, Values.Higher);
-                case "iif": return Values.Higher(Arg(1), Arg(2));
-                case "left": case "right": case "substring": case "replace": case "upper": case "lower": case "ltrim":
-                case "rtrim": case "trim": case "reverse": case "replicate":
+                case "left": case "replace": case "lower":
                     return Text(0);
-                case "space": case "char": return new TypeSpec("varchar", 8000);
-                case "concat": case "datename": case "db_name": case "object_name": case "nchar": return new TypeSpec("nvarchar", 4000);
-                case "getdate": case "sysdatetime": case "getutcdate": case "sysutcdatetime": case "dateadd": return new TypeSpec("datetime");
-                case "newid": return new TypeSpec("uniqueidentifier");
+                case "getdate": case "getutcdate": case "dateadd": return new TypeSpec("datetime");
                 case "serverproperty": return new TypeSpec("nvarchar", 128);
             }
             return null;

@@ -335,121 +335,47 @@ namespace System.Data.SqlClient
 
         // ------------------------------------------------------------------ date functions
 
-        public static string NormalizeUnit(string unit)
+        // The date parts the project's DATEADD and DATEDIFF use, in ticks.
+        static long Ticks(string unit)
         {
-            switch (unit.ToLowerInvariant())
+            switch (unit)
             {
-                case "year": case "yy": case "yyyy": return "year";
-                case "quarter": case "qq": case "q": return "quarter";
-                case "month": case "mm": case "m": return "month";
-                case "dayofyear": case "dy": case "y": return "dayofyear";
-                case "day": case "dd": case "d": return "day";
-                case "week": case "wk": case "ww": return "week";
-                case "weekday": case "dw": case "w": return "weekday";
-                case "hour": case "hh": return "hour";
-                case "minute": case "mi": case "n": return "minute";
-                case "second": case "ss": case "s": return "second";
-                case "millisecond": case "ms": return "millisecond";
+                case "day": return TimeSpan.TicksPerDay;
+                case "minute": return TimeSpan.TicksPerMinute;
+                case "second": return TimeSpan.TicksPerSecond;
+                case "millisecond": return TimeSpan.TicksPerMillisecond;
                 default: throw new SqlException("'" + unit + "' is not a recognized datepart option.");
             }
+        }
+
+        public static string NormalizeUnit(string unit)
+        {
+            unit = unit.ToLowerInvariant();
+            Ticks(unit);
+            return unit;
         }
 
         public static object DateAdd(string unit, object n, object d)
         {
             if (n == null || d == null) return null;
-            DateTime t = ToDate(d);
             long k = (long)Math.Truncate(ToDouble(n, null));
-            switch (unit)
-            {
-                case "year": t = t.AddYears((int)k); break;
-                case "quarter": t = t.AddMonths((int)k * 3); break;
-                case "month": t = t.AddMonths((int)k); break;
-                case "dayofyear": case "day": case "weekday": t = t.AddDays(k); break;
-                case "week": t = t.AddDays(7 * k); break;
-                case "hour": t = t.AddHours(k); break;
-                case "minute": t = t.AddMinutes(k); break;
-                case "second": t = t.AddSeconds(k); break;
-                case "millisecond": t = t.AddMilliseconds(k); break;
-            }
-            return t.ToString(DateFormat, Inv);
+            return ToDate(d).AddTicks(k * Ticks(unit)).ToString(DateFormat, Inv);
         }
 
         // Counts the unit boundaries crossed between the two dates, as DATEDIFF does.
         public static object DateDiff(string unit, object a, object b)
         {
             if (a == null || b == null) return null;
-            DateTime x = ToDate(a), y = ToDate(b);
-            switch (unit)
-            {
-                case "year": return (long)(y.Year - x.Year);
-                case "quarter": return (long)((y.Year * 4 + (y.Month - 1) / 3) - (x.Year * 4 + (x.Month - 1) / 3));
-                case "month": return (long)((y.Year * 12 + y.Month) - (x.Year * 12 + x.Month));
-                case "dayofyear": case "day": case "weekday": return (long)(y.Date - x.Date).TotalDays;
-                case "week": return (long)((y.Date.AddDays(-(int)y.DayOfWeek) - x.Date.AddDays(-(int)x.DayOfWeek)).TotalDays / 7);
-                case "hour": return Floor(y, TimeSpan.TicksPerHour) - Floor(x, TimeSpan.TicksPerHour);
-                case "minute": return Floor(y, TimeSpan.TicksPerMinute) - Floor(x, TimeSpan.TicksPerMinute);
-                case "second": return Floor(y, TimeSpan.TicksPerSecond) - Floor(x, TimeSpan.TicksPerSecond);
-                default: return Floor(y, TimeSpan.TicksPerMillisecond) - Floor(x, TimeSpan.TicksPerMillisecond);
-            }
-        }
-
-        static long Floor(DateTime d, long ticks) => d.Ticks / ticks;
-
-        public static object DatePart(string unit, object d)
-        {
-            if (d == null) return null;
-            DateTime t = ToDate(d);
-            switch (unit)
-            {
-                case "year": return (long)t.Year;
-                case "quarter": return (long)((t.Month - 1) / 3 + 1);
-                case "month": return (long)t.Month;
-                case "dayofyear": return (long)t.DayOfYear;
-                case "day": return (long)t.Day;
-                case "week": return (long)((t.DayOfYear + (int)new DateTime(t.Year, 1, 1).DayOfWeek - 1) / 7 + 1);
-                case "weekday": return (long)t.DayOfWeek + 1;
-                case "hour": return (long)t.Hour;
-                case "minute": return (long)t.Minute;
-                case "second": return (long)t.Second;
-                default: return (long)t.Millisecond;
-            }
-        }
-
-        public static object DateName(string unit, object d)
-        {
-            if (d == null) return null;
-            DateTime t = ToDate(d);
-            if (unit == "month") return t.ToString("MMMM", Inv);
-            if (unit == "weekday") return t.ToString("dddd", Inv);
-            return DatePart(unit, d).ToString();
+            long t = Ticks(unit);
+            return ToDate(b).Ticks / t - ToDate(a).Ticks / t;
         }
 
         // ------------------------------------------------------------------ other functions
-
-        // '+' when the operand types are not known until run time: numbers add, text joins, text and a number add as numbers.
-        public static object Add(object a, object b)
-        {
-            if (a == null || b == null) return null;
-            if (a is string sa && b is string sb) return sa + sb;
-            if (a is byte[] ba && b is byte[] bb) { var r = new byte[ba.Length + bb.Length]; ba.CopyTo(r, 0); bb.CopyTo(r, ba.Length); return r; }
-            if (a is string da && LooksLikeStoredDate(da) && !(b is string)) return DateAdd("day", b, a);
-            if (a is long la && b is long lb) return la + lb;
-            if (a is string || b is string)
-            {
-                object num = a is string ? b : a;
-                string text = (string)(a is string ? a : b);
-                object conv = num is long ? Convert(text, new TypeSpec("int"), null, -1) : (object)ToDouble(text, new TypeSpec("float"));
-                return num is long ln ? ln + (long)conv : (object)(ToDouble(num, null) + ToDouble(conv, null));
-            }
-            return ToDouble(a, null) + ToDouble(b, null);
-        }
 
         // '/' and '%': integers divide as integers, and a zero divisor is an error as in T-SQL.
         public static object Divide(object a, object b, bool modulo)
         {
             if (a == null || b == null) return null;
-            if (a is string sa) a = long.TryParse(sa.Trim(), NumberStyles.AllowLeadingSign, Inv, out long la) ? la : (object)ToDouble(sa, null);
-            if (b is string sb) b = long.TryParse(sb.Trim(), NumberStyles.AllowLeadingSign, Inv, out long lb) ? lb : (object)ToDouble(sb, null);
             if (b is long zl && zl == 0 || b is double zd && zd == 0) throw new SqlException("Divide by zero error encountered.");
             if (a is long x && b is long y) return modulo ? x % y : x / y;
             double dx = ToDouble(a, null), dy = ToDouble(b, null);
@@ -487,48 +413,6 @@ namespace System.Data.SqlClient
                 return new Regex(sb.ToString(), RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
             });
             return rx.IsMatch(v) ? 1L : 0L;
-        }
-
-        public static object Round(object x, object n, object truncate)
-        {
-            if (x == null || n == null) return null;
-            int digits = (int)(long)Convert(n, new TypeSpec("int"), null, -1);
-            bool trunc = truncate != null && ToDouble(truncate, null) != 0;
-            if (x is long l)
-            {
-                if (digits >= 0) return l;
-                double f = Math.Pow(10, -digits);
-                return (long)((trunc ? Math.Truncate(l / f) : Math.Round(l / f, MidpointRounding.AwayFromZero)) * f);
-            }
-            double d = ToDouble(x, null);
-            if (digits >= 0 && digits <= 15)
-            {
-                decimal m;
-                try { m = (decimal)d; } catch (OverflowException) { return d; }
-                decimal scale = (decimal)Math.Pow(10, digits);
-                return (double)((trunc ? Math.Truncate(m * scale) : Math.Round(m * scale, MidpointRounding.AwayFromZero)) / scale);
-            }
-            double p = Math.Pow(10, -digits);
-            return (trunc ? Math.Truncate(d / p) : Math.Round(d / p, MidpointRounding.AwayFromZero)) * p;
-        }
-
-        public static object Substring(object s, object start, object length)
-        {
-            if (s == null || start == null || length == null) return null;
-            string text = ToText(s, null, -1);
-            long st = (long)Convert(start, new TypeSpec("bigint"), null, -1), len = (long)Convert(length, new TypeSpec("bigint"), null, -1);
-            if (len < 0) throw new SqlException("Invalid length parameter passed to the substring function.");
-            long from = Math.Max(st, 1), to = Math.Min(st + len, text.Length + 1);
-            return to <= from ? "" : text.Substring((int)from - 1, (int)(to - from));
-        }
-
-        public static object CharIndex(object needle, object hay, object start)
-        {
-            if (needle == null || hay == null) return null;
-            string n = ToText(needle, null, -1), h = ToText(hay, null, -1);
-            int st = start == null ? 1 : Math.Max(1, (int)(long)Convert(start, new TypeSpec("int"), null, -1));
-            if (n.Length == 0 || st > h.Length) return 0L;
-            return (long)(h.IndexOf(n, st - 1, StringComparison.OrdinalIgnoreCase) + 1);
         }
 
         public static object Replace(object s, object find, object with)
