@@ -1,6 +1,5 @@
 // Stands in for SQL Server in the tests: the T-SQL functions that SQLite lacks, registered on each connection.
 using System.Globalization;
-using System.Linq;
 using Microsoft.Data.Sqlite;
 
 namespace System.Data.SqlClient
@@ -42,13 +41,6 @@ namespace System.Data.SqlClient
                 if (k < 0) throw new SqlException("Invalid length parameter passed to the left function.");
                 return k >= t.Length ? t : t.Substring(0, (int)k);
             });
-            F1(db, "tsql_objname", x =>
-            {
-                if (x == null) return null;
-                var parts = Lexer.Tokenize(S(x)).Where(t => t.Kind == Tok.Ident).Select(t => t.Text).ToList();
-                return parts.Count == 0 ? S(x) : Parser.NormalizeName(parts);
-            });
-            F1(db, "tsql_typename", x => Values.ParseDecl(S(x))?.Name);
 
             // STDEV over the non-null values (Welford's running mean and squares).
             db.CreateAggregate<object, (long n, double mean, double m2), object>("tsql_stdev", (0L, 0.0, 0.0), (acc, v) =>

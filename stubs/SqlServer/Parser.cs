@@ -62,7 +62,7 @@ namespace System.Data.SqlClient
             return t.Text;
         }
 
-        // Object names: schema and database parts are dropped, sys.* and INFORMATION_SCHEMA.* keep theirs.
+        // Object names: the schema part is dropped, sys.* keeps it.
         string ObjectName()
         {
             var parts = new List<string> { Ident() };
@@ -77,7 +77,6 @@ namespace System.Data.SqlClient
             {
                 string schema = parts[parts.Count - 2];
                 if (schema.Equals("sys", StringComparison.OrdinalIgnoreCase)) return "sys." + last.ToLowerInvariant();
-                if (schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) return "INFORMATION_SCHEMA." + last.ToUpperInvariant();
             }
             return last;
         }

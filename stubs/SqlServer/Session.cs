@@ -43,12 +43,9 @@ namespace System.Data.SqlClient
             Run(@"PRAGMA foreign_keys = OFF;
 CREATE TABLE IF NOT EXISTS tsql_objects (id integer PRIMARY KEY AUTOINCREMENT, name nvarchar(128) COLLATE NOCASE NOT NULL,
   type char(2) COLLATE NOCASE NOT NULL, crdate datetime NOT NULL, definition ntext, columns ntext);
-CREATE TEMP VIEW tsql_allobjects AS SELECT id, name, type FROM main.tsql_objects
-  UNION ALL SELECT -rowid, name, 'U' FROM temp.sqlite_master WHERE type = 'table' AND name LIKE '#%';
 CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", null);
             foreach (var (name, select, _) in SystemViews)
                 Run("CREATE TEMP VIEW " + Translator.Q(name) + " AS " + select.Replace("@catalog", Translator.Literal(dbName))
-                    .Replace("@started", Translator.Literal(started.ToString(Values.DateFormat, CultureInfo.InvariantCulture)))
                     .Replace("@cpus", Environment.ProcessorCount.ToString(CultureInfo.InvariantCulture))
                     .Replace("@memory", (GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / 1024).ToString(CultureInfo.InvariantCulture)), null);
         }
@@ -58,29 +55,12 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         // The system views that may be read, computed from tsql_objects, with their T-SQL column types.
         static readonly (string Name, string Select, string Columns)[] SystemViews =
         {
-            ("sysobjects", "SELECT name, id, type AS xtype, 1 AS uid, 0 AS parent_obj, crdate, crdate AS refdate, type, 0 AS category FROM main.tsql_objects",
-                "name nvarchar(128), id int, xtype char(2), uid smallint, parent_obj int, crdate datetime, refdate datetime, type char(2), category int"),
-            ("sys.objects", "SELECT name, id AS object_id, NULL AS principal_id, 1 AS schema_id, 0 AS parent_object_id, type, "
-                + "CASE type WHEN 'U' THEN 'USER_TABLE' WHEN 'V' THEN 'VIEW' ELSE 'SQL_STORED_PROCEDURE' END AS type_desc, "
-                + "crdate AS create_date, crdate AS modify_date, 0 AS is_ms_shipped FROM main.tsql_objects", ObjectColumns),
+            ("sysobjects", "SELECT name, type FROM main.tsql_objects", "name nvarchar(128), type char(2)"),
+            ("sys.objects", "SELECT name, id AS object_id, type FROM main.tsql_objects", ObjectColumns),
             ("sys.tables", "SELECT * FROM `sys.objects` WHERE type = 'U'", ObjectColumns),
-            ("sys.views", "SELECT * FROM `sys.objects` WHERE type = 'V'", ObjectColumns),
-            ("sys.procedures", "SELECT * FROM `sys.objects` WHERE type = 'P'", ObjectColumns),
-            ("INFORMATION_SCHEMA.TABLES", "SELECT @catalog AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, name AS TABLE_NAME, "
-                + "CASE type WHEN 'U' THEN 'BASE TABLE' ELSE 'VIEW' END AS TABLE_TYPE FROM main.tsql_objects WHERE type IN ('U', 'V')",
-                "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), TABLE_TYPE varchar(10)"),
-            ("INFORMATION_SCHEMA.COLUMNS", "SELECT @catalog AS TABLE_CATALOG, 'dbo' AS TABLE_SCHEMA, o.name AS TABLE_NAME, p.name AS COLUMN_NAME, "
-                + "p.cid + 1 AS ORDINAL_POSITION, p.dflt_value AS COLUMN_DEFAULT, CASE WHEN p.\"notnull\" THEN 'NO' ELSE 'YES' END AS IS_NULLABLE, "
-                + "tsql_typename(p.type) AS DATA_TYPE FROM main.tsql_objects AS o JOIN pragma_table_info(o.name, 'main') AS p WHERE o.type IN ('U', 'V')",
-                "TABLE_CATALOG nvarchar(128), TABLE_SCHEMA nvarchar(128), TABLE_NAME nvarchar(128), COLUMN_NAME nvarchar(128), ORDINAL_POSITION int, "
-                + "COLUMN_DEFAULT nvarchar(4000), IS_NULLABLE varchar(3), DATA_TYPE nvarchar(128)"),
-            ("sys.databases", "SELECT @catalog AS name, 5 AS database_id, ifnull((SELECT min(crdate) FROM main.tsql_objects), @started) AS create_date, "
-                + "150 AS compatibility_level, 'SIMPLE' AS recovery_model_desc, 'ONLINE' AS state_desc "
-                + "UNION ALL SELECT 'tempdb', 2, @started, 150, 'SIMPLE', 'ONLINE'",
-                "name nvarchar(128), database_id int, create_date datetime, compatibility_level tinyint, recovery_model_desc nvarchar(60), state_desc nvarchar(60)"),
+            ("sys.databases", "SELECT @catalog AS name, 'SIMPLE' AS recovery_model_desc", "name nvarchar(128), recovery_model_desc nvarchar(60)"),
             ("sys.dm_os_sys_info", "SELECT @cpus AS cpu_count, @memory AS physical_memory_kb", "cpu_count int, physical_memory_kb bigint"),
-            ("sys.partitions", "SELECT object_id * 65536 + index_id AS partition_id, object_id, index_id, 1 AS partition_number, rows FROM temp.tsql_rowcounts",
-                "partition_id bigint, object_id int, index_id int, partition_number int, rows bigint"),
+            ("sys.partitions", "SELECT object_id, index_id, rows FROM temp.tsql_rowcounts", "object_id int, index_id int, rows bigint"),
         };
 
         // sys.partitions gives each table's row count at the time a statement reads it.
@@ -96,8 +76,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                     + "(SELECT count(*) FROM main." + Translator.Q(name) + ")", new Dictionary<string, object> { ["@id"] = id, ["@n"] = name });
         }
 
-        const string ObjectColumns = "name nvarchar(128), object_id int, principal_id int, schema_id int, parent_object_id int, type char(2), "
-            + "type_desc nvarchar(60), create_date datetime, modify_date datetime, is_ms_shipped bit";
+        const string ObjectColumns = "name nvarchar(128), object_id int, type char(2)";
 
         public void Dispose() => db.Dispose();
 
@@ -626,8 +605,8 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
         {
             string proc = ex.Proc.ToLowerInvariant();
             if (proc != "xp_fixeddrives" && proc != "sp_helpdb") return false;
-            if (ex.Args.Count > (proc == "sp_helpdb" ? 1 : 0) || ex.Args.Any(a => a.Name != null && a.Name != "@dbname"))
-                throw new SqlException("Procedure or function " + ex.Proc + " has too many arguments specified.");
+            if (ex.Args.Count != (proc == "sp_helpdb" ? 1 : 0))
+                throw new SqlException("The SQL Server stand-in runs " + ex.Proc + (proc == "sp_helpdb" ? " with one database name." : " without arguments."));
             string file = db.DataSource;
             if (proc == "xp_fixeddrives")
             {
@@ -640,34 +619,35 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 Results[Results.Count - 1].Cols[1].Name = "MB free";
                 return true;
             }
-            string wanted = ex.Args.Count > 0 ? Values.ToText(Eval(ex.Args[0].Value, f, out _) ?? "", null, -1) : null;
+            string wanted = Values.ToText(Eval(ex.Args[0].Value, f, out _) ?? "", null, -1);
             object created = Scalar("SELECT min(crdate) FROM main.tsql_objects", null) ?? started.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
             long Bytes(string schema) => (long)Scalar("PRAGMA " + schema + ".page_count", null) * (long)Scalar("PRAGMA " + schema + ".page_size", null);
-            var dbs = new[]
+            var d = new[]
             {
                 (Name: DbName, Id: 5L, Created: Values.ToDate(created), File: file, Logical: DbName, Bytes: Bytes("main")),
                 (Name: "tempdb", Id: 2L, Created: started, File: "", Logical: "tempdev", Bytes: Bytes("temp")),
-            }.Where(d => wanted == null || d.Name.Equals(wanted, StringComparison.OrdinalIgnoreCase)).ToList();
-            if (dbs.Count == 0)
+            }.FirstOrDefault(x => x.Name.Equals(wanted, StringComparison.OrdinalIgnoreCase));
+            if (d.Name == null)
                 throw new SqlException("The database '" + wanted + "' does not exist. Supply a valid database name. To see available databases, use sys.databases.");
-            var info = new RawResult { Cols = ParseColumns("name nvarchar(128), db_size nvarchar(13), owner nvarchar(128), dbid smallint, created nvarchar(11), status nvarchar(600), compatibility_level tinyint") };
-            foreach (var d in dbs)
-                info.Rows.Add(new object[]
-                {
-                    d.Name, (d.Bytes / 1048576.0).ToString("F2", CultureInfo.InvariantCulture).PadLeft(10) + " MB", Environment.UserName, d.Id,
-                    Values.ToText(d.Created.ToString(Values.DateFormat, CultureInfo.InvariantCulture), new TypeSpec("datetime"), 0).Substring(0, 11),
-                    "Status=ONLINE, Updateability=READ_WRITE, UserAccess=MULTI_USER, Recovery=SIMPLE, Collation=SQL_Latin1_General_CP1_CI_AS", 150L,
-                });
-            Results.Add(info);
-            if (wanted != null)
+            var inv = CultureInfo.InvariantCulture;
+            Results.Add(new RawResult
             {
-                var d = dbs[0];
-                Results.Add(new RawResult
+                Cols = ParseColumns("name nvarchar(128), db_size nvarchar(13), owner nvarchar(128), dbid smallint, created nvarchar(11), status nvarchar(600), compatibility_level tinyint"),
+                Rows =
                 {
-                    Cols = ParseColumns("name nvarchar(128), fileid smallint, filename nvarchar(260), filegroup nvarchar(128), size nvarchar(18), maxsize nvarchar(18), growth nvarchar(18), usage varchar(9)"),
-                    Rows = { new object[] { d.Logical, 1L, d.File, "PRIMARY", d.Bytes / 1024 + " KB", "Unlimited", (long)Scalar("PRAGMA page_size", null) / 1024 + " KB", "data only" } },
-                });
-            }
+                    new object[]
+                    {
+                        d.Name, (d.Bytes / 1048576.0).ToString("F2", inv).PadLeft(10) + " MB", Environment.UserName, d.Id,
+                        d.Created.ToString("MMM", inv) + " " + d.Created.Day.ToString(inv).PadLeft(2) + " " + d.Created.Year.ToString(inv),
+                        "Status=ONLINE, Updateability=READ_WRITE, UserAccess=MULTI_USER, Recovery=SIMPLE, Collation=SQL_Latin1_General_CP1_CI_AS", 150L,
+                    },
+                },
+            });
+            Results.Add(new RawResult
+            {
+                Cols = ParseColumns("name nvarchar(128), fileid smallint, filename nvarchar(260), filegroup nvarchar(128), size nvarchar(18), maxsize nvarchar(18), growth nvarchar(18), usage varchar(9)"),
+                Rows = { new object[] { d.Logical, 1L, d.File, "PRIMARY", d.Bytes / 1024 + " KB", "Unlimited", (long)Scalar("PRAGMA page_size", null) / 1024 + " KB", "data only" } },
+            });
             return true;
         }
 

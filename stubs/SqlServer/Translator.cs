@@ -300,9 +300,7 @@ namespace System.Data.SqlClient
                 case "getutcdate": Need(0, 0); return "tsql_getutcdate()";
                 case "dateadd": Need(3, 3); return "tsql_dateadd(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
                 case "datediff": Need(3, 3); return "tsql_datediff(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
-                case "object_id":
-                    Need(1, 2);
-                    return "(SELECT id FROM tsql_allobjects WHERE name = tsql_objname(" + A(0) + ")" + (f.Args.Count > 1 ? " AND type = rtrim(" + A(1) + ")" : "") + ")";
+                case "object_id": Need(1, 1); return "(SELECT id FROM main.tsql_objects WHERE name = " + A(0) + ")";
                 case "serverproperty":
                     {
                         // The two properties the project reads, from what the stand-in is; any other is NULL.
