@@ -7,8 +7,8 @@ namespace System.Data.SqlClient
     internal static class Functions
     {
         static object N(object v) => v is DBNull ? null : v;
-        static string S(object v) => v == null ? null : Values.ToText(v, null, -1);
-        static long L(object v) => (long)Values.Convert(v, new TypeSpec("bigint"), null, -1);
+        static string S(object v) => v == null ? null : Values.ToText(v);
+        static long L(object v) => (long)Values.Convert(v, new TypeSpec("bigint"), null);
 
         static void F1(SqliteConnection db, string name, Func<object, object> f) => db.CreateFunction<object, object>(name, a => f(N(a)));
         static void F2(SqliteConnection db, string name, Func<object, object, object> f) => db.CreateFunction<object, object, object>(name, (a, b) => f(N(a), N(b)));
@@ -19,11 +19,11 @@ namespace System.Data.SqlClient
         {
             F2(db, "tsql_div", (a, b) => Values.Divide(a, b, false));
             F2(db, "tsql_mod", (a, b) => Values.Divide(a, b, true));
-            db.CreateFunction<object, object, object, object, object, object, object>("tsql_cast", (x, type, p, s, from, style) =>
+            db.CreateFunction<object, object, object, object, object, object>("tsql_cast", (x, type, p, s, from) =>
             {
                 var to = new TypeSpec((string)type, (int)(long)p, (int)(long)s);
                 if (to.P == int.MaxValue) { to.P = -1; to.Max = true; }
-                return Values.Convert(N(x), to, N(from) is string f ? new TypeSpec(f) : null, N(style) == null ? -1 : L(style));
+                return Values.Convert(N(x), to, N(from) is string f ? new TypeSpec(f) : null);
             });
             F1(db, "tsql_todatetime", x => x == null ? null : Values.ToDateText(x));
             db.CreateFunction("tsql_getdate", () => DateTime.Now.ToString(Values.DateFormat, CultureInfo.InvariantCulture));

@@ -17,9 +17,8 @@ namespace System.Data.SqlClient
 
         static readonly HashSet<string> KnownTypes = new HashSet<string>
         {
-            "int", "integer", "bigint", "smallint", "tinyint", "bit", "real", "float", "decimal", "dec", "numeric", "money", "smallmoney",
-            "datetime", "date", "smalldatetime", "datetime2", "char", "varchar", "nchar", "nvarchar", "text", "ntext", "sysname",
-            "uniqueidentifier", "varbinary", "binary", "image"
+            "int", "bigint", "tinyint", "bit", "real", "float", "decimal", "datetime", "varchar", "nvarchar", "sysname", "uniqueidentifier",
+            "varbinary", "image"
         };
 
         readonly string sql;
@@ -356,12 +355,8 @@ namespace System.Data.SqlClient
             var t = Peek();
             if (t.Kind != Tok.Ident) throw Syntax();
             pos++;
-            string name = t.Text;
-            if (name.Equals("double", StringComparison.OrdinalIgnoreCase) && Accept("PRECISION")) name = "float";
-            if (name.Equals("integer", StringComparison.OrdinalIgnoreCase)) name = "int";
-            if (name.Equals("dec", StringComparison.OrdinalIgnoreCase)) name = "decimal";
-            var ts = new TypeSpec(name);
-            if (!KnownTypes.Contains(ts.Name)) throw new SqlException("Cannot find data type " + name + ".");
+            var ts = new TypeSpec(t.Text);
+            if (!KnownTypes.Contains(ts.Name)) throw new SqlException("Cannot find data type " + t.Text + ".");
             if (ts.Name == "sysname") return new TypeSpec("nvarchar", 128);
             if (AcceptOp("("))
             {

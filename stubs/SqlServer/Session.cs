@@ -112,15 +112,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             using (var reader = cmd.ExecuteReader())
             {
                 int n = reader.FieldCount;
-                if (cols == null || cols.Count != n)
-                {
-                    cols = new List<OutCol>();
-                    for (int i = 0; i < n; i++)
-                    {
-                        string name = reader.GetName(i);
-                        cols.Add(new OutCol { Name = name.StartsWith("__c", StringComparison.Ordinal) ? "" : name });
-                    }
-                }
                 while (reader.Read())
                 {
                     var row = new object[n];
@@ -132,30 +123,8 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                     r.Rows.Add(row);
                 }
             }
-            r.Cols = cols.Select((c, i) => new OutCol { Name = c.Name, Type = c.Type ?? TypeOfValues(r.Rows, i) }).ToList();
+            r.Cols = cols.Select(c => new OutCol { Name = c.Name, Type = c.Type }).ToList();
             return r;
-        }
-
-        // The type of a result column whose T-SQL type is not known from the query: read from the values.
-        static TypeSpec TypeOfValues(List<object[]> rows, int i)
-        {
-            bool any = false, allLong = true, allNum = true, allDate = true, big = false;
-            foreach (var row in rows)
-            {
-                switch (row[i])
-                {
-                    case null: continue;
-                    case long l: allDate = false; big |= l < int.MinValue || l > int.MaxValue; break;
-                    case double _: allLong = false; allDate = false; break;
-                    case string s: allLong = false; allNum = false; allDate &= Values.LooksLikeStoredDate(s); break;
-                    case byte[] _: return new TypeSpec("varbinary") { Max = true };
-                }
-                any = true;
-            }
-            if (!any) return new TypeSpec("int");
-            if (allLong) return new TypeSpec(big ? "bigint" : "int");
-            if (allNum) return new TypeSpec("float");
-            return allDate ? new TypeSpec("datetime") : new TypeSpec("nvarchar") { Max = true };
         }
 
         static SqlException Translate(SqliteException e)
@@ -244,7 +213,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             return Scalar("SELECT CASE WHEN " + tr.Expr(e, new Scope()) + " THEN 1 ELSE 0 END", tr.Params) is long v && v == 1;
         }
 
-        static void Assign(Variable v, object value, TypeSpec from) => v.Value = Values.Convert(value, v.Type, from, -1);
+        static void Assign(Variable v, object value, TypeSpec from) => v.Value = Values.Convert(value, v.Type, from);
 
         Variable Var(Frame f, string name) =>
             f.Vars.TryGetValue(name, out var v) ? v : throw new SqlException("Must declare the scalar variable \"" + name + "\".");
@@ -417,7 +386,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 {
                     for (int i = 0; i < cols.Count; i++)
                     {
-                        object v = Values.Convert(row[i], types[i], null, -1);
+                        object v = Values.Convert(row[i], types[i], null);
                         ps[i].SqliteType = v is long ? SqliteType.Integer : v is double ? SqliteType.Real : v is byte[] ? SqliteType.Blob : SqliteType.Text;
                         ps[i].Value = v ?? DBNull.Value;
                     }
@@ -440,7 +409,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 var values = new object[targets.Count];
                 for (int i = 0; i < targets.Count; i++)
                 {
-                    try { values[i] = Values.Convert(Values.FromClr(row[i]), targets[i].Type, null, -1); }
+                    try { values[i] = Values.Convert(Values.FromClr(row[i]), targets[i].Type, null); }
                     catch (SqlException)
                     {
                         throw new InvalidOperationException("The given value of type " + data.Columns[i].DataType.Name + " from the data source cannot be converted to type "
@@ -543,7 +512,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 var inner = new Frame();
                 try
                 {
-                    ExecList(Parser.ParseBatch(Values.ToText(text ?? "", null, -1)), inner);
+                    ExecList(Parser.ParseBatch(Values.ToText(text ?? "")), inner);
                 }
                 finally
                 {
@@ -619,7 +588,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
                 Results[Results.Count - 1].Cols[1].Name = "MB free";
                 return true;
             }
-            string wanted = Values.ToText(Eval(ex.Args[0].Value, f, out _) ?? "", null, -1);
+            string wanted = Values.ToText(Eval(ex.Args[0].Value, f, out _) ?? "");
             object created = Scalar("SELECT min(crdate) FROM main.tsql_objects", null) ?? started.ToString(Values.DateFormat, CultureInfo.InvariantCulture);
             long Bytes(string schema) => (long)Scalar("PRAGMA " + schema + ".page_count", null) * (long)Scalar("PRAGMA " + schema + ".page_size", null);
             var d = new[]

@@ -31,7 +31,6 @@ namespace System.Data.SqlClient
                 case double d:
                     string s = d.ToString("R", CultureInfo.InvariantCulture);
                     return s.Contains('.') || s.Contains('E') ? s : s + ".0";
-                case byte[] b: return "X'" + Convert.ToHexString(b) + "'";
                 default: return "'" + v.ToString().Replace("'", "''") + "'";
             }
         }
@@ -66,7 +65,7 @@ namespace System.Data.SqlClient
             return sb.ToString();
         }
 
-        string Top(Expr top, Scope outer) => "tsql_cast(" + Expr(top, outer ?? new Scope()) + ", 'bigint', -1, -1, NULL, -1)";
+        string Top(Expr top, Scope outer) => "tsql_cast(" + Expr(top, outer ?? new Scope()) + ", 'bigint', -1, -1, NULL)";
 
         public string Core(SelectCore c, Scope outer, out List<OutCol> cols, out Scope scope)
         {
@@ -189,8 +188,8 @@ namespace System.Data.SqlClient
             throw new InvalidOperationException(e.GetType().Name);
         }
 
-        public static string Cast(string sql, TypeSpec to, TypeSpec from, string style = "-1") =>
-            "tsql_cast(" + sql + ", '" + to.Name + "', " + (to.Max ? int.MaxValue : to.P) + ", " + to.S + ", " + Literal(from?.Name) + ", " + style + ")";
+        public static string Cast(string sql, TypeSpec to, TypeSpec from) =>
+            "tsql_cast(" + sql + ", '" + to.Name + "', " + (to.Max ? int.MaxValue : to.P) + ", " + to.S + ", " + Literal(from?.Name) + ")";
 
         string Param(string name)
         {

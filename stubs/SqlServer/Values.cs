@@ -2,7 +2,6 @@
 // (long, double, string, byte[] or null). Dates are kept as text 'yyyy-MM-dd HH:mm:ss.fff', so that they
 // compare and sort as dates.
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -16,14 +15,14 @@ namespace System.Data.SqlClient
         public const string DateFormat = "yyyy-MM-dd HH:mm:ss.fff";
 
         public static bool IsInteger(TypeSpec t) => t != null && (t.Name == "int" || t.Name == "bigint" || t.Name == "smallint" || t.Name == "tinyint" || t.Name == "bit");
-        public static bool IsExactDecimal(TypeSpec t) => t != null && (t.Name == "decimal" || t.Name == "numeric" || t.Name == "money" || t.Name == "smallmoney");
+        public static bool IsExactDecimal(TypeSpec t) => t != null && t.Name == "decimal";
         public static bool IsFloat(TypeSpec t) => t != null && (t.Name == "float" || t.Name == "real");
         public static bool IsNumeric(TypeSpec t) => IsInteger(t) || IsExactDecimal(t) || IsFloat(t);
-        public static bool IsChar(TypeSpec t) => t != null && (t.Name.EndsWith("char", StringComparison.Ordinal) || t.Name == "text" || t.Name == "ntext" || t.Name == "sysname");
-        public static bool IsDate(TypeSpec t) => t != null && (t.Name == "datetime" || t.Name == "date" || t.Name == "smalldatetime" || t.Name == "datetime2");
-        public static bool IsBinary(TypeSpec t) => t != null && (t.Name == "varbinary" || t.Name == "binary" || t.Name == "image");
+        public static bool IsChar(TypeSpec t) => t != null && t.Name.EndsWith("char", StringComparison.Ordinal);
+        public static bool IsDate(TypeSpec t) => t != null && t.Name == "datetime";
+        public static bool IsBinary(TypeSpec t) => t != null && (t.Name == "varbinary" || t.Name == "image");
 
-        static readonly string[] Precedence = { "datetime2", "datetime", "smalldatetime", "date", "float", "real", "decimal", "numeric", "money", "smallmoney", "bigint", "int", "smallint", "tinyint", "bit" };
+        static readonly string[] Precedence = { "datetime", "float", "real", "decimal", "bigint", "int", "smallint", "tinyint", "bit" };
 
         // The type of an expression combining two types, as T-SQL's data type precedence gives it.
         public static TypeSpec Higher(TypeSpec a, TypeSpec b)
@@ -37,16 +36,13 @@ namespace System.Data.SqlClient
             return ia <= ib ? a : b;
         }
 
-        // Parses a SQLite declared column type written by the stand-in, e.g. "nvarchar(255)" or "decimal float(15,2)".
+        // Parses a SQLite declared column type written by the stand-in, e.g. "nvarchar(255)" or "decimal(15,2)".
         public static TypeSpec ParseDecl(string decl)
         {
             if (string.IsNullOrWhiteSpace(decl)) return null;
             decl = decl.Trim().ToLowerInvariant();
             int paren = decl.IndexOf('(');
-            string head = paren < 0 ? decl : decl.Substring(0, paren);
-            string name = head.Trim().Split(' ')[0];
-            if (name == "integer") name = "int";
-            var t = new TypeSpec(name);
+            var t = new TypeSpec(paren < 0 ? decl : decl.Substring(0, paren));
             if (paren < 0 && (IsChar(t) || IsBinary(t))) t.Max = true;
             if (paren >= 0)
             {
@@ -61,13 +57,8 @@ namespace System.Data.SqlClient
             return t;
         }
 
-        // The SQLite column type for a T-SQL type: decimals get REAL affinity, strings keep their length.
-        public static string SqliteDecl(TypeSpec t)
-        {
-            string args = t.P >= 0 ? "(" + t.P + (t.S >= 0 ? "," + t.S : "") + ")" : "";
-            if (IsExactDecimal(t)) return t.Name + " float" + args;
-            return t.Name + args;
-        }
+        // The SQLite column type for a T-SQL type: strings keep their length.
+        public static string SqliteDecl(TypeSpec t) => t.Name + (t.P >= 0 ? "(" + t.P + (t.S >= 0 ? "," + t.S : "") + ")" : "");
 
         public static Type ClrType(TypeSpec t)
         {
@@ -81,10 +72,10 @@ namespace System.Data.SqlClient
                 case "bit": return typeof(bool);
                 case "real": return typeof(float);
                 case "float": return typeof(double);
-                case "decimal": case "numeric": case "money": case "smallmoney": return typeof(decimal);
-                case "datetime": case "date": case "smalldatetime": case "datetime2": return typeof(DateTime);
+                case "decimal": return typeof(decimal);
+                case "datetime": return typeof(DateTime);
                 case "uniqueidentifier": return typeof(Guid);
-                case "varbinary": case "binary": case "image": case "timestamp": return typeof(byte[]);
+                case "varbinary": case "image": return typeof(byte[]);
                 default: return typeof(string);
             }
         }
@@ -95,13 +86,11 @@ namespace System.Data.SqlClient
             if (v == null || v is DBNull) return DBNull.Value;
             if (ClrType(t) == typeof(decimal))
             {
-                decimal d;
-                try { d = v is long l ? l : v is double dv ? System.Convert.ToDecimal(dv) : decimal.Parse(v.ToString().Trim(), NumberStyles.Float, Inv); }
-                catch (Exception e) when (e is FormatException || e is OverflowException) { throw ConversionError(v, t); }
+                decimal d = v is long l ? l : System.Convert.ToDecimal((double)v);
                 return t.S >= 0 ? Math.Round(d, t.S, MidpointRounding.AwayFromZero) + new decimal(0, 0, 0, false, (byte)Math.Min(t.S, 28)) : d;
             }
-            if (ClrType(t) == typeof(string)) return v as string ?? ToText(v, null, -1);
-            v = Convert(v, t, null, -1);
+            if (ClrType(t) == typeof(string)) return v as string ?? ToText(v);
+            v = Convert(v, t, null);
             switch (ClrType(t).Name)
             {
                 case "Int32": return System.Convert.ToInt32(v);
@@ -112,9 +101,7 @@ namespace System.Data.SqlClient
                 case "Single": return System.Convert.ToSingle(v);
                 case "Double": return System.Convert.ToDouble(v);
                 case "DateTime": return DateTime.ParseExact((string)v, DateFormat, Inv);
-                case "Guid": return Guid.Parse((string)v);
-                case "Byte[]": return v as byte[] ?? Encoding.UTF8.GetBytes(v.ToString());
-                default: return v as string ?? ToText(v, null, -1);
+                default: return v;
             }
         }
 
@@ -124,72 +111,37 @@ namespace System.Data.SqlClient
             switch (v)
             {
                 case null: case DBNull _: return null;
-                case bool b: return b ? 1L : 0L;
-                case DateTime dt: return dt.ToString(DateFormat, Inv);
-                case Guid g: return g.ToString("D").ToUpperInvariant();
                 case float f: return (double)f;
-                case double d: return d;
-                case decimal m: return (double)m;
                 case string s: return s;
-                case byte[] bytes: return bytes;
-                case char c: return c.ToString();
-                case Enum e: return System.Convert.ToInt64(e);
                 case IConvertible ic when ic.GetTypeCode() >= TypeCode.SByte && ic.GetTypeCode() <= TypeCode.UInt64: return System.Convert.ToInt64(v);
                 default: return v.ToString();
             }
         }
 
-        public static TypeSpec TypeOfClr(object v)
-        {
-            switch (v)
-            {
-                case bool _: return new TypeSpec("bit");
-                case DateTime _: return new TypeSpec("datetime");
-                case Guid _: return new TypeSpec("uniqueidentifier");
-                case float _: return new TypeSpec("real");
-                case double _: return new TypeSpec("float");
-                case decimal _: return new TypeSpec("decimal", 38, 10);
-                case long _: return new TypeSpec("bigint");
-                case int _: case short _: case byte _: case Enum _: return new TypeSpec("int");
-                case byte[] _: return new TypeSpec("varbinary") { Max = true };
-                default: return new TypeSpec("nvarchar") { Max = true };
-            }
-        }
+        public static TypeSpec TypeOfClr(object v) => v is int ? new TypeSpec("int") : new TypeSpec("nvarchar") { Max = true };
 
         static SqlException ConversionError(object v, TypeSpec to) =>
             v is string s
-                ? new SqlException(IsDate(to) ? "Conversion failed when converting date and/or time from character string."
-                    : "Conversion failed when converting the varchar value '" + s + "' to data type " + to.Name + ".")
+                ? new SqlException("Conversion failed when converting the varchar value '" + s + "' to data type " + to.Name + ".")
                 : new SqlException("Arithmetic overflow error converting expression to data type " + to.Name + ".");
 
-        // CAST / CONVERT / implicit conversion of a stored value to a T-SQL type; from is the source type when known.
-        public static object Convert(object v, TypeSpec to, TypeSpec from, long style)
+        // CAST / implicit conversion of a stored value to a T-SQL type; from is the source type when known.
+        public static object Convert(object v, TypeSpec to, TypeSpec from)
         {
             if (v == null || v is DBNull) return null;
             if (to == null) return v;
-            if (v is string stored && IsNumeric(to) && (from == null || IsDate(from)) && LooksLikeStoredDate(stored))
-            {
-                double days = (DateTime.ParseExact(stored, DateFormat, Inv) - new DateTime(1900, 1, 1)).TotalDays;
-                v = IsInteger(to) ? Math.Round(days, MidpointRounding.AwayFromZero) : days;
-            }
             switch (to.Name)
             {
                 case "int": return ToInteger(v, to, int.MinValue, int.MaxValue);
                 case "bigint": return ToInteger(v, to, long.MinValue, long.MaxValue);
                 case "smallint": return ToInteger(v, to, short.MinValue, short.MaxValue);
                 case "tinyint": return ToInteger(v, to, 0, 255);
-                case "bit":
-                    if (v is string bs)
-                    {
-                        if (bs.Trim().Equals("true", StringComparison.OrdinalIgnoreCase)) return 1L;
-                        if (bs.Trim().Equals("false", StringComparison.OrdinalIgnoreCase)) return 0L;
-                    }
-                    return ToDouble(v, to) != 0 ? 1L : 0L;
+                case "bit": return ToDouble(v, to) != 0 ? 1L : 0L;
                 case "float": return ToDouble(v, to);
                 case "real": return (double)(float)ToDouble(v, to);
-                case "decimal": case "numeric": case "money": case "smallmoney":
+                case "decimal":
                     {
-                        int s = to.S >= 0 ? to.S : to.Name.EndsWith("money", StringComparison.Ordinal) ? 4 : 0;
+                        int s = to.S >= 0 ? to.S : 0;
                         int p = to.P >= 0 ? to.P : 18;
                         if (v is long lv && s == 0) return lv;
                         decimal d;
@@ -199,28 +151,14 @@ namespace System.Data.SqlClient
                         if (Math.Abs(d) >= (decimal)Math.Pow(10, p - s)) throw new SqlException("Arithmetic overflow error converting " + (from?.Name ?? "expression") + " to data type numeric.");
                         return (double)d;
                     }
-                case "datetime": case "smalldatetime": case "datetime2":
-                    if (v is string styled && style > 0 && StyleFormats.TryGetValue(style, out string sf)
-                        && DateTime.TryParseExact(styled.Trim(), sf, Inv, DateTimeStyles.None, out DateTime parsed))
-                        return parsed.ToString(DateFormat, Inv);
-                    return ToDateText(v);
-                case "date":
-                    {
-                        string text = ToDateText(v);
-                        return text.Substring(0, 10) + " 00:00:00.000";
-                    }
-                case "uniqueidentifier":
-                    if (v is string gs && Guid.TryParse(gs, out Guid g)) return g.ToString("D").ToUpperInvariant();
-                    throw new SqlException("Conversion failed when converting from a character string to uniqueidentifier.");
-                case "varbinary": case "binary": case "image":
-                    return v as byte[] ?? Encoding.UTF8.GetBytes(ToText(v, from, style));
+                case "datetime": return ToDateText(v);
+                case "varbinary": case "image":
+                    return v as byte[] ?? Encoding.UTF8.GetBytes(ToText(v));
                 default:
-                    if (IsChar(to) || to.Name == "sql_variant")
+                    if (IsChar(to))
                     {
-                        string text = ToText(v, from, style);
-                        int max = to.Max || to.Name.Contains("text") ? int.MaxValue : to.P >= 0 ? to.P : 30;
-                        if (v is long && text.Length > max) return "*";
-                        return text.Length > max ? text.Substring(0, max) : text;
+                        string text = ToText(v);
+                        return to.Max || to.P < 0 || text.Length <= to.P ? text : text.Substring(0, to.P);
                     }
                     throw new SqlException("Type " + to.Name + " is not a defined system type.");
             }
@@ -280,57 +218,22 @@ namespace System.Data.SqlClient
 
         public static string ToDateText(object v)
         {
-            switch (v)
-            {
-                case string s: return LooksLikeStoredDate(s) ? s : ParseDate(s).ToString(DateFormat, Inv);
-                case long l: return new DateTime(1900, 1, 1).AddDays(l).ToString(DateFormat, Inv);
-                case double d: return new DateTime(1900, 1, 1).AddDays(d).ToString(DateFormat, Inv);
-                default: throw new SqlException("Explicit conversion from data type varbinary to datetime is not allowed.");
-            }
+            if (v is string s) return LooksLikeStoredDate(s) ? s : ParseDate(s).ToString(DateFormat, Inv);
+            throw new SqlException("Explicit conversion to datetime is allowed from character strings only.");
         }
 
         public static DateTime ToDate(object v) => DateTime.ParseExact(ToDateText(v), DateFormat, Inv);
 
-        // Text of a value: dates by CONVERT style (default: 'Dec 14 2026 10:00AM'), floats as SQL Server prints them.
-        public static string ToText(object v, TypeSpec from, long style)
+        // Text of a value; binary values are read as Latin-1 characters.
+        public static string ToText(object v)
         {
             switch (v)
             {
-                case string s:
-                    if ((IsDate(from) || (style >= 0 && LooksLikeStoredDate(s))) && LooksLikeStoredDate(s))
-                        return FormatDate(DateTime.ParseExact(s, DateFormat, Inv), style < 0 ? 0 : style);
-                    return s;
-                case long l: return IsExactDecimal(from) && from.S > 0 ? l.ToString("F" + from.S, Inv) : l.ToString(Inv);
-                case double d:
-                    if (IsExactDecimal(from)) return d.ToString("F" + Math.Max(0, from.S), Inv);
-                    if (IsFloat(from) && style <= 0)
-                    {
-                        string g = d.ToString("G6", Inv);
-                        int e = g.IndexOf('E');
-                        if (e < 0) return g;
-                        int exp = int.Parse(g.Substring(e + 1), Inv);
-                        return g.Substring(0, e) + "e" + (exp < 0 ? "-" : "+") + Math.Abs(exp).ToString("000", Inv);
-                    }
-                    return d.ToString("R", Inv);
+                case long l: return l.ToString(Inv);
+                case double d: return d.ToString("R", Inv);
                 case byte[] b: return Encoding.Latin1.GetString(b);
                 default: return v.ToString();
             }
-        }
-
-        static readonly Dictionary<long, string> StyleFormats = new Dictionary<long, string>
-        {
-            [1] = "MM/dd/yy", [101] = "MM/dd/yyyy", [102] = "yyyy.MM.dd", [103] = "dd/MM/yyyy", [104] = "dd.MM.yyyy", [105] = "dd-MM-yyyy",
-            [106] = "dd MMM yyyy", [107] = "MMM dd, yyyy", [8] = "HH:mm:ss", [108] = "HH:mm:ss", [110] = "MM-dd-yyyy", [111] = "yyyy/MM/dd",
-            [112] = "yyyyMMdd", [114] = "HH:mm:ss:fff", [20] = "yyyy-MM-dd HH:mm:ss", [120] = "yyyy-MM-dd HH:mm:ss", [21] = DateFormat,
-            [25] = DateFormat, [121] = DateFormat, [126] = "yyyy-MM-ddTHH:mm:ss.fff",
-        };
-
-        static string FormatDate(DateTime d, long style)
-        {
-            if (style == 0 || style == 100)
-                return d.ToString("MMM", Inv) + " " + d.Day.ToString(Inv).PadLeft(2) + " " + d.Year + " " + d.ToString("h:mmtt", Inv).PadLeft(7);
-            if (StyleFormats.TryGetValue(style, out string format)) return d.ToString(format, Inv);
-            throw new SqlException(style + " is not a valid style number when converting from datetime to a character string.");
         }
 
         // ------------------------------------------------------------------ date functions
@@ -388,7 +291,7 @@ namespace System.Data.SqlClient
         public static object Like(object value, object pattern)
         {
             if (value == null || pattern == null) return null;
-            string v = ToText(value, null, -1), p = ToText(pattern, null, -1);
+            string v = ToText(value), p = ToText(pattern);
             var rx = LikeCache.GetOrAdd(p, _ =>
             {
                 var sb = new StringBuilder("^");
@@ -418,9 +321,9 @@ namespace System.Data.SqlClient
         public static object Replace(object s, object find, object with)
         {
             if (s == null || find == null || with == null) return null;
-            string f = ToText(find, null, -1);
-            string text = ToText(s, null, -1);
-            return f.Length == 0 ? text : Regex.Replace(text, Regex.Escape(f), ToText(with, null, -1).Replace("$", "$$"), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            string f = ToText(find);
+            string text = ToText(s);
+            return f.Length == 0 ? text : Regex.Replace(text, Regex.Escape(f), ToText(with).Replace("$", "$$"), RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
         }
     }
 }
