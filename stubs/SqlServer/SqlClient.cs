@@ -15,34 +15,25 @@ namespace System.Data.SqlClient
 
     public sealed class SqlConnectionStringBuilder : DbConnectionStringBuilder
     {
-        public SqlConnectionStringBuilder() { }
         public SqlConnectionStringBuilder(string connectionString) { ConnectionString = connectionString; }
 
-        public int ConnectTimeout
-        {
-            get => TryGetValue("Connect Timeout", out object v) ? Convert.ToInt32(v) : 15;
-            set => this["Connect Timeout"] = value;
-        }
+        public int ConnectTimeout { set => this["Connect Timeout"] = value; }
     }
 
     // Derived from the Db* classes as the real ones are: compiled callers reach Open, ExecuteNonQuery and the like through them.
     public sealed class SqlConnection : DbConnection
     {
-        string connectionString;
         internal Session Session;
 
-        public SqlConnection(string connectionString) { this.connectionString = connectionString; }
+        public SqlConnection(string connectionString) { ConnectionString = connectionString; }
 
-        public override string ConnectionString { get => connectionString; set => connectionString = value; }
-        public override string Database => Session?.DbName;
-        public override string DataSource => new SqlConnectionStringBuilder(connectionString).TryGetValue("Data Source", out object ds) ? ds.ToString() : "";
-        public override string ServerVersion => "15.00.0000";
-        public override ConnectionState State => Session != null ? ConnectionState.Open : ConnectionState.Closed;
+        public override string ConnectionString { get; set; }
+        public override string DataSource => new SqlConnectionStringBuilder(ConnectionString).TryGetValue("Data Source", out object ds) ? ds.ToString() : "";
 
         public override void Open()
         {
             if (Session != null) throw new InvalidOperationException("The connection was not closed. The connection's current state is open.");
-            var b = new SqlConnectionStringBuilder(connectionString);
+            var b = new SqlConnectionStringBuilder(ConnectionString);
             string file = DataSource;
             if (!Path.IsPathRooted(file) || !Directory.Exists(Path.GetDirectoryName(file)))
                 throw new SqlException("A network-related or instance-specific error occurred while establishing a connection to SQL Server. The server was not found or was not accessible.");
@@ -62,30 +53,31 @@ namespace System.Data.SqlClient
             base.Dispose(disposing);
         }
 
+        // DbConnection members the project does not use.
+        public override string Database => throw new NotSupportedException();
+        public override string ServerVersion => throw new NotSupportedException();
+        public override ConnectionState State => throw new NotSupportedException();
         public override void ChangeDatabase(string databaseName) => throw new NotSupportedException();
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel) => throw new NotSupportedException();
-        protected override DbCommand CreateDbCommand() => new SqlCommand(null, this);
+        protected override DbCommand CreateDbCommand() => throw new NotSupportedException();
     }
 
     public sealed class SqlParameter
     {
-        public string ParameterName { get; set; }
-        public object Value { get; set; }
+        internal string ParameterName;
+        internal object Value;
     }
 
-    public sealed class SqlParameterCollection : IEnumerable<SqlParameter>
+    public sealed class SqlParameterCollection
     {
-        readonly List<SqlParameter> list = new List<SqlParameter>();
+        internal readonly List<SqlParameter> List = new List<SqlParameter>();
 
         public SqlParameter AddWithValue(string parameterName, object value)
         {
             var p = new SqlParameter { ParameterName = parameterName, Value = value };
-            list.Add(p);
+            List.Add(p);
             return p;
         }
-
-        public IEnumerator<SqlParameter> GetEnumerator() => list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
     }
 
     public sealed class SqlCommand : DbCommand
@@ -99,7 +91,7 @@ namespace System.Data.SqlClient
         }
 
         public override string CommandText { get; set; }
-        public override int CommandTimeout { get; set; } = 30;
+        public override int CommandTimeout { get; set; }
         public override CommandType CommandType { get; set; } = CommandType.Text;
         public override bool DesignTimeVisible { get; set; }
         public override UpdateRowSource UpdatedRowSource { get; set; }
@@ -111,7 +103,7 @@ namespace System.Data.SqlClient
         Session Run()
         {
             var session = connection?.Session ?? throw new InvalidOperationException("ExecuteReader requires an open and available Connection. The connection's current state is closed.");
-            session.Execute(CommandText ?? "", Parameters.Select(p => new KeyValuePair<string, object>(p.ParameterName, p.Value)));
+            session.Execute(CommandText ?? "", Parameters.List.Select(p => new KeyValuePair<string, object>(p.ParameterName, p.Value)));
             return session;
         }
 
@@ -131,8 +123,8 @@ namespace System.Data.SqlClient
             return Values.ToClr(results[0].Rows[0][0], results[0].Cols[0].Type);
         }
 
-        public override void Cancel() { }
-        public override void Prepare() { }
+        public override void Cancel() => throw new NotSupportedException();
+        public override void Prepare() => throw new NotSupportedException();
         protected override DbParameter CreateDbParameter() => throw new NotSupportedException();
     }
 
@@ -159,12 +151,7 @@ namespace System.Data.SqlClient
         object[] CurrentRow => row >= 0 && row < Current.Rows.Count ? Current.Rows[row] : throw new InvalidOperationException("Invalid attempt to read when no data is present.");
 
         public override int FieldCount => set < sets.Count ? sets[set].Names.Length : 0;
-        public override bool HasRows => set < sets.Count && sets[set].Rows.Count > 0;
         public override bool IsClosed => closed;
-        public override int RecordsAffected => -1;
-        public override int Depth => 0;
-        public override object this[int ordinal] => GetValue(ordinal);
-        public override object this[string name] => GetValue(GetOrdinal(name));
 
         public override bool Read()
         {
@@ -211,37 +198,29 @@ namespace System.Data.SqlClient
         }
 
         public override bool GetBoolean(int ordinal) => Get<bool>(ordinal);
-        public override byte GetByte(int ordinal) => Get<byte>(ordinal);
-        public override char GetChar(int ordinal) => Get<char>(ordinal);
         public override DateTime GetDateTime(int ordinal) => Get<DateTime>(ordinal);
-        public override decimal GetDecimal(int ordinal) => Get<decimal>(ordinal);
-        public override double GetDouble(int ordinal) => Get<double>(ordinal);
-        public override float GetFloat(int ordinal) => Get<float>(ordinal);
-        public override Guid GetGuid(int ordinal) => Get<Guid>(ordinal);
-        public override short GetInt16(int ordinal) => Get<short>(ordinal);
         public override int GetInt32(int ordinal) => Get<int>(ordinal);
-        public override long GetInt64(int ordinal) => Get<long>(ordinal);
         public override string GetString(int ordinal) => Get<string>(ordinal);
 
-        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length)
-        {
-            byte[] b = Get<byte[]>(ordinal);
-            if (buffer == null) return b.Length;
-            int n = (int)Math.Max(0, Math.Min(length, b.Length - dataOffset));
-            Array.Copy(b, dataOffset, buffer, bufferOffset, n);
-            return n;
-        }
-
-        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length)
-        {
-            string s = Get<string>(ordinal);
-            if (buffer == null) return s.Length;
-            int n = (int)Math.Max(0, Math.Min(length, s.Length - dataOffset));
-            s.CopyTo((int)dataOffset, buffer, bufferOffset, n);
-            return n;
-        }
-
+        // The window binds a chart to a reader (DataBindTable), which reads it as records.
         public override IEnumerator GetEnumerator() => new DbEnumerator(this);
+
+        // DbDataReader members the project does not use.
+        public override bool HasRows => throw new NotSupportedException();
+        public override int RecordsAffected => throw new NotSupportedException();
+        public override int Depth => throw new NotSupportedException();
+        public override object this[int ordinal] => throw new NotSupportedException();
+        public override object this[string name] => throw new NotSupportedException();
+        public override byte GetByte(int ordinal) => throw new NotSupportedException();
+        public override char GetChar(int ordinal) => throw new NotSupportedException();
+        public override decimal GetDecimal(int ordinal) => throw new NotSupportedException();
+        public override double GetDouble(int ordinal) => throw new NotSupportedException();
+        public override float GetFloat(int ordinal) => throw new NotSupportedException();
+        public override Guid GetGuid(int ordinal) => throw new NotSupportedException();
+        public override short GetInt16(int ordinal) => throw new NotSupportedException();
+        public override long GetInt64(int ordinal) => throw new NotSupportedException();
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
 
         public override DataTable GetSchemaTable()
         {
@@ -277,9 +256,7 @@ namespace System.Data.SqlClient
         public void WriteToServer(DataTable table)
         {
             var session = connection.Session ?? throw new InvalidOperationException("WriteToServer requires an open and available Connection.");
-            var parts = Lexer.Tokenize(DestinationTableName ?? "").Where(t => t.Kind == Tok.Ident).Select(t => t.Text).ToList();
-            if (parts.Count == 0) throw new InvalidOperationException("The DestinationTableName property must be set before calling this method.");
-            session.BulkInsert(Parser.NormalizeName(parts), table);
+            session.BulkInsert(DestinationTableName, table);
         }
 
         public void Dispose() { }
