@@ -4,13 +4,13 @@ using System.Text;
 
 namespace System.Data.SqlClient
 {
-    internal enum Tok { Ident, Var, Str, Num, Bin, Op, End }
+    internal enum Tok { Ident, Var, Str, Num, Op, End }
 
     internal sealed class Token
     {
         public Tok Kind;
         public string Text;      // identifier name (unquoted), variable name, string value, number or operator
-        public bool Quoted;      // [bracketed] or "quoted" identifier
+        public bool Quoted;      // [bracketed] identifier
         public bool Unicode;     // N'...'
         public int Start, Stop;  // position in the source text
 
@@ -21,7 +21,7 @@ namespace System.Data.SqlClient
 
     internal static class Lexer
     {
-        static readonly string[] TwoCharOps = { "<=", ">=", "<>", "!=", "!<", "!>", "+=", "-=", "*=", "/=", "%=", "&=", "|=", "^=" };
+        static readonly string[] TwoCharOps = { "<=", ">=", "<>", "!=" };
 
         public static List<Token> Tokenize(string sql)
         {
@@ -72,9 +72,9 @@ namespace System.Data.SqlClient
                     t.Kind = Tok.Str;
                     t.Text = sb.ToString();
                 }
-                else if (c == '[' || c == '"')
+                else if (c == '[')
                 {
-                    char close = c == '[' ? ']' : '"';
+                    char close = ']';
                     var sb = new StringBuilder();
                     i++;
                     while (true)
@@ -92,25 +92,11 @@ namespace System.Data.SqlClient
                     t.Quoted = true;
                     t.Text = sb.ToString();
                 }
-                else if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X'))
-                {
-                    int s = i + 2;
-                    i = s;
-                    while (i < n && Uri.IsHexDigit(sql[i])) i++;
-                    t.Kind = Tok.Bin;
-                    t.Text = sql.Substring(s, i - s);
-                }
                 else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
                 {
                     int s = i;
                     while (i < n && char.IsDigit(sql[i])) i++;
                     if (i < n && sql[i] == '.') { i++; while (i < n && char.IsDigit(sql[i])) i++; }
-                    if (i < n && (sql[i] == 'e' || sql[i] == 'E'))
-                    {
-                        int e = i + 1;
-                        if (e < n && (sql[e] == '+' || sql[e] == '-')) e++;
-                        if (e < n && char.IsDigit(sql[e])) { i = e; while (i < n && char.IsDigit(sql[i])) i++; }
-                    }
                     t.Kind = Tok.Num;
                     t.Text = sql.Substring(s, i - s);
                 }
@@ -118,7 +104,7 @@ namespace System.Data.SqlClient
                 {
                     int s = i;
                     i++;
-                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '@' || sql[i] == '$')) i++;
+                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '@')) i++;
                     t.Text = sql.Substring(s, i - s);
                     t.Kind = c == '@' ? Tok.Var : Tok.Ident;
                 }
