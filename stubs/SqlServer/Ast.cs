@@ -23,7 +23,7 @@ namespace System.Data.SqlClient
         public List<Expr> Partition; public List<OrderItem> OverOrder; public bool HasOver;
     }
     internal sealed class CastExpr : Expr { public Expr Arg; public TypeSpec To; }
-    internal sealed class Unary : Expr { public string Op; public Expr Arg; }
+    internal sealed class NotExpr : Expr { public Expr Arg; }
     internal sealed class Binary : Expr { public string Op; public Expr L, R; }
     internal sealed class InExpr : Expr { public Expr E; public List<Expr> List; public Query Sub; public bool Not; }
     internal sealed class LikeExpr : Expr { public Expr E, Pattern; public bool Not; }

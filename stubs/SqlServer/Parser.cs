@@ -490,7 +490,7 @@ namespace System.Data.SqlClient
 
         Expr ParseNot()
         {
-            if (Accept("NOT")) return new Unary { Op = "NOT", Arg = ParseNot() };
+            if (Accept("NOT")) return new NotExpr { Arg = ParseNot() };
             return ParsePredicate();
         }
 
@@ -570,12 +570,13 @@ namespace System.Data.SqlClient
 
         Expr ParseUnary()
         {
+            // A minus sign before a number, as a value formatted from a negative number has.
             if (AcceptOp("-"))
             {
-                var arg = ParseUnary();
+                var arg = ParsePrimary();
                 if (arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
                 if (arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
-                return new Unary { Op = "-", Arg = arg };
+                throw Syntax();
             }
             return ParsePrimary();
         }

@@ -127,29 +127,6 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             return r;
         }
 
-        static SqlException Translate(SqliteException e)
-        {
-            string m = e.Message;
-            int q = m.IndexOf(": '", StringComparison.Ordinal);
-            if (m.StartsWith("SQLite Error", StringComparison.Ordinal) && q > 0 && m.EndsWith("'.", StringComparison.Ordinal)) m = m.Substring(q + 3, m.Length - q - 5);
-            string Tail(string prefix) => m.StartsWith(prefix, StringComparison.Ordinal) ? m.Substring(prefix.Length).Trim() : null;
-            string t;
-            if ((t = Tail("no such table:")) != null) return new SqlException("Invalid object name '" + t.Replace("main.", "") + "'.");
-            if ((t = Tail("no such column:")) != null) return new SqlException("Invalid column name '" + t.Substring(t.LastIndexOf('.') + 1) + "'.");
-            if ((t = Tail("ambiguous column name:")) != null) return new SqlException("Ambiguous column name '" + t.Substring(t.LastIndexOf('.') + 1) + "'.");
-            if ((t = Tail("UNIQUE constraint failed:")) != null)
-            {
-                string table = t.Split('.')[0];
-                return new SqlException("Violation of PRIMARY KEY constraint 'PK_" + table + "'. Cannot insert duplicate key in object 'dbo." + table + "'.");
-            }
-            if ((t = Tail("NOT NULL constraint failed:")) != null)
-            {
-                string[] p = t.Split('.');
-                return new SqlException("Cannot insert the value NULL into column '" + p[p.Length - 1] + "', table '" + p[0] + "'; column does not allow nulls. INSERT fails.");
-            }
-            return new SqlException(m);
-        }
-
         // ---------------------------------------------------------------- batches
 
         public void Execute(string sql, IEnumerable<KeyValuePair<string, object>> parameters)
@@ -170,7 +147,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             }
             catch (SqliteException e)
             {
-                throw Translate(e);
+                throw new SqlException(e.Message);
             }
             finally
             {
@@ -427,7 +404,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             catch (SqliteException e)
             {
                 Run("ROLLBACK", null);
-                throw new InvalidOperationException(Translate(e).Message);
+                throw new InvalidOperationException(e.Message);
             }
         }
 

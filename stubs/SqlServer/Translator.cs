@@ -153,9 +153,7 @@ namespace System.Data.SqlClient
                         var from = Infer(ce.Arg, sc);
                         return Cast(Expr(ce.Arg, sc), ce.To, from);
                     }
-                case Unary u:
-                    if (u.Op == "NOT") return "(NOT " + Expr(u.Arg, sc) + ")";
-                    return "(" + u.Op + Expr(u.Arg, sc) + ")";
+                case NotExpr n: return "(NOT " + Expr(n.Arg, sc) + ")";
                 case Binary b: return Binary(b, sc);
                 case InExpr ie:
                     {
@@ -323,7 +321,6 @@ namespace System.Data.SqlClient
                 case VarRef v: return VarType(v.Name);
                 case ColRef c: return c.IsStar ? null : Resolve(c, sc)?.Type;
                 case CastExpr ce: return ce.To;
-                case Unary u: return u.Op == "NOT" ? null : Infer(u.Arg, sc);
                 case Binary b:
                     switch (b.Op)
                     {
