@@ -1,7 +1,6 @@
 // Stands in for SQL Server in the tests: parses T-SQL batches into statements.
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 
 namespace System.Data.SqlClient
 {

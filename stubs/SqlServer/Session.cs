@@ -136,10 +136,7 @@ CREATE TEMP TABLE tsql_rowcounts (object_id int, index_id int, rows bigint);", n
             Counted = false;
             var frame = new Frame();
             foreach (var p in parameters)
-            {
-                string name = (p.Key.StartsWith("@", StringComparison.Ordinal) ? p.Key : "@" + p.Key).ToLowerInvariant();
-                frame.Vars[name] = new Variable { Type = Values.TypeOfClr(p.Value), Value = Values.FromClr(p.Value) };
-            }
+                frame.Vars[p.Key.ToLowerInvariant()] = new Variable { Type = Values.TypeOfClr(p.Value), Value = Values.FromClr(p.Value) };
             Run("BEGIN", null);
             try
             {
