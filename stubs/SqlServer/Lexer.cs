@@ -12,7 +12,7 @@ namespace System.Data.SqlClient
         public string Text;      // identifier name (unquoted), variable name, string value, number or operator
         public bool Quoted;      // [bracketed] identifier
         public bool Unicode;     // N'...'
-        public int Start, Stop;  // position in the source text
+        public int Start;        // position in the source text
 
         public bool Is(string word) => Kind == Tok.Ident && !Quoted && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
         public bool IsOp(string op) => Kind == Tok.Op && Text == op;
@@ -74,15 +74,14 @@ namespace System.Data.SqlClient
                 }
                 else if (c == '[')
                 {
-                    char close = ']';
                     var sb = new StringBuilder();
                     i++;
                     while (true)
                     {
                         if (i >= n) throw new SqlException("Unclosed quotation mark after the character string '" + sb + "'.");
-                        if (sql[i] == close)
+                        if (sql[i] == ']')
                         {
-                            if (i + 1 < n && sql[i + 1] == close) { sb.Append(close); i += 2; continue; }
+                            if (i + 1 < n && sql[i + 1] == ']') { sb.Append(']'); i += 2; continue; }
                             i++;
                             break;
                         }
@@ -92,7 +91,7 @@ namespace System.Data.SqlClient
                     t.Quoted = true;
                     t.Text = sb.ToString();
                 }
-                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
+                else if (char.IsDigit(c))
                 {
                     int s = i;
                     while (i < n && char.IsDigit(sql[i])) i++;
@@ -115,10 +114,9 @@ namespace System.Data.SqlClient
                     if (two != null && Array.IndexOf(TwoCharOps, two) >= 0) { t.Text = two; i += 2; }
                     else { t.Text = c.ToString(); i++; }
                 }
-                t.Stop = i;
                 list.Add(t);
             }
-            list.Add(new Token { Kind = Tok.End, Text = "", Start = n, Stop = n });
+            list.Add(new Token { Kind = Tok.End, Text = "", Start = n });
             return list;
         }
     }
