@@ -254,6 +254,7 @@ namespace System.Data.SqlClient
                 f.Args.Count > 0 && f.Args[0] is ColRef u && u.Parts.Length == 1 ? "'" + Values.NormalizeUnit(u.Parts[0]) + "'"
                 : throw new SqlException("Invalid parameter 1 specified for " + f.Name + ".");
             string Call(string name, int args) => name + "(" + string.Join(", ", Enumerable.Range(0, args).Select(A)) + ")";
+            if (f.HasOver && f.Name != "row_number") throw new SqlException("The SQL Server stand-in runs OVER with ROW_NUMBER only.");
             switch (f.Name)
             {
                 case "count":
