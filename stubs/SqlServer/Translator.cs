@@ -47,6 +47,7 @@ namespace System.Data.SqlClient
             {
                 if (i > 0) sb.Append(' ').Append(q.Ops[i - 1]).Append(' ');
                 var core = q.Cores[i];
+                if (!single && core.Top != null) throw new SqlException("The SQL Server stand-in runs TOP in a query without UNION only.");
                 sb.Append(Core(core, outer, out var c, out coreScope));
                 if (cols == null) cols = c;
                 else
