@@ -114,7 +114,7 @@ namespace System.Data.SqlClient
                 case float f: return (double)f;
                 case string s: return s;
                 case IConvertible ic when ic.GetTypeCode() >= TypeCode.SByte && ic.GetTypeCode() <= TypeCode.UInt64: return System.Convert.ToInt64(v);
-                default: return v.ToString();
+                default: throw new NotSupportedException("The SQL Server stand-in takes no values of type " + v.GetType().Name + ".");
             }
         }
 
