@@ -4,15 +4,15 @@ using System.Text;
 
 namespace System.Data.SqlClient
 {
-    internal enum Tok { Ident, Var, Str, Num, Bin, Op, End }
+    internal enum Tok { Ident, Var, Str, Num, Op, End }
 
     internal sealed class Token
     {
         public Tok Kind;
         public string Text;      // identifier name (unquoted), variable name, string value, number or operator
-        public bool Quoted;      // [bracketed] or "quoted" identifier
+        public bool Quoted;      // [bracketed] identifier
         public bool Unicode;     // N'...'
-        public int Start, Stop;  // position in the source text
+        public int Start;        // position in the source text
 
         public bool Is(string word) => Kind == Tok.Ident && !Quoted && string.Equals(Text, word, StringComparison.OrdinalIgnoreCase);
         public bool IsOp(string op) => Kind == Tok.Op && Text == op;
@@ -21,7 +21,7 @@ namespace System.Data.SqlClient
 
     internal static class Lexer
     {
-        static readonly string[] TwoCharOps = { "<=", ">=", "<>", "!=", "!<", "!>", "+=", "-=", "*=", "/=", "%=", "&=", "|=", "^=" };
+        static readonly string[] TwoCharOps = { "<=", ">=", "<>", "!=" };
 
         public static List<Token> Tokenize(string sql)
         {
@@ -72,17 +72,16 @@ namespace System.Data.SqlClient
                     t.Kind = Tok.Str;
                     t.Text = sb.ToString();
                 }
-                else if (c == '[' || c == '"')
+                else if (c == '[')
                 {
-                    char close = c == '[' ? ']' : '"';
                     var sb = new StringBuilder();
                     i++;
                     while (true)
                     {
                         if (i >= n) throw new SqlException("Unclosed quotation mark after the character string '" + sb + "'.");
-                        if (sql[i] == close)
+                        if (sql[i] == ']')
                         {
-                            if (i + 1 < n && sql[i + 1] == close) { sb.Append(close); i += 2; continue; }
+                            if (i + 1 < n && sql[i + 1] == ']') { sb.Append(']'); i += 2; continue; }
                             i++;
                             break;
                         }
@@ -92,25 +91,11 @@ namespace System.Data.SqlClient
                     t.Quoted = true;
                     t.Text = sb.ToString();
                 }
-                else if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X'))
-                {
-                    int s = i + 2;
-                    i = s;
-                    while (i < n && Uri.IsHexDigit(sql[i])) i++;
-                    t.Kind = Tok.Bin;
-                    t.Text = sql.Substring(s, i - s);
-                }
-                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(sql[i + 1])))
+                else if (char.IsDigit(c))
                 {
                     int s = i;
                     while (i < n && char.IsDigit(sql[i])) i++;
                     if (i < n && sql[i] == '.') { i++; while (i < n && char.IsDigit(sql[i])) i++; }
-                    if (i < n && (sql[i] == 'e' || sql[i] == 'E'))
-                    {
-                        int e = i + 1;
-                        if (e < n && (sql[e] == '+' || sql[e] == '-')) e++;
-                        if (e < n && char.IsDigit(sql[e])) { i = e; while (i < n && char.IsDigit(sql[i])) i++; }
-                    }
                     t.Kind = Tok.Num;
                     t.Text = sql.Substring(s, i - s);
                 }
@@ -118,7 +103,7 @@ namespace System.Data.SqlClient
                 {
                     int s = i;
                     i++;
-                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '@' || sql[i] == '$')) i++;
+                    while (i < n && (char.IsLetterOrDigit(sql[i]) || sql[i] == '_' || sql[i] == '#' || sql[i] == '@')) i++;
                     t.Text = sql.Substring(s, i - s);
                     t.Kind = c == '@' ? Tok.Var : Tok.Ident;
                 }
@@ -129,10 +114,9 @@ namespace System.Data.SqlClient
                     if (two != null && Array.IndexOf(TwoCharOps, two) >= 0) { t.Text = two; i += 2; }
                     else { t.Text = c.ToString(); i++; }
                 }
-                t.Stop = i;
                 list.Add(t);
             }
-            list.Add(new Token { Kind = Tok.End, Text = "", Start = n, Stop = n });
+            list.Add(new Token { Kind = Tok.End, Text = "", Start = n });
             return list;
         }
     }

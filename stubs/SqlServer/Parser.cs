@@ -1,7 +1,6 @@
 // Stands in for SQL Server in the tests: parses T-SQL batches into statements.
 using System.Collections.Generic;
 using System.Globalization;
-using System.Linq;
 
 namespace System.Data.SqlClient
 {
@@ -9,19 +8,16 @@ namespace System.Data.SqlClient
     {
         static readonly HashSet<string> Reserved = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
-            "ADD","ALL","ALTER","AND","ANY","AS","ASC","BEGIN","BETWEEN","BREAK","BY","CASE","CLOSE","COMMIT","CONTINUE",
-            "CREATE","CROSS","CURSOR","DEALLOCATE","DECLARE","DEFAULT","DELETE","DESC","DISTINCT","DROP","ELSE","END",
-            "ESCAPE","EXCEPT","EXEC","EXECUTE","EXISTS","FETCH","FOR","FROM","FULL","GO","GOTO","GROUP","HAVING","IF","IN",
-            "INNER","INSERT","INTERSECT","INTO","IS","JOIN","LEFT","LIKE","NOT","NULL","ON","OPEN","OPTION","OR","ORDER",
-            "OUTER","OVER","PRINT","PROC","PROCEDURE","RAISERROR","RETURN","RIGHT","ROLLBACK","SELECT","SET","SOME","TABLE",
-            "THEN","THROW","TOP","TRUNCATE","UNION","UPDATE","USE","VALUES","WHEN","WHERE","WHILE","WITH"
+            "AND","AS","ASC","BEGIN","BY","CASE","CLOSE","CREATE","CURSOR","DEALLOCATE","DECLARE","DELETE","DESC","DISTINCT",
+            "DROP","ELSE","END","EXEC","EXECUTE","EXISTS","FETCH","FOR","FROM","GO","GROUP","IF","IN","INNER","INSERT","INTO",
+            "IS","JOIN","LEFT","LIKE","NOT","NULL","ON","OPEN","OR","ORDER","OVER","PROCEDURE","SELECT","SET","TABLE","THEN",
+            "TOP","UNION","UPDATE","VALUES","WHEN","WHERE","WHILE"
         };
 
         static readonly HashSet<string> KnownTypes = new HashSet<string>
         {
-            "int", "integer", "bigint", "smallint", "tinyint", "bit", "real", "float", "decimal", "dec", "numeric", "money", "smallmoney",
-            "datetime", "date", "smalldatetime", "datetime2", "char", "varchar", "nchar", "nvarchar", "text", "ntext", "sysname",
-            "uniqueidentifier", "varbinary", "binary", "image"
+            "int", "bigint", "tinyint", "bit", "real", "float", "decimal", "datetime", "varchar", "nvarchar", "sysname", "uniqueidentifier",
+            "varbinary", "image"
         };
 
         readonly string sql;
@@ -64,16 +60,11 @@ namespace System.Data.SqlClient
             return t.Text;
         }
 
-        // Object names: schema and database parts are dropped, sys.* and INFORMATION_SCHEMA.* keep theirs.
+        // Object names: the schema part is dropped, sys.* keeps it.
         string ObjectName()
         {
             var parts = new List<string> { Ident() };
-            while (Peek().IsOp("."))
-            {
-                pos++;
-                if (Peek().IsOp(".")) { parts.Add(""); continue; }
-                parts.Add(Ident());
-            }
+            while (AcceptOp(".")) parts.Add(Ident());
             return NormalizeName(parts);
         }
 
@@ -84,7 +75,6 @@ namespace System.Data.SqlClient
             {
                 string schema = parts[parts.Count - 2];
                 if (schema.Equals("sys", StringComparison.OrdinalIgnoreCase)) return "sys." + last.ToLowerInvariant();
-                if (schema.Equals("INFORMATION_SCHEMA", StringComparison.OrdinalIgnoreCase)) return "INFORMATION_SCHEMA." + last.ToUpperInvariant();
             }
             return last;
         }
@@ -95,18 +85,11 @@ namespace System.Data.SqlClient
         {
             var t = Peek();
             if (t.IsOp(";")) { pos++; return null; }
-            if (t.IsOp("(")) return new SelectStmt { Q = ParseQuery() };
             if (t.Kind != Tok.Ident || t.Quoted) throw Syntax();
             switch (t.Text.ToUpperInvariant())
             {
                 case "BEGIN":
                     pos++;
-                    if (Accept("TRAN") || Accept("TRANSACTION"))
-                    {
-                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                        return new NoopStmt();
-                    }
-                    if (Peek().Is("TRY")) throw Unsupported("BEGIN TRY");
                     var block = new BlockStmt();
                     while (!Peek().Is("END"))
                     {
@@ -134,80 +117,29 @@ namespace System.Data.SqlClient
                 case "INSERT": return ParseInsert();
                 case "UPDATE": return ParseUpdate();
                 case "DELETE": return ParseDelete();
-                case "CREATE": return ParseCreate(false);
-                case "ALTER": return ParseCreate(true);
+                case "CREATE": return ParseCreate();
                 case "DROP": return ParseDrop();
                 case "EXEC":
                 case "EXECUTE": return ParseExec();
-                case "RETURN":
-                    pos++;
-                    return new ReturnStmt { Value = IsExprStart(Peek()) ? ParseExpr() : null };
                 case "OPEN":
                 case "CLOSE":
                 case "DEALLOCATE":
                     pos++;
-                    Accept("GLOBAL");
                     return new CursorStmt { Op = t.Text.ToUpperInvariant(), Name = Ident() };
                 case "FETCH":
                     {
                         pos++;
-                        if (!Accept("NEXT") && (Peek().Is("PRIOR") || Peek().Is("FIRST") || Peek().Is("LAST") || Peek().Is("ABSOLUTE") || Peek().Is("RELATIVE")))
-                            throw Unsupported("FETCH " + Peek());
-                        Accept("FROM");
-                        Accept("GLOBAL");
+                        Expect("NEXT");
+                        Expect("FROM");
                         var st = new CursorStmt { Op = "FETCH", Name = Ident() };
-                        if (Accept("INTO"))
+                        Expect("INTO");
+                        do
                         {
-                            do
-                            {
-                                if (Peek().Kind != Tok.Var) throw Syntax();
-                                st.Into.Add(Next().Text.ToLowerInvariant());
-                            } while (AcceptOp(","));
-                        }
+                            if (Peek().Kind != Tok.Var) throw Syntax();
+                            st.Into.Add(Next().Text.ToLowerInvariant());
+                        } while (AcceptOp(","));
                         return st;
                     }
-                case "TRUNCATE":
-                    pos++;
-                    Expect("TABLE");
-                    return new TruncateStmt { Table = ObjectName() };
-                case "PRINT":
-                    pos++;
-                    return new PrintStmt { Value = ParseExpr() };
-                case "BREAK": pos++; return new BreakStmt();
-                case "CONTINUE": pos++; return new BreakStmt { Continue = true };
-                case "RAISERROR":
-                    {
-                        pos++;
-                        ExpectOp("(");
-                        var st = new RaiseStmt { Msg = ParseExpr() };
-                        ExpectOp(",");
-                        st.Severity = ParseExpr();
-                        ExpectOp(",");
-                        ParseExpr();
-                        while (AcceptOp(",")) st.Args.Add(ParseExpr());
-                        ExpectOp(")");
-                        if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
-                        return st;
-                    }
-                case "THROW":
-                    {
-                        pos++;
-                        ParseExpr();
-                        ExpectOp(",");
-                        var st = new RaiseStmt { Msg = ParseExpr(), Severity = new Lit { Value = 16L } };
-                        ExpectOp(",");
-                        ParseExpr();
-                        return st;
-                    }
-                case "COMMIT":
-                    pos++;
-                    if (Accept("TRAN") || Accept("TRANSACTION") || Accept("WORK"))
-                        if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                    return new NoopStmt();
-                case "USE":
-                    pos++;
-                    Ident();
-                    return new NoopStmt();
                 default:
                     throw Unsupported("the statement beginning with '" + t.Text + "'");
             }
@@ -227,28 +159,15 @@ namespace System.Data.SqlClient
             if (Peek().Kind == Tok.Ident)
             {
                 string name = Ident();
-                bool local = false;
-                while (!Peek().Is("FOR"))
-                {
-                    if (Peek().Kind == Tok.End) throw Syntax();
-                    local |= Next().Is("LOCAL");
-                }
-                pos++;
-                var q = ParseQuery();
-                if (Accept("FOR")) { Expect("READ"); Expect("ONLY"); }
-                return new DeclareCursorStmt { Name = name, Q = q, Local = local };
+                Expect("CURSOR");
+                Expect("FOR");
+                return new DeclareCursorStmt { Name = name, Q = ParseQuery() };
             }
             var st = new DeclareStmt();
             do
             {
                 if (Peek().Kind != Tok.Var) throw Syntax();
-                string name = Next().Text.ToLowerInvariant();
-                Accept("AS");
-                if (Peek().Is("TABLE") || Peek().Is("CURSOR")) throw Unsupported("DECLARE " + name + " " + Peek().Text);
-                var type = ParseType();
-                Expr init = null;
-                if (AcceptOp("=")) init = ParseExpr();
-                st.Vars.Add((name, type, init));
+                st.Vars.Add((Next().Text.ToLowerInvariant(), ParseType()));
             } while (AcceptOp(","));
             return st;
         }
@@ -259,35 +178,22 @@ namespace System.Data.SqlClient
             if (Peek().Kind == Tok.Var)
             {
                 string name = Next().Text.ToLowerInvariant();
-                var op = Next();
-                if (op.Kind != Tok.Op || !(op.Text == "=" || (op.Text.Length == 2 && op.Text[1] == '=' && op.Text != "<=" && op.Text != ">=" && op.Text != "!=")))
-                    throw Syntax();
-                return new SetVarStmt { Name = name, Op = op.Text, Value = ParseExpr() };
+                ExpectOp("=");
+                return new SetVarStmt { Name = name, Value = ParseExpr() };
             }
-            string option = Ident().ToUpperInvariant();
-            if (option == "TRANSACTION")
-            {
-                Expect("ISOLATION");
-                Expect("LEVEL");
-                Ident();
-                if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) pos++;
-                return new NoopStmt();
-            }
-            while (AcceptOp(",")) Ident();
+            Expect("NOCOUNT");
             var v = Next();
             if (v.Kind == Tok.End) throw Syntax();
-            if (option == "ROWCOUNT" && v.Text != "0") throw Unsupported("SET ROWCOUNT");
-            return new SetOptionStmt { Option = option, On = v.Is("ON") };
+            return new SetNoCountStmt { On = v.Is("ON") };
         }
 
         Stmt ParseInsert()
         {
             pos++;
-            Accept("INTO");
+            Expect("INTO");
             var st = new InsertStmt { Table = ObjectName() };
-            if (Peek().IsOp("(") && !Peek(1).Is("SELECT"))
+            if (AcceptOp("("))
             {
-                pos++;
                 st.Cols = new List<string>();
                 do st.Cols.Add(Ident()); while (AcceptOp(","));
                 ExpectOp(")");
@@ -299,41 +205,26 @@ namespace System.Data.SqlClient
                 {
                     ExpectOp("(");
                     var row = new List<Expr>();
-                    do row.Add(Peek().Is("DEFAULT") ? (Expr)SkipDefault() : ParseExpr()); while (AcceptOp(","));
+                    do row.Add(ParseExpr()); while (AcceptOp(","));
                     ExpectOp(")");
                     st.Rows.Add(row);
                 } while (AcceptOp(","));
             }
-            else if (Peek().Is("EXEC") || Peek().Is("EXECUTE")) st.Exec = (ExecStmt)ParseExec();
-            else if (Accept("DEFAULT")) { Expect("VALUES"); st.Rows = new List<List<Expr>> { new List<Expr>() }; st.Cols = new List<string>(); }
             else st.Q = ParseQuery();
             return st;
         }
-
-        DefaultArg SkipDefault() { pos++; return new DefaultArg(); }
 
         Stmt ParseUpdate()
         {
             pos++;
             var st = new UpdateStmt { Target = ObjectName() };
-            SkipHints();
             Expect("SET");
             do
             {
-                string col;
-                if (Peek().Kind == Tok.Var) col = Next().Text.ToLowerInvariant();
-                else
-                {
-                    var parts = new List<string> { Ident() };
-                    while (AcceptOp(".")) parts.Add(Ident());
-                    col = parts[parts.Count - 1];
-                }
-                var op = Next();
-                if (op.Kind != Tok.Op || !op.Text.EndsWith("=", StringComparison.Ordinal) || op.Text == "<=" || op.Text == ">=" || op.Text == "!=")
-                    throw Syntax();
-                st.Sets.Add((col, op.Text, Peek().Is("DEFAULT") ? SkipDefault() : ParseExpr()));
+                string col = Ident();
+                ExpectOp("=");
+                st.Sets.Add((col, ParseExpr()));
             } while (AcceptOp(","));
-            if (Accept("FROM")) st.From = ParseFromList();
             if (Accept("WHERE")) st.Where = ParseExpr();
             return st;
         }
@@ -341,74 +232,40 @@ namespace System.Data.SqlClient
         Stmt ParseDelete()
         {
             pos++;
-            if (Peek().Is("TOP")) throw Unsupported("DELETE TOP");
-            Accept("FROM");
+            Expect("FROM");
             var st = new DeleteStmt { Target = ObjectName() };
-            if (Accept("FROM")) st.From = ParseFromList();
             if (Accept("WHERE")) st.Where = ParseExpr();
             return st;
         }
 
-        Stmt ParseCreate(bool alter)
+        Stmt ParseCreate()
         {
             var start = Next();
-            if (Accept("TABLE"))
-            {
-                if (alter) throw Unsupported("ALTER TABLE");
-                return ParseCreateTable();
-            }
+            if (Accept("TABLE")) return ParseCreateTable();
             if (Accept("VIEW"))
             {
-                var v = new CreateViewStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
-                if (Peek().IsOp("(")) throw Unsupported("a column list on CREATE VIEW");
-                if (Accept("WITH")) Ident();
+                var v = new CreateViewStmt { Name = ObjectName() };
                 Expect("AS");
                 v.Q = ParseQuery();
-                while (AcceptOp(";")) { }
-                if (Peek().Kind != Tok.End) throw Syntax();
                 return v;
             }
-            if (Accept("PROC") || Accept("PROCEDURE"))
+            Expect("PROCEDURE");
+            var p = new CreateProcStmt { Name = ObjectName(), Text = sql.Substring(start.Start) };
+            while (Peek().Kind == Tok.Var)
             {
-                var p = new CreateProcStmt { Name = ObjectName(), Alter = alter, Text = sql.Substring(start.Start) };
-                bool paren = AcceptOp("(");
-                while (Peek().Kind == Tok.Var)
-                {
-                    var d = new ParamDef { Name = Next().Text.ToLowerInvariant() };
-                    Accept("AS");
-                    d.Type = ParseType();
-                    Accept("VARYING");
-                    if (AcceptOp("=")) d.Default = ParseArgValue();
-                    if (Accept("OUTPUT") || Accept("OUT")) d.Output = true;
-                    Accept("READONLY");
-                    p.Params.Add(d);
-                    if (!AcceptOp(",")) break;
-                }
-                if (paren) ExpectOp(")");
-                if (Accept("WITH")) { do Ident(); while (AcceptOp(",")); }
-                Expect("AS");
-                while (Peek().Kind != Tok.End)
-                {
-                    var s = ParseStatement();
-                    if (s != null) p.Body.Add(s);
-                }
-                return p;
+                var d = new ParamDef { Name = Next().Text.ToLowerInvariant() };
+                d.Type = ParseType();
+                if (AcceptOp("=")) d.Default = ParseArgValue();
+                p.Params.Add(d);
+                if (!AcceptOp(",")) break;
             }
-            bool unique = Accept("UNIQUE");
-            if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
-            if (!alter && Accept("INDEX"))
+            Expect("AS");
+            while (Peek().Kind != Tok.End)
             {
-                var ix = new CreateIndexStmt { Unique = unique, Name = Ident() };
-                Expect("ON");
-                ix.Table = ObjectName();
-                ExpectOp("(");
-                do { ix.Cols.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
-                ExpectOp(")");
-                if (Peek().Is("INCLUDE")) { pos++; ExpectOp("("); do Ident(); while (AcceptOp(",")); ExpectOp(")"); }
-                SkipWithAndOn();
-                return ix;
+                var s = ParseStatement();
+                if (s != null) p.Body.Add(s);
             }
-            throw Unsupported((alter ? "ALTER " : "CREATE ") + Peek());
+            return p;
         }
 
         Stmt ParseCreateTable()
@@ -417,64 +274,26 @@ namespace System.Data.SqlClient
             ExpectOp("(");
             do
             {
-                if (Peek().IsOp(")")) break;
-                if (Accept("CONSTRAINT")) Ident();
                 if (Accept("PRIMARY"))
                 {
                     Expect("KEY");
-                    if (!Accept("CLUSTERED")) Accept("NONCLUSTERED");
                     ExpectOp("(");
-                    do { st.Pk.Add(Ident()); if (!Accept("ASC")) Accept("DESC"); } while (AcceptOp(","));
+                    do st.Pk.Add(Ident()); while (AcceptOp(","));
                     ExpectOp(")");
-                    SkipWithAndOn();
                     continue;
-                }
-                if (Peek().Is("UNIQUE") || Peek().Is("FOREIGN") || Peek().Is("CHECK") || Peek().Is("INDEX"))
-                {
-                    throw Unsupported("table constraint " + Peek());
                 }
                 var c = new ColumnDef { Name = Ident(), Type = ParseType() };
                 while (true)
                 {
                     if (Accept("NOT")) { Expect("NULL"); c.NotNull = true; }
                     else if (Accept("NULL")) { }
-                    else if (Accept("IDENTITY"))
-                    {
-                        c.Identity = true;
-                        if (AcceptOp("("))
-                        {
-                            if (Next().Text != "1" || !AcceptOp(",") || Next().Text != "1") throw Unsupported("IDENTITY other than (1,1)");
-                            ExpectOp(")");
-                        }
-                    }
-                    else if (Accept("PRIMARY")) { Expect("KEY"); if (!Accept("CLUSTERED")) Accept("NONCLUSTERED"); c.Pk = true; }
-                    else if (Accept("CONSTRAINT")) Ident();
-                    else if (Accept("DEFAULT")) c.Default = ParseUnary();
-                    else if (Accept("COLLATE")) Ident();
+                    else if (Accept("PRIMARY")) { Expect("KEY"); c.Pk = true; }
                     else break;
                 }
                 st.Cols.Add(c);
             } while (AcceptOp(","));
             ExpectOp(")");
-            SkipWithAndOn();
-            if (Accept("TEXTIMAGE_ON")) Ident();
             return st;
-        }
-
-        void SkipWithAndOn()
-        {
-            if (Peek().Is("WITH") && Peek(1).IsOp("("))
-            {
-                pos += 2;
-                int depth = 1;
-                while (depth > 0 && Peek().Kind != Tok.End)
-                {
-                    var t = Next();
-                    if (t.IsOp("(")) depth++;
-                    else if (t.IsOp(")")) depth--;
-                }
-            }
-            if (Accept("ON")) Ident();
         }
 
         Stmt ParseDrop()
@@ -483,10 +302,8 @@ namespace System.Data.SqlClient
             var st = new DropStmt();
             if (Accept("TABLE")) st.Kind = "U";
             else if (Accept("VIEW")) st.Kind = "V";
-            else if (Accept("PROC") || Accept("PROCEDURE")) st.Kind = "P";
-            else throw Unsupported("DROP " + Peek());
-            if (Peek().Is("IF")) { pos++; Expect("EXISTS"); st.IfExists = true; }
-            do st.Names.Add(ObjectName()); while (AcceptOp(","));
+            else { Expect("PROCEDURE"); st.Kind = "P"; }
+            st.Name = ObjectName();
             return st;
         }
 
@@ -500,12 +317,6 @@ namespace System.Data.SqlClient
                 ExpectOp(")");
                 return st;
             }
-            if (Peek().Kind == Tok.Var && Peek(1).IsOp("="))
-            {
-                st.ReturnVar = Next().Text.ToLowerInvariant();
-                pos++;
-            }
-            if (Peek().Kind == Tok.Var) throw Unsupported("EXEC of a procedure named by a variable");
             st.Proc = ObjectName();
             if (!IsArgStart(Peek())) return st;
             do
@@ -516,23 +327,19 @@ namespace System.Data.SqlClient
                     name = Next().Text.ToLowerInvariant();
                     pos++;
                 }
-                var value = ParseArgValue();
-                bool output = Accept("OUTPUT") || Accept("OUT");
-                st.Args.Add((name, value, output));
+                st.Args.Add((name, ParseArgValue()));
             } while (AcceptOp(","));
             return st;
         }
 
         static bool IsArgStart(Token t) =>
-            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("-") || t.IsOp("+")
-            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("DEFAULT")));
+            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL")));
 
-        // A procedure argument or parameter default: a literal, a variable, NULL, DEFAULT or a bare word.
+        // A procedure argument or parameter default: a literal, a variable, NULL or a bare word.
         Expr ParseArgValue()
         {
             var t = Peek();
             if (t.Kind == Tok.Var) { pos++; return new VarRef { Name = t.Text.ToLowerInvariant() }; }
-            if (t.Is("DEFAULT")) { pos++; return new DefaultArg(); }
             if (t.Is("NULL")) { pos++; return new Lit(); }
             if (t.Kind == Tok.Ident && !IsReserved(t))
             {
@@ -547,12 +354,8 @@ namespace System.Data.SqlClient
             var t = Peek();
             if (t.Kind != Tok.Ident) throw Syntax();
             pos++;
-            string name = t.Text;
-            if (name.Equals("double", StringComparison.OrdinalIgnoreCase) && Accept("PRECISION")) name = "float";
-            if (name.Equals("integer", StringComparison.OrdinalIgnoreCase)) name = "int";
-            if (name.Equals("dec", StringComparison.OrdinalIgnoreCase)) name = "decimal";
-            var ts = new TypeSpec(name);
-            if (!KnownTypes.Contains(ts.Name)) throw new SqlException("Cannot find data type " + name + ".");
+            var ts = new TypeSpec(t.Text);
+            if (!KnownTypes.Contains(ts.Name)) throw new SqlException("Cannot find data type " + t.Text + ".");
             if (ts.Name == "sysname") return new TypeSpec("nvarchar", 128);
             if (AcceptOp("("))
             {
@@ -571,15 +374,11 @@ namespace System.Data.SqlClient
 
         public Query ParseQuery()
         {
-            if (Peek().Is("WITH")) throw Unsupported("common table expressions (WITH)");
             var q = new Query();
             q.Cores.Add(ParseQueryTerm());
-            while (true)
+            while (Accept("UNION"))
             {
-                if (Accept("UNION")) q.Ops.Add(Accept("ALL") ? "UNION ALL" : "UNION");
-                else if (Accept("EXCEPT")) q.Ops.Add("EXCEPT");
-                else if (Accept("INTERSECT")) q.Ops.Add("INTERSECT");
-                else break;
+                q.Ops.Add(Accept("ALL") ? "UNION ALL" : "UNION");
                 q.Cores.Add(ParseQueryTerm());
             }
             if (Accept("ORDER"))
@@ -587,7 +386,6 @@ namespace System.Data.SqlClient
                 Expect("BY");
                 q.OrderBy = ParseOrderList();
             }
-            if (Peek().Is("OPTION") || (Peek().Is("FOR") && (Peek(1).Is("XML") || Peek(1).Is("JSON")))) throw Unsupported(Peek().Text + " " + Peek(1).Text);
             return q;
         }
 
@@ -600,58 +398,38 @@ namespace System.Data.SqlClient
                 if (Accept("DESC")) item.Desc = true; else Accept("ASC");
                 list.Add(item);
             } while (AcceptOp(","));
-            if (Peek().Is("OFFSET")) throw Unsupported("OFFSET");
             return list;
         }
 
         SelectCore ParseQueryTerm()
         {
-            if (AcceptOp("("))
-            {
-                var nested = ParseQuery();
-                ExpectOp(")");
-                return new SelectCore { Nested = nested };
-            }
             Expect("SELECT");
             var c = new SelectCore();
-            if (Accept("DISTINCT")) c.Distinct = true; else Accept("ALL");
+            if (Accept("DISTINCT")) c.Distinct = true;
             if (Accept("TOP"))
             {
                 if (AcceptOp("(")) { c.Top = ParseExpr(); ExpectOp(")"); }
-                else if (Peek().Kind == Tok.Num || Peek().Kind == Tok.Var) c.Top = ParsePrimary();
+                else if (Peek().Kind == Tok.Num) c.Top = ParsePrimary();
                 else throw Syntax();
-                if (Peek().Is("PERCENT")) throw Unsupported("TOP PERCENT");
-                if (Peek().Is("WITH") && Peek(1).Is("TIES")) throw Unsupported("TOP WITH TIES");
             }
             do c.Items.Add(ParseSelectItem()); while (AcceptOp(","));
-            if (Accept("INTO")) c.Into = ObjectName();
-            if (Accept("FROM")) c.From = ParseFromList();
+            if (Accept("FROM")) c.From = ParseTableRef();
             if (Accept("WHERE")) c.Where = ParseExpr();
             if (Accept("GROUP"))
             {
                 Expect("BY");
                 do c.GroupBy.Add(ParseExpr()); while (AcceptOp(","));
             }
-            if (Accept("HAVING")) c.Having = ParseExpr();
             return c;
         }
 
         SelectItem ParseSelectItem()
         {
             var t = Peek();
-            if (t.Kind == Tok.Var && Peek(1).Kind == Tok.Op && Peek(1).Text.EndsWith("=", StringComparison.Ordinal)
-                && Peek(1).Text != "<=" && Peek(1).Text != ">=" && Peek(1).Text != "!=")
-            {
-                pos++;
-                string op = Next().Text;
-                var e = ParseExpr();
-                if (op != "=") e = new Binary { Op = op.Substring(0, 1), L = new VarRef { Name = t.Text.ToLowerInvariant() }, R = e };
-                return new SelectItem { AssignVar = t.Text.ToLowerInvariant(), E = e };
-            }
-            if ((t.Kind == Tok.Ident && !IsReserved(t) || t.Kind == Tok.Str) && Peek(1).IsOp("="))
+            if (t.Kind == Tok.Var && Peek(1).IsOp("="))
             {
                 pos += 2;
-                return new SelectItem { Alias = t.Text, E = ParseExpr() };
+                return new SelectItem { AssignVar = t.Text.ToLowerInvariant(), E = ParseExpr() };
             }
             var item = new SelectItem { E = ParseExpr() };
             if (Accept("AS"))
@@ -660,16 +438,7 @@ namespace System.Data.SqlClient
                 if (a.Kind != Tok.Ident && a.Kind != Tok.Str) throw Syntax();
                 item.Alias = a.Text;
             }
-            else if ((Peek().Kind == Tok.Ident && !IsReserved(Peek())) || Peek().Kind == Tok.Str)
-                item.Alias = Next().Text;
             return item;
-        }
-
-        List<TableRef> ParseFromList()
-        {
-            var list = new List<TableRef>();
-            do list.Add(ParseTableRef()); while (AcceptOp(","));
-            return list;
         }
 
         TableRef ParseTableRef()
@@ -678,21 +447,12 @@ namespace System.Data.SqlClient
             while (true)
             {
                 string kind;
-                if (Accept("JOIN")) kind = "INNER";
-                else if (Peek().Is("INNER") && Peek(1).Is("JOIN")) { pos += 2; kind = "INNER"; }
-                else if (Peek().Is("LEFT") || Peek().Is("RIGHT") || Peek().Is("FULL"))
-                {
-                    kind = Next().Text.ToUpperInvariant();
-                    Accept("OUTER");
-                    Expect("JOIN");
-                }
-                else if (Peek().Is("CROSS") && Peek(1).Is("JOIN")) { pos += 2; kind = "CROSS"; }
-                else if ((Peek().Is("CROSS") || Peek().Is("OUTER")) && Peek(1).Is("APPLY")) throw Unsupported("APPLY");
+                if (Peek().Is("INNER") && Peek(1).Is("JOIN")) { pos += 2; kind = "INNER"; }
+                else if (Peek().Is("LEFT") && Peek(1).Is("JOIN")) { pos += 2; kind = "LEFT"; }
                 else break;
                 var right = ParseTablePrimary();
-                Expr on = null;
-                if (kind != "CROSS") { Expect("ON"); on = ParseExpr(); }
-                left = new JoinRef { L = left, R = right, Kind = kind, On = on };
+                Expect("ON");
+                left = new JoinRef { L = left, R = right, Kind = kind, On = ParseExpr() };
             }
             return left;
         }
@@ -701,42 +461,17 @@ namespace System.Data.SqlClient
         {
             if (AcceptOp("("))
             {
-                if (Peek().Is("SELECT") || Peek().IsOp("("))
-                {
-                    var q = ParseQuery();
-                    ExpectOp(")");
-                    Accept("AS");
-                    var d = new DerivedTable { Q = q, Alias = Ident() };
-                    if (Peek().IsOp("(")) throw Unsupported("a column list on a derived table");
-                    return d;
-                }
-                var inner = ParseTableRef();
+                var q = ParseQuery();
                 ExpectOp(")");
-                return inner;
+                Expect("AS");
+                return new DerivedTable { Q = q, Alias = Ident() };
             }
             var nt = new NamedTable { Name = ObjectName() };
-            if (Peek().IsOp("(")) throw Unsupported("table-valued function " + nt.Name);
             if (Accept("AS")) nt.Alias = Ident();
-            else if (Peek().Kind == Tok.Ident && !IsReserved(Peek())) nt.Alias = Ident();
-            SkipHints();
             return nt;
         }
 
-        void SkipHints()
-        {
-            if (Peek().Is("WITH") && Peek(1).IsOp("("))
-            {
-                pos += 2;
-                do Ident(); while (AcceptOp(","));
-                ExpectOp(")");
-            }
-        }
-
         // ---------------------------------------------------------------- expressions
-
-        static bool IsExprStart(Token t) =>
-            t.Kind == Tok.Var || t.Kind == Tok.Str || t.Kind == Tok.Num || t.Kind == Tok.Bin || t.IsOp("(") || t.IsOp("-") || t.IsOp("+") || t.IsOp("~")
-            || (t.Kind == Tok.Ident && (!IsReserved(t) || t.Is("NULL") || t.Is("CASE") || t.Is("EXISTS") || t.Is("NOT")));
 
         public Expr ParseExpr()
         {
@@ -754,7 +489,7 @@ namespace System.Data.SqlClient
 
         Expr ParseNot()
         {
-            if (Accept("NOT")) return new Unary { Op = "NOT", Arg = ParseNot() };
+            if (Accept("NOT")) return new NotExpr { Arg = ParseNot() };
             return ParsePredicate();
         }
 
@@ -772,16 +507,15 @@ namespace System.Data.SqlClient
             {
                 var t = Peek();
                 if (t.Kind == Tok.Op && (t.Text == "=" || t.Text == "<>" || t.Text == "!=" || t.Text == "<" || t.Text == ">"
-                    || t.Text == "<=" || t.Text == ">=" || t.Text == "!<" || t.Text == "!>"))
+                    || t.Text == "<=" || t.Text == ">="))
                 {
                     pos++;
-                    string op = t.Text == "!=" ? "<>" : t.Text == "!<" ? ">=" : t.Text == "!>" ? "<=" : t.Text;
-                    if (Peek().Is("ANY") || Peek().Is("ALL") || Peek().Is("SOME")) throw Unsupported(Peek().Text);
+                    string op = t.Text == "!=" ? "<>" : t.Text;
                     l = new Binary { Op = op, L = l, R = ParseAdditive() };
                     continue;
                 }
                 bool not = false;
-                if (t.Is("NOT") && (Peek(1).Is("IN") || Peek(1).Is("LIKE") || Peek(1).Is("BETWEEN"))) { pos++; not = true; }
+                if (t.Is("NOT") && (Peek(1).Is("IN") || Peek(1).Is("LIKE"))) { pos++; not = true; }
                 if (Accept("IN"))
                 {
                     ExpectOp("(");
@@ -791,19 +525,7 @@ namespace System.Data.SqlClient
                     ExpectOp(")");
                     l = e;
                 }
-                else if (Accept("LIKE"))
-                {
-                    var e = new LikeExpr { E = l, Not = not, Pattern = ParseAdditive() };
-                    if (Accept("ESCAPE")) e.Escape = ParseAdditive();
-                    l = e;
-                }
-                else if (Accept("BETWEEN"))
-                {
-                    var e = new Between { E = l, Not = not, Lo = ParseAdditive() };
-                    Expect("AND");
-                    e.Hi = ParseAdditive();
-                    l = e;
-                }
+                else if (Accept("LIKE")) l = new LikeExpr { E = l, Not = not, Pattern = ParseAdditive() };
                 else if (Accept("IS"))
                 {
                     bool n = Accept("NOT");
@@ -821,7 +543,7 @@ namespace System.Data.SqlClient
             while (true)
             {
                 var t = Peek();
-                if (t.Kind == Tok.Op && (t.Text == "+" || t.Text == "-" || t.Text == "&" || t.Text == "|" || t.Text == "^"))
+                if (t.Kind == Tok.Op && (t.Text == "+" || t.Text == "-"))
                 {
                     pos++;
                     l = new Binary { Op = t.Text, L = l, R = ParseMultiplicative() };
@@ -847,15 +569,13 @@ namespace System.Data.SqlClient
 
         Expr ParseUnary()
         {
-            var t = Peek();
-            if (t.IsOp("-") || t.IsOp("+") || t.IsOp("~"))
+            // A minus sign before a number, as a value formatted from a negative number has.
+            if (AcceptOp("-"))
             {
-                pos++;
-                var arg = ParseUnary();
-                if (t.Text == "+") return arg;
-                if (t.Text == "-" && arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
-                if (t.Text == "-" && arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
-                return new Unary { Op = t.Text, Arg = arg };
+                var arg = ParsePrimary();
+                if (arg is Lit lit && lit.Value is long lv) return new Lit { Value = -lv, Type = lit.Type };
+                if (arg is Lit dl && dl.Value is double dv) return new Lit { Value = -dv, Type = dl.Type };
+                throw Syntax();
             }
             return ParsePrimary();
         }
@@ -867,11 +587,6 @@ namespace System.Data.SqlClient
             {
                 case Tok.Num: return NumberLiteral(t.Text);
                 case Tok.Str: return new Lit { Value = t.Text, Type = new TypeSpec(t.Unicode ? "nvarchar" : "varchar", Math.Max(1, t.Text.Length)) };
-                case Tok.Bin:
-                    {
-                        string hex = t.Text.Length % 2 == 1 ? "0" + t.Text : t.Text;
-                        return new Lit { Value = Convert.FromHexString(hex), Type = new TypeSpec("varbinary", Math.Max(1, hex.Length / 2)) };
-                    }
                 case Tok.Var: return new VarRef { Name = t.Text.ToLowerInvariant() };
                 case Tok.Op:
                     if (t.Text == "(")
@@ -903,28 +618,11 @@ namespace System.Data.SqlClient
                             ExpectOp(")");
                             return c;
                         }
-                        if (word == "CONVERT" && Peek().IsOp("("))
-                        {
-                            pos++;
-                            var c = new CastExpr { To = ParseType() };
-                            ExpectOp(",");
-                            c.Arg = ParseExpr();
-                            if (AcceptOp(",")) c.Style = ParseExpr();
-                            ExpectOp(")");
-                            return c;
-                        }
-                        if (word == "CURRENT_TIMESTAMP") return new FuncCall { Name = "getdate" };
-                        if (IsReserved(t) && !(Peek().IsOp("(") && (word == "LEFT" || word == "RIGHT"))) { pos--; throw Syntax(); }
+                        if (IsReserved(t) && !(Peek().IsOp("(") && word == "LEFT")) { pos--; throw Syntax(); }
                     }
                     if (Peek().IsOp("(") && !t.Quoted) return ParseCall(t.Text);
                     var parts = new List<string> { t.Text };
-                    while (Peek().IsOp("."))
-                    {
-                        pos++;
-                        if (AcceptOp("*")) { parts.Add("*"); break; }
-                        if (Peek().IsOp(".")) { parts.Add(""); continue; }
-                        parts.Add(Ident());
-                    }
+                    while (AcceptOp(".")) parts.Add(Ident());
                     return new ColRef { Parts = parts.ToArray() };
             }
             pos--;
@@ -933,14 +631,11 @@ namespace System.Data.SqlClient
 
         static Lit NumberLiteral(string text)
         {
-            if (text.IndexOfAny(new[] { 'e', 'E' }) >= 0)
-                return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("float") };
             int dot = text.IndexOf('.');
             if (dot >= 0)
                 return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", Math.Max(1, text.Length - 1), text.Length - dot - 1) };
-            if (long.TryParse(text, NumberStyles.None, CultureInfo.InvariantCulture, out long v))
-                return new Lit { Value = v, Type = new TypeSpec(v > int.MaxValue ? "bigint" : "int") };
-            return new Lit { Value = double.Parse(text, CultureInfo.InvariantCulture), Type = new TypeSpec("decimal", text.Length, 0) };
+            long v = long.Parse(text, NumberStyles.None, CultureInfo.InvariantCulture);
+            return new Lit { Value = v, Type = new TypeSpec(v > int.MaxValue ? "bigint" : "int") };
         }
 
         Expr ParseCase()
@@ -965,10 +660,7 @@ namespace System.Data.SqlClient
             var f = new FuncCall { Name = name.ToLowerInvariant() };
             if (AcceptOp("*")) f.StarArg = true;
             else if (!Peek().IsOp(")"))
-            {
-                if (Accept("DISTINCT")) f.Distinct = true; else Accept("ALL");
                 do f.Args.Add(ParseExpr()); while (AcceptOp(","));
-            }
             ExpectOp(")");
             if (Accept("OVER"))
             {
@@ -984,11 +676,6 @@ namespace System.Data.SqlClient
                 {
                     Expect("BY");
                     f.OverOrder = ParseOrderList();
-                }
-                if (Peek().Is("ROWS") || Peek().Is("RANGE"))
-                {
-                    f.Frame = new List<Token>();
-                    while (!Peek().IsOp(")") && Peek().Kind != Tok.End) f.Frame.Add(Next());
                 }
                 ExpectOp(")");
             }

@@ -7,7 +7,7 @@ using System.Text;
 
 namespace System.Data.SqlClient
 {
-    internal sealed class OutCol { public string Name; public TypeSpec Type; public bool Identity; }
+    internal sealed class OutCol { public string Name; public TypeSpec Type; }
     internal sealed class Source { public string Alias, Name; public List<OutCol> Cols; }
     internal sealed class Scope { public Scope Parent; public List<Source> Sources = new List<Source>(); }
 
@@ -31,7 +31,6 @@ namespace System.Data.SqlClient
                 case double d:
                     string s = d.ToString("R", CultureInfo.InvariantCulture);
                     return s.Contains('.') || s.Contains('E') ? s : s + ".0";
-                case byte[] b: return "X'" + Convert.ToHexString(b) + "'";
                 default: return "'" + v.ToString().Replace("'", "''") + "'";
             }
         }
@@ -48,37 +47,31 @@ namespace System.Data.SqlClient
             {
                 if (i > 0) sb.Append(' ').Append(q.Ops[i - 1]).Append(' ');
                 var core = q.Cores[i];
-                string text = Core(core, outer, out var c, out coreScope);
-                if (!single && core.Top != null) text = "SELECT * FROM (" + text + " LIMIT " + Top(core.Top, outer) + ")";
-                sb.Append(text);
+                if (!single && core.Top != null) throw new SqlException("The SQL Server stand-in runs TOP in a query without UNION only.");
+                sb.Append(Core(core, outer, out var c, out coreScope));
                 if (cols == null) cols = c;
                 else
                 {
                     if (c.Count != cols.Count)
-                        throw new SqlException("All queries combined using a UNION, INTERSECT or EXCEPT operator must have an equal number of expressions in their target lists.");
+                        throw new SqlException("All queries combined using a UNION operator must have an equal number of expressions in their target lists.");
                     for (int k = 0; k < c.Count; k++) cols[k] = new OutCol { Name = cols[k].Name, Type = Values.Higher(cols[k].Type, c[k].Type) };
                 }
             }
             if (q.OrderBy.Count > 0)
             {
-                var scope = single && coreScope != null ? coreScope : new Scope { Parent = outer };
+                var scope = single ? coreScope : new Scope { Parent = outer };
                 sb.Append(" ORDER BY ").Append(string.Join(", ", q.OrderBy.Select(o => Expr(o.E, scope) + (o.Desc ? " DESC" : ""))));
             }
             if (single && q.Cores[0].Top != null) sb.Append(" LIMIT ").Append(Top(q.Cores[0].Top, outer));
             return sb.ToString();
         }
 
-        string Top(Expr top, Scope outer) => "tsql_cast(" + Expr(top, outer ?? new Scope()) + ", 'bigint', -1, -1, NULL, -1)";
+        string Top(Expr top, Scope outer) => "tsql_cast(" + Expr(top, outer ?? new Scope()) + ", 'bigint', -1, -1, NULL)";
 
         public string Core(SelectCore c, Scope outer, out List<OutCol> cols, out Scope scope)
         {
-            if (c.Nested != null)
-            {
-                scope = null;
-                return "SELECT * FROM (" + Query(c.Nested, outer, out cols) + ")";
-            }
             var sc = scope = new Scope { Parent = outer };
-            string from = c.From.Count > 0 ? " FROM " + string.Join(", ", c.From.Select(t => Table(t, sc, outer))) : "";
+            string from = c.From != null ? " FROM " + Table(c.From, sc, outer) : "";
             cols = new List<OutCol>();
             var items = new List<string>();
             for (int i = 0; i < c.Items.Count; i++)
@@ -86,10 +79,8 @@ namespace System.Data.SqlClient
                 var item = c.Items[i];
                 if (item.E is ColRef star && star.IsStar)
                 {
-                    string qual = star.Parts.Length > 1 ? star.Parts[star.Parts.Length - 2] : null;
-                    foreach (var src in sc.Sources.Where(s => qual == null || Eq(s.Alias ?? s.Name, qual)))
-                        if (src.Cols != null) cols.AddRange(src.Cols);
-                    items.Add(qual == null ? "*" : Q(qual) + ".*");
+                    foreach (var src in sc.Sources) cols.AddRange(src.Cols);
+                    items.Add("*");
                     continue;
                 }
                 string name = item.Alias ?? (item.E is ColRef r ? r.Parts[r.Parts.Length - 1] : null);
@@ -101,7 +92,6 @@ namespace System.Data.SqlClient
             sb.Append(string.Join(", ", items)).Append(from);
             if (c.Where != null) sb.Append(" WHERE ").Append(Expr(c.Where, scope));
             if (c.GroupBy.Count > 0) sb.Append(" GROUP BY ").Append(string.Join(", ", c.GroupBy.Select(g => Expr(g, sc))));
-            if (c.Having != null) sb.Append(" HAVING ").Append(Expr(c.Having, scope));
             return sb.ToString();
         }
 
@@ -126,8 +116,7 @@ namespace System.Data.SqlClient
                     {
                         string l = Table(j.L, scope, outer);
                         string r = Table(j.R, scope, outer);
-                        string kind = j.Kind == "INNER" ? "JOIN" : j.Kind + " JOIN";
-                        return l + " " + kind + " " + r + (j.On != null ? " ON " + Expr(j.On, scope) : "");
+                        return l + " " + (j.Kind == "INNER" ? "JOIN" : "LEFT JOIN") + " " + r + " ON " + Expr(j.On, scope);
                     }
             }
             throw new InvalidOperationException();
@@ -163,21 +152,10 @@ namespace System.Data.SqlClient
                 case CastExpr ce:
                     {
                         var from = Infer(ce.Arg, sc);
-                        return Cast(Expr(ce.Arg, sc), ce.To, from, ce.Style != null ? Expr(ce.Style, sc) : "-1");
+                        return Cast(Expr(ce.Arg, sc), ce.To, from);
                     }
-                case Unary u:
-                    if (u.Op == "NOT") return "(NOT " + Expr(u.Arg, sc) + ")";
-                    return "(" + u.Op + Expr(u.Arg, sc) + ")";
+                case NotExpr n: return "(NOT " + Expr(n.Arg, sc) + ")";
                 case Binary b: return Binary(b, sc);
-                case Between bt:
-                    {
-                        string x = Expr(bt.E, sc), lo = Expr(bt.Lo, sc), hi = Expr(bt.Hi, sc);
-                        var xt = Infer(bt.E, sc);
-                        string x1 = x, x2 = x;
-                        Coerce(ref x1, xt, ref lo, Infer(bt.Lo, sc));
-                        Coerce(ref x2, xt, ref hi, Infer(bt.Hi, sc));
-                        return "(" + x1 + " COLLATE NOCASE " + (bt.Not ? "NOT " : "") + "BETWEEN " + lo + " AND " + hi + ")";
-                    }
                 case InExpr ie:
                     {
                         string x = Expr(ie.E, sc);
@@ -192,7 +170,7 @@ namespace System.Data.SqlClient
                         return "(" + x + " COLLATE NOCASE " + (ie.Not ? "NOT " : "") + "IN (" + string.Join(", ", items) + "))";
                     }
                 case LikeExpr le:
-                    return "(" + (le.Not ? "NOT " : "") + "tsql_like(" + Expr(le.E, sc) + ", " + Expr(le.Pattern, sc) + ", " + (le.Escape != null ? Expr(le.Escape, sc) : "NULL") + "))";
+                    return "(" + (le.Not ? "NOT " : "") + "tsql_like(" + Expr(le.E, sc) + ", " + Expr(le.Pattern, sc) + "))";
                 case IsNullExpr isn: return "(" + Expr(isn.E, sc) + (isn.Not ? " IS NOT NULL)" : " IS NULL)");
                 case ExistsExpr ex: return "EXISTS (" + Query(ex.Sub, sc, out _) + ")";
                 case SubqueryExpr sq: return "(" + Query(sq.Sub, sc, out _) + ")";
@@ -205,18 +183,17 @@ namespace System.Data.SqlClient
                         return sb.Append(" END").ToString();
                     }
                 case FuncCall f: return Function(f, sc);
-                case DefaultArg _: throw new SqlException("Incorrect syntax near the keyword 'DEFAULT'.");
             }
             throw new InvalidOperationException(e.GetType().Name);
         }
 
-        public static string Cast(string sql, TypeSpec to, TypeSpec from, string style = "-1") =>
-            "tsql_cast(" + sql + ", '" + to.Name + "', " + (to.Max ? int.MaxValue : to.P) + ", " + to.S + ", " + Literal(from?.Name) + ", " + style + ")";
+        public static string Cast(string sql, TypeSpec to, TypeSpec from) =>
+            "tsql_cast(" + sql + ", '" + to.Name + "', " + (to.Max ? int.MaxValue : to.P) + ", " + to.S + ", " + Literal(from?.Name) + ")";
 
         string Param(string name)
         {
             object value;
-            if (name.StartsWith("@@", StringComparison.Ordinal)) value = session.Global(name, frame);
+            if (name.StartsWith("@@", StringComparison.Ordinal)) value = session.Global(name);
             else
             {
                 if (frame == null || !frame.Vars.TryGetValue(name, out var v)) throw new SqlException("Must declare the scalar variable \"" + name + "\".");
@@ -231,15 +208,7 @@ namespace System.Data.SqlClient
 
         TypeSpec VarType(string name)
         {
-            if (name.StartsWith("@@", StringComparison.Ordinal))
-            {
-                switch (name)
-                {
-                    case "@@version": case "@@servername": case "@@language": return new TypeSpec("nvarchar", 128);
-                    case "@@identity": return new TypeSpec("numeric", 38, 0);
-                    default: return new TypeSpec("int");
-                }
-            }
+            if (name.StartsWith("@@", StringComparison.Ordinal)) return new TypeSpec("int");
             return frame != null && frame.Vars.TryGetValue(name, out var v) ? v.Type : null;
         }
 
@@ -265,16 +234,9 @@ namespace System.Data.SqlClient
                     {
                         var lt = Infer(b.L, sc);
                         var rt = Infer(b.R, sc);
-                        if (Values.IsNumeric(lt) && Values.IsNumeric(rt)) return "(" + l + " + " + r + ")";
-                        if (Values.IsDate(lt) && Values.IsNumeric(rt)) return "tsql_dateadd('day', " + r + ", " + l + ")";
-                        if (Values.IsNumeric(lt) && Values.IsDate(rt)) return "tsql_dateadd('day', " + l + ", " + r + ")";
                         if (Values.IsChar(lt) && Values.IsChar(rt)) return "(" + l + " || " + r + ")";
-                        return "tsql_add(" + l + ", " + r + ")";
+                        return "(" + l + " + " + r + ")";
                     }
-                case "-":
-                    if (Values.IsDate(Infer(b.L, sc)) && Values.IsNumeric(Infer(b.R, sc))) return "tsql_dateadd('day', -(" + r + "), " + l + ")";
-                    return "(" + l + " - " + r + ")";
-                case "^": return "((" + l + " | " + r + ") - (" + l + " & " + r + "))";
                 case "/": return "tsql_div(" + l + ", " + r + ")";
                 case "%": return "tsql_mod(" + l + ", " + r + ")";
                 default: return "(" + l + " " + b.Op + " " + r + ")";
@@ -291,43 +253,36 @@ namespace System.Data.SqlClient
             }
             string Unit() =>
                 f.Args.Count > 0 && f.Args[0] is ColRef u && u.Parts.Length == 1 ? "'" + Values.NormalizeUnit(u.Parts[0]) + "'"
-                : f.Args.Count > 0 && f.Args[0] is Lit ul && ul.Value is string us ? "'" + Values.NormalizeUnit(us) + "'"
                 : throw new SqlException("Invalid parameter 1 specified for " + f.Name + ".");
             string Call(string name, int args) => name + "(" + string.Join(", ", Enumerable.Range(0, args).Select(A)) + ")";
-            string distinct = f.Distinct ? "DISTINCT " : "";
-            string over = "";
-            if (f.HasOver)
-            {
-                var parts = new List<string>();
-                if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
-                if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
-                if (f.Frame != null) parts.Add(string.Join(" ", f.Frame.Select(t => t.Text)));
-                over = " OVER (" + string.Join(" ", parts) + ")";
-            }
+            if (f.HasOver && f.Name != "row_number") throw new SqlException("The SQL Server stand-in runs OVER with ROW_NUMBER only.");
             switch (f.Name)
             {
                 case "count":
                 case "count_big":
-                    if (f.StarArg) return "count(*)" + over;
+                    if (f.StarArg) return "count(*)";
                     Need(1, 1);
-                    return "count(" + distinct + A(0) + ")" + over;
+                    return "count(" + A(0) + ")";
                 case "sum": case "min": case "max":
                     Need(1, 1);
-                    return f.Name + "(" + distinct + A(0) + ")" + over;
+                    return f.Name + "(" + A(0) + ")";
                 case "avg":
                     {
                         Need(1, 1);
-                        string avg = "avg(" + distinct + A(0) + ")" + over;
+                        string avg = "avg(" + A(0) + ")";
                         return Values.IsInteger(Infer(f.Args[0], sc)) ? "CAST(" + avg + " AS INTEGER)" : avg;
                     }
-                case "stdev": case "stdevp": case "var": case "varp":
+                case "stdev":
                     Need(1, 1);
-                    if (f.HasOver) throw new SqlException("The SQL Server stand-in does not run " + f.Name + " with OVER.");
-                    return "tsql_" + f.Name + "(" + distinct + A(0) + ")";
-                case "row_number": case "rank": case "dense_rank": case "ntile": case "lag": case "lead":
-                case "first_value": case "last_value": case "percent_rank": case "cume_dist":
-                    if (!f.HasOver) throw new SqlException("The function '" + f.Name + "' must have an OVER clause.");
-                    return f.Name + "(" + string.Join(", ", f.Args.Select(a => Expr(a, sc))) + ")" + over;
+                    return "tsql_stdev(" + A(0) + ")";
+                case "row_number":
+                    {
+                        if (!f.HasOver) throw new SqlException("The function 'row_number' must have an OVER clause.");
+                        var parts = new List<string>();
+                        if (f.Partition != null) parts.Add("PARTITION BY " + string.Join(", ", f.Partition.Select(p => Expr(p, sc))));
+                        if (f.OverOrder != null) parts.Add("ORDER BY " + string.Join(", ", f.OverOrder.Select(o => Expr(o.E, sc) + (o.Desc ? " DESC" : ""))));
+                        return "row_number() OVER (" + string.Join(" ", parts) + ")";
+                    }
                 case "isnull":
                     {
                         Need(2, 2);
@@ -336,41 +291,24 @@ namespace System.Data.SqlClient
                         if (t0 != null && !Values.Higher(t0, Infer(f.Args[1], sc)).Name.Equals(t0.Name)) a1 = Cast(a1, t0, Infer(f.Args[1], sc));
                         return "ifnull(" + a0 + ", " + a1 + ")";
                     }
-                case "coalesce":
-                    if (f.Args.Count < 2) Need(2, 99);
-                    return Call("coalesce", f.Args.Count);
                 case "nullif": Need(2, 2); return Call("nullif", 2);
-                case "iif": Need(3, 3); return "(CASE WHEN " + A(0) + " THEN " + A(1) + " ELSE " + A(2) + " END)";
-                case "abs": Need(1, 1); return Call("abs", 1);
-                case "floor": case "ceiling": case "sqrt": case "exp": case "log": case "log10": case "sign": case "square":
-                case "len": case "datalength": case "upper": case "lower": case "ltrim": case "rtrim": case "trim": case "reverse":
-                case "isnumeric":
-                    Need(1, 1);
-                    return Call("tsql_" + f.Name, 1);
-                case "power": Need(2, 2); return Call("tsql_power", 2);
-                case "round": Need(2, 3); return Call("tsql_round", 3);
-                case "pi": Need(0, 0); return "3.141592653589793";
-                case "left": case "right": case "replicate": Need(2, 2); return Call("tsql_" + f.Name, 2);
-                case "space": Need(1, 1); return "tsql_replicate(' ', " + A(0) + ")";
-                case "substring": case "replace": Need(3, 3); return Call("tsql_" + f.Name, 3);
-                case "charindex": Need(2, 3); return Call("tsql_charindex", 3);
-                case "concat": Need(2, 254); return Call("tsql_concat", f.Args.Count);
-                case "char": case "nchar": Need(1, 1); return Call("char", 1);
-                case "ascii": case "unicode": Need(1, 1); return Call("unicode", 1);
-                case "getdate": case "sysdatetime": Need(0, 0); return "tsql_getdate()";
-                case "getutcdate": case "sysutcdatetime": Need(0, 0); return "tsql_getutcdate()";
+                case "lower": Need(1, 1); return Call("tsql_lower", 1);
+                case "left": Need(2, 2); return Call("tsql_left", 2);
+                case "replace": Need(3, 3); return Call("tsql_replace", 3);
+                case "getdate": Need(0, 0); return "tsql_getdate()";
+                case "getutcdate": Need(0, 0); return "tsql_getutcdate()";
                 case "dateadd": Need(3, 3); return "tsql_dateadd(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
                 case "datediff": Need(3, 3); return "tsql_datediff(" + Unit() + ", " + A(1) + ", " + A(2) + ")";
-                case "datepart": Need(2, 2); return "tsql_datepart(" + Unit() + ", " + A(1) + ")";
-                case "datename": Need(2, 2); return "tsql_datename(" + Unit() + ", " + A(1) + ")";
-                case "year": case "month": case "day": Need(1, 1); return "tsql_datepart('" + f.Name + "', " + A(0) + ")";
-                case "db_name": Need(0, 0); return Literal(session.DbName);
-                case "object_id":
-                    Need(1, 2);
-                    return "(SELECT id FROM tsql_allobjects WHERE name = tsql_objname(" + A(0) + ")" + (f.Args.Count > 1 ? " AND type = rtrim(" + A(1) + ")" : "") + ")";
-                case "object_name": Need(1, 1); return "(SELECT name FROM tsql_allobjects WHERE id = " + A(0) + ")";
-                case "scope_identity": Need(0, 0); return Param("@@identity");
-                case "newid": Need(0, 0); return "tsql_newid()";
+                case "object_id": Need(1, 1); return "(SELECT id FROM main.tsql_objects WHERE name = " + A(0) + ")";
+                case "serverproperty":
+                    {
+                        // The two properties the project reads, from what the stand-in is; any other is NULL.
+                        Need(1, 1);
+                        string property = (f.Args[0] as Lit)?.Value as string;
+                        if (Eq(property, "ProductVersion")) return Literal(session.SqliteVersion);
+                        if (Eq(property, "Edition")) return Literal("SQL Server stand-in on SQLite");
+                        return "NULL";
+                    }
             }
             throw new SqlException("'" + f.Name + "' is not a recognized built-in function name.");
         }
@@ -385,7 +323,6 @@ namespace System.Data.SqlClient
                 case VarRef v: return VarType(v.Name);
                 case ColRef c: return c.IsStar ? null : Resolve(c, sc)?.Type;
                 case CastExpr ce: return ce.To;
-                case Unary u: return u.Op == "NOT" ? null : Infer(u.Arg, sc);
                 case Binary b:
                     switch (b.Op)
                     {
@@ -424,43 +361,29 @@ namespace System.Data.SqlClient
             TypeSpec Text(int i) { var t = Arg(i); return Values.IsChar(t) ? t : new TypeSpec("varchar", 8000); }
             switch (f.Name)
             {
-                case "count": case "len": case "charindex": case "datalength": case "datediff": case "datepart": case "year":
-                case "month": case "day": case "unicode": case "ascii": case "isnumeric": case "object_id":
+                case "count": case "datediff": case "object_id":
                     return new TypeSpec("int");
-                case "count_big": case "row_number": case "rank": case "dense_rank": case "ntile": return new TypeSpec("bigint");
+                case "count_big": case "row_number": return new TypeSpec("bigint");
                 case "sum":
                     {
                         var t = Arg(0);
                         if (Values.IsInteger(t)) return new TypeSpec(t.Name == "bigint" ? "bigint" : "int");
-                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, t.S);
                         return Values.IsFloat(t) ? new TypeSpec("float") : t;
                     }
                 case "avg":
                     {
                         var t = Arg(0);
-                        if (t != null && (t.Name == "tinyint" || t.Name == "smallint" || t.Name == "bit")) return new TypeSpec("int");
-                        if (Values.IsExactDecimal(t)) return new TypeSpec("decimal", 38, Math.Max(t.S, 6));
                         return t != null && t.Name == "real" ? new TypeSpec("float") : t;
                     }
-                case "floor": case "ceiling":
-                    return Values.IsExactDecimal(Arg(0)) ? new TypeSpec("decimal", 38, 0) : Arg(0);
-                case "min": case "max": case "abs": case "round": case "lag": case "lead":
-                case "first_value": case "last_value": case "power": case "sign": case "nullif":
+                case "min": case "max": case "nullif":
                     return Arg(0);
-                case "stdev": case "stdevp": case "var": case "varp": case "sqrt": case "exp": case "log": case "log10":
-                case "square": case "pi": case "percent_rank": case "cume_dist":
+                case "stdev":
                     return new TypeSpec("float");
                 case "isnull": return Arg(0) ?? Arg(1);
-                case "coalesce": return f.Args.Select(a => Infer(a, sc)).Aggregate((TypeSpec)null, Values.Higher);
-                case "iif": return Values.Higher(Arg(1), Arg(2));
-                case "left": case "right": case "substring": case "replace": case "upper": case "lower": case "ltrim":
-                case "rtrim": case "trim": case "reverse": case "replicate":
+                case "left": case "replace": case "lower":
                     return Text(0);
-                case "space": case "char": return new TypeSpec("varchar", 8000);
-                case "concat": case "datename": case "db_name": case "object_name": case "nchar": return new TypeSpec("nvarchar", 4000);
-                case "getdate": case "sysdatetime": case "getutcdate": case "sysutcdatetime": case "dateadd": return new TypeSpec("datetime");
-                case "newid": return new TypeSpec("uniqueidentifier");
-                case "scope_identity": return new TypeSpec("numeric", 38, 0);
+                case "getdate": case "getutcdate": case "dateadd": return new TypeSpec("datetime");
+                case "serverproperty": return new TypeSpec("nvarchar", 128);
             }
             return null;
         }
