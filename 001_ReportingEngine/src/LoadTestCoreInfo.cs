@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Data;
 using System.Data.SqlClient;
 using System.Data.SqlTypes;
+using System.Security;
 using NorvoTro.SqlTools;
 using System.Text;
 
@@ -146,9 +147,6 @@ namespace ReportingEngine
         {
             TalkToSql mySql = new TalkToSql(sqlConn, connTimeout, cmdTimeout);
             string mySqlCmd = string.Format(TSL_ReportingEngine.Sql_GETPERFMONMACHINELIST, this.runId);
-            // Clear empties the old collection before it is replaced, so any other holder of the
-            // same collection, such as a Clone, also sees it emptied.
-            this.perfmonMachines.Clear();
             this.perfmonMachines = mySql.ExecuteReaderStringCollection(mySqlCmd, "");
         }
 
@@ -170,25 +168,26 @@ namespace ReportingEngine
         {
             StringBuilder retString = new StringBuilder(inputString);
             // Core placeholders are replaced before timingInfo, so a timingInfo key with a core
-            // name finds nothing left to replace.
-            retString = retString.Replace(startDelimiter + "LoadTestName" + endDelimiter, this.LoadTestName);
+            // name finds nothing left to replace. Text values are escaped for the XAML or HTML
+            // template, so a name such as "Login & Browse" keeps it well formed.
+            retString = retString.Replace(startDelimiter + "LoadTestName" + endDelimiter, SecurityElement.Escape(this.LoadTestName));
             // Uses the current culture for day and month names.
             retString = retString.Replace(startDelimiter + "LoadTestExecutionDate" + endDelimiter, this.startTime.ToString("dddd, MMMM dd yyyy h:mm:ss tt"));
             retString = retString.Replace(startDelimiter + "StartTimeFormatted" + endDelimiter, this.startTime.ToString());
             // Integer division truncates: a duration of 119 gives "1 minutes".
             retString = retString.Replace(startDelimiter + "DurationFormatted" + endDelimiter, (this.duration / 60).ToString() + " minutes");
-            retString = retString.Replace(startDelimiter + "Outcome" + endDelimiter, this.outcome);
-            retString = retString.Replace(startDelimiter + "RunSettings" + endDelimiter, this.runSettingsUsed);
-            retString = retString.Replace(startDelimiter + "Controller" + endDelimiter, this.controllerName);
+            retString = retString.Replace(startDelimiter + "Outcome" + endDelimiter, SecurityElement.Escape(this.outcome));
+            retString = retString.Replace(startDelimiter + "RunSettings" + endDelimiter, SecurityElement.Escape(this.runSettingsUsed));
+            retString = retString.Replace(startDelimiter + "Controller" + endDelimiter, SecurityElement.Escape(this.controllerName));
             // agents must not be null here, or this throws.
             retString = retString.Replace(startDelimiter + "AgentCount" + endDelimiter, this.agents.Count.ToString());
-            retString = retString.Replace(startDelimiter + "TestDescription" + endDelimiter, this.description);
+            retString = retString.Replace(startDelimiter + "TestDescription" + endDelimiter, SecurityElement.Escape(this.description));
             // A null timingInfo is allowed and simply adds no replacements.
             if (timingInfo != null)
             {
                 foreach (KeyValuePair<string, string> pair in timingInfo)
                 {
-                    retString = retString.Replace(startDelimiter + pair.Key + endDelimiter, pair.Value);
+                    retString = retString.Replace(startDelimiter + pair.Key + endDelimiter, SecurityElement.Escape(pair.Value));
                 }
             }
             return retString.ToString();
@@ -207,17 +206,16 @@ namespace ReportingEngine
             // The delimiters are searched with culture-sensitive IndexOf; a null input throws.
             Int32 startDelimeterPos = inputString.IndexOf(startDelimiter);
             Int32 endDelimeterPos = inputString.IndexOf(endDelimiter);
-            // A note is stripped only when it starts with the start delimiter, the end delimiter
-            // comes later, and text follows; "[Ann]ok" gives "ok".
-            if (startDelimeterPos == 0 && endDelimeterPos > startDelimeterPos && inputString.Length > endDelimeterPos + 1)
+            // A note is stripped only when it starts with the start delimiter and the end delimiter
+            // comes later; "[Ann]ok" gives "ok" and "[Ann]" gives "".
+            if (startDelimeterPos == 0 && endDelimeterPos > startDelimeterPos)
             {
                 return inputString.Substring(endDelimeterPos + 1);
             }
             else
             {
-                // Input without a leading user tag, or with nothing after the tag, returns an
-                // empty string rather than the input.
-                return String.Empty;
+                // Input without a leading user tag is returned as it is.
+                return inputString;
             }
         }
     }

@@ -172,7 +172,9 @@ namespace ReportingEngine
                 return retString;
 
             // The staging rows are applied by an update keyed on this run id.
-            WriteCounterInfoDataToDatabase();
+            retString = WriteCounterInfoDataToDatabase();
+            if (retString != "")
+                return retString;
 
             string imported = String.Format("Added {0} unique counter instance sets of data: Starting CategoryId={1} Starting CounterId={2} Starting InstanceId={3}",
                 numberOfCountersInFile, this.startingCounterCategoryId, this.startingCounterId, this.startingInstanceId);
@@ -239,9 +241,10 @@ namespace ReportingEngine
             {
                 dt.Rows.Add(perfmonObjects[i].ReturnItemsAsArray());
             }
-            // Bulk copy errors are written to sqlError; the update below still runs even if the
-            // copy failed.
+            // On a bulk copy error the update is not run and the error goes back to the caller.
             tts.ExecuteSqlBulkCopy("TSL_StagingTableForPerfmonImports", dt, out sqlError);
+            if (sqlError != "")
+                return sqlError;
             int rowCount;
 
             string updateSql = String.Format(TSL_ReportingEngine.Sql_UPDATEPERFMONIMPORT, this.loadTestRunId);
@@ -266,7 +269,7 @@ namespace ReportingEngine
                 }
                 // The header row becomes data row 0 with numbered column names, so identical
                 // header text cannot collide as column names.
-                AddFirstDataRowFromCsvLine(ref table, CSVLine.Replace("\"", ""), startingInstanceId);
+                AddFirstDataRowFromCsvLine(ref table, CSVLine.Trim('"'), startingInstanceId);
 
                 //read the rest of the data
                 while (reader.Peek() != -1)
@@ -286,14 +289,15 @@ namespace ReportingEngine
         {
             int colVal = startingIdForColumn;
 
-            //Use incrementing ids for the column headers
-            foreach (string s in CsvFileLineString.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries))
+            //Use incrementing ids for the column headers; fields are split on the quoted separator,
+            //since an instance name such as (0,_Total) holds a comma
+            foreach (string s in CsvFileLineString.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 _table.Columns.Add(colVal.ToString());
                 colVal++;
             }
 
-            _table.Rows.Add(CsvFileLineString.Split(new string[] { "," }, StringSplitOptions.RemoveEmptyEntries));
+            _table.Rows.Add(CsvFileLineString.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         DataTable PivotTable(DataTable source, string colZeroName)

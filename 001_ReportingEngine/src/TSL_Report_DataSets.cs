@@ -62,10 +62,10 @@ namespace ReportingEngine
                 //
                 foreach (XmlNode plotColorNode in configFile.GetElementsByTagName("PlotColors"))
                 {
-                    // Every child node is read as a colour, so a comment or text node here has no
-                    // attributes and throws.
+                    // Nodes without attributes, such as comments, are skipped.
                     foreach (XmlNode plotColor in plotColorNode.ChildNodes)
                     {
+                        if (plotColor.Attributes == null) continue;
                         // Accepts anything the Color converter parses, such as a named colour; an
                         // unknown name throws rather than being skipped.
                         Color lineColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(plotColor.Attributes["color"].Value);
@@ -116,9 +116,7 @@ namespace ReportingEngine
                 {
                     foreach (XmlNode testRigCounter in testRigCounters.ChildNodes)
                     {
-                        // Unlike the loops above, this does not check for null Attributes, so a
-                        // comment or text node here throws.
-                        if (testRigCounter.Attributes["enabled"].Value.ToLower() == "true")
+                        if (testRigCounter.Attributes != null && testRigCounter.Attributes["enabled"].Value.ToLower() == "true")
                         {
                             string aliasedMachineNameList;
                             // A machineList containing "__" is read as an alias name and must
@@ -126,16 +124,17 @@ namespace ReportingEngine
                             // KeyNotFoundException.
                             if (testRigCounter.Attributes["machineList"].Value.Contains("__"))
                             {
-                                // The aliased list is worked out here but is not passed to
-                                // AddChart below.
                                 aliasedMachineNameList = AliasLookupDictionary[testRigCounter.Attributes["machineList"].Value];
                             }
                             else
                             {
                                 aliasedMachineNameList = testRigCounter.Attributes["machineList"].Value;
                             }
-                            // Test rig charts are added under the "KeyMetricsCounters" category.
-                            this.DataSetCollectionForCharting.Add(AddChart(testRigCounter, "KeyMetricsCounters"));
+                            // Test rig charts are added under the "KeyMetricsCounters" category, with
+                            // the machines of their (aliased) list.
+                            TSL_ChartingDataSingleChart rigChart = AddChart(testRigCounter, "KeyMetricsCounters");
+                            rigChart.machineList.AddRange(aliasedMachineNameList.Split(',').Select(m => m.Trim(' ', '\'')));
+                            this.DataSetCollectionForCharting.Add(rigChart);
                         }
                     }
                 }
@@ -148,12 +147,12 @@ namespace ReportingEngine
                     {
                         // Enabled combo sets are read, but nothing is added to the chart list for
                         // them.
-                        if (comboChartSet.Attributes["enabled"].Value.ToLower() == "true")
+                        if (comboChartSet.Attributes != null && comboChartSet.Attributes["enabled"].Value.ToLower() == "true")
                         {
                             string chartName = comboChartSet.Attributes["name"].Value;
                             foreach (XmlNode singleMachineChart in comboChartSet.ChildNodes)
                             {
-                                if (singleMachineChart.Attributes["enabled"].Value.ToLower() == "true")
+                                if (singleMachineChart.Attributes != null && singleMachineChart.Attributes["enabled"].Value.ToLower() == "true")
                                 {
                                 }
                             }
@@ -172,12 +171,12 @@ namespace ReportingEngine
         }
 
         /// <summary>
-        /// Builds one chart with a series for each enabled child; chartCategory is not stored on
-        /// the result.
+        /// Builds one chart of the given category with a series for each enabled child.
         /// </summary>
         private TSL_ChartingDataSingleChart AddChart(XmlNode xNode, string chartCategory)
         {
             TSL_ChartingDataSingleChart retChart = new TSL_ChartingDataSingleChart();
+            retChart.chartCategory = chartCategory;
             foreach (XmlNode machine in xNode.ChildNodes)
             {
                 // Disabled or attribute-less children are skipped; an element child with no

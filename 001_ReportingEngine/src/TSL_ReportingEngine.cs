@@ -133,7 +133,8 @@ namespace ReportingEngine
         }
 
         /// <summary>
-        /// Changes the Sql connection settings and optionally clears the loaded core info
+        /// Changes the Sql connection settings and optionally clears the loaded core info and reloads
+        /// the scorecard items
         /// </summary>
         public bool UpdateSqlConfigSettings(string sqlConnection, int connectionTimeout, int commandTimeout, bool reloadCoreInfo)
         {
@@ -146,7 +147,7 @@ namespace ReportingEngine
             {
                 listOfRuns.Clear();
                 xDoc.RemoveAll();
-                ScoreCardItems.Clear();
+                GetExtendedSettings();
             }
             return result;
         }
@@ -847,7 +848,7 @@ ORDER BY LoadTestRunId, Quantity DESC
                 }
                 else
                 {
-                    if (pointCount >= minPoints && currentOffset >= minSeconds)
+                    if (pointCount >= minPoints && intervalEnd - intervalStart >= minSeconds)
                     {
                         intervals.Add(new int[] { intervalStart, intervalEnd, intervalLoad, pointCount });
                     }
@@ -857,7 +858,7 @@ ORDER BY LoadTestRunId, Quantity DESC
                 }
             }
             //Add the last interval if the load was still constant at the end
-            if (previousLoad == currentLoad && pointCount >= minPoints)
+            if (previousLoad == currentLoad && pointCount >= minPoints && intervalEnd - intervalStart >= minSeconds)
             {
                 intervals.Add(new int[] { intervalStart, intervalEnd, currentLoad, pointCount });
             }
@@ -901,7 +902,7 @@ ORDER BY LoadTestRunId, Quantity DESC
                 }
                 else
                 {
-                    if (pointCount >= minPoints && currentOffset >= minSeconds)
+                    if (pointCount >= minPoints && intervalEnd - intervalStart >= minSeconds)
                     {
                         intervals.Rows.Add(new object[] { runId, intervalStart, intervalEnd, intervalLoad, pointCount });
                     }
@@ -911,7 +912,7 @@ ORDER BY LoadTestRunId, Quantity DESC
                 }
             }
             //Add the last interval if the load was still constant at the end
-            if (previousLoad == currentLoad && pointCount >= minPoints)
+            if (previousLoad == currentLoad && pointCount >= minPoints && intervalEnd - intervalStart >= minSeconds)
             {
                 intervals.Rows.Add(new object[] { runId, intervalStart, intervalEnd, intervalLoad, pointCount });
             }

@@ -11,7 +11,7 @@ namespace IxbeRia.Tests
     public class ChartingDataTests
     {
         private const string ChartingObjects = @"<ChartingObjects>
-  <PlotColors><PlotColor color=""Blue"" /><PlotColor color=""#102030"" /></PlotColors>
+  <PlotColors><!-- colours --><PlotColor color=""Blue"" /><PlotColor color=""#102030"" /></PlotColors>
   <DefaultAliasSet><!-- rig --><Alias name=""__RIG"" machineList=""'AGENT1','AGENT2'"" /></DefaultAliasSet>
   <OtherAliasSet><Alias name=""__OTHER"" machineList=""'AGENT3'"" /></OtherAliasSet>
   <KeyMetricsCounters>
@@ -23,8 +23,8 @@ namespace IxbeRia.Tests
     <Chart name=""Disk"" enabled=""false""><Series enabled=""true"" /></Chart>
   </KeyMetricsCounters>
   <SutCounters><Chart name=""Web"" enabled=""true""><Series enabled=""true"" chartSeriesDataType=""Page"" /></Chart></SutCounters>
-  <TestRigCounters><Chart name=""Rig"" enabled=""true"" machineList=""__RIG""><Series enabled=""true"" chartSeriesDataType=""Error"" /></Chart></TestRigCounters>
-  <ComboChartSets><Set name=""Combo"" enabled=""true""><Series enabled=""true"" /></Set></ComboChartSets>
+  <TestRigCounters><!-- rig --><Chart name=""Rig"" enabled=""true"" machineList=""__RIG""><Series enabled=""true"" chartSeriesDataType=""Error"" /></Chart></TestRigCounters>
+  <ComboChartSets><!-- combo --><Set name=""Combo"" enabled=""true""><!-- series --><Series enabled=""true"" /></Set></ComboChartSets>
 </ChartingObjects>";
 
         private static string Write(string text)

@@ -87,6 +87,7 @@ namespace IxbeRia.Tests
 
             Assert.Equal(new object[] { second, 30, 120 }, new object[] { engine.sqlConn, engine.connTimeout, engine.cmdTimeout });
             Assert.Empty(engine.listOfRuns);
+            Assert.NotEmpty(engine.ScoreCardItems);
             Assert.Equal(4, engine.GetNumberOfCoreRowsThatNeedUpdating());
         }
     }

@@ -17,7 +17,8 @@ namespace IxbeRia.Tests
     public class PerfmonTests
     {
         static readonly DateTime RunStart = new DateTime(2026, 1, 5, 10, 0, 0);
-        static readonly string[] Web1 = { @"\\WEB1\Processor(_Total)\% Processor Time", @"\\WEB1\Memory\Available MBytes" };
+        // The processor instance holds a comma, as perfmon writes it
+        static readonly string[] Web1 = { @"\\WEB1\Processor Information(0,_Total)\% Processor Time", @"\\WEB1\Memory\Available MBytes" };
 
         // A perfmon CSV: the PDH header, then a row a sample time with value i + 100 * k for counter k
         static string WriteCsv(int firstOffset, int step, int samples, params string[] counters)
@@ -66,7 +67,7 @@ WHERE s.LoadTestRunId = {runId} AND c.MachineName = 'WEB1' GROUP BY c.CategoryNa
 
             Assert.Equal("Added 2 unique counter instance sets of data: Starting CategoryId=3 Starting CounterId=4 Starting InstanceId=5", result);
             Assert.Equal("Memory Available MBytes systemdiagnosticsperfcounterlibsingleinstance 19 1 19 2109|"
-                + "Processor % Processor Time _Total 19 1 19 209", WebSamples(re, 21));
+                + "Processor Information % Processor Time 0,_Total 19 1 19 209", WebSamples(re, 21));
             Assert.Equal("1 " + result, LastLog(re, 21));
             Assert.Equal("0", Rows(re, "SELECT COUNT(*) FROM TSL_StagingTableForPerfmonImports"));
         }
@@ -95,6 +96,14 @@ WHERE s.LoadTestRunId = {runId} AND c.MachineName = 'WEB1' GROUP BY c.CategoryNa
             Assert.Equal(message, Import(re, 21, WriteCsv(firstOffset, step, 23, counter)));
             Assert.Equal("1 " + message, LastLog(re, 21));
             Assert.Equal("80", Rows(re, "SELECT COUNT(*) FROM LoadTestPerformanceCounterSample WHERE LoadTestRunId = 21"));
+        }
+
+        [Fact]
+        public void ImportReportsAFailedCopyOfTheCounterDetails()
+        {
+            var re = ReportingDatabase.Create("Perfmon.sql");
+            new TalkToSql(re.sqlConn).ExecuteNoReturn("DROP TABLE TSL_StagingTableForPerfmonImports");
+            Assert.Equal("Cannot access destination table 'TSL_StagingTableForPerfmonImports'.", Import(re, 21, WriteCsv(-15, 15, 23, Web1)));
         }
 
         [Fact]

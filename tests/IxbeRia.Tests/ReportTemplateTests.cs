@@ -58,6 +58,9 @@ namespace IxbeRia.Tests
             string template = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Templates", "RunOverviewTemplate.xaml"));
 
             Assert.NotEmpty(engine.listOfRuns);
+            // Names and descriptions may hold characters that XAML escapes
+            engine.listOfRuns[1].LoadTestName += " & <Soak>";
+            engine.listOfRuns[1].description += " & more";
             foreach (LoadTestCoreInfo run in engine.listOfRuns.Values)
             {
                 string report = run.UpdateMainReportStringWithValues(template, engine.GetSummaryTimingResultsForReport(run.runId, false), "{{", "}}");
@@ -68,7 +71,7 @@ namespace IxbeRia.Tests
 
         [Theory]
         [InlineData("[DOMAIN\\tester] Slow run", " Slow run")]
-        [InlineData("Slow run", "")]
+        [InlineData("Slow run", "Slow run")]
         public void StripUserNameFromAnalysisNotesDropsTheUserTag(string notes, string expected)
         {
             Assert.Equal(expected, LoadTestCoreInfo.StripUserNameFromAnalysisNotes(notes));

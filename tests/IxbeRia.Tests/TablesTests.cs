@@ -108,6 +108,8 @@ namespace IxbeRia.Tests
         {
             TSL_ReportingEngine engine = ReportingDatabase.Create("Results.sql");
             List<int[]> intervals;
+            // Run 11 samples every 5 s, so its 12-point intervals last 55 s
+            engine.minimumSecondsForConstantInterval = 55;
             engine.GetConstantLoadIntervals(out intervals, 11);
             Assert.Equal(new[] { new[] { 5, 60, 10, 12 }, new[] { 65, 120, 20, 12 } }, intervals);
 
