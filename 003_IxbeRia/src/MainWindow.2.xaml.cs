@@ -58,7 +58,7 @@ namespace IxbeRia
           foreach (XmlNode subNode in node.ChildNodes)
           {
             // look at each set - if it is enabled then we can create graphs
-            if (subNode.Attributes["enabled"].Value.ToLower() == "true")
+            if (subNode.Attributes != null && subNode.Attributes["enabled"].Value.ToLower() == "true")
             {
               // load in a fresh chart template
               System.Windows.Forms.DataVisualization.Charting.Chart ch = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
@@ -72,6 +72,8 @@ namespace IxbeRia
               // Loop through the children of this node - there we will see the xmlns="" information. (TimingChartValues, ScoreCardItem, TestConditionItem)
               foreach (XmlNode aNode in subNode.ChildNodes)
               {
+                if (aNode.Attributes == null)
+                  continue;
                 if (aNode.Attributes["enabled"].Value.ToLower() == "true" && aNode.Attributes["type"].Value == "ScoreCardColumnCounter")
                 {
                   AddScorecardCpuChartObjectsToTable(ref ch, aNode.Attributes["name"].Value, aNode.Attributes["color"].Value, aNode.Attributes["type"].Value,
@@ -112,7 +114,7 @@ namespace IxbeRia
           foreach (XmlNode subNode in node.ChildNodes)
           {
             // look at each set - if it is enabled then we can create graphs
-            if (subNode.Attributes["enabled"].Value.ToLower() == "true")
+            if (subNode.Attributes != null && subNode.Attributes["enabled"].Value.ToLower() == "true")
             {
               string[] machines = subNode.Attributes["machineList"].Value.Split(new[] { "," }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -396,11 +398,11 @@ namespace IxbeRia
         ReportingEngine.TSL_ChartingDataSeries cdsaddr = new ReportingEngine.TSL_ChartingDataSeries();
         cdsaddr.runId = currentlyHighlightedRunId;
         cdsaddr.fullCounterName = String.Format("Run {0}", results.Rows[i][0]);
-        cdsaddr.name = "Avg. CPU";   // name
+        cdsaddr.name = counter;   // name
         cdsaddr.machineName = machine;   // machine name
-        cdsaddr.categoryName = "Processor";   // category name
-        cdsaddr.counterName = "% Processor Time";   // counter name
-        cdsaddr.instanceName = "_Total";   // instance name
+        cdsaddr.categoryName = category;   // category name
+        cdsaddr.counterName = counter;   // counter name
+        cdsaddr.instanceName = instance;   // instance name
         // use the next color on the list...
         cdsaddr.lineColor = plotColors[currentPlotColor % plotColors.Count];
         cdsaddr.chartObjectScale = 100;

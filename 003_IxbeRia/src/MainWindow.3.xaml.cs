@@ -443,9 +443,8 @@ namespace IxbeRia
                     return;
             }
 
-            // The extension comparison is case-sensitive, so "report.RTF" reaches the format-error
-            // branch.
-            string fileType = Path.GetExtension(fileName);
+            // The extension is compared in lower case, so "report.RTF" is saved as RTF.
+            string fileType = Path.GetExtension(fileName).ToLower();
             if (fileType == ".xps")
                 SaveToXps(fileName);
             else
@@ -463,6 +462,7 @@ namespace IxbeRia
                     else
                     {
                         System.Windows.MessageBox.Show(Msg_FILEFORMATERROR);
+                        return;
                     }
                 }
 

@@ -119,7 +119,7 @@ namespace IxbeRia
                 foreach (XmlNode sutNode in chartObjectFile.GetElementsByTagName("SutCounters"))
                 {
                     foreach (XmlNode counterNode in sutNode.ChildNodes)
-                        if (counterNode.Attributes["enabled"].Value.ToLower() == "true")
+                        if (counterNode.Attributes != null && counterNode.Attributes["enabled"].Value.ToLower() == "true")
                         {
                             // A machineList containing "__" is treated as an alias name and
                             // swapped for that alias's list; an unknown alias throws
@@ -143,7 +143,7 @@ namespace IxbeRia
                 foreach (XmlNode trcNode in chartObjectFile.GetElementsByTagName("TestRigCounters"))
                 {
                     foreach (XmlNode counterNode in trcNode.ChildNodes)
-                        if (counterNode.Attributes["enabled"].Value.ToLower() == "true")
+                        if (counterNode.Attributes != null && counterNode.Attributes["enabled"].Value.ToLower() == "true")
                         {
                             var computerlist = counterNode.Attributes["machineList"].Value.Contains("__")
                                 ? machineAliasSwitcher[counterNode.Attributes["machineList"].Value]
@@ -165,11 +165,11 @@ namespace IxbeRia
                 foreach (XmlNode cmbNode in chartObjectFile.GetElementsByTagName("ComboChartSets"))
                 {
                     foreach (XmlNode cmbSet in cmbNode.ChildNodes)
-                        if (cmbSet.Attributes["enabled"].Value.ToLower() == "true")
+                        if (cmbSet.Attributes != null && cmbSet.Attributes["enabled"].Value.ToLower() == "true")
                         {
                             var cmbSetName = cmbSet.Attributes["name"].Value;
                             foreach (XmlNode counterNode in cmbSet.ChildNodes)
-                                if (counterNode.Attributes["enabled"].Value.ToLower() == "true")
+                                if (counterNode.Attributes != null && counterNode.Attributes["enabled"].Value.ToLower() == "true")
                                     AddComboChartObjectsToTable(
                                         cmbSetName
                                         , counterNode.Attributes["category"].Value
@@ -660,7 +660,8 @@ namespace IxbeRia
         /// <summary>
         /// Start-up order: engine, config values, toolbar, optional help file, first-run
         /// confirmation, connectivity and version check, extended settings. If the engine
-        /// constructor throws, the error is shown and start-up still continues with re unset.
+        /// constructor throws, the error is shown and start-up stops with re unset; saving the
+        /// options then starts it again.
         /// </summary>
         private void InitializeTheApp()
         {
@@ -671,6 +672,7 @@ namespace IxbeRia
             catch (Exception exc)
             {
                 MessageBox.Show(exc.ToString());
+                return;
             }
 
             UpdateTheReportingEngineConfigValues();

@@ -170,10 +170,12 @@ namespace IxbeRia
                 // retrieve the colors in order test-1, test-2 from the XML file
                 foreach (XmlNode colorList in xmlDoc.GetElementsByTagName("PlotColors"))
                 {
-                    // Every child node of PlotColors must have a color attribute. A child without
-                    // attributes, such as an XML comment, has null Attributes.
+                    // Every element of PlotColors must have a color attribute. A child without
+                    // attributes, such as an XML comment, is skipped.
                     foreach (XmlNode color in colorList.ChildNodes)
                     {
+                        if (color.Attributes == null)
+                            continue;
                         // The attribute text must be a form that the System.Drawing Color
                         // converter can parse.
                         var tColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(color.Attributes["color"].Value);

@@ -27,12 +27,14 @@ namespace IxbeRia
         void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName, bool saveSettingsOnly)
         {
             ChartSerializer chartSerializer = chart1.Serializer;
-            // The serializer belongs to the chart, so a Content value set by an earlier call stays
-            // in effect when saveSettingsOnly is false.
             chartSerializer.IsTemplateMode = false;
 
+            // The serializer belongs to the chart, so Content is set on every call; a full save
+            // after a settings-only one writes the series data again.
             if (saveSettingsOnly)
                 chartSerializer.Content = SerializationContents.Appearance;
+            else
+                chartSerializer.Content = SerializationContents.Default;
 
             chartSerializer.Format = System.Windows.Forms.DataVisualization.Charting.SerializationFormat.Xml;
 
@@ -50,6 +52,8 @@ namespace IxbeRia
             using (MemoryStream mss = new MemoryStream())
             {
                 chart1.SaveImage(mss, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+                // The image is read from the start of the stream
+                mss.Position = 0;
 
                 BitmapImage bmp = new BitmapImage();
 
@@ -159,6 +163,7 @@ namespace IxbeRia
             }
             catch (Exception err)
             {
+                System.Windows.MessageBox.Show(err.ToString());
             }
         }
 
@@ -235,7 +240,8 @@ namespace IxbeRia
         {
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
 
-            // If the dialog is cancelled, the file already named in the text box is still read.
+            // If the dialog is cancelled, the file already named in the text box is still read;
+            // with no name there, nothing is loaded.
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 tbFileNameForTemplate.Text = openFileDialog.FileName;
@@ -243,6 +249,8 @@ namespace IxbeRia
 
             string text;
             string fileToOpen = tbFileNameForTemplate.Text;
+            if (fileToOpen == "")
+                return;
             using (StreamReader streamReader = new StreamReader(fileToOpen))
             {
                 text = streamReader.ReadToEnd();
@@ -287,7 +295,10 @@ namespace IxbeRia
                 else if ((String)cbTemplateFileType.SelectionBoxItem == ".xaml")
                     tr.Save(fs, System.Windows.DataFormats.Xaml);
                 else
+                {
                     System.Windows.MessageBox.Show(Msg_FILEFORMATERROR);
+                    return;
+                }
             }
 
             tsslMessage.Content = String.Format(Msg_FILESAVED, fileToOpen);
@@ -801,10 +812,9 @@ namespace IxbeRia
 
                         mostRecentSqlQuery = queryString;
 
-                        // The first interval's result defines the id and name rows. Every later
-                        // interval must have rows for that first call to succeed, because
-                        // AddColumnsToExistingTable throws when the destination table is still
-                        // empty.
+                        // The first interval's result defines the id and name rows; ids that only
+                        // later intervals return are added by AddColumnsToExistingTable, so a first
+                        // interval without rows (warm-up left out) still shows the later ones.
                         if (firstColumn)
                         {
                             AddNameColumnsToExistingTable(ref addTable, ref _table, "Name", columnName);
@@ -868,17 +878,13 @@ namespace IxbeRia
             // returned.
             destTable.Columns.Add(destColumnName);
 
-            if (destTable.Rows.Count == 0)
-            {
-                throw new Exception("Error in building the interval timings: " + srcColumnName);
-            }
-
             try
             {
                 for (int i = 0; i < sourceTable.Rows.Count; i++)
                 {
                     // Rows are matched by the string form of the id in column 0. Ids not seen in
-                    // earlier intervals get a new row, with only the id and this column filled.
+                    // earlier intervals get a new row with the id, the name (column 1) and this
+                    // column filled.
                     int rowNum = GetRowNumberForEntry(ref destTable, 0, sourceTable.Rows[i][0].ToString());
 
                     if (rowNum != -1)
@@ -888,7 +894,7 @@ namespace IxbeRia
                     else
                     {
                         destTable.Rows.Add(
-                        sourceTable.Rows[i][0]);
+                        sourceTable.Rows[i][0], sourceTable.Rows[i][1]);
 
                         destTable.Rows[destTable.Rows.Count - 1][destColumnName] = sourceTable.Rows[i][srcColumnName];
                     }

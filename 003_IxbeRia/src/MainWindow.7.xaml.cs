@@ -80,6 +80,8 @@ namespace IxbeRia
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            // No run is highlighted yet, so the buttons that act on one start disabled.
+            UpdateActiveButtons(true);
             LoadAppSettings();
             InitializeTheApp();
             this.selectedRuns = new List<int>();
@@ -329,7 +331,7 @@ namespace IxbeRia
             System.Windows.Forms.DataVisualization.Charting.Chart targetChart;
 
             targetChart = this.FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
-            SaveChartTemplate(ref targetChart, @"c:\temp\TempChart.xml", false);
+            SaveChartTemplate(ref targetChart, Path.Combine(Properties.Settings.Default.FolderToStoreResults, "TempChart.xml"), false);
         }
         private void btnSaveChartAsBitmap_Click(object sender, RoutedEventArgs e)
         {

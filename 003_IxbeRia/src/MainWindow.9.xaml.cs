@@ -28,8 +28,16 @@ namespace IxbeRia
             tsslMessage.Content = "Updating the Core Info Table asynchronously.....";
 
             // Code after this await resumes on the UI thread, so the controls below can be set
-            // directly. If the update throws, the buttons stay disabled.
-            await re.UpdateTheCoreInfoTablesAsync();
+            // directly. If the update throws, its message is shown and the buttons stay disabled.
+            try
+            {
+                await re.UpdateTheCoreInfoTablesAsync();
+            }
+            catch (Exception exc)
+            {
+                tsslMessage.Content = exc.Message;
+                return;
+            }
 
             tsslMessage.Content = "Completed the update";
 

@@ -84,6 +84,7 @@ public partial class MainWindow : System.Windows.Window
         using (var stream1 = new System.IO.MemoryStream())
         {
             winChart1.SaveImage(stream1, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+            stream1.Position = 0;
             // At this point it is retouch time 
             System.Drawing.Bitmap img = new System.Drawing.Bitmap(stream1);
 
@@ -93,6 +94,7 @@ public partial class MainWindow : System.Windows.Window
             using (var stream2 = new System.IO.MemoryStream())
             {
                 img.Save(stream2, System.Drawing.Imaging.ImageFormat.Png);
+                stream2.Position = 0;
                 var source1 = new System.Windows.Media.Imaging.BitmapImage();
                 source1.BeginInit();
                 // OnLoad decodes the whole stream inside EndInit. This is what lets stream2 be
@@ -118,6 +120,7 @@ public partial class MainWindow : System.Windows.Window
                 flowDocument1.Blocks.Add(paragraph1);
                 rtbResults.UpdateLayout();
             }
+            img.Dispose();
         }
     }
 
@@ -665,9 +668,10 @@ public partial class MainWindow : System.Windows.Window
 
                 btnGetScorecard.IsEnabled = false;
 
-                btnGenerateReport.IsEnabled = true;
+                // A report is not built or saved for an aborted run, as UpdateButtonsByRunContents has it.
+                btnGenerateReport.IsEnabled = !re.listOfRuns[selectedRun].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.TestAborted);
                 btnPrintReport.IsEnabled = false;
-                btnSaveReport.IsEnabled = true;
+                btnSaveReport.IsEnabled = btnGenerateReport.IsEnabled;
 
                 btnHighlightedDay.IsEnabled = true;
                 btnHighlightedRange.IsEnabled = false;
@@ -752,8 +756,8 @@ public partial class MainWindow : System.Windows.Window
 
         btnAddPerfmonIntervalTablesToReportTab.IsEnabled = resultsHaveStepLoadData;
 
-        // This only disables. Callers that set btnGenerateReport or btnSaveReport after this
-        // method returns take precedence over it.
+        // This only disables; the single-run case of UpdateActiveButtons keeps them disabled for an
+        // aborted run.
         if (resultsAreFromAbortedTest)
         {
             btnGenerateReport.IsEnabled = false;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
@@ -362,9 +363,9 @@ namespace IxbeRia
 
             foreach (var item in config)
             {
-                // Each run configuration key fills its "{{Key}}" placeholder. Placeholders with no
-                // matching key stay in the text.
-                retVal = retVal.Replace("{{" + item.Key + "}}", item.Value);
+                // Each run configuration key fills its "{{Key}}" placeholder with its value escaped
+                // for XAML. Placeholders with no matching key stay in the text.
+                retVal = retVal.Replace("{{" + item.Key + "}}", SecurityElement.Escape(item.Value));
             }
 
             return retVal;
@@ -392,7 +393,7 @@ namespace IxbeRia
                 finalOutputString.Append(scenarioSection);
                 // Replace runs over the whole builder, but earlier copies are already filled, so
                 // only the newly appended copy still holds placeholders.
-                finalOutputString = finalOutputString.Replace("{{ScenarioName}}", scen.ElementAt(0).Value);
+                finalOutputString = finalOutputString.Replace("{{ScenarioName}}", SecurityElement.Escape(scen.ElementAt(0).Value));
                 //strip out the name                
                 var howManyRows = scen.Count - 1;
 
@@ -400,9 +401,9 @@ namespace IxbeRia
                 for (var i = 1; i < howManyRows; i++)
                 {
                     var row0 = scen.ElementAt(i);
-                    // Double quotes are removed from field values before they go into the XAML
-                    // text.
-                    var row = row0.Value.Replace("\"", "");
+                    // Double quotes are removed from field values, and the rest escaped, before they
+                    // go into the XAML text.
+                    var row = SecurityElement.Escape(row0.Value.Replace("\"", ""));
                     finalOutputString = finalOutputString.Replace("{{" + scen.ElementAt(i).Key + "}}", row);
                 }
 
@@ -417,7 +418,7 @@ namespace IxbeRia
 
                 foreach (var test in testItems)
                 {
-                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseRowIndexPlusOne + "a", test);
+                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseRowIndexPlusOne + "a", SecurityElement.Escape(test));
                     testCaseRowIndexPlusOne++;
                 }
 
