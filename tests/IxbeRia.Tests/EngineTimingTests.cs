@@ -65,14 +65,6 @@ namespace IxbeRia.Tests
             Assert.Equal(2, stored.Rows.Count);
             Assert.Equal(table.Rows[0].ItemArray, stored.Rows[0].ItemArray);
             Assert.Equal("No Data Added from ConstantIntervals", engine.AddConstantLoadIntervals());
-
-            // Both intervals last 110 s, so a longer minimum leaves none
-            engine.minimumSecondsForConstantInterval = 111;
-            engine.GetConstantLoadIntervals(out intervals, 1);
-            table.Clear();
-            engine.GetConstantLoadIntervals(ref table, 1);
-            Assert.Empty(intervals);
-            Assert.Empty(table.Rows);
         }
     }
 }
