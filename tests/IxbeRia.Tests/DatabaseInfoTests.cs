@@ -7,8 +7,8 @@ using Xunit;
 namespace IxbeRia.Tests
 {
     /// <summary>
-    /// Database Information: the SQL that MainWindow.7 GetDatabaseInformation and
-    /// MainWindow.6 BuildTopTablesDisplayString run, read as BuildDatabaseInfoDisplayString reads it.
+    /// Database Information: the SQL that MainWindow GetDatabaseInformation and
+    /// BuildTopTablesDisplayString run, read as BuildDatabaseInfoDisplayString reads it.
     /// </summary>
     public class DatabaseInfoTests
     {

@@ -21,9 +21,6 @@ using System.Xml;
 
 namespace IxbeRia
 {
-  /// <summary>
-  /// Interaction logic for MainWindow.xaml
-  /// </summary>
   public partial class MainWindow : Window
   {        
     public void GetAllScorecardComboCharts(bool bAddToReport)

@@ -12,9 +12,6 @@ using Microsoft.Win32;
 
 namespace IxbeRia
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : System.Windows.Window
     {
         /// <summary>

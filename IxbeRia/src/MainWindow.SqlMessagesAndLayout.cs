@@ -6,9 +6,6 @@ using System.Windows.Controls.Ribbon;
 
 namespace IxbeRia
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         public static readonly string Sql_SUMMARY_TESTRESULTS =

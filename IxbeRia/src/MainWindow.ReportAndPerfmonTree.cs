@@ -26,9 +26,6 @@ using System.Windows.Input;
 
 namespace IxbeRia
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
     public partial class MainWindow : Window
     {
         #region Scorecard

@@ -20,10 +20,6 @@ using Color = System.Drawing.Color;
 
 namespace IxbeRia
 {
-    /// <summary>
-    /// Interaction logic for MainWindow.xaml
-    /// </summary>
-    /// 
     public partial class MainWindow : System.Windows.Window
     {
 
