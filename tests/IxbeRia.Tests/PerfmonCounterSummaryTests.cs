@@ -8,7 +8,7 @@ using Xunit;
 namespace IxbeRia.Tests
 {
     /// <summary>
-    /// Gen Perfmon (W9): the highlighted run's perfmon counters for the Run Results grid, on run 1 of Runs.sql.
+    /// Gen Perfmon: the highlighted run's perfmon counters for the Run Results grid, on run 1 of Runs.sql.
     /// </summary>
     public class PerfmonCounterSummaryTests
     {
