@@ -9,40 +9,40 @@ namespace IxbeRia
     public partial class MainWindow : Window
     {
         public static readonly string Sql_SUMMARY_TESTRESULTS =
-#region“Sql_SUMMARY_TESTRESULTS”
+#region Sql_SUMMARY_TESTRESULTS
  @"EXEC TSL_prc_Summary_TestResults @runId = {0}, @NameFilter = {1},
             @StartOffset = {2}, @EndOffset = {3}, @IncludeFailedTests = {4}, @OrderByAverageTime = {5}, @IncludeWarmupCooldown = {6}, @NumberOfRows = {7}";
 #endregion
         public static readonly string Sql_SUMMARY_TRANSACTIONRESULTS =
-#region“Sql_SUMMARY_TRANSACTIONRESULTS”
+#region Sql_SUMMARY_TRANSACTIONRESULTS
  @"EXEC TSL_prc_Summary_TransactionResults @runId = {0}, @NameFilter = {1},
             @StartOffset = {2}, @EndOffset = {3}, @IncludeFailedTransactions = {4}, @OrderByAverageTime = {5}, @IncludeWarmupCooldown = {6}, @NumberOfRows = {7}";
 #endregion
         public static readonly string Sql_SUMMARY_PAGERESULTS =
-#region“Sql_SUMMARY_PAGERESULTS”
+#region Sql_SUMMARY_PAGERESULTS
  @"EXEC TSL_prc_Summary_PageResults @runId = {0}, @NameFilter = {1},
             @StartOffset = {2}, @EndOffset = {3}, @IncludeFailedPages = {4}, @OrderByAverageTime = {5}, @IncludeWarmupCooldown = {6}, @NumberOfRows = {7}";
 #endregion
         public static readonly string Sql_SUMMARY_PERFMONCOUNTERS =
-#region“Sql_SUMMARY_PERFMONCOUNTERS”
+#region Sql_SUMMARY_PERFMONCOUNTERS
  @"EXEC TSL_prc_Summary_PerfmonCounters @RunId = @RunId, @NameFilter = @NameFilter";
 #endregion
 
         public static readonly string Sql_GETPERFMON_PAGESAMPLES =
-#region“Sql_GETPERFMON_PAGESAMPLES”
+#region Sql_GETPERFMON_PAGESAMPLES
  @"EXEC TSL_prc_PerfCounterValuesFromPageSamples @RunId = {0}, @RequestUri = N'{1}'";
 #endregion
         public static readonly string Sql_GETPERFMON_TRANSACTIONSAMPLES =
-#region“Sql_GETPERFMON_TRANSACTIONSAMPLES”
+#region Sql_GETPERFMON_TRANSACTIONSAMPLES
  @"EXEC TSL_prc_PerfCounterValuesFromTransactionSamples @RunId = {0}, @TransactionName = N'{1}'";
 #endregion
         public static readonly string Sql_GETPERFMON_TESTCASESAMPLES =
-#region“Sql_GETPERFMON_TESTCASESAMPLES”
+#region Sql_GETPERFMON_TESTCASESAMPLES
  @"EXEC TSL_prc_PerfCounterValuesFromTestCaseSamples @RunId = {0}, @TestCaseName = N'{1}'";
 #endregion
 
         public static readonly string Sql_GETSCORECARDSUMMARYTABLE =
-#region“Sql_GETSCORECARDSUMMARYTABLE”
+#region Sql_GETSCORECARDSUMMARYTABLE
  @"
 SELECT 
 	  [LoadTestRunId]
@@ -84,7 +84,7 @@ WHERE LoadTestRunId IN ({0})
 #endregion
 
         public static readonly string Sql_GETSCORECARDCPUTABLE =
-#region“Sql_GETSCORECARDCPUTABLE”
+#region Sql_GETSCORECARDCPUTABLE
  @"
 SELECT 
 	  [LoadTestRunId]
@@ -100,7 +100,7 @@ ORDER BY LoadTestRunId, MachineName ASC
 #endregion
 
         public static readonly string Sql_GETSCORECARDCPUCHART =
-#region“Sql_GETSCORECARDCPUCHART”
+#region Sql_GETSCORECARDCPUCHART
  @"
 SELECT 
 	LoadTestRunId
@@ -113,7 +113,7 @@ GROUP BY LoadTestRunId ORDER BY LoadTestRunId ASC
 #endregion
 
         public static readonly string Sql_GETSCORECARDTHROUGHPUTCHART =
-#region“Sql_GETSCORECARDTHROUGHPUTCHART”
+#region Sql_GETSCORECARDTHROUGHPUTCHART
  @"
 SELECT
 	LoadTestRunId,
@@ -125,7 +125,7 @@ ORDER BY LoadTestRunId ASC
 #endregion
 
         public static readonly string Sql_GETSCORECARDMEMORYTABLE =
-#region“Sql_GETSCORECARDMEMORYTABLE”
+#region Sql_GETSCORECARDMEMORYTABLE
  @"
 SELECT 
     [LoadTestRunId]
