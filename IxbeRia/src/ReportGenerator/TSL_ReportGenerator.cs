@@ -16,31 +16,31 @@ namespace ReportGenerator
         public static FlowDocument AddSeparatorLineToReport()
         {
             var doc = new FlowDocument();
-            var paragraph1 = new Paragraph();
+            var separatorLine = new Paragraph();
             // An empty paragraph with only a bottom border draws a line across the page.
-            paragraph1.BorderBrush = Brushes.Black;
-            paragraph1.BorderThickness = (Thickness)new ThicknessConverter().ConvertFromString("0,0,0,1pt");
-            paragraph1.Margin = new Thickness(0, 6, 0, 12);
-            doc.Blocks.Add(paragraph1);
+            separatorLine.BorderBrush = Brushes.Black;
+            separatorLine.BorderThickness = (Thickness)new ThicknessConverter().ConvertFromString("0,0,0,1pt");
+            separatorLine.Margin = new Thickness(0, 6, 0, 12);
+            doc.Blocks.Add(separatorLine);
             return doc;
         }
 
         public static Paragraph AddCommentLineToReport(this string commentText, Color color, double fontSize = 12.0)
         {
-            var paragraph1 = new Paragraph(new Run(commentText));
-            paragraph1.Foreground = new SolidColorBrush(color);
-            paragraph1.FontSize = fontSize;
-            return paragraph1;
+            var commentLine = new Paragraph(new Run(commentText));
+            commentLine.Foreground = new SolidColorBrush(color);
+            commentLine.FontSize = fontSize;
+            return commentLine;
         }
 
         public static Block AddSectionTitleToReport(this string titleText)
         {
-            var paragraph1 = new Paragraph(new Run(titleText));
+            var titleLine = new Paragraph(new Run(titleText));
             // 21.33 is 16pt at 96 units per inch.
-            paragraph1.FontSize = 21.33D;
-            paragraph1.FontWeight = FontWeights.Bold;
-            paragraph1.Foreground = Brushes.DarkBlue;
-            return paragraph1;
+            titleLine.FontSize = 21.33D;
+            titleLine.FontWeight = FontWeights.Bold;
+            titleLine.Foreground = Brushes.DarkBlue;
+            return titleLine;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace ReportGenerator
             var table = new Table();
             doc.Blocks.Add(table);
 
-            var tc = new ThicknessConverter();
+            var thicknessConverter = new ThicknessConverter();
             table.CellSpacing = 0;
             table.Background = Brushes.White;
             table.BorderBrush = Brushes.Black;
@@ -74,13 +74,13 @@ namespace ReportGenerator
             // columns
             for (int i = 0; i < dataTable.Columns.Count; i++)
             {
-                var tmpColumns = new TableColumn();
+                var tableColumn = new TableColumn();
                 if (columnWidths != null)
                 {
                     int width = columnWidths[i % columnWidths.Count];
-                    tmpColumns.Width = new GridLength(width == -1 ? tableWidth - columnWidths.Where(w => w != -1).Sum() : width);
+                    tableColumn.Width = new GridLength(width == -1 ? tableWidth - columnWidths.Where(w => w != -1).Sum() : width);
                 }
-                table.Columns.Add(tmpColumns);
+                table.Columns.Add(tableColumn);
             }
 
             var rowGroup = new TableRowGroup();
@@ -101,9 +101,9 @@ namespace ReportGenerator
             var headerRow = new TableRow();
             headerRow.FontSize = fontSize;
             headerRow.FontWeight = FontWeights.Bold;
-            foreach (DataColumn column1 in dataTable.Columns)
+            foreach (DataColumn dataColumn in dataTable.Columns)
             {
-                headerRow.Cells.Add(NewCell(column1.ColumnName, Brushes.Gainsboro, tc));
+                headerRow.Cells.Add(NewCell(dataColumn.ColumnName, Brushes.Gainsboro, thicknessConverter));
             }
             rowGroup.Rows.Add(headerRow);
 
@@ -115,7 +115,7 @@ namespace ReportGenerator
                 currentRow.FontWeight = typeface.Weight;
                 for (int i = 0; i < dataTable.Columns.Count; i++)
                 {
-                    currentRow.Cells.Add(NewCell(dataTable.Rows[j][i].ToString(), (j % 2 == 0) ? Brushes.Cyan : Brushes.White, tc));
+                    currentRow.Cells.Add(NewCell(dataTable.Rows[j][i].ToString(), (j % 2 == 0) ? Brushes.Cyan : Brushes.White, thicknessConverter));
                 }
                 rowGroup.Rows.Add(currentRow);
             }
@@ -123,14 +123,14 @@ namespace ReportGenerator
             return doc;
         }
 
-        private static TableCell NewCell(string text, Brush background, ThicknessConverter tc)
+        private static TableCell NewCell(string text, Brush background, ThicknessConverter thicknessConverter)
         {
-            var currentCell = new TableCell(new Paragraph(new Run(text)));
-            currentCell.BorderBrush = Brushes.Black;
-            currentCell.Background = background;
-            currentCell.BorderThickness = (Thickness)tc.ConvertFromString("1pt");
-            currentCell.Padding = new Thickness(2);
-            return currentCell;
+            var cell = new TableCell(new Paragraph(new Run(text)));
+            cell.BorderBrush = Brushes.Black;
+            cell.Background = background;
+            cell.BorderThickness = (Thickness)thicknessConverter.ConvertFromString("1pt");
+            cell.Padding = new Thickness(2);
+            return cell;
         }
     }
 }
