@@ -27,11 +27,11 @@ namespace IxbeRia
             DocumentPage page = paginator.GetPage(pageNumber);
 
             // The wrapped page is moved in by the margin.
-            ContainerVisual newPage = new ContainerVisual();
-            newPage.Children.Add(page.Visual);
-            newPage.Transform = new TranslateTransform(margin.Width, margin.Height);
+            ContainerVisual pageVisual = new ContainerVisual();
+            pageVisual.Children.Add(page.Visual);
+            pageVisual.Transform = new TranslateTransform(margin.Width, margin.Height);
 
-            return new DocumentPage(newPage, pageSize, Move(page.BleedBox), Move(page.ContentBox));
+            return new DocumentPage(pageVisual, pageSize, Move(page.BleedBox), Move(page.ContentBox));
         }
 
         private Rect Move(Rect rect)
