@@ -6,72 +6,72 @@ public partial class MainWindow : System.Windows.Window
 {
     private void AddQuickTextToReport(string textString)
     {
-        System.Windows.Documents.FlowDocument flowDocument1 = rtbResults.Document;
+        System.Windows.Documents.FlowDocument document = rtbResults.Document;
 
-        System.Windows.Documents.Run run1 = new System.Windows.Documents.Run();
+        System.Windows.Documents.Run textRun = new System.Windows.Documents.Run();
         System.Windows.Media.FontFamilyValueSerializer fontConvert = new System.Windows.Media.FontFamilyValueSerializer();
 
         // The CRLF pairs put a line break above and below the text inside the same paragraph. The
         // underline covers the whole paragraph.
-        run1.Text = "\r\n" + textString + "\r\n";
+        textRun.Text = "\r\n" + textString + "\r\n";
 
-        System.Windows.Documents.Paragraph paragraph1 = new System.Windows.Documents.Paragraph();
+        System.Windows.Documents.Paragraph paragraph = new System.Windows.Documents.Paragraph();
         // 14.66 is 11pt at 96 units per inch (11 × 96 / 72).
-        paragraph1.FontSize = 14.66D;
-        paragraph1.TextDecorations = System.Windows.TextDecorations.Underline;
-        paragraph1.Inlines.Add(run1);
-        flowDocument1.Blocks.Add(paragraph1);
+        paragraph.FontSize = 14.66D;
+        paragraph.TextDecorations = System.Windows.TextDecorations.Underline;
+        paragraph.Inlines.Add(textRun);
+        document.Blocks.Add(paragraph);
         // This forces layout so the appended block is measured right away, before the next append.
         rtbResults.UpdateLayout();
     }
 
     private void AddSeparatorLinesToReport(int numberOfLines)
     {
-        System.Text.StringBuilder sb1 = new System.Text.StringBuilder();
-        int num01;
+        System.Text.StringBuilder lineBreaks = new System.Text.StringBuilder();
+        int i;
         // Zero or a negative count gives an empty run, but an empty paragraph is still appended.
-        for (num01 = 0; num01 < numberOfLines; num01++)
+        for (i = 0; i < numberOfLines; i++)
         {
-            sb1.Append("\r\n");
+            lineBreaks.Append("\r\n");
         }
 
-        System.Windows.Documents.FlowDocument flowDocument1 = rtbResults.Document;
-        System.Windows.Documents.Run run1 = new System.Windows.Documents.Run();
+        System.Windows.Documents.FlowDocument document = rtbResults.Document;
+        System.Windows.Documents.Run run = new System.Windows.Documents.Run();
         System.Windows.Media.FontFamilyValueSerializer fontConvert = new System.Windows.Media.FontFamilyValueSerializer();
 
-        run1.Text = sb1.ToString();
+        run.Text = lineBreaks.ToString();
 
-        System.Windows.Documents.Paragraph paragraph1 = new System.Windows.Documents.Paragraph();
+        System.Windows.Documents.Paragraph paragraph = new System.Windows.Documents.Paragraph();
         // 21.33 is 16pt at 96 units per inch (16 × 96 / 72). The font size sets the height of each
         // blank line.
-        paragraph1.FontSize = 21.33D;
-        paragraph1.Inlines.Add(run1);
-        flowDocument1.Blocks.Add(paragraph1);
+        paragraph.FontSize = 21.33D;
+        paragraph.Inlines.Add(run);
+        document.Blocks.Add(paragraph);
         rtbResults.UpdateLayout();
     }
 
     private void AddDebugTimingInfoToReport()
     {
         // Create FlowDocument of program timings
-        System.Windows.Documents.FlowDocument flowDocument1 = rtbResults.Document;
-        System.Windows.Documents.List list1 = new System.Windows.Documents.List();
-        list1.MarkerOffset = 15D;
-        list1.MarkerStyle = System.Windows.TextMarkerStyle.Disc;
+        System.Windows.Documents.FlowDocument document = rtbResults.Document;
+        System.Windows.Documents.List timingList = new System.Windows.Documents.List();
+        timingList.MarkerOffset = 15D;
+        timingList.MarkerStyle = System.Windows.TextMarkerStyle.Disc;
         string debugTimings = debugTimingInfo.ToString();
         // Only CRLF separates entries, and empty lines are dropped. A line ending in a bare LF
         // stays joined to the next one.
-        foreach (string line1 in debugTimings.Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries))
+        foreach (string timingLine in debugTimings.Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries))
         {
-            var paragraph1 = new System.Windows.Documents.Paragraph();
+            var paragraph = new System.Windows.Documents.Paragraph();
             // Text up to and including the first colon is bold. A line with no colon gives IndexOf
             // -1, so the bold part is empty and the whole line goes into the plain run.
-            paragraph1.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run(line1.Substring(0, line1.IndexOf(":") + 1))));
-            paragraph1.Inlines.Add(new System.Windows.Documents.Run(line1.Substring(line1.IndexOf(":") + 1)));
-            var listItem1 = new System.Windows.Documents.ListItem(paragraph1);
-            list1.ListItems.Add(listItem1);
+            paragraph.Inlines.Add(new System.Windows.Documents.Bold(new System.Windows.Documents.Run(timingLine.Substring(0, timingLine.IndexOf(":") + 1))));
+            paragraph.Inlines.Add(new System.Windows.Documents.Run(timingLine.Substring(timingLine.IndexOf(":") + 1)));
+            var listItem = new System.Windows.Documents.ListItem(paragraph);
+            timingList.ListItems.Add(listItem);
         }
 
-        flowDocument1.Blocks.Add(list1);
+        document.Blocks.Add(timingList);
         rtbResults.UpdateLayout();
     }
 
@@ -79,45 +79,45 @@ public partial class MainWindow : System.Windows.Window
     {
         // WPF and WinForms Charts can't cooperate, so have to go through a bitmap
         // Initialize and cast MyWinformChart in the WPF UI as a Windows Forms chart
-        System.Windows.Forms.DataVisualization.Charting.Chart winChart1 = this.FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+        System.Windows.Forms.DataVisualization.Charting.Chart winChart = this.FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-        using (var stream1 = new System.IO.MemoryStream())
+        using (var chartStream = new System.IO.MemoryStream())
         {
-            winChart1.SaveImage(stream1, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
-            stream1.Position = 0;
+            winChart.SaveImage(chartStream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+            chartStream.Position = 0;
             // At this point it is retouch time 
-            System.Drawing.Bitmap img = new System.Drawing.Bitmap(stream1);
+            System.Drawing.Bitmap img = new System.Drawing.Bitmap(chartStream);
 
             // You need to specify the image resolution in DPI or the image looks extremely small 
             // when you insert it in the Word document 
             img.SetResolution(300f, 300f);
-            using (var stream2 = new System.IO.MemoryStream())
+            using (var imageStream = new System.IO.MemoryStream())
             {
-                img.Save(stream2, System.Drawing.Imaging.ImageFormat.Png);
-                stream2.Position = 0;
-                var source1 = new System.Windows.Media.Imaging.BitmapImage();
-                source1.BeginInit();
-                // OnLoad decodes the whole stream inside EndInit. This is what lets stream2 be
+                img.Save(imageStream, System.Drawing.Imaging.ImageFormat.Png);
+                imageStream.Position = 0;
+                var bitmapSource = new System.Windows.Media.Imaging.BitmapImage();
+                bitmapSource.BeginInit();
+                // OnLoad decodes the whole stream inside EndInit. This is what lets imageStream be
                 // disposed when the using block ends while the image keeps showing.
-                source1.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
-                source1.StreamSource = stream2;
-                source1.EndInit();
+                bitmapSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                bitmapSource.StreamSource = imageStream;
+                bitmapSource.EndInit();
 
-                System.Windows.Controls.Image image1 = new System.Windows.Controls.Image();
-                image1.Source = source1;
-                image1.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                image1.Stretch = System.Windows.Media.Stretch.None;
+                System.Windows.Controls.Image chartImage = new System.Windows.Controls.Image();
+                chartImage.Source = bitmapSource;
+                chartImage.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
+                chartImage.Stretch = System.Windows.Media.Stretch.None;
                 // Stretch is None, so the display size comes from the bitmap's DPI.
                 // BitmapImage.Width is pixels × 96 / DPI, so a 900 px chart saved at 300 DPI shows
                 // 288 units wide.
-                image1.Width = source1.Width;
-                image1.Height = source1.Height;
+                chartImage.Width = bitmapSource.Width;
+                chartImage.Height = bitmapSource.Height;
 
-                System.Windows.Documents.Paragraph paragraph1 = new System.Windows.Documents.Paragraph();
-                paragraph1.Inlines.Add(image1);
+                System.Windows.Documents.Paragraph paragraph = new System.Windows.Documents.Paragraph();
+                paragraph.Inlines.Add(chartImage);
 
-                System.Windows.Documents.FlowDocument flowDocument1 = rtbResults.Document;
-                flowDocument1.Blocks.Add(paragraph1);
+                System.Windows.Documents.FlowDocument document = rtbResults.Document;
+                document.Blocks.Add(paragraph);
                 rtbResults.UpdateLayout();
             }
             img.Dispose();
@@ -126,10 +126,10 @@ public partial class MainWindow : System.Windows.Window
 
     private void ClearReportTab()
     {
-        System.Windows.Documents.TextRange textRange1 = new System.Windows.Documents.TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
+        System.Windows.Documents.TextRange wholeDocument = new System.Windows.Documents.TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
         // Replacing the text of a range spanning the whole document removes every block appended
         // by the Add*ToReport methods, including tables and images.
-        textRange1.Text = "";
+        wholeDocument.Text = "";
     }
 
     private System.Windows.Documents.FlowDocument CreateXamlTableFromDataTable(string tableTitle, System.Data.DataTable dataTable)
@@ -154,20 +154,20 @@ public partial class MainWindow : System.Windows.Window
         table.BorderBrush = System.Windows.Media.Brushes.Black;
 
         // columns  
-        for (int i = 0, len0 = dataTable.Columns.Count; i < len0; i++)
+        for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
+            var column = new System.Windows.Documents.TableColumn();
 
             // Widths cycle through columnWidths. With the 10 defaults, column 10 reuses width[0].
             // An empty list makes the modulo throw DivideByZeroException.
-            int _index = i % columnWidths.Count;
-            tmpColumns.Width = new System.Windows.GridLength(columnWidths[_index]); // default is 75
-            table.Columns.Add(tmpColumns);
+            int widthIndex = i % columnWidths.Count;
+            column.Width = new System.Windows.GridLength(columnWidths[widthIndex]); // default is 75
+            table.Columns.Add(column);
         }
 
         // Row Headers  
         { 
-            // Rows Groups  
+            // Row Groups  
             table.RowGroups.Add(new System.Windows.Documents.TableRowGroup());
 
             // Header    
@@ -179,7 +179,7 @@ public partial class MainWindow : System.Windows.Window
             currentRow.FontWeight = System.Windows.FontWeights.Bold;
 
             // Headers  
-            for (int i = 0, len = dataTable.Columns.Count; i < len; i++)
+            for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
             {
                 var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(dataTable.Columns[i].ColumnName)));
                 currentCell.BorderBrush = System.Windows.Media.Brushes.Black;
@@ -193,7 +193,7 @@ public partial class MainWindow : System.Windows.Window
         }
 
         // Rows  
-        for (int j = 0, len2 = dataTable.Rows.Count; j < len2; j++)
+        for (int j = 0, rowCount = dataTable.Rows.Count; j < rowCount; j++)
         {
             // Row 
             table.RowGroups[0].Rows.Add(new System.Windows.Documents.TableRow());
@@ -236,18 +236,18 @@ public partial class MainWindow : System.Windows.Window
         table.BorderBrush = System.Windows.Media.Brushes.Black;
 
         // columns  
-        for (int i = 0, len0 = dataTable.Columns.Count; i < len0; i++)
+        for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
+            var column = new System.Windows.Documents.TableColumn();
 
-            int _index = i % columnWidths.Count;
-            tmpColumns.Width = new System.Windows.GridLength(columnWidths[_index]); // default is 75
-            table.Columns.Add(tmpColumns);
+            int widthIndex = i % columnWidths.Count;
+            column.Width = new System.Windows.GridLength(columnWidths[widthIndex]); // default is 75
+            table.Columns.Add(column);
         }
 
         // Row Headers  
         { 
-            // Rows Groups  
+            // Row Groups  
             table.RowGroups.Add(new System.Windows.Documents.TableRowGroup());
 
             // Header    
@@ -259,7 +259,7 @@ public partial class MainWindow : System.Windows.Window
             currentRow.FontWeight = System.Windows.FontWeights.Bold;
 
             // Headers  
-            for (int i = 0, len = dataTable.Columns.Count; i < len; i++)
+            for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
             {
                 var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(dataTable.Columns[i].ColumnName)));
                 currentCell.BorderBrush = System.Windows.Media.Brushes.Black;
@@ -274,7 +274,7 @@ public partial class MainWindow : System.Windows.Window
 
         // Rows  
         currentPlotColor = 0;
-        for (int j = 0, len2 = dataTable.Rows.Count; j < len2; j++)
+        for (int j = 0, rowCount = dataTable.Rows.Count; j < rowCount; j++)
         {
             // Row 
             table.RowGroups[0].Rows.Add(new System.Windows.Documents.TableRow());
@@ -315,24 +315,24 @@ public partial class MainWindow : System.Windows.Window
 
         // columns  
         // extra first column for color spots
-        var tmpColumns0 = new System.Windows.Documents.TableColumn();
+        var colorColumn = new System.Windows.Documents.TableColumn();
         // This extra 30-unit swatch column comes before the data columns, so data column i sits at
         // table column i + 1.
-        tmpColumns0.Width = new System.Windows.GridLength(30); 
-        table.Columns.Add(tmpColumns0);
+        colorColumn.Width = new System.Windows.GridLength(30); 
+        table.Columns.Add(colorColumn);
         
-        for (int i = 0, len0 = dataTable.Columns.Count; i < len0; i++)
+        for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
+            var column = new System.Windows.Documents.TableColumn();
 
-            int _index = i % columnWidths.Count;
-            tmpColumns.Width = new System.Windows.GridLength(columnWidths[_index]); // default is 75
-            table.Columns.Add(tmpColumns);
+            int widthIndex = i % columnWidths.Count;
+            column.Width = new System.Windows.GridLength(columnWidths[widthIndex]); // default is 75
+            table.Columns.Add(column);
         }
 
         // Row Headers  
         { 
-            // Rows Groups  
+            // Row Groups  
             table.RowGroups.Add(new System.Windows.Documents.TableRowGroup());
 
             // Header    
@@ -352,7 +352,7 @@ public partial class MainWindow : System.Windows.Window
                 currentCell.Padding = new System.Windows.Thickness(2);
                 currentRow.Cells.Add(currentCell);
             }
-            for (int i = 0, len = dataTable.Columns.Count; i < len; i++)
+            for (int i = 0, columnCount = dataTable.Columns.Count; i < columnCount; i++)
             {
                 var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(dataTable.Columns[i].ColumnName)));
                 currentCell.BorderBrush = System.Windows.Media.Brushes.Black;
@@ -365,7 +365,7 @@ public partial class MainWindow : System.Windows.Window
 
         // Rows  
         currentPlotColor = 0;
-        for (int j = 0, len2 = dataTable.Rows.Count; j < len2; j++)
+        for (int j = 0, rowCount = dataTable.Rows.Count; j < rowCount; j++)
         {
             // Row 
             table.RowGroups[0].Rows.Add(new System.Windows.Documents.TableRow());
@@ -446,34 +446,34 @@ public partial class MainWindow : System.Windows.Window
 
         // columns  
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
+            var column = new System.Windows.Documents.TableColumn();
             // The five fixed widths total 695 units, and the columns are matched to dataTable by
             // position.
-            tmpColumns.Width = new System.Windows.GridLength(50); // default is 75
-            table.Columns.Add(tmpColumns);
+            column.Width = new System.Windows.GridLength(50); // default is 75
+            table.Columns.Add(column);
         }
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
-            tmpColumns.Width = new System.Windows.GridLength(200); // default is 75
-            table.Columns.Add(tmpColumns);
+            var column = new System.Windows.Documents.TableColumn();
+            column.Width = new System.Windows.GridLength(200); // default is 75
+            table.Columns.Add(column);
         }
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
-            tmpColumns.Width = new System.Windows.GridLength(130); // default is 75
-            table.Columns.Add(tmpColumns);
+            var column = new System.Windows.Documents.TableColumn();
+            column.Width = new System.Windows.GridLength(130); // default is 75
+            table.Columns.Add(column);
         }
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
-            tmpColumns.Width = new System.Windows.GridLength(65); // default is 75
-            table.Columns.Add(tmpColumns);
+            var column = new System.Windows.Documents.TableColumn();
+            column.Width = new System.Windows.GridLength(65); // default is 75
+            table.Columns.Add(column);
         }
         {
-            var tmpColumns = new System.Windows.Documents.TableColumn();
-            tmpColumns.Width = new System.Windows.GridLength(250); // default is 75
-            table.Columns.Add(tmpColumns);
+            var column = new System.Windows.Documents.TableColumn();
+            column.Width = new System.Windows.GridLength(250); // default is 75
+            table.Columns.Add(column);
         }
 
-        // Rows Groups
+        // Row Groups
         { 
             table.RowGroups.Add(new System.Windows.Documents.TableRowGroup());
 
@@ -502,9 +502,9 @@ public partial class MainWindow : System.Windows.Window
             currentRow.FontWeight = System.Windows.FontWeights.Bold;
 
             // Headers  
-            foreach (System.Data.DataColumn column1 in dataTable.Columns)
+            foreach (System.Data.DataColumn column in dataTable.Columns)
             {
-                var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(column1.ColumnName)));
+                var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(column.ColumnName)));
                 currentCell.BorderBrush = System.Windows.Media.Brushes.Black;
                 currentCell.Background = System.Windows.Media.Brushes.Gainsboro;
                 currentCell.BorderThickness = (System.Windows.Thickness)tc.ConvertFromString("1pt");
@@ -514,7 +514,7 @@ public partial class MainWindow : System.Windows.Window
         }
 
         // Rows  
-        foreach (System.Data.DataRow dataRow1 in dataTable.Rows)
+        foreach (System.Data.DataRow dataRow in dataTable.Rows)
         { 
             // Row
             table.RowGroups[0].Rows.Add(new System.Windows.Documents.TableRow());
@@ -527,7 +527,7 @@ public partial class MainWindow : System.Windows.Window
             // Cells  
             for (int i = 0; i < dataTable.Columns.Count; i++)
             {
-                var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(dataRow1[i].ToString())));
+                var currentCell = new System.Windows.Documents.TableCell(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(dataRow[i].ToString())));
                 currentCell.BorderBrush = System.Windows.Media.Brushes.Black;
                 // Two rows (title and column headers) precede the data, so the first data row
                 // tests 3 and is White, the second tests 4 and is Cyan. This is the reverse of the
@@ -545,7 +545,7 @@ public partial class MainWindow : System.Windows.Window
     private int UpdateStatusBarFlagIcons(bool clearAllFlags)
     {
         // The method returns -1 when the flags are cleared, and the parsed run index otherwise.
-        int selectedRun1 = -1;
+        int selectedRun = -1;
         if (clearAllFlags)
         {
             tsslTestAborted.Opacity = 0.3;
@@ -560,21 +560,21 @@ public partial class MainWindow : System.Windows.Window
         else
         {
             // Read values from the first one selected which should equal the run index
-            int selectedItemIndexInMainResults1 = dgMainResults.SelectedIndex;
-            var row1 = (System.Data.DataRowView)dgMainResults.Items[selectedItemIndexInMainResults1];
+            int selectedRowIndex = dgMainResults.SelectedIndex;
+            var selectedRow = (System.Data.DataRowView)dgMainResults.Items[selectedRowIndex];
             // The first column of the highlighted row is parsed as the run index into
-            // re.listOfRuns. If parsing fails, tryParseOutput1 is 0, so run 0 is shown.
-            int.TryParse(row1[0].ToString(), out int tryParseOutput1);
-            selectedRun1 = tryParseOutput1;
+            // re.listOfRuns. If parsing fails, runIndex is 0, so run 0 is shown.
+            int.TryParse(selectedRow[0].ToString(), out int runIndex);
+            selectedRun = runIndex;
 
-            tsslTestAborted.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.TestAborted) ? 1.0 : 0.3;
-            tsslIsLocalRun.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.IsLocalRun) ? 1.0 : 0.3;
-            tsslHasPageResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsPages) ? 1.0 : 0.3;
-            tsslHasTransactionResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsTransactions) ? 1.0 : 0.3;
-            tsslHasTimingResults.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ? 1.0 : 0.3;
-            tsslHasStepLoad.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsStepLoad) ? 1.0 : 0.3;
-            tsslHasAnalysisNotes.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsAnalysisNotes) ? 1.0 : 0.3;
-            tsslLoadTestFailed.Opacity = re.listOfRuns[tryParseOutput1].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.LoadTestParsingFailed) ? 1.0 : 0.3;
+            tsslTestAborted.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.TestAborted) ? 1.0 : 0.3;
+            tsslIsLocalRun.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.IsLocalRun) ? 1.0 : 0.3;
+            tsslHasPageResults.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsPages) ? 1.0 : 0.3;
+            tsslHasTransactionResults.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsTransactions) ? 1.0 : 0.3;
+            tsslHasTimingResults.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) ? 1.0 : 0.3;
+            tsslHasStepLoad.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsStepLoad) ? 1.0 : 0.3;
+            tsslHasAnalysisNotes.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.ContainsAnalysisNotes) ? 1.0 : 0.3;
+            tsslLoadTestFailed.Opacity = re.listOfRuns[runIndex].resultTypes.HasFlag(ReportingEngine.ResultTypesStoredInLoadTest.LoadTestParsingFailed) ? 1.0 : 0.3;
         }
 
         // This runs on both branches, so the content-dependent buttons always follow the icons
@@ -582,7 +582,7 @@ public partial class MainWindow : System.Windows.Window
         // which then has nothing to disable.
         UpdateButtonsByRunContents();
 
-        return selectedRun1;
+        return selectedRun;
     }
 
     private int UpdateActiveButtons()
