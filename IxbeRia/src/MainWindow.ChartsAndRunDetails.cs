@@ -115,14 +115,14 @@ namespace IxbeRia
         {
             var startTime = DateTime.Now;
 
-            string sqlGetTestItemCounterData = string.Format(TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, series.runId, series.instanceId);
+            string sqlGetCounterSeries = string.Format(TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, series.runId, series.instanceId);
            
-            DataTable dtMyDataTable;
-            tts.ExecuteReaderTable(sqlGetTestItemCounterData, out dtMyDataTable);
-            mostRecentSqlQuery = sqlGetTestItemCounterData;
+            DataTable counterSeriesTable;
+            tts.ExecuteReaderTable(sqlGetCounterSeries, out counterSeriesTable);
+            mostRecentSqlQuery = sqlGetCounterSeries;
 
             // The series keeps its own copy of the result table.
-            series.testIntervalValues = dtMyDataTable.Copy();
+            series.testIntervalValues = counterSeriesTable.Copy();
 
             return DateTime.Now - startTime;
         }
@@ -157,7 +157,7 @@ namespace IxbeRia
             // this appends the flowdoc to the main report - this is what puts the table in the report
             rtbResults.Document.Blocks.Add(flowDoc.Blocks.FirstBlock);
             
-            // this add space between the report items
+            // this adds space between the report items
             AddSeparatorLinesToReport(1);
             
             rtbResults.UpdateLayout();
@@ -191,8 +191,8 @@ namespace IxbeRia
                 // Each row's first column keys the sample query for the highlighted run.
                 string sqlGetTestItemCounterData = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_TESTCASESAMPLES, currentlyHighlightedRunId, chartItems.Rows[i][0]);
 
-                DataTable dtMyDataTable;
-                var timespan = tts.ExecuteReaderTable(sqlGetTestItemCounterData, out dtMyDataTable);
+                DataTable samplesTable;
+                var timespan = tts.ExecuteReaderTable(sqlGetTestItemCounterData, out samplesTable);
                 AddDebugTimingInfo(timespan, " --\tCoreTestChartObjects " + sqlGetTestItemCounterData);
 
                 mostRecentSqlQuery = sqlGetTestItemCounterData;
@@ -222,7 +222,7 @@ namespace IxbeRia
                 tcSeriesForChart.ninetyFivePct = (decimal)chartItems.Rows[i]["95Percent"];
                 // The series gets its own copy, so the query table can be dropped without changing
                 // it.
-                tcSeriesForChart.testIntervalValues = dtMyDataTable.Copy();
+                tcSeriesForChart.testIntervalValues = samplesTable.Copy();
 
                 AddChartSeriesItems(tcSeriesForChart);
 
@@ -243,14 +243,14 @@ namespace IxbeRia
             // grab the results from the datagrid and add them into this list
             foreach (var item in dgMainResults.SelectedItems)
             {
-                var r = (DataRowView) item;
+                var row = (DataRowView) item;
 
                 // Only runs whose ParsingFailed reads exactly "false" are kept. A run id that
                 // fails to parse is added as 0.
-                if (r["ParsingFailed"].ToString().ToLower() == "false")
+                if (row["ParsingFailed"].ToString().ToLower() == "false")
                 {
                     int runId;
-                    int.TryParse(r[0].ToString(), out runId);
+                    int.TryParse(row[0].ToString(), out runId);
                     selectedRuns.Add(runId);
                 }
             }
@@ -290,14 +290,14 @@ namespace IxbeRia
             Cursor = Cursors.Wait;
             var sqlSelectStatement = TSL_ReportingEngine.Sql_GETRUNSFORDATAGRID;
 
-            DataTable dtTempTable;
+            DataTable runsTable;
             
-            var timer = tts.ExecuteReaderTable(sqlSelectStatement, out dtTempTable);
-            AddDebugTimingInfo(timer, "--PopulateDataGridWithRuns  " + sqlSelectStatement);
+            var elapsed = tts.ExecuteReaderTable(sqlSelectStatement, out runsTable);
+            AddDebugTimingInfo(elapsed, "--PopulateDataGridWithRuns  " + sqlSelectStatement);
             mostRecentSqlQuery = sqlSelectStatement;
 
-            dgMainResults.ItemsSource = dtTempTable.AsDataView();
-            tsslMessage.Content = string.Format(Msg_NUMBEROFRESULTSLOADED, dtTempTable.Rows.Count);
+            dgMainResults.ItemsSource = runsTable.AsDataView();
+            tsslMessage.Content = string.Format(Msg_NUMBEROFRESULTSLOADED, runsTable.Rows.Count);
 
             re.GetAllCoreLoadTestInfo();
                                     
@@ -313,17 +313,17 @@ namespace IxbeRia
 
             using (var sr = new StreamReader(Properties.Settings.Default.LoadTestPropertiesTemplateLocation))
             {
-                var sIn = sr.ReadToEnd();
-                fullString = AddRunSettings(sIn, runId);
+                var templateText = sr.ReadToEnd();
+                fullString = AddRunSettings(templateText, runId);
             }
 
             using (var sr = new StreamReader(Properties.Settings.Default.ScenarioTemplateLocation))
             {
-                var sIn = sr.ReadToEnd();
-                fullString += AddScenarios(sIn, runId);
+                var templateText = sr.ReadToEnd();
+                fullString += AddScenarios(templateText, runId);
             }
 
-            // the _fullString has all the information, with all the places to replace injected. Now we 
+            // fullString has all the information, with all the places to replace injected. Now we 
             // send it off to the report so that we can get a section added to the document
 
             var encoding = new UTF8Encoding();
@@ -335,18 +335,18 @@ namespace IxbeRia
             {
                 // An empty range at the end of the document makes Load insert after the existing
                 // report. The other branch replaces the whole document.
-                TextRange textRange2 = new TextRange(rtbResults.Document.ContentEnd, rtbResults.Document.ContentEnd);
+                TextRange endOfDocument = new TextRange(rtbResults.Document.ContentEnd, rtbResults.Document.ContentEnd);
 
-                textRange2.Load(stream, DataFormats.Xaml);
+                endOfDocument.Load(stream, DataFormats.Xaml);
             }
             else
             {
 
-                var textRange = new TextRange(
+                var wholeDocument = new TextRange(
                 rtbResults.Document.ContentStart,
                 rtbResults.Document.ContentEnd);
 
-                textRange.Load(stream, DataFormats.Xaml);
+                wholeDocument.Load(stream, DataFormats.Xaml);
             }            
         }
 
@@ -355,10 +355,10 @@ namespace IxbeRia
         /// inside the same Section. AddScenarios adds the single closing tag, so these two must
         /// always be used as a pair.
         /// </summary>
-        private string AddRunSettings(string sIn, int runId)
+        private string AddRunSettings(string templateText, int runId)
         {
             // strip out the </Section>
-            var retVal = sIn.Substring(0, sIn.Length - "</Section>".Length);
+            var retVal = templateText.Substring(0, templateText.Length - "</Section>".Length);
             var config = re.listOfRuns[runId].runConfiguration;
 
             foreach (var item in config)
@@ -371,15 +371,15 @@ namespace IxbeRia
             return retVal;
         }
 
-        private string AddScenarios(string sIn, int runId)
+        private string AddScenarios(string templateText, int runId)
         {
             
             // Only the text after the first '>' is kept, dropping the template's opening Section
             // tag, and the trailing "</Section>" is cut by length, so the template must end
             // exactly with that tag. The body is repeated once per scenario inside the Section
             // opened by the run settings.
-            var endOfSection = sIn.IndexOf(">");
-            string scenarioSection = sIn.Substring(endOfSection + 1);
+            var endOfOpeningTag = templateText.IndexOf(">");
+            string scenarioSection = templateText.Substring(endOfOpeningTag + 1);
             scenarioSection = scenarioSection.Substring(0, scenarioSection.Length - "</Section>".Length);
 
             var finalOutputString = new StringBuilder();
@@ -388,45 +388,45 @@ namespace IxbeRia
             // semicolon-separated test case list last, so it needs at least two entries.
             for (int scenario = 1; scenario <= re.listOfRuns[runId].scenarios.Count; scenario++)
             {
-                var scen = re.listOfRuns[runId].scenarios.ElementAt(scenario-1).Value;
+                var scenarioFields = re.listOfRuns[runId].scenarios.ElementAt(scenario-1).Value;
 
                 finalOutputString.Append(scenarioSection);
                 // Replace runs over the whole builder, but earlier copies are already filled, so
                 // only the newly appended copy still holds placeholders.
-                finalOutputString = finalOutputString.Replace("{{ScenarioName}}", SecurityElement.Escape(scen.ElementAt(0).Value));
-                //strip out the name                
-                var howManyRows = scen.Count - 1;
+                finalOutputString = finalOutputString.Replace("{{ScenarioName}}", SecurityElement.Escape(scenarioFields.ElementAt(0).Value));
+                // The first field is the name and the last holds the test case list.
+                var lastFieldIndex = scenarioFields.Count - 1;
 
                 // this code block handles the general scenario info
-                for (var i = 1; i < howManyRows; i++)
+                for (var i = 1; i < lastFieldIndex; i++)
                 {
-                    var row0 = scen.ElementAt(i);
+                    var field = scenarioFields.ElementAt(i);
                     // Double quotes are removed from field values, and the rest escaped, before they
                     // go into the XAML text.
-                    var row = SecurityElement.Escape(row0.Value.Replace("\"", ""));
-                    finalOutputString = finalOutputString.Replace("{{" + scen.ElementAt(i).Key + "}}", row);
+                    var fieldValue = SecurityElement.Escape(field.Value.Replace("\"", ""));
+                    finalOutputString = finalOutputString.Replace("{{" + scenarioFields.ElementAt(i).Key + "}}", fieldValue);
                 }
 
-                var lastRow = scen.ElementAt(howManyRows).Value;
+                var testCaseList = scenarioFields.ElementAt(lastFieldIndex).Value;
 
-                int testCaseRowIndexPlusOne = 1;
+                int testCaseSlot = 1;
                 // this code block handles the individual test cases
 
-                string[] testItems = lastRow.Split(
+                string[] testCases = testCaseList.Split(
                     new string[] { ";" },
                     StringSplitOptions.RemoveEmptyEntries);
 
-                foreach (var test in testItems)
+                foreach (var testCase in testCases)
                 {
-                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseRowIndexPlusOne + "a", SecurityElement.Escape(test));
-                    testCaseRowIndexPlusOne++;
+                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseSlot + "a", SecurityElement.Escape(testCase));
+                    testCaseSlot++;
                 }
 
                 // Slots left unused up to 12 are blanked; with three tests, {{TestCase}}4a to 12a
                 // become empty.
-                for (; testCaseRowIndexPlusOne < 13; testCaseRowIndexPlusOne++)
+                for (; testCaseSlot < 13; testCaseSlot++)
                 {
-                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseRowIndexPlusOne + "a", "");
+                    finalOutputString = finalOutputString.Replace("{{TestCase}}" + testCaseSlot + "a", "");
                 }
             }
 
