@@ -207,7 +207,7 @@ namespace IxbeRia
                     counterName = "Avg. Test Time",
                     instanceName = "_Total",
                     lineColor = plotColors[currentPlotColor % plotColors.Count],
-                    chartObjectScale = 0,
+                    chartObjectScale = ChartObjectScale.Absolute,
                     intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate
 
                 };
