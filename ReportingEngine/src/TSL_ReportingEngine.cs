@@ -318,9 +318,9 @@ VALUES ({0}, {1}, GetDate(),'{2}')
                         text = text.Substring(text.IndexOf(Sql_QUERY_SECTION_DELIMITER));
                         //Count the executed Queries
                         int queries = 0;
-                        foreach (string item in text.Split(new string[] { Sql_QUERY_SECTION_DELIMITER }, StringSplitOptions.RemoveEmptyEntries))
+                        foreach (string section in text.Split(new string[] { Sql_QUERY_SECTION_DELIMITER }, StringSplitOptions.RemoveEmptyEntries))
                         {
-                            string thisSqlString = item.Substring(0, item.IndexOf(Sql_QUERY_DELIMITER));
+                            string thisSqlString = section.Substring(0, section.IndexOf(Sql_QUERY_DELIMITER));
                             tts.ExecuteNoReturn(thisSqlString);
                             queries++;
 
@@ -521,16 +521,16 @@ AND MachineName NOT IN
         /// <summary>
         /// Loads the xml of a single run and parses it into the core info
         /// </summary>
-        public TimeSpan GetLoadTestXML(string runId, ref LoadTestCoreInfo _info)
+        public TimeSpan GetLoadTestXML(string runId, ref LoadTestCoreInfo info)
         {
             string command = String.Format(Sql_GETLOADTESTBLOB, "@runId");
             DateTime startProcessingTime = DateTime.Now;
-            using (SqlConnection conn2 = new SqlConnection(sqlConn))
+            using (SqlConnection connection = new SqlConnection(sqlConn))
             {
-                conn2.Open();
+                connection.Open();
                 SqlCommand myCommand;
                 SqlDataReader myDataReader;
-                myCommand = new SqlCommand(command, conn2);
+                myCommand = new SqlCommand(command, connection);
                 myCommand.CommandTimeout = cmdTimeout;
                 myCommand.Parameters.AddWithValue("@runId", (object)runId ?? DBNull.Value);
                 myDataReader = myCommand.ExecuteReader();
@@ -544,7 +544,7 @@ AND MachineName NOT IN
                 myDataReader.Close();
                 myCommand.Dispose();
             }
-            ParseLoadTestXML(ref _info);
+            ParseLoadTestXML(ref info);
             return (DateTime.Now - startProcessingTime);
         }
         /// <summary>
@@ -557,13 +557,13 @@ AND MachineName NOT IN
             DateTime startProcessingTime = DateTime.Now;
             listOfRuns.Clear();
             string queryToRun = Sql_GETCORERUNLIST;
-            using (SqlConnection conn2 = new SqlConnection(sqlConn))
+            using (SqlConnection connection = new SqlConnection(sqlConn))
             {
                 SqlCommand myCommand;
                 SqlDataReader myDataReader;
                 LoadTestCoreInfo info;
-                conn2.Open();
-                myCommand = new SqlCommand(queryToRun, conn2);
+                connection.Open();
+                myCommand = new SqlCommand(queryToRun, connection);
                 myCommand.CommandTimeout = cmdTimeout;
                 myDataReader = myCommand.ExecuteReader();
                 while (myDataReader.Read())
@@ -600,15 +600,15 @@ AND MachineName NOT IN
 
                         ParseLoadTestXML(ref info);
 
-                        string an = myDataReader.IsDBNull(myDataReader.GetOrdinal("Comment")) ? "" : myDataReader.GetString(myDataReader.GetOrdinal("Comment"));
+                        string analysisNotes = myDataReader.IsDBNull(myDataReader.GetOrdinal("Comment")) ? "" : myDataReader.GetString(myDataReader.GetOrdinal("Comment"));
 
                         if (IgnoreUserNameFromAnalysisNotes)
                         {
-                            info.analysisNotes = LoadTestCoreInfo.StripUserNameFromAnalysisNotes(an, "[", "]");
+                            info.analysisNotes = LoadTestCoreInfo.StripUserNameFromAnalysisNotes(analysisNotes, "[", "]");
                         }
                         else
                         {
-                            info.analysisNotes = an;
+                            info.analysisNotes = analysisNotes;
                         }
                         if (info.analysisNotes.Length > 0)
                         {
@@ -696,13 +696,13 @@ ORDER BY LoadTestRunId, Quantity DESC
 
         public Dictionary<string, string> GetSummaryTimingResultsForReport(int runId, bool bUsePerfmon)
         {
-            Dictionary<string, string> Result = new Dictionary<string, string>();
+            Dictionary<string, string> summaryValues = new Dictionary<string, string>();
             DataTable dataTable = GetSummaryTimingResultsForReportAsTable(runId,bUsePerfmon);
             for (int i = 0; i < dataTable.Columns.Count; i++)
             {
-                Result.Add(dataTable.Columns[i].ColumnName, dataTable.Rows[0][i].ToString());
+                summaryValues.Add(dataTable.Columns[i].ColumnName, dataTable.Rows[0][i].ToString());
             }
-            return Result;
+            return summaryValues;
         }
 
         public static readonly string Sql_SUMMARYTIMINGRESULTSFORREPORT = @"EXEC TSL_prc_SummaryTimingResultsForReport 
@@ -763,9 +763,9 @@ ORDER BY LoadTestRunId, Quantity DESC
             //Decide if we should run a summary run or if all other options are disabled and we should run a detailed summary
             if (!bUsePerfmon && listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsDetailedTimingInfo) && !listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.TestAborted))
             {
-                int inc_trans = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions) ? 1 : 0;
-                int inc_page = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages) ? 1 : 0;
-                queryToRun = string.Format(@Sql_SUMMARYTIMINGRESULTSFORREPORT, runId, 1, inc_trans, inc_page);
+                int includeTransactions = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions) ? 1 : 0;
+                int includePages = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages) ? 1 : 0;
+                queryToRun = string.Format(@Sql_SUMMARYTIMINGRESULTSFORREPORT, runId, 1, includeTransactions, includePages);
             }
             else
             {
@@ -796,12 +796,12 @@ ORDER BY LoadTestRunId, Quantity DESC
             {
                 queryToRun = String.Format(Sql_AVERAGECPUFORMACHINE, runId, (machineName ?? "").Replace("'", "''"));
 
-                object loadTestResult;
+                object averageCpu;
 
-                elapsedTime = elapsedTime + tts.ExecuteScalarSystemObject(queryToRun, out loadTestResult);
+                elapsedTime = elapsedTime + tts.ExecuteScalarSystemObject(queryToRun, out averageCpu);
                 //Add the Average CPU Column
                 tableToGetSummary.Columns.Add(machineName + ":CPU", typeof(Double));
-                tableToGetSummary.Rows[0][machineName + ":CPU"] = loadTestResult != null ? loadTestResult : DBNull.Value;
+                tableToGetSummary.Rows[0][machineName + ":CPU"] = averageCpu != null ? averageCpu : DBNull.Value;
             }
 
            return tableToGetSummary;
@@ -1014,16 +1014,16 @@ ORDER BY LoadTestRunId, Quantity DESC
             try
             {
                 info.loadTestRunXmlAsString = xDoc.InnerXml;
-                XmlElement scenarioRoot = xDoc.DocumentElement;
-                string currentRunConfig = scenarioRoot.GetAttribute("CurrentRunConfig");
-                foreach (XmlElement scenario in scenarioRoot["RunConfigurations"].ChildNodes)
+                XmlElement loadTestRoot = xDoc.DocumentElement;
+                string currentRunConfig = loadTestRoot.GetAttribute("CurrentRunConfig");
+                foreach (XmlElement runConfig in loadTestRoot["RunConfigurations"].ChildNodes)
                 {
-                    if (scenario.GetAttribute("Name") == currentRunConfig)
+                    if (runConfig.GetAttribute("Name") == currentRunConfig)
                     {
-                        GetTheRunSettings(scenario, ref info);
+                        GetTheRunSettings(runConfig, ref info);
                     }
                 }//Gets the scenarios
-                foreach (XmlElement scenario in scenarioRoot["Scenarios"].ChildNodes)
+                foreach (XmlElement scenario in loadTestRoot["Scenarios"].ChildNodes)
                 {
                     ProcessScenario(scenario, ref info);
                 }
@@ -1041,12 +1041,12 @@ ORDER BY LoadTestRunId, Quantity DESC
         {
             string command = String.Format(Sql_GETLOADTESTBLOB, runId);
             DateTime startProcessingTime = DateTime.Now;
-            using (SqlConnection conn2 = new SqlConnection(sqlConn))
+            using (SqlConnection connection = new SqlConnection(sqlConn))
             {
-                conn2.Open();
+                connection.Open();
                 SqlCommand myCommand;
                 SqlDataReader myDataReader;
-                myCommand = new SqlCommand(command, conn2);
+                myCommand = new SqlCommand(command, connection);
                 myCommand.CommandTimeout = cmdTimeout;
                 myDataReader = myCommand.ExecuteReader();
                 while (myDataReader.Read())
@@ -1072,25 +1072,25 @@ ORDER BY LoadTestRunId, Quantity DESC
         /// <summary>
         /// Parses the XML for Test run configuration and Agent Counter sets
         /// </summary>
-        /// <param name="xElement"></param>
+        /// <param name="runConfig"></param>
         /// <param name="info"></param>
-        private static void GetTheRunSettings(XmlElement xElement, ref LoadTestCoreInfo info)
+        private static void GetTheRunSettings(XmlElement runConfig, ref LoadTestCoreInfo info)
         {
-            foreach (XmlAttribute att in xElement.Attributes)
+            foreach (XmlAttribute att in runConfig.Attributes)
             {
                 info.runConfiguration.Add(att.Name, att.Value);
             }
             //Getting the Defined Counter Sets
-            foreach (XmlElement data in xElement.ChildNodes)
+            foreach (XmlElement child in runConfig.ChildNodes)
             {
-                if (data.Name == "CounterSetMappings")
+                if (child.Name == "CounterSetMappings")
                 {
-                    foreach (XmlElement cData in data.ChildNodes)
+                    foreach (XmlElement counterSetMapping in child.ChildNodes)
                     {
-                        if (!cData.GetAttribute("ComputerName").StartsWith("["))
+                        if (!counterSetMapping.GetAttribute("ComputerName").StartsWith("["))
                         {
                             //Only add if not an array name
-                            info.sutMachines.Add(cData.GetAttribute("ComputerName"));
+                            info.sutMachines.Add(counterSetMapping.GetAttribute("ComputerName"));
                         }
                     }
                 }
@@ -1101,59 +1101,59 @@ ORDER BY LoadTestRunId, Quantity DESC
         /// <summary>
         /// Parses the xml for the scenario settings
         /// </summary>
-        /// <param name="xElement"></param>
+        /// <param name="scenarioElement"></param>
         /// <param name="info"></param>
-        private static void ProcessScenario(XmlElement xElement, ref LoadTestCoreInfo info)
+        private static void ProcessScenario(XmlElement scenarioElement, ref LoadTestCoreInfo info)
         {
             try
             {
                 Dictionary<string, string> scenario = new Dictionary<string, string>();
-                string name = xElement.Attributes["Name"].Value;
-                foreach (XmlAttribute att in xElement.Attributes)
+                string name = scenarioElement.Attributes["Name"].Value;
+                foreach (XmlAttribute att in scenarioElement.Attributes)
                 {
                     scenario.Add(att.Name, att.Value);
                 }
                 //Add the ThinkTimePattern
-                scenario.Add("ThinkPattern", xElement.ChildNodes[0].Attributes["Pattern"].Value);
+                scenario.Add("ThinkPattern", scenarioElement.ChildNodes[0].Attributes["Pattern"].Value);
                 //Add the Load profile info to the dictionary
-                string lp = "";
-                foreach (XmlAttribute loadProfileData in xElement.ChildNodes[1].Attributes)
+                string loadProfile = "";
+                foreach (XmlAttribute loadProfileData in scenarioElement.ChildNodes[1].Attributes)
                 {
-                    lp = lp + String.Format("\"{0}\"=\"{1}\", ", loadProfileData.Name, loadProfileData.Value);
+                    loadProfile = loadProfile + String.Format("\"{0}\"=\"{1}\", ", loadProfileData.Name, loadProfileData.Value);
                 }
-                scenario.Add("LoadProfile", lp);
+                scenario.Add("LoadProfile", loadProfile);
                 //Get the test mix for each scenario
-                string tm = "";
-                for (int i = 0; i < xElement.ChildNodes.Count; i++)
+                string testMix = "";
+                for (int i = 0; i < scenarioElement.ChildNodes.Count; i++)
                 {
 
-                    if (xElement.ChildNodes[i].Name == "TestMix")
+                    if (scenarioElement.ChildNodes[i].Name == "TestMix")
                     {
-                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
                         {
-                            tm = tm + String.Format("[{1}%]\t{0};", data.Attributes["Name"].Value, data.Attributes["Percentage"].Value);
+                            testMix = testMix + String.Format("[{1}%]\t{0};", test.Attributes["Name"].Value, test.Attributes["Percentage"].Value);
                         }
                         continue;
                     }
-                    if (xElement.ChildNodes[i].Name == "TerminateTest")
+                    if (scenarioElement.ChildNodes[i].Name == "TerminateTest")
                     {
-                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
                         {
-                            tm = tm + String.Format("{1}\t{0};", data.Attributes["Name"].Value, "Terminate Test");
+                            testMix = testMix + String.Format("{1}\t{0};", test.Attributes["Name"].Value, "Terminate Test");
                         }
                         continue;
                     }
-                    if (xElement.ChildNodes[i].Name == "InitializeTest")
+                    if (scenarioElement.ChildNodes[i].Name == "InitializeTest")
                     {
-                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
                         {
-                            tm = tm + String.Format("{1}\t{0};", data.Attributes["Name"].Value, "Initialize Test");
+                            testMix = testMix + String.Format("{1}\t{0};", test.Attributes["Name"].Value, "Initialize Test");
                         }
                         continue;
                     }
                 }
                 //Add Test Mix info to the dictionary
-                scenario.Add("TestMix", tm.Substring(0, tm.Length - 1));
+                scenario.Add("TestMix", testMix.Substring(0, testMix.Length - 1));
                 info.scenarios.Add(name, scenario);
 
                 return;
