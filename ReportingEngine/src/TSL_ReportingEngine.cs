@@ -300,7 +300,6 @@ VALUES ({0}, {1}, GetDate(),'{2}')
 
             string[] files = Directory.GetFiles(Environment.CurrentDirectory + SqlScriptLocation, "*.sql");
             int totalQueriesRun = 0;
-            string message = "";
             foreach (string file in files)
             {
                 using (StreamReader sr = new StreamReader(file))
@@ -344,8 +343,7 @@ VALUES ({0}, {1}, GetDate(),'{2}')
                     }
                 }
             }
-            message = String.Format(Msg_DATABASEUPDATEINFORMATION, LoadTestDatabaseName, versionInfo.ToString(), totalQueriesRun);
-            return message;
+            return String.Format(Msg_DATABASEUPDATEINFORMATION, LoadTestDatabaseName, versionInfo.ToString(), totalQueriesRun);
         }
 
 
@@ -556,14 +554,13 @@ AND MachineName NOT IN
         {
             DateTime startProcessingTime = DateTime.Now;
             listOfRuns.Clear();
-            string queryToRun = Sql_GETCORERUNLIST;
             using (SqlConnection connection = new SqlConnection(sqlConn))
             {
                 SqlCommand myCommand;
                 SqlDataReader myDataReader;
                 LoadTestCoreInfo info;
                 connection.Open();
-                myCommand = new SqlCommand(queryToRun, connection);
+                myCommand = new SqlCommand(Sql_GETCORERUNLIST, connection);
                 myCommand.CommandTimeout = cmdTimeout;
                 myDataReader = myCommand.ExecuteReader();
                 while (myDataReader.Read())
@@ -765,7 +762,7 @@ ORDER BY LoadTestRunId, Quantity DESC
             {
                 int includeTransactions = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions) ? 1 : 0;
                 int includePages = listOfRuns[runId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages) ? 1 : 0;
-                queryToRun = string.Format(@Sql_SUMMARYTIMINGRESULTSFORREPORT, runId, 1, includeTransactions, includePages);
+                queryToRun = string.Format(Sql_SUMMARYTIMINGRESULTSFORREPORT, runId, 1, includeTransactions, includePages);
             }
             else
             {
