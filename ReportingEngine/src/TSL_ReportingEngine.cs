@@ -161,7 +161,7 @@ namespace ReportingEngine
 
 
         /// <summary>
-        /// SQL Function to check for proc existance:
+        /// SQL Function to check for proc existence:
         /// SELECT name FROM sysobjects WHERE name = 'TSL_prc_Get_TSL_Reporting_Version' AND type = 'P'
         /// </summary>
         public static readonly string Sql_CHECKFORINSTALLEDREPORTING = @"SELECT name FROM sysobjects WHERE name = 'TSL_prc_Get_TSL_Reporting_Version' AND type = 'P'";
@@ -473,10 +473,10 @@ ORDER BY MachineName, LoadTestRunId ASC
 ";
 
 
-        //Format parameters for Sql_GETDATABASEINFO
+        //Format parameters for Sql_GETDATABASEINFO: {0}=DatabaseName
         public static readonly string Sql_GETDATABASEINFO = @"EXEC TSL_prc_GetDatabaseInfo @DatabaseName = {0}";
 
-        //Format parameters for Sql_BIGGESTTABLESBYROWS
+        //Sql_BIGGESTTABLESBYROWS takes no format parameters
         public static readonly string Sql_BIGGESTTABLESBYROWS = @"EXEC TSL_prc_BiggestTablesByRows";
 
         //Dates will be {0}=Start, {1}=End
@@ -645,7 +645,7 @@ SELECT 'Category Count' AS [Item], COUNT (*) AS [Qty] FROM LoadTestPerformanceCo
         //5 = Instance
         //6 = Machine IN list
         //Return record format
-        //ChartName, Category, Counter, Machine, Instance, RunId, InstanceId, SeriesName
+        //ChartName, ChartType, LoadTestRunId, InstanceId, Category, Counter, Instance, Machine, SeriesName, fixedScale
 
         public static readonly string Sql_GETRIGMACHINECHARTOBJECT_INSTANCEIDS = @"SELECT '{0} - Rig' AS [ChartName], 'Rig' AS [ChartType], LoadTestRunId ,InstanceId
 	        ,CategoryName AS [Category]	,CounterName AS [Counter] ,Instance, MachineName AS [Machine]
