@@ -11,11 +11,11 @@ namespace ReportingEngine
         /// </summary>
         TestCase = 1,
         /// <summary>
-        /// A transaction timer; cotains successful and failed transactions.
+        /// A transaction timer; contains successful and failed transactions.
         /// </summary>
         TransactionTimer,
         /// <summary>
-        /// Reponse time for an entire page; contains successes and failures.
+        /// Response time for an entire page; contains successes and failures.
         /// </summary>
         Page,
         /// <summary>

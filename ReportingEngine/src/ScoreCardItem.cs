@@ -38,7 +38,7 @@ namespace ReportingEngine
         [XmlElement("ShowGoal")]
         public bool ShowGoal { get; set; }
         /// <summary>
-        /// What goal value is useful for evalutating performance test success against?
+        /// What goal value is useful for evaluating performance test success against?
         /// </summary>
         [XmlElement("Goal")]
         public double Goal { get; set; }
