@@ -32,7 +32,7 @@ namespace IxbeRia
       // read in the plotColors from the Main Settings file
       GetChartObjectColorsFromXmlFile();
 
-      // Concatenate the selected runs into a comma-delineated string of run IDs
+      // Concatenate the selected runs into a comma-delimited string of run IDs
       string listOfRuns = "";
       for (int i = 0; i < selectedRuns.Count; i++)
       {
@@ -326,25 +326,25 @@ namespace IxbeRia
         mostRecentSqlQuery = sqlStatement;   // keep track of this in case we need it in the error handler
 
         // Add to the Chart object List
-        ReportingEngine.TSL_ChartingDataSeries cdsaddr = new ReportingEngine.TSL_ChartingDataSeries();
-        cdsaddr.runId = currentlyHighlightedRunId;
-        cdsaddr.fullCounterName = String.Format("Run {0}", results.Rows[i][0]);
-        cdsaddr.name = "Avg. CPU";   // name
-        cdsaddr.machineName = machine;   // machine name
-        cdsaddr.categoryName = "Processor";   // category name
-        cdsaddr.counterName = "% Processor Time";   // counter name
-        cdsaddr.instanceName = "_Total";   // instance name
+        ReportingEngine.TSL_ChartingDataSeries chartingDataSeries = new ReportingEngine.TSL_ChartingDataSeries();
+        chartingDataSeries.runId = currentlyHighlightedRunId;
+        chartingDataSeries.fullCounterName = String.Format("Run {0}", results.Rows[i][0]);
+        chartingDataSeries.name = "Avg. CPU";   // name
+        chartingDataSeries.machineName = machine;   // machine name
+        chartingDataSeries.categoryName = "Processor";   // category name
+        chartingDataSeries.counterName = "% Processor Time";   // counter name
+        chartingDataSeries.instanceName = "_Total";   // instance name
         // use the next color on the list...
-        cdsaddr.lineColor = plotColors[currentPlotColor % plotColors.Count];
-        cdsaddr.chartObjectScale = 100;
-        cdsaddr.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
+        chartingDataSeries.lineColor = plotColors[currentPlotColor % plotColors.Count];
+        chartingDataSeries.chartObjectScale = ChartObjectScale.Percent;
+        chartingDataSeries.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
         currentPlotColor++;
         
         // store the data with this object
-        cdsaddr.testIntervalValues = oneRunResults.Copy();
+        chartingDataSeries.testIntervalValues = oneRunResults.Copy();
 
         // Actually add the chart to the table
-        AddChartSeriesItems(cdsaddr, String.Format("Run{0}",results.Rows[i][0]));
+        AddChartSeriesItems(chartingDataSeries, String.Format("Run{0}",results.Rows[i][0]));
 
       }//end for
     }
@@ -392,25 +392,25 @@ namespace IxbeRia
         mostRecentSqlQuery = sqlStatement;   // keep track of this in case we need it in the error handler
 
         // Add to the Chart object List
-        ReportingEngine.TSL_ChartingDataSeries cdsaddr = new ReportingEngine.TSL_ChartingDataSeries();
-        cdsaddr.runId = currentlyHighlightedRunId;
-        cdsaddr.fullCounterName = String.Format("Run {0}", results.Rows[i][0]);
-        cdsaddr.name = counter;   // name
-        cdsaddr.machineName = machine;   // machine name
-        cdsaddr.categoryName = category;   // category name
-        cdsaddr.counterName = counter;   // counter name
-        cdsaddr.instanceName = instance;   // instance name
+        ReportingEngine.TSL_ChartingDataSeries chartingDataSeries = new ReportingEngine.TSL_ChartingDataSeries();
+        chartingDataSeries.runId = currentlyHighlightedRunId;
+        chartingDataSeries.fullCounterName = String.Format("Run {0}", results.Rows[i][0]);
+        chartingDataSeries.name = counter;   // name
+        chartingDataSeries.machineName = machine;   // machine name
+        chartingDataSeries.categoryName = category;   // category name
+        chartingDataSeries.counterName = counter;   // counter name
+        chartingDataSeries.instanceName = instance;   // instance name
         // use the next color on the list...
-        cdsaddr.lineColor = plotColors[currentPlotColor % plotColors.Count];
-        cdsaddr.chartObjectScale = 100;
-        cdsaddr.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
+        chartingDataSeries.lineColor = plotColors[currentPlotColor % plotColors.Count];
+        chartingDataSeries.chartObjectScale = ChartObjectScale.Percent;
+        chartingDataSeries.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
         currentPlotColor++;
 
         // store the data with this object
-        cdsaddr.testIntervalValues = oneRunResults.Copy();
+        chartingDataSeries.testIntervalValues = oneRunResults.Copy();
 
         // Actually add the chart to the table
-        AddChartSeriesItems(cdsaddr, String.Format("Run{0}", results.Rows[i][0]));
+        AddChartSeriesItems(chartingDataSeries, String.Format("Run{0}", results.Rows[i][0]));
 
       }//end for
 
@@ -468,8 +468,8 @@ namespace IxbeRia
           List<float?> singleSource = GetScoreCardSingleListForCharting(item.Name);
           foreach (var singleItem in singleSource)
           {
-            double? item2 = singleItem == null ? null : new double?((double)singleItem.GetValueOrDefault());
-            if(item2.HasValue)
+            double? singleAsDouble = singleItem == null ? null : new double?((double)singleItem.GetValueOrDefault());
+            if(singleAsDouble.HasValue)
             {
               ch.Series[0].Points.DataBindXY(GetScoreCardIntListForCharting("RunId"), singleSource);
               buildingChart = true;
@@ -555,7 +555,7 @@ namespace IxbeRia
     }
 
     /// <summary>
-    /// Serie we use to visualize the Goal line(s)
+    /// Adds the series we use to visualize the Goal line(s), taking the colour by name
     /// </summary>
     /// <param name="chart"></param>
     /// <param name="name"></param>
@@ -567,13 +567,13 @@ namespace IxbeRia
       // parse is a little chicken, only take a string if it is actually a number - otherwise default will return a zero for doubles
       double goalValueToUse;
       double.TryParse(goalValue, out goalValueToUse);
-      System.Drawing.Color pinkOrGreen = (System.Drawing.Color)System.ComponentModel.TypeDescriptor.GetConverter(typeof(System.Drawing.Color)).ConvertFromString(color);
-      AddScorecardGoalObjectToChart(ref chart, name, pinkOrGreen, goalValueToUse, higherIsBetter, false);
+      System.Drawing.Color goalColor = (System.Drawing.Color)System.ComponentModel.TypeDescriptor.GetConverter(typeof(System.Drawing.Color)).ConvertFromString(color);
+      AddScorecardGoalObjectToChart(ref chart, name, goalColor, goalValueToUse, higherIsBetter, false);
 
     }
 
     /// <summary>
-    /// Method to serie we use to visualize the Goal line(s)
+    /// Adds the series we use to visualize the Goal line(s)
     /// </summary>
     /// <param name="chart"></param>
     /// <param name="name"></param>
@@ -606,9 +606,7 @@ namespace IxbeRia
       }
       else
       {
-        System.Drawing.Color goalColor = color;
-
-        seriesGoal.Color = System.Drawing.Color.FromArgb(128, goalColor.R, goalColor.G, goalColor.B);
+        seriesGoal.Color = System.Drawing.Color.FromArgb(128, color.R, color.G, color.B);
         seriesGoal.BackGradientStyle = GradientStyle.TopBottom;
         seriesGoal.BackSecondaryColor = System.Drawing.Color.Transparent;
 
@@ -619,8 +617,8 @@ namespace IxbeRia
       seriesGoal.IsVisibleInLegend = false;
 
 
-      var points = chart.Series[0].Points.Count + 1;
-      for (int i = 0; i < points; i++)
+      var pointCount = chart.Series[0].Points.Count + 1;
+      for (int i = 0; i < pointCount; i++)
       {
         // assign the line the same value to highlight the goal amount.
         seriesGoal.Points.Add(new DataPoint()
@@ -635,9 +633,9 @@ namespace IxbeRia
       if (!isSingleItemChart)
       {
         string moreThanOrLessThan = higherIsBetter ? ">" : "<";
-        string moreOrLess = String.Format("Goal Line\r\n{0} {1} {2}", moreThanOrLessThan, goalValueToUse, name);
+        string calloutText = String.Format("Goal Line\r\n{0} {1} {2}", moreThanOrLessThan, goalValueToUse, name);
 
-        AddScorecardGoalAnnotations(ref chart, 0, points - 1, moreOrLess);
+        AddScorecardGoalAnnotations(ref chart, 0, pointCount - 1, calloutText);
       }
 
 
@@ -652,27 +650,27 @@ namespace IxbeRia
     /// <param name="text"></param>
     private void AddScorecardGoalAnnotations(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, Int32 seriesId, Int32 pointId, String text)
     {
-      System.Windows.Forms.DataVisualization.Charting.CalloutAnnotation calloutAnnotation2 = new System.Windows.Forms.DataVisualization.Charting.CalloutAnnotation();
-      calloutAnnotation2.CalloutStyle = CalloutStyle.RoundedRectangle;
-      calloutAnnotation2.ShadowOffset = 2;
-      calloutAnnotation2.ShadowColor = System.Drawing.Color.Silver;
-      calloutAnnotation2.IsMultiline = true;
+      System.Windows.Forms.DataVisualization.Charting.CalloutAnnotation calloutAnnotation = new System.Windows.Forms.DataVisualization.Charting.CalloutAnnotation();
+      calloutAnnotation.CalloutStyle = CalloutStyle.RoundedRectangle;
+      calloutAnnotation.ShadowOffset = 2;
+      calloutAnnotation.ShadowColor = System.Drawing.Color.Silver;
+      calloutAnnotation.IsMultiline = true;
 
-      calloutAnnotation2.AnchorDataPoint = chart.Series[seriesId].Points[pointId];
-      calloutAnnotation2.Text = text;
-      calloutAnnotation2.Font = new System.Drawing.Font("Calibri", 22, System.Drawing.FontStyle.Bold);
-      calloutAnnotation2.BackColor = System.Drawing.Color.FromArgb(255, 255, 224, 192);  // peach puff
-      calloutAnnotation2.LineColor = System.Drawing.Color.Black;
+      calloutAnnotation.AnchorDataPoint = chart.Series[seriesId].Points[pointId];
+      calloutAnnotation.Text = text;
+      calloutAnnotation.Font = new System.Drawing.Font("Calibri", 22, System.Drawing.FontStyle.Bold);
+      calloutAnnotation.BackColor = System.Drawing.Color.FromArgb(255, 255, 224, 192);  // peach puff
+      calloutAnnotation.LineColor = System.Drawing.Color.Black;
 
 
-      calloutAnnotation2.AnchorAlignment = System.Drawing.ContentAlignment.BottomRight;
+      calloutAnnotation.AnchorAlignment = System.Drawing.ContentAlignment.BottomRight;
 
-      chart.Annotations.Add(calloutAnnotation2);
+      chart.Annotations.Add(calloutAnnotation);
     }
 
     private void GetScorecardInfo()
     {
-      System.Windows.Input.Cursor temp = this.Cursor;
+      System.Windows.Input.Cursor previousCursor = this.Cursor;
       this.Cursor = Cursors.Wait;
       if (_scoreCardMetrics != null)
       {
@@ -709,7 +707,7 @@ namespace IxbeRia
 
       AddSectionTitleToReport("Individual ScoreCard Charts");
       // individual charts
-      this.Cursor = temp;
+      this.Cursor = previousCursor;
       foreach (var scoreCardItem in scoreCardFields)
       {
         if (BuildScorecardSingleItemChart(scoreCardItem))
