@@ -26,8 +26,6 @@ namespace IxbeRia
     public void GetAllScorecardComboCharts(bool bAddToReport)
     {
 
-      DateTime now = DateTime.Now;
-
       plotColors.Clear();
       // read in the plotColors from the Main Settings file
       GetChartObjectColorsFromXmlFile();
@@ -163,9 +161,6 @@ namespace IxbeRia
       // build the SQL statement to return all the data for this chart
       DataTable results = new DataTable();
 
-      // pull in the normal stuff
-      var sqlConn = Settings.Default.sqlConn;
-
       string chartValuesSqlStatement = String.Format(Sql_GETSCORECARDCPUCHART, columnToPlot, listOfRuns, machine);      
       tts.ExecuteReaderTable(chartValuesSqlStatement, out results);
 
@@ -198,9 +193,6 @@ namespace IxbeRia
     {
       // build the SQL statement to return all the data for this chart
       DataTable results = new DataTable();
-
-      // pull in the normal stuff
-      var sqlConn = Settings.Default.sqlConn;
 
       string chartValuesSqlStatement = String.Format(Sql_GETSCORECARDTHROUGHPUTCHART, columnToPlot, listOfRuns);
       tts.ExecuteReaderTable(chartValuesSqlStatement, out results);
@@ -242,9 +234,6 @@ namespace IxbeRia
     {
       // build the SQL statement to return all the data for this chart
       DataTable results = new DataTable();
-
-      // pull in the normal stuff
-      var sqlConn = Settings.Default.sqlConn;
 
       string chartValuesSqlStatement = String.Format(Sql_GETSCORECARDMEMORYTABLE, listOfRuns, machine);
       tts.ExecuteReaderTable(chartValuesSqlStatement, out results);
@@ -301,7 +290,6 @@ namespace IxbeRia
       // build the SQL statement to return all the data for this chart
       DataTable results = new DataTable();
       DataTable oneRunResults = new DataTable();
-      var sqlConn = Settings.Default.sqlConn;
       string chartValuesSqlStatement = @"SELECT LoadTestRunId, InstanceId FROM TSL_ScoreCardMachineCPU 
                 WHERE MachineName = {0} AND LoadTestRunId IN ({1})";
 
@@ -356,7 +344,6 @@ namespace IxbeRia
       // build the SQL statement to return all the data for this chart
       DataTable results = new DataTable();
       DataTable oneRunResults = new DataTable();
-      var sqlConn = Settings.Default.sqlConn;
       string chartValuesSqlStatement;
 
       if (instance == "%")  // no filtering
