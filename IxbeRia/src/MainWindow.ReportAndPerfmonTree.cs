@@ -79,9 +79,9 @@ namespace IxbeRia
                 List<string> listOfMachines = new List<string>();
                 tts.ExecuteReaderStringList(sqlGetMachines, out listOfMachines, "");
                 PerfmonImportClass perfImporter = new PerfmonImportClass(currentlyHighlightedRunId,re.sqlConn,re.connTimeout,re.cmdTimeout, listOfMachines);
-                string result1 = perfImporter.PerformTheImport(dlg.FileName);
+                string importResult = perfImporter.PerformTheImport(dlg.FileName);
                 ClearReportTab();
-                AddQuickTextToReport(result1);
+                AddQuickTextToReport(importResult);
             }
         }
 
@@ -97,15 +97,15 @@ namespace IxbeRia
 
         public void ExportPerfmonCounters(string machine)
         {
-            Cursor _cursor;
-            _cursor = Cursor;
+            Cursor previousCursor;
+            previousCursor = Cursor;
             // The previous cursor is kept so it can be put back after the export.
             Cursor = Cursors.Wait;
 
             PerfmonExportClass perfmonExporter = new PerfmonExportClass(re.sqlConn, re.connTimeout, re.cmdTimeout);
             string fileName = perfmonExporter.ExportPerfmonCounters(machine, currentlyHighlightedRunId, Properties.Settings.Default.FolderToStoreResults, Properties.Settings.Default.sqlConn);
             
-            Cursor = _cursor;
+            Cursor = previousCursor;
             tsslMessage.Content = string.Format("File Created: {0}", fileName);
         }
 
@@ -344,8 +344,8 @@ namespace IxbeRia
         // ***************************************************************************************
         private void GenerateTheReport()
         {
-            Cursor _cursor;
-            _cursor = Cursor;
+            Cursor previousCursor;
+            previousCursor = Cursor;
             Cursor = Cursors.Wait;
 
             // The colours are read before any table or chart below is built.
@@ -399,7 +399,7 @@ namespace IxbeRia
                 rtbResults.Document.Blocks.Add(TSL_ReportGenerator.AddSeparatorLineToReport().Blocks.FirstBlock);
             }
 
-            Cursor = _cursor;
+            Cursor = previousCursor;
 
             // listOfRuns is looked up by run id, so the highlighted run must be present in it.
             defaultReportName = string.Format(Msg__FILENAMEFORREPORT, re.listOfRuns[currentlyHighlightedRunId].LoadTestName, currentlyHighlightedRunId);
@@ -563,8 +563,8 @@ namespace IxbeRia
             }
             else
             {
-                System.Windows.Media.Color redColor = System.Windows.Media.Colors.Blue;
-                Paragraph paragraph = TSL_ReportGenerator.AddCommentLineToReport("No Errors found in the run", redColor, 12.0);
+                System.Windows.Media.Color noteColor = System.Windows.Media.Colors.Blue;
+                Paragraph paragraph = TSL_ReportGenerator.AddCommentLineToReport("No Errors found in the run", noteColor, 12.0);
                 rtbResults.Document.Blocks.Add(paragraph);
 
                 rtbResults.Document.Blocks.Add(TSL_ReportGenerator.AddSeparatorLineToReport().Blocks.FirstBlock);
@@ -637,12 +637,10 @@ namespace IxbeRia
         /// the closing tags. The template paths are relative, so they resolve against the current
         /// working directory.
         /// </summary>
-        string BuildRunDataWithChartTableForReport(ref DataTable _table, string tableType)
+        string BuildRunDataWithChartTableForReport(ref DataTable table, string tableType)
         {
             //Build the report from the XAML template
             DateTime buildTableTimingStart = System.DateTime.Now;
-
-            string resultString;
 
             StringBuilder reportString = new StringBuilder();
             tsslMessage.Content = string.Format("Building {0} Results Table",tableType);
@@ -656,42 +654,42 @@ namespace IxbeRia
                 reportString.Replace("{{TableType}}", tableType);
             }
 
-            string passLightRow;
+            string passDarkRow;
             using (StreamReader reader = new StreamReader("Templates\\ChartTablePassDarkRow.xaml"))
             {
-                passLightRow = reader.ReadToEnd();
+                passDarkRow = reader.ReadToEnd();
             }
 
-            string passDarkRow;
+            string passLightRow;
             using (StreamReader reader = new StreamReader("Templates\\ChartTablePassLightRow.xaml"))
             {
-                passDarkRow = reader.ReadToEnd();
+                passLightRow = reader.ReadToEnd();
             }
 
             // Colours restart at the first entry for every table. With 8 colours, row 9 wraps back
             // to colour 0 through the modulo.
             currentPlotColor = 0;
             // cycle through the data in the datasource
-            for (int i = 0; i < _table.Rows.Count; i++)
+            for (int i = 0; i < table.Rows.Count; i++)
             {
                 // apply the template to the datasource
                 StringBuilder rowString = new StringBuilder();
-                // Even rows (0, 2, ...) get the passLightRow text and odd rows get passDarkRow.
+                // Even rows (0, 2, ...) get the dark row template and odd rows the light one.
                 if ((i % 2) == 0)
-                    rowString.Append(passLightRow);
-                else
                     rowString.Append(passDarkRow);
+                else
+                    rowString.Append(passLightRow);
 
                 // Name of a colour built by FromArgb is its eight hex ARGB digits without '#'. For
                 // example, opaque red gives "ffff0000".
                 rowString.Replace("{{CellColor}}", System.Drawing.Color.FromArgb(plotColors[currentPlotColor % plotColors.Count].ToArgb()).Name.ToString());
                 currentPlotColor++;
 
-                for (int k = 0; k < _table.Columns.Count; k++)
+                for (int k = 0; k < table.Columns.Count; k++)
                 {
                     // Placeholders here are numbered from 1: column 0 fills {{1}} and column 1
                     // fills {{2}}. The closing braces keep {{1}} from matching inside {{10}}.
-                    rowString.Replace("{{" + (k + 1).ToString() + "}}", _table.Rows[i][k].ToString());
+                    rowString.Replace("{{" + (k + 1).ToString() + "}}", table.Rows[i][k].ToString());
                 }
 
                 // concatenate the string
@@ -703,17 +701,13 @@ namespace IxbeRia
 
             // Any placeholder left without a matching column is overwritten with the marker, so no
             // raw {{n}} reaches the XAML.
-            resultString = CleanUpExtraContextsInReportString(reportString.ToString());
-
-            return (resultString);
+            return (CleanUpExtraContextsInReportString(reportString.ToString()));
         }
 
-        string BuildRunDataWithoutChartTableForReport(ref DataTable _table, string tableType)
+        string BuildRunDataWithoutChartTableForReport(ref DataTable table, string tableType)
         {
             //Build the report from the XAML template
             DateTime buildTableTimingStart = System.DateTime.Now;
-
-            string resultString;
 
             StringBuilder reportString = new StringBuilder();
             tsslMessage.Content = string.Format("Building {0} Results Table",tableType);
@@ -725,33 +719,33 @@ namespace IxbeRia
                 reportString.Replace("{{TableType}}", tableType);
             }
 
-            string passLightRow;
-            using (StreamReader reader = new StreamReader("Templates\\TablePassDarkRow.xaml"))
-            {
-                passLightRow = reader.ReadToEnd();
-            }
-
             string passDarkRow;
-            using (StreamReader reader = new StreamReader("Templates\\TablePassLightRow.xaml"))
+            using (StreamReader reader = new StreamReader("Templates\\TablePassDarkRow.xaml"))
             {
                 passDarkRow = reader.ReadToEnd();
             }
 
+            string passLightRow;
+            using (StreamReader reader = new StreamReader("Templates\\TablePassLightRow.xaml"))
+            {
+                passLightRow = reader.ReadToEnd();
+            }
+
             currentPlotColor = 0;
             // cycle through the data in the datasource
-            for (int i = 0; i < _table.Rows.Count; i++)
+            for (int i = 0; i < table.Rows.Count; i++)
             {
                 // apply the template to the datasource
                 StringBuilder rowString = new StringBuilder();
                 if ((i % 2) == 0)
-                    rowString.Append(passLightRow);
-                else
                     rowString.Append(passDarkRow);
+                else
+                    rowString.Append(passLightRow);
 
-                for (int k = 0; k < _table.Columns.Count; k++)
+                for (int k = 0; k < table.Columns.Count; k++)
                 {
                     // Unlike the chart table, these placeholders start at 0: column 0 fills {{0}}.
-                    rowString.Replace("{{" + k.ToString() + "}}", _table.Rows[i][k].ToString());
+                    rowString.Replace("{{" + k.ToString() + "}}", table.Rows[i][k].ToString());
                 }
 
                 // concatenate the string
@@ -759,23 +753,20 @@ namespace IxbeRia
             }
             reportString.Append("</TableRowGroup></Table>");
 
-            resultString = CleanUpExtraContextsInReportString(reportString.ToString());
-
-            return (resultString);
+            return (CleanUpExtraContextsInReportString(reportString.ToString()));
         }
 
-        string CleanUpExtraContextsInReportString(string str)
+        string CleanUpExtraContextsInReportString(string reportText)
         {
             DateTime cleanupTimingStart = System.DateTime.Now;
 
             // The match is non-greedy, so "{{7}} and {{8}}" becomes two markers instead of one
             // marker spanning the text between them.
-            string reg = @"\{\{.+?}}";
-            string rep = "[[RegexReplaced]]";
-            Regex r = new Regex(reg);
-            string cleanedStr = r.Replace(str, rep);
+            string placeholderPattern = @"\{\{.+?}}";
+            string marker = "[[RegexReplaced]]";
+            Regex placeholderRegex = new Regex(placeholderPattern);
 
-            return (cleanedStr);
+            return (placeholderRegex.Replace(reportText, marker));
         }
 
 
