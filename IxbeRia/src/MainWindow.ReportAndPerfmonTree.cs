@@ -119,7 +119,6 @@ namespace IxbeRia
 
             // Only categories whose names start with "LoadTest:" belong under this node.
             string sqlCategoryNames = string.Format("SELECT CounterCategoryId, CategoryName FROM LoadTestPerformanceCounterCategory WHERE LoadTestRunId = {0} AND CategoryName LIKE 'LoadTest:%'", runId);
-            string connStr = Properties.Settings.Default.sqlConn;
             DataTable tblCategoryNames;
             tts.ExecuteReaderTable(sqlCategoryNames, out tblCategoryNames);
 
@@ -152,7 +151,6 @@ namespace IxbeRia
             tviComputers.Tag = new PerfmonTreeViewItemId(0, -1, false);
 
             string sqlComputers = string.Format("SELECT DISTINCT MachineName FROM LoadTestPerformanceCounterCategory WHERE LoadTestRunId = {0}", runId);
-            string connStr = Properties.Settings.Default.sqlConn;
             DataTable tblComputers;
             tts.ExecuteReaderTable(sqlComputers, out tblComputers);
 
@@ -282,7 +280,6 @@ namespace IxbeRia
                 item.Items.Clear();
             }
 
-            string connStr = Properties.Settings.Default.sqlConn;
             DataTable tblSubNodes;
             tts.ExecuteReaderTable(sqlCmd, out tblSubNodes);
 
@@ -324,7 +321,6 @@ namespace IxbeRia
         {
             string sqlCmd = string.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTSFORRUN, currentlyHighlightedRunId);
 
-            string connStr = Properties.Settings.Default.sqlConn;
             DataTable tblPerfmonCounts;
             tts.ExecuteReaderTable(sqlCmd, out tblPerfmonCounts);
 
@@ -640,8 +636,6 @@ namespace IxbeRia
         string BuildRunDataWithChartTableForReport(ref DataTable table, string tableType)
         {
             //Build the report from the XAML template
-            DateTime buildTableTimingStart = System.DateTime.Now;
-
             StringBuilder reportString = new StringBuilder();
             tsslMessage.Content = string.Format("Building {0} Results Table",tableType);
 
@@ -707,8 +701,6 @@ namespace IxbeRia
         string BuildRunDataWithoutChartTableForReport(ref DataTable table, string tableType)
         {
             //Build the report from the XAML template
-            DateTime buildTableTimingStart = System.DateTime.Now;
-
             StringBuilder reportString = new StringBuilder();
             tsslMessage.Content = string.Format("Building {0} Results Table",tableType);
 
@@ -758,8 +750,6 @@ namespace IxbeRia
 
         string CleanUpExtraContextsInReportString(string reportText)
         {
-            DateTime cleanupTimingStart = System.DateTime.Now;
-
             // The match is non-greedy, so "{{7}} and {{8}}" becomes two markers instead of one
             // marker spanning the text between them.
             string placeholderPattern = @"\{\{.+?}}";
