@@ -167,14 +167,14 @@ namespace ReportingEngine
 
             // On a bulk copy error the counter details are not written, so no sample rows are left
             // without metadata.
-            string retString = WriteSampleDataToDatabase();
-            if (retString != "")
-                return retString;
+            string writeError = WriteSampleDataToDatabase();
+            if (writeError != "")
+                return writeError;
 
             // The staging rows are applied by an update keyed on this run id.
-            retString = WriteCounterInfoDataToDatabase();
-            if (retString != "")
-                return retString;
+            writeError = WriteCounterInfoDataToDatabase();
+            if (writeError != "")
+                return writeError;
 
             string imported = String.Format("Added {0} unique counter instance sets of data: Starting CategoryId={1} Starting CounterId={2} Starting InstanceId={3}",
                 numberOfCountersInFile, this.startingCounterCategoryId, this.startingCounterId, this.startingInstanceId);
@@ -186,14 +186,14 @@ namespace ReportingEngine
 
         private bool AddInstanceToDataTable(int rowId)
         {
-            PerfmonObjectProperties pop = GetNameFromCsvEntry(dataToImport.Rows[rowId][1].ToString());
-            pop.instanceId = (int)dataToImport.Rows[rowId][0];
+            PerfmonObjectProperties perfmonObject = GetNameFromCsvEntry(dataToImport.Rows[rowId][1].ToString());
+            perfmonObject.instanceId = (int)dataToImport.Rows[rowId][0];
 
             // A machine listed in machineList is skipped, not imported.
-            if (this.machineList.Count > 0 && this.machineList.Contains(pop.machineName))
+            if (this.machineList.Count > 0 && this.machineList.Contains(perfmonObject.machineName))
                 return false;
 
-            perfmonObjects.Add(pop);
+            perfmonObjects.Add(perfmonObject);
 
             //Assume only need first interval id value
             int intervalId = GetStartingTestRunIntervalId(startingColumnIndex);
@@ -201,14 +201,14 @@ namespace ReportingEngine
             long nanoSecinS = (long)Math.Pow(10, 9);                //Nanoseconds in a second
             for (int i = startingColumnIndex; i <= endingColumnIndex; i++)
             {
-                double dVal = Convert.ToDouble(dataToImport.Rows[rowId][i]);
+                double sampleValue = Convert.ToDouble(dataToImport.Rows[rowId][i]);
                 // Stored as the value times 10^7, e.g. 12.5 becomes 125000000; fractional parts
                 // beyond 7 digits are truncated.
-                long lVal = (long)(dVal * (long)Math.Pow(10, 7)); //Within C# they measure ticks in 100ns
+                long rawValue = (long)(sampleValue * (long)Math.Pow(10, 7)); //Within C# they measure ticks in 100ns
 
                 // BaseValue is fixed at 10^9 and the counter type at RawFraction for every
                 // imported sample.
-                perfmonSamples.Rows.Add(new object[] { loadTestRunId, intervalId++, dataToImport.Rows[rowId][0], dVal, lVal, nanoSecinS,
+                perfmonSamples.Rows.Add(new object[] { loadTestRunId, intervalId++, dataToImport.Rows[rowId][0], sampleValue, rawValue, nanoSecinS,
                                             0,//No counter frequency when reading the csv file...
                                             0,//No counter frequency when reading the csv file...
                                             GetSystemTimeStampForValues(dataToImport.Columns[i].ColumnName, false),
@@ -230,19 +230,19 @@ namespace ReportingEngine
         private string WriteCounterInfoDataToDatabase()
         {
             string sqlError = "";
-            DataTable dt = new DataTable();
-            dt.Columns.Add("instanceId", Type.GetType("System.Int32"));
-            dt.Columns.Add("machineName", Type.GetType("System.String"));
-            dt.Columns.Add("categoryName", Type.GetType("System.String"));
-            dt.Columns.Add("counterName", Type.GetType("System.String"));
-            dt.Columns.Add("instanceName", Type.GetType("System.String"));
-            dt.Columns.Add("cumulativeValue", Type.GetType("System.Single"));
+            DataTable counterInfoTable = new DataTable();
+            counterInfoTable.Columns.Add("instanceId", Type.GetType("System.Int32"));
+            counterInfoTable.Columns.Add("machineName", Type.GetType("System.String"));
+            counterInfoTable.Columns.Add("categoryName", Type.GetType("System.String"));
+            counterInfoTable.Columns.Add("counterName", Type.GetType("System.String"));
+            counterInfoTable.Columns.Add("instanceName", Type.GetType("System.String"));
+            counterInfoTable.Columns.Add("cumulativeValue", Type.GetType("System.Single"));
             for (int i = 0; i < perfmonObjects.Count; i++)
             {
-                dt.Rows.Add(perfmonObjects[i].ReturnItemsAsArray());
+                counterInfoTable.Rows.Add(perfmonObjects[i].ReturnItemsAsArray());
             }
             // On a bulk copy error the update is not run and the error goes back to the caller.
-            tts.ExecuteSqlBulkCopy("TSL_StagingTableForPerfmonImports", dt, out sqlError);
+            tts.ExecuteSqlBulkCopy("TSL_StagingTableForPerfmonImports", counterInfoTable, out sqlError);
             if (sqlError != "")
                 return sqlError;
             int rowCount;
@@ -260,16 +260,16 @@ namespace ReportingEngine
             using (StreamReader reader = new StreamReader(fileName))
             {
                 //Read heading line in a unique fashion, since its column names need to be unique
-                string CSVLine = reader.ReadLine();
+                string headerLine = reader.ReadLine();
                 //Verify correct start to CSV file is there before attempting import
-                if (!CSVLine.StartsWith("\"(PDH"))
+                if (!headerLine.StartsWith("\"(PDH"))
                 {
                     throw new InvalidDataException(String.Format("CSV Format does not appear to be valid. Starting line is:\r\n\r\n{0}",
-                        CSVLine.Substring(0, Math.Min(128, CSVLine.Length))));
+                        headerLine.Substring(0, Math.Min(128, headerLine.Length))));
                 }
                 // The header row becomes data row 0 with numbered column names, so identical
                 // header text cannot collide as column names.
-                AddFirstDataRowFromCsvLine(ref table, CSVLine.Trim('"'), startingInstanceId);
+                AddFirstDataRowFromCsvLine(ref table, headerLine.Trim('"'), startingInstanceId);
 
                 //read the rest of the data
                 while (reader.Peek() != -1)
@@ -285,19 +285,19 @@ namespace ReportingEngine
             return PivotTable(table, "InstanceId");
         }
 
-        private void AddFirstDataRowFromCsvLine(ref DataTable _table, string CsvFileLineString, int startingIdForColumn)
+        private void AddFirstDataRowFromCsvLine(ref DataTable table, string headerLine, int startingIdForColumn)
         {
-            int colVal = startingIdForColumn;
+            int columnId = startingIdForColumn;
 
             //Use incrementing ids for the column headers; fields are split on the quoted separator,
             //since an instance name such as (0,_Total) holds a comma
-            foreach (string s in CsvFileLineString.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries))
+            foreach (string s in headerLine.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                _table.Columns.Add(colVal.ToString());
-                colVal++;
+                table.Columns.Add(columnId.ToString());
+                columnId++;
             }
 
-            _table.Rows.Add(CsvFileLineString.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries));
+            table.Rows.Add(headerLine.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         DataTable PivotTable(DataTable source, string colZeroName)
@@ -342,8 +342,8 @@ namespace ReportingEngine
         //e.g. from  "InstanceId","\\SERVER01\Process(_Total)\% Processor Time","\\SERVER01\Memory\Page Faults/sec","\\SERVER01\Stops_While_in_GC"
         private PerfmonObjectProperties GetNameFromCsvEntry(string csvEntry)
         {
-            int t, u;
-            PerfmonObjectProperties popNew = new PerfmonObjectProperties();
+            int categoryStart, counterStart;
+            PerfmonObjectProperties perfmonObject = new PerfmonObjectProperties();
 
             //Verify that this is a properly formatted Perfmon CSV header line
             if (!csvEntry.StartsWith(@"\\"))
@@ -359,58 +359,58 @@ namespace ReportingEngine
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }
-            popNew.machineName = csvEntry.Substring(2, iTemp - 2);
-            t = iTemp + 1;
+            perfmonObject.machineName = csvEntry.Substring(2, iTemp - 2);
+            categoryStart = iTemp + 1;
 
             //Get categoryName and advance to next string   e.g. Process(_Total)
-            iTemp = csvEntry.IndexOf(@"\", t);
+            iTemp = csvEntry.IndexOf(@"\", categoryStart);
             if (iTemp == -1)
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }
-            popNew.categoryName = csvEntry.Substring(t, iTemp - t);
-            u = iTemp + 1;
+            perfmonObject.categoryName = csvEntry.Substring(categoryStart, iTemp - categoryStart);
+            counterStart = iTemp + 1;
 
             //Get counterName and advance to next string    e.g. % Process Time or SQLRequestHandleSqlStats
-            iTemp = csvEntry.IndexOf(@"\", u);
+            iTemp = csvEntry.IndexOf(@"\", counterStart);
             if (iTemp != -1)
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }
-            popNew.counterName = csvEntry.Substring(u);
+            perfmonObject.counterName = csvEntry.Substring(counterStart);
 
             //break category down into category and instance...
-            int start = popNew.categoryName.IndexOf("(");
+            int start = perfmonObject.categoryName.IndexOf("(");
             if (start == -1)
             {
-                popNew.instanceName = noInstance;
+                perfmonObject.instanceName = noInstance;
             }
             else
             {
                 // Text between the first "(" and the first ")" is the instance, e.g.
                 // "Process(_Total)" gives category "Process", instance "_Total".
-                int end = popNew.categoryName.IndexOf(")") - (start + 1);
-                popNew.instanceName = popNew.categoryName.Substring(start + 1, end);
-                popNew.categoryName = popNew.categoryName.Substring(0, start);
+                int end = perfmonObject.categoryName.IndexOf(")") - (start + 1);
+                perfmonObject.instanceName = perfmonObject.categoryName.Substring(start + 1, end);
+                perfmonObject.categoryName = perfmonObject.categoryName.Substring(0, start);
 
             }
-            return popNew;
+            return perfmonObject;
         }
 
         //Converts the valueString to a long, and determines if it's between the loadTestStartingDateTime and loadTestEndingDateTime
         private long GetSystemTimeStampForValues(string dateTimeStamp, bool use100nsec)
         {
-            DateTime dt = Convert.ToDateTime(dateTimeStamp);
+            DateTime sampleTime = Convert.ToDateTime(dateTimeStamp);
             // -1 signals the run's window was never loaded; callers treat it as fatal.
             if (loadTestStartingDateTime == DateTime.MinValue || loadTestEndingDateTime == DateTime.MinValue)
                 return -1;
             //e.g. 12/11/2012 20:00 <= 12/11/2012 20:00:05 <= 12/11/2012 20:05:06 
-            if (loadTestStartingDateTime >= dt || loadTestEndingDateTime <= dt)
+            if (loadTestStartingDateTime >= sampleTime || loadTestEndingDateTime <= sampleTime)
                 return 0;
 
             // Local time converted to UTC file time in 100 ns ticks; the non-100ns form is divided
             // by 1000 into ticks of 100 µs.
-            long fileTime = dt.ToFileTime();
+            long fileTime = sampleTime.ToFileTime();
 
             if (use100nsec)    //leave it alone...
                 return fileTime;
@@ -420,16 +420,16 @@ namespace ReportingEngine
 
         private int GetStartingTimeStampColumnIndex()
         {
-            long glVal = 0;
+            long timeStamp = 0;
 
             for (int i = 2; i < dataToImport.Columns.Count; i++)
             {
-                glVal = GetSystemTimeStampForValues(dataToImport.Columns[i].ColumnName, false);
+                timeStamp = GetSystemTimeStampForValues(dataToImport.Columns[i].ColumnName, false);
 
-                if (glVal == -1)
+                if (timeStamp == -1)
                     throw new ArgumentNullException("Invalid Time stamps from the LoadTestRun results");
                 // Columns before index 2 are not timestamps, so the scan starts at 2.
-                if (glVal != 0) //then found the 1st column in the range of the test
+                if (timeStamp != 0) //then found the 1st column in the range of the test
                     return i;
             }
             return 0;
@@ -437,17 +437,17 @@ namespace ReportingEngine
 
         private int GetEndingTimeStampColumnIndex(int startingColumnIndex)
         {
-            long glVal = 0;
+            long timeStamp = 0;
 
             for (int i = startingColumnIndex + 1; i < dataToImport.Columns.Count; i++)
             {
-                glVal = GetSystemTimeStampForValues(dataToImport.Columns[i].ColumnName, false);
+                timeStamp = GetSystemTimeStampForValues(dataToImport.Columns[i].ColumnName, false);
 
-                if (glVal == -1)
+                if (timeStamp == -1)
                     throw new ArgumentNullException("Invalid Time stamps from the LoadTestRun results");
                 // Stops at the first column outside the window, so in-range samples after a gap
                 // are ignored.
-                if (glVal == 0) //then just found the 1st value outside the range of the test
+                if (timeStamp == 0) //then just found the 1st value outside the range of the test
                     return i - 1;
             }
             //Couldn't find later time for interval, so use entire list, return max index
