@@ -131,7 +131,7 @@ namespace ReportingEngine
                 return sErr;
             }
 
-            //Find first interval value greater then loadTestStartingDateTime
+            //Find first interval value greater than loadTestStartingDateTime
             startingColumnIndex = GetStartingTimeStampColumnIndex();
 
             // Zero means no sample column falls strictly inside the run window; real starting
@@ -145,7 +145,7 @@ namespace ReportingEngine
                 return sErr;
             }
 
-            //Find last interval value less then loadTestEndingDateTime
+            //Find last interval value less than loadTestEndingDateTime
             endingColumnIndex = GetEndingTimeStampColumnIndex(startingColumnIndex);
 
             //import new data into datatable...
@@ -397,14 +397,14 @@ namespace ReportingEngine
             return perfmonObject;
         }
 
-        //Converts the valueString to a long, and determines if it's between the loadTestStartingDateTime and loadTestEndingDateTime
+        //Converts the dateTimeStamp to a long, and determines if it's between the loadTestStartingDateTime and loadTestEndingDateTime
         private long GetSystemTimeStampForValues(string dateTimeStamp, bool use100nsec)
         {
             DateTime sampleTime = Convert.ToDateTime(dateTimeStamp);
             // -1 signals the run's window was never loaded; callers treat it as fatal.
             if (loadTestStartingDateTime == DateTime.MinValue || loadTestEndingDateTime == DateTime.MinValue)
                 return -1;
-            //e.g. 12/11/2012 20:00 <= 12/11/2012 20:00:05 <= 12/11/2012 20:05:06 
+            //e.g. 12/11/2012 20:00 < 12/11/2012 20:00:05 < 12/11/2012 20:05:06 
             if (loadTestStartingDateTime >= sampleTime || loadTestEndingDateTime <= sampleTime)
                 return 0;
 
