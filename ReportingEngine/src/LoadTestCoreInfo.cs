@@ -132,10 +132,10 @@ namespace ReportingEngine
             // must have a {0} placeholder.
             string mySqlCmd = string.Format(TSL_ReportingEngine.Sql_GETCORESCORECARDVALUESFORSINGLERUN, this.runId);
             DataTable tmpScorecardItems;
-            TimeSpan ret = mySql.ExecuteReaderTable(mySqlCmd, out tmpScorecardItems);
+            TimeSpan elapsed = mySql.ExecuteReaderTable(mySqlCmd, out tmpScorecardItems);
             // The scorecard is replaced even if the query returns no rows.
             this.scorecardItems = tmpScorecardItems;
-            return ret;
+            return elapsed;
         }
         /// <summary>
         /// Default perfmon machines collection from the Core objects is not very useful for reporting and charting. This function updates the list of machines for which perfmon data is stored so that this instance can be used for charting.
@@ -160,9 +160,9 @@ namespace ReportingEngine
         /// <returns>string containing substitutions inserted.</returns>
         public String UpdateMainReportStringWithValues(String inputString, String startDelimiter = "{{",String endDelimiter = "}}")
         {
-            Dictionary<string, string> tmp = new Dictionary<string, string>();
+            Dictionary<string, string> noTimingInfo = new Dictionary<string, string>();
             // Passes an empty dictionary, so only the core placeholders are replaced.
-            return this.UpdateMainReportStringWithValues(inputString, tmp, startDelimiter, endDelimiter);
+            return this.UpdateMainReportStringWithValues(inputString, noTimingInfo, startDelimiter, endDelimiter);
         }
         public String UpdateMainReportStringWithValues(String inputString, Dictionary<string, string> timingInfo, String startDelimiter = "{{", String endDelimiter = "}}")
         {
@@ -204,13 +204,13 @@ namespace ReportingEngine
         public static string StripUserNameFromAnalysisNotes(string inputString, string startDelimiter = "[", string endDelimiter = "]")
         {
             // The delimiters are searched with culture-sensitive IndexOf; a null input throws.
-            Int32 startDelimeterPos = inputString.IndexOf(startDelimiter);
-            Int32 endDelimeterPos = inputString.IndexOf(endDelimiter);
+            Int32 startDelimiterPos = inputString.IndexOf(startDelimiter);
+            Int32 endDelimiterPos = inputString.IndexOf(endDelimiter);
             // A note is stripped only when it starts with the start delimiter and the end delimiter
             // comes later; "[Ann]ok" gives "ok" and "[Ann]" gives "".
-            if (startDelimeterPos == 0 && endDelimeterPos > startDelimeterPos)
+            if (startDelimiterPos == 0 && endDelimiterPos > startDelimiterPos)
             {
-                return inputString.Substring(endDelimeterPos + 1);
+                return inputString.Substring(endDelimiterPos + 1);
             }
             else
             {
