@@ -34,7 +34,7 @@ namespace ReportingEngine
         /// </summary>
         IsLocalRun = 0x8,
         /// <summary>
-        /// Run contained analysis notes entered at test completion for arbitratry later reference by questions or company analysis engines.
+        /// Run contained analysis notes entered at test completion for arbitrary later reference by questions or company analysis engines.
         /// </summary>
         ContainsAnalysisNotes = 0x10,
         /// <summary>
@@ -95,7 +95,7 @@ namespace ReportingEngine
         public LoadTestCoreInfo Clone()
         {
             // The copy shares the dictionaries, collections and scorecard table with this
-            // instance, and analysisNotes is the only text that is not copied...
+            // instance; every property is copied.
             return new LoadTestCoreInfo
             {
                 runId = this.runId,
@@ -122,7 +122,7 @@ namespace ReportingEngine
         /// Acquires the core scorecard values for this test run.
         /// </summary>
         /// <param name="sqlConn">the server/database connection string</param>
-        /// <param name="connTimeout">connection retry delay if initial attempt fails</param>
+        /// <param name="connTimeout">connection timeout in seconds</param>
         /// <param name="cmdTimeout">SQL command timeout</param>
         /// <returns>Timespan indicating amount of time it took to run the query.</returns>
         public TimeSpan GetScorecardTable(string sqlConn, Int32 connTimeout, Int32 cmdTimeout)
@@ -141,7 +141,7 @@ namespace ReportingEngine
         /// Default perfmon machines collection from the Core objects is not very useful for reporting and charting. This function updates the list of machines for which perfmon data is stored so that this instance can be used for charting.
         /// </summary>
         /// <param name="sqlConn">the server/database connection string</param>
-        /// <param name="connTimeout">connection retry delay if initial attempt fails</param>
+        /// <param name="connTimeout">connection timeout in seconds</param>
         /// <param name="cmdTimeout">SQL command timeout</param>
         public void UpdatePerfmonMachinesList(string sqlConn, Int32 connTimeout, Int32 cmdTimeout)
         {
@@ -156,7 +156,7 @@ namespace ReportingEngine
         /// </summary>
         /// <param name="inputString">string containing sequences to be replaced with core load test values</param>
         /// <param name="startDelimiter">Substitution strings are preceded by a start delimiter, default = '{{'</param>
-        /// <param name="endDelimiter">Substituion strings are followed by end dilimiter, default = '}}'</param>
+        /// <param name="endDelimiter">Substitution strings are followed by end delimiter, default = '}}'</param>
         /// <returns>string containing substitutions inserted.</returns>
         public String UpdateMainReportStringWithValues(String inputString, String startDelimiter = "{{",String endDelimiter = "}}")
         {
@@ -198,8 +198,8 @@ namespace ReportingEngine
         /// Arguments:
         /// </summary>
         /// <param name="inputString">The string that is to be processed, usually the analysisNotes field of a LoadTestCoreInfo instance.</param>
-        /// <param name="startDelimiter">The character string identifing the start of the user name that is to be extracted, defaults to usual value of '['</param>
-        /// <param name="endDelimiter">The character string identifing the end of the user name that is to be extracted, defaults to usual value of ']'</param>
+        /// <param name="startDelimiter">The character string identifying the start of the user name that is to be extracted, defaults to usual value of '['</param>
+        /// <param name="endDelimiter">The character string identifying the end of the user name that is to be extracted, defaults to usual value of ']'</param>
         /// <returns>A string that is equal to the returned analysisNotes field with the problematic user name stripped out.</returns>
         public static string StripUserNameFromAnalysisNotes(string inputString, string startDelimiter = "[", string endDelimiter = "]")
         {
