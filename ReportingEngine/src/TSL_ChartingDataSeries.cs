@@ -16,10 +16,6 @@ namespace ReportingEngine
         // Properties
         //
         public string name { get; set; }
-        /// <summary>
-        /// One plotted series: its counter identity, drawing style, run and instance, statistics
-        /// and interval values.
-        /// </summary>
         public string fullCounterName { get;  set; }
         public string categoryName { get; set; }
         public string counterName { get; set; }
@@ -28,7 +24,7 @@ namespace ReportingEngine
         public int lineWidth { get; set; }
         public int fixedScale { get; set; }
         /// <summary>
-        /// Not set by any code here.
+        /// Not set by the reporting engine; the program sets it to a ChartObjectScale value.
         /// </summary>
         public int chartObjectScale { get; set; }
         public chartSeriesDataType seriesDataType { get; set; }
@@ -88,7 +84,7 @@ namespace ReportingEngine
             return (Math.Pow(10, Math.Floor(Math.Log10(Math.Abs(maxValue)) + 1)));
         }
         /// <summary>
-        /// Shallow copy - allows copys of objects that have no base references to be constructed.
+        /// Shallow copy - allows copies of objects that have no base references to be constructed.
         /// </summary>
         /// <returns>A memberwise copy of this instance.</returns>
         public TSL_ChartingDataSeries ShallowCopy()

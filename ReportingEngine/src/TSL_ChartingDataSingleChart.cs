@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ReportingEngine
 {
     /// <summary>
-    /// /// This class contains all the necessary data to construct a set of TSL_Chart_Objects to represent the same data for multiple machines or instances within a single chart.
+    /// This class contains all the necessary data to construct a set of TSL_Chart_Objects to represent the same data for multiple machines or instances within a single chart.
     /// </summary>
     public class TSL_ChartingDataSingleChart
     {
