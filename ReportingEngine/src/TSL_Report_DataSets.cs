@@ -51,7 +51,7 @@ namespace ReportingEngine
             try
             {
                 // Maps an alias name to its machine list; duplicate alias names throw from Add.
-                Dictionary<string, string> AliasLookupDictionary = new Dictionary<string, string>();
+                Dictionary<string, string> aliasLookup = new Dictionary<string, string>();
 
                 XmlDocument configFile = new XmlDocument();
                 // Load throws XmlException for malformed XML, which is caught below; a missing
@@ -77,15 +77,15 @@ namespace ReportingEngine
                 //
                 //Extract machine alias definitions.
                 //
-                foreach (XmlNode aliasSets in configFile.GetElementsByTagName(machineAliasSet))
+                foreach (XmlNode aliasSet in configFile.GetElementsByTagName(machineAliasSet))
                 {
                     // Only the element whose tag equals machineAliasSet is read, so choosing
                     // another set ignores every other alias definition.
-                    foreach (XmlNode alias in aliasSets.ChildNodes)
+                    foreach (XmlNode alias in aliasSet.ChildNodes)
                     {
                         // Nodes without attributes, such as comments and text, are skipped; an
                         // alias missing name or machineList throws.
-                        if (alias.Attributes != null) AliasLookupDictionary.Add(alias.Attributes["name"].Value, alias.Attributes["machineList"].Value);
+                        if (alias.Attributes != null) aliasLookup.Add(alias.Attributes["name"].Value, alias.Attributes["machineList"].Value);
                     }
                 }
                 //
@@ -102,9 +102,9 @@ namespace ReportingEngine
                 }
                 // SutCounters are read after KeyMetricsCounters, so their charts follow in
                 // DataSetCollectionForCharting.
-                foreach (XmlNode keyMetricCounters in configFile.GetElementsByTagName("SutCounters"))
+                foreach (XmlNode sutCounters in configFile.GetElementsByTagName("SutCounters"))
                 {
-                    foreach (XmlNode counter in keyMetricCounters.ChildNodes)
+                    foreach (XmlNode counter in sutCounters.ChildNodes)
                     {
                         if (counter.Attributes != null && counter.Attributes["enabled"].Value.ToLower() == "true") this.DataSetCollectionForCharting.Add(AddChart(counter, "SutCounters"));
                     }
@@ -124,7 +124,7 @@ namespace ReportingEngine
                             // KeyNotFoundException.
                             if (testRigCounter.Attributes["machineList"].Value.Contains("__"))
                             {
-                                aliasedMachineNameList = AliasLookupDictionary[testRigCounter.Attributes["machineList"].Value];
+                                aliasedMachineNameList = aliasLookup[testRigCounter.Attributes["machineList"].Value];
                             }
                             else
                             {
@@ -173,58 +173,58 @@ namespace ReportingEngine
         /// <summary>
         /// Builds one chart of the given category with a series for each enabled child.
         /// </summary>
-        private TSL_ChartingDataSingleChart AddChart(XmlNode xNode, string chartCategory)
+        private TSL_ChartingDataSingleChart AddChart(XmlNode chartNode, string chartCategory)
         {
-            TSL_ChartingDataSingleChart retChart = new TSL_ChartingDataSingleChart();
-            retChart.chartCategory = chartCategory;
-            foreach (XmlNode machine in xNode.ChildNodes)
+            TSL_ChartingDataSingleChart chart = new TSL_ChartingDataSingleChart();
+            chart.chartCategory = chartCategory;
+            foreach (XmlNode machine in chartNode.ChildNodes)
             {
                 // Disabled or attribute-less children are skipped; an element child with no
                 // enabled attribute throws.
-                if (machine.Attributes != null && machine.Attributes["enabled"].Value.ToLower() == "true") retChart.SingleChartDataCollection.Add(AddSeriesItem(machine));
+                if (machine.Attributes != null && machine.Attributes["enabled"].Value.ToLower() == "true") chart.SingleChartDataCollection.Add(AddSeriesItem(machine));
             }
-            return retChart;
+            return chart;
         }
         /// <summary>
         /// Absent text attributes become empty strings and absent numbers become -1, so -1 means
         /// "not set" for fixedScale and lineWidth.
         /// </summary>
-        private TSL_ChartingDataSeries AddSeriesItem(XmlNode xNode)
+        private TSL_ChartingDataSeries AddSeriesItem(XmlNode seriesNode)
         {
             TSL_ChartingDataSeries newSeriesItem = new TSL_ChartingDataSeries();
-            if (xNode.Attributes["category"] == null)
+            if (seriesNode.Attributes["category"] == null)
             {
                 newSeriesItem.categoryName = "";
             }
             else
             {
-                newSeriesItem.categoryName = xNode.Attributes["category"].Value.Trim();
+                newSeriesItem.categoryName = seriesNode.Attributes["category"].Value.Trim();
             }
-            if (xNode.Attributes["counter"] == null)
+            if (seriesNode.Attributes["counter"] == null)
             {
                 newSeriesItem.counterName = "";
             }
             else
             {
-                newSeriesItem.counterName = xNode.Attributes["counter"].Value.Trim();
+                newSeriesItem.counterName = seriesNode.Attributes["counter"].Value.Trim();
             }
-            if (xNode.Attributes["instance"] == null)
+            if (seriesNode.Attributes["instance"] == null)
             {
                 newSeriesItem.instanceName = "";
             }
             else
             {
-                newSeriesItem.instanceName = xNode.Attributes["instance"].Value.Trim();
+                newSeriesItem.instanceName = seriesNode.Attributes["instance"].Value.Trim();
             }
-            if (xNode.Attributes["machineName"] == null)
+            if (seriesNode.Attributes["machineName"] == null)
             {
                 newSeriesItem.machineName = "";
             }
             else
             {
-                newSeriesItem.machineName = xNode.Attributes["machineName"].Value.Trim();
+                newSeriesItem.machineName = seriesNode.Attributes["machineName"].Value.Trim();
             }
-            if (xNode.Attributes["fixedscale"] == null)
+            if (seriesNode.Attributes["fixedscale"] == null)
             {
                 newSeriesItem.fixedScale = -1;
             }
@@ -232,31 +232,31 @@ namespace ReportingEngine
             {
                 // A value that is not an integer throws FormatException, which the caller's
                 // XmlException handler does not catch.
-                newSeriesItem.fixedScale = Convert.ToInt32(xNode.Attributes["fixedscale"].Value.ToString());
+                newSeriesItem.fixedScale = Convert.ToInt32(seriesNode.Attributes["fixedscale"].Value.ToString());
             }
-            if (xNode.Attributes["lineWidth"] == null)
+            if (seriesNode.Attributes["lineWidth"] == null)
             {
                 newSeriesItem.lineWidth = -1;
             }
             else
             {
-                newSeriesItem.lineWidth = Convert.ToInt32(xNode.Attributes["lineWidth"].Value.ToString());
+                newSeriesItem.lineWidth = Convert.ToInt32(seriesNode.Attributes["lineWidth"].Value.ToString());
             }
             // Without lineColor the series keeps Color.Empty, its default.
-            if (xNode.Attributes["lineColor"] != null)
+            if (seriesNode.Attributes["lineColor"] != null)
             {
-                Color lineColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(xNode.Attributes["lineColor"].Value);
+                Color lineColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(seriesNode.Attributes["lineColor"].Value);
                 newSeriesItem.lineColor = lineColor;
             }
             // A missing or unrecognised chartSeriesDataType, including a case mismatch, falls back
             // to Perfmon.
-            if (xNode.Attributes["chartSeriesDataType"] == null)
+            if (seriesNode.Attributes["chartSeriesDataType"] == null)
             {
                 newSeriesItem.seriesDataType = chartSeriesDataType.Perfmon;
             }
             else
             {
-                switch (xNode.Attributes["chartSeriesDataType"].Value.Trim())
+                switch (seriesNode.Attributes["chartSeriesDataType"].Value.Trim())
                 {
                     case "TestCase":
                         newSeriesItem.seriesDataType = chartSeriesDataType.TestCase;
