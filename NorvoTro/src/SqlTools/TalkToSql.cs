@@ -7,8 +7,9 @@ using System.Data.SqlClient;
 namespace NorvoTro.SqlTools
 {
     /// <summary>
-    /// Runs SQL text against one database. Each call opens its own connection, returns the time it
-    /// took, and lets a failing command's SqlException reach the caller.
+    /// Runs SQL text against one database. Each call opens its own connection and returns the time
+    /// it took (ExecuteReaderStringCollection returns the values instead); a failing command's
+    /// SqlException reaches the caller, except in ExecuteSqlBulkCopy, which returns its message.
     /// </summary>
     public class TalkToSql
     {
@@ -40,10 +41,10 @@ namespace NorvoTro.SqlTools
         {
             DateTime startProcessingTime = DateTime.Now;
             using (SqlConnection conn = OpenConnection())
-            using (SqlCommand myCommand = new SqlCommand(sqlQuery, conn))
+            using (SqlCommand command = new SqlCommand(sqlQuery, conn))
             {
-                myCommand.CommandTimeout = cmdTimeout;
-                action(myCommand);
+                command.CommandTimeout = cmdTimeout;
+                action(command);
             }
             return (DateTime.Now - startProcessingTime);
         }
