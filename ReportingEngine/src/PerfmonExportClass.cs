@@ -24,13 +24,13 @@ namespace ReportingEngine
             // Builds a quoted LIKE pattern matching counters under this machine, e.g. "web1"
             // becomes '\\web1\%'; single quotes are doubled so the name cannot close the SQL
             // literal.
-            string machineIdentifier = String.Format("'\\\\{0}\\%'", (machine ?? "").Replace("'", "''"));
-            string sqlQuery = String.Format(TSL_ReportingEngine.Sql_PERFCOUNTEREXPORTTOCSV, LoadTestRunId, machineIdentifier);
+            string machinePattern = String.Format("'\\\\{0}\\%'", (machine ?? "").Replace("'", "''"));
+            string sqlQuery = String.Format(TSL_ReportingEngine.Sql_PERFCOUNTEREXPORTTOCSV, LoadTestRunId, machinePattern);
             DataTable perfmonResults;
             tts.ExecuteReaderTable(sqlQuery, out perfmonResults);
             // The file name reuses the pattern with backslashes and '%' turned into spaces, so it
             // still carries the surrounding single quotes.
-            string fileName = String.Format("{0}Run{1}-{2}-Perfmon.csv", FolderToStoreResults, LoadTestRunId, machineIdentifier.Replace('\\', ' '));
+            string fileName = String.Format("{0}Run{1}-{2}-Perfmon.csv", FolderToStoreResults, LoadTestRunId, machinePattern.Replace('\\', ' '));
             fileName = fileName.Replace('%', ' ');
             StringBuilder sb = new StringBuilder();
             IEnumerable<string> columnNames = perfmonResults.Columns.Cast<DataColumn>().
@@ -39,23 +39,23 @@ namespace ReportingEngine
             // doubled.
             sb.AppendLine("\"" + string.Join("\",\"", columnNames) + "\"");
 
-            List<string> allColValues = new List<string>();
+            List<string> rowValues = new List<string>();
             int j;
 
             foreach (DataRow row in perfmonResults.Rows)
             {
-                allColValues.Clear();
+                rowValues.Clear();
                 for (j = 0; j < row.ItemArray.Length; j++)
                 {
                     // Column 0 is cast to DateTime and written with the invariant "G" format so
                     // the CSV does not depend on the machine's culture; a null or non-date there
                     // throws.
                     if (j == 0)
-                        allColValues.Add(((DateTime)row.ItemArray[0]).ToString("G", DateTimeFormatInfo.InvariantInfo));
+                        rowValues.Add(((DateTime)row.ItemArray[0]).ToString("G", DateTimeFormatInfo.InvariantInfo));
                     else
-                        allColValues.Add(row.ItemArray[j].ToString());
+                        rowValues.Add(row.ItemArray[j].ToString());
                 }
-                sb.AppendLine("\"" + string.Join("\",\"", allColValues) + "\"");
+                sb.AppendLine("\"" + string.Join("\",\"", rowValues) + "\"");
             }
             File.WriteAllText(fileName, sb.ToString());
 
