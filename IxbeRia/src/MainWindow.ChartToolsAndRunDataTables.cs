@@ -24,9 +24,9 @@ namespace IxbeRia
 {
     public partial class MainWindow : Window
     {
-        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName, bool saveSettingsOnly)
+        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName, bool saveSettingsOnly)
         {
-            ChartSerializer chartSerializer = chart1.Serializer;
+            ChartSerializer chartSerializer = chart.Serializer;
             chartSerializer.IsTemplateMode = false;
 
             // The serializer belongs to the chart, so Content is set on every call; a full save
@@ -47,23 +47,23 @@ namespace IxbeRia
         {
             // The window must hold an element registered under this name; otherwise the cast gives
             // null.
-            System.Windows.Forms.DataVisualization.Charting.Chart chart1 = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            System.Windows.Forms.DataVisualization.Charting.Chart chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            using (MemoryStream mss = new MemoryStream())
+            using (MemoryStream imageStream = new MemoryStream())
             {
-                chart1.SaveImage(mss, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+                chart.SaveImage(imageStream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
                 // The image is read from the start of the stream
-                mss.Position = 0;
+                imageStream.Position = 0;
 
-                BitmapImage bmp = new BitmapImage();
+                BitmapImage bitmap = new BitmapImage();
 
-                bmp.BeginInit();
-                bmp.StreamSource = mss;
-                bmp.EndInit();
+                bitmap.BeginInit();
+                bitmap.StreamSource = imageStream;
+                bitmap.EndInit();
 
                 // The image is placed on the clipboard inside the using block so the stream is
                 // still open while the bitmap reads it.
-                System.Windows.Clipboard.SetImage(bmp);
+                System.Windows.Clipboard.SetImage(bitmap);
 
                 tsslMessage.Content = Msg_TSSL_CHARTCOPIEDTOCLIPBOARD;
             }
@@ -76,25 +76,22 @@ namespace IxbeRia
             listOfSeriesToGroup.Clear();
 
             int idx = 0;
-            String serName = chartObjects[idx].name;
-            String serName_old = serName;
+            String chartTitle = chartObjects[idx].name;
 
             // Groups consecutive entries that share a name into one chart, so chartObjects must be
             // ordered by name and hold at least one entry. For example, names A, A, B build chart
             // A from indexes 0 and 1, then chart B from index 2.
             do
             {
-                if (serName == chartObjects[idx].name)
+                if (chartTitle == chartObjects[idx].name)
                 {
                     listOfSeriesToGroup.Add(idx);
                 }
                 else
                 {
-                    serName_old = serName;
+                    BuildNewChartWithoutLegend(listOfSeriesToGroup, chartTitle, false);
 
-                    BuildNewChartWithoutLegend(listOfSeriesToGroup, serName_old, false);
-
-                    serName = chartObjects[idx].name;
+                    chartTitle = chartObjects[idx].name;
 
                     listOfSeriesToGroup.Clear();
 
@@ -107,49 +104,44 @@ namespace IxbeRia
 
             // The loop only flushes a group when the name changes, so the last group is built
             // here.
-            serName_old = serName;
-            BuildNewChartWithoutLegend(listOfSeriesToGroup, serName_old, false);
+            BuildNewChartWithoutLegend(listOfSeriesToGroup, chartTitle, false);
 
             return DateTime.Now - start;
         }
 
-        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string sConn, ReportingEngine.TSL_ChartingDataSeries obj)
+        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
             try
             { 
-                // Set the path for the database. 
-                string connString = sConn;
-
                 // Formulate the commands to run.
-                string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, obj.runId, obj.instanceId);
+                string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, dataSeries.runId, dataSeries.instanceId);
 
                 using (SqlConnection sqlConn = new SqlConnection(connString))
                 {
                     // Open the SqlConnection.
                     sqlConn.Open();
 
-                    // 4. Populate a new chart with the resulting rich dataset.
+                    // Populate a new chart with the resulting rich dataset.
                     using (SqlCommand command = new SqlCommand(cmdString, sqlConn))
                     {
                         SqlDataReader reader;
-                        DataTable dt = new DataTable();
 
                         reader = command.ExecuteReader();
 
-                        chart1.DataBindTable(reader, "Test Time");
+                        chart.DataBindTable(reader, "Test Time");
                     }
                 }
 
                 {
                     // DataBindTable appends the new series at the end, so the last index is the
                     // series just bound.
-                    int idx = chart1.Series.Count - 1;
+                    int idx = chart.Series.Count - 1;
 
-                    chart1.Series[idx].ChartType = SeriesChartType.Bar;
+                    chart.Series[idx].ChartType = SeriesChartType.Bar;
                     // The series is renamed before the histogram is built, because CreateHistogram
                     // looks the series up by this runId_name value, for example "12_CPU".
-                    chart1.Series[idx].Name = String.Format("{0}_{1}", obj.runId, obj.name);
-                    chart1.Series[idx].Color = obj.lineColor;
+                    chart.Series[idx].Name = String.Format("{0}_{1}", dataSeries.runId, dataSeries.name);
+                    chart.Series[idx].Color = dataSeries.lineColor;
 
                     {
                         HistogramChartHelper histHelp = new HistogramChartHelper();
@@ -157,7 +149,7 @@ namespace IxbeRia
                         histHelp.ShowPercentOnSecondaryYAxis = false;
                         histHelp.SegmentIntervalWidth = SegmentIntervalWidth;
 
-                        histHelp.CreateHistogram(chart1, chart1.Series[idx].Name, obj.name);
+                        histHelp.CreateHistogram(chart, chart.Series[idx].Name, dataSeries.name);
                     }
                 }
             }
@@ -167,45 +159,41 @@ namespace IxbeRia
             }
         }
 
-        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string sConn, ReportingEngine.TSL_ChartingDataSeries obj)
+        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
-            // Set the path for the database. 
-            string connString = sConn;
-
             // Formulate the commands to run.
-            string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, obj.runId, obj.instanceId);
+            string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, dataSeries.runId, dataSeries.instanceId);
 
             using (SqlConnection sqlConn = new SqlConnection(connString))
             {
                 // Open the SqlConnection.
                 sqlConn.Open();
 
-                // 4. Populate a new chart with the resulting rich dataset.
+                // Populate a new chart with the resulting rich dataset.
                 using (SqlCommand command = new SqlCommand(cmdString, sqlConn))
                 {
                     SqlDataReader reader;
-                    DataTable dt = new DataTable();
 
                     reader = command.ExecuteReader();
 
-                    chart1.DataBindTable(reader, "Test Time");
+                    chart.DataBindTable(reader, "Test Time");
                 }
             }
 
             {
-                int idx = chart1.Series.Count - 1;
+                int idx = chart.Series.Count - 1;
 
                 // BoxPlot draws the box and whiskers from the data of the series named in
                 // BoxPlotSeries.
-                chart1.Series[idx].ChartType = SeriesChartType.BoxPlot;
-                chart1.Series[idx]["BoxPlotSeries"] = chart1.Series[idx].Name;
+                chart.Series[idx].ChartType = SeriesChartType.BoxPlot;
+                chart.Series[idx]["BoxPlotSeries"] = chart.Series[idx].Name;
                 // Whiskers reach the 5th and 95th percentiles, and the box spans the 30th to 70th
                 // percentiles.
-                chart1.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
-                chart1.Series[idx]["BoxPlotPercentile"] = "30";
-                chart1.Series[idx]["BoxPlotShowAverage"] = "true";
-                chart1.Series[idx]["BoxPlotShowMedian"] = "true";
-                chart1.Series[idx]["BoxPlotShowUnusualValues"] = "true";
+                chart.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
+                chart.Series[idx]["BoxPlotPercentile"] = "30";
+                chart.Series[idx]["BoxPlotShowAverage"] = "true";
+                chart.Series[idx]["BoxPlotShowMedian"] = "true";
+                chart.Series[idx]["BoxPlotShowUnusualValues"] = "true";
             }
         }
 
