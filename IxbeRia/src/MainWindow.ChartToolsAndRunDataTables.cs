@@ -205,23 +205,23 @@ namespace IxbeRia
         /// <summary>
         /// The ribbon tabs and the database information button are switched together.
         /// </summary>
-        void SetTabAvailability(bool IsEnabled)
+        void SetTabAvailability(bool isEnabled)
         {
-            this.RibbonTabHome.IsEnabled = IsEnabled;
-            this.RibbonTabTables.IsEnabled = IsEnabled;
-            this.RibbonTabCharts.IsEnabled = IsEnabled;
-            this.btnDatabaseInformation.IsEnabled = IsEnabled;
+            this.RibbonTabHome.IsEnabled = isEnabled;
+            this.RibbonTabTables.IsEnabled = isEnabled;
+            this.RibbonTabCharts.IsEnabled = isEnabled;
+            this.btnDatabaseInformation.IsEnabled = isEnabled;
         }
 
         void InstallSqlCodeOnDatabase()
         {
             String dbNameUsed;
-            TimeSpan dur = re.UpdateReportingEngine(out dbNameUsed);
+            TimeSpan duration = re.UpdateReportingEngine(out dbNameUsed);
 
             // The range spans the whole document, so the completion message replaces all earlier
             // results.
             TextRange tr = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
-            tr.Text = String.Format(Msg_DATABASEUPDATE_COMPLETED, dbNameUsed, dur.TotalSeconds);
+            tr.Text = String.Format(Msg_DATABASEUPDATE_COMPLETED, dbNameUsed, duration.TotalSeconds);
         }
 
         void LoadSampleTemplate()
@@ -261,11 +261,11 @@ namespace IxbeRia
 
         void SaveSampleTemplate()
         {
-            String fileToOpen = tbFileNameForTemplate.Text;
+            String fileToSave = tbFileNameForTemplate.Text;
 
             try
             {
-                File.Delete(fileToOpen);
+                File.Delete(fileToSave);
             }
             catch (IOException ioExc)
             {
@@ -275,7 +275,7 @@ namespace IxbeRia
             // File.OpenWrite does not truncate, so the old file is deleted first; otherwise a
             // shorter save would leave the tail of the previous content after the new text.
             // Deleting a file that does not exist does not throw.
-            using (FileStream fs = File.OpenWrite(fileToOpen))
+            using (FileStream fs = File.OpenWrite(fileToSave))
             {
                 TextRange tr = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
                 if ((String)cbTemplateFileType.SelectionBoxItem == ".rtf")
@@ -289,7 +289,7 @@ namespace IxbeRia
                 }
             }
 
-            tsslMessage.Content = String.Format(Msg_FILESAVED, fileToOpen);
+            tsslMessage.Content = String.Format(Msg_FILESAVED, fileToSave);
         }
 
         String BuildTopTablesDisplayString(String topTablesTemplate)
@@ -308,33 +308,33 @@ namespace IxbeRia
             {
                 String query = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_BIGGESTTABLESBYROWS);
 
-                DataTable dt;
-                System.TimeSpan pass = tts.ExecuteReaderTable(query, out dt);
+                DataTable biggestTables;
+                System.TimeSpan pass = tts.ExecuteReaderTable(query, out biggestTables);
                 AddDebugTimingInfo(pass, "--BuildTopTablesDisplayString  " + query);
 
                 mostRecentSqlQuery = query;
 
                 // Needs at least five rows, with the name in column 0 and the row count in column
                 // 1. Fewer rows throw IndexOutOfRangeException.
-                sb = sb.Replace("{{Table1}}", dt.Rows[0][0].ToString());
-                sb = sb.Replace("{{Table2}}", dt.Rows[1][0].ToString());
-                sb = sb.Replace("{{Table3}}", dt.Rows[2][0].ToString());
-                sb = sb.Replace("{{Table4}}", dt.Rows[3][0].ToString());
-                sb = sb.Replace("{{Table5}}", dt.Rows[4][0].ToString());
+                sb = sb.Replace("{{Table1}}", biggestTables.Rows[0][0].ToString());
+                sb = sb.Replace("{{Table2}}", biggestTables.Rows[1][0].ToString());
+                sb = sb.Replace("{{Table3}}", biggestTables.Rows[2][0].ToString());
+                sb = sb.Replace("{{Table4}}", biggestTables.Rows[3][0].ToString());
+                sb = sb.Replace("{{Table5}}", biggestTables.Rows[4][0].ToString());
 
                 // N0 adds group separators and no decimals, for example 1234567 becomes
                 // "1,234,567", with separators taken from the current culture.
-                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", dt.Rows[0][1]));
-                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", dt.Rows[1][1]));
-                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", dt.Rows[2][1]));
-                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", dt.Rows[3][1]));
-                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", dt.Rows[4][1]));
+                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", biggestTables.Rows[0][1]));
+                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", biggestTables.Rows[1][1]));
+                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", biggestTables.Rows[2][1]));
+                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", biggestTables.Rows[3][1]));
+                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", biggestTables.Rows[4][1]));
 
                 return sb.ToString();
             }
         }
 
-        void BuildDatabaseInfoDisplayString(DataSet dataSet, String mainTemplateString, String fileRowTemplateString, String topTablesText)
+        void BuildDatabaseInfoDisplayString(DataSet dataSet, String mainTemplatePath, String fileRowTemplatePath, String topTablesText)
         {
             // Expects exactly six result sets in this order: 0 server info, 1 drive free space, 2
             // database properties, 3 database files, 4 tempdb properties, 5 tempdb files. Any
@@ -345,7 +345,7 @@ namespace IxbeRia
                 StringBuilder statusBuilder = new StringBuilder();
 
                 // Read the entire main template file
-                using (StreamReader streamReader = new StreamReader(mainTemplateString))
+                using (StreamReader streamReader = new StreamReader(mainTemplatePath))
                 {
                     sb = new StringBuilder(streamReader.ReadToEnd());
                 }
@@ -389,10 +389,10 @@ namespace IxbeRia
                 sb = sb.Replace("{{TempDBInfoStatus}}", dataSet.Tables[4].Rows[0][5].ToString().Replace(",", "\r\n"));
 
                 {
-                    string fileEntryString = "";
-                    using (StreamReader streamReader = new StreamReader(fileRowTemplateString))
+                    string fileEntryTemplate = "";
+                    using (StreamReader streamReader = new StreamReader(fileRowTemplatePath))
                     {
-                        fileEntryString = streamReader.ReadToEnd();
+                        fileEntryTemplate = streamReader.ReadToEnd();
                     }
 
                     // Database file entries
@@ -403,7 +403,7 @@ namespace IxbeRia
 
                         for (int i = 0; i < dataSet.Tables[3].Rows.Count; i++)
                         {
-                            StringBuilder newFileEntry = new StringBuilder(fileEntryString);
+                            StringBuilder newFileEntry = new StringBuilder(fileEntryTemplate);
 
                             newFileEntry = newFileEntry.Replace("{{DBInfoFileName}}", dataSet.Tables[3].Rows[i][0].ToString());
                             newFileEntry = newFileEntry.Replace("{{DBIfileId}}", dataSet.Tables[3].Rows[i][1].ToString());
@@ -426,7 +426,7 @@ namespace IxbeRia
 
                         for (int i = 0; i < dataSet.Tables[5].Rows.Count; i++)
                         {
-                            StringBuilder newFileEntry = new StringBuilder(fileEntryString);
+                            StringBuilder newFileEntry = new StringBuilder(fileEntryTemplate);
 
                             newFileEntry = newFileEntry.Replace("{{DBInfoFileName}}", dataSet.Tables[5].Rows[i][0].ToString());
                             newFileEntry = newFileEntry.Replace("{{DBIfileId}}", dataSet.Tables[5].Rows[i][1].ToString());
@@ -938,8 +938,8 @@ namespace IxbeRia
                 // XDocument.ToString leaves out the XML declaration, so it is written back
                 // separately on its own line. On a parse error the message is shown and an empty
                 // string is returned.
-                XDocument lXML = XDocument.Parse(inputString);
-                stringFormatted = (lXML.Declaration == null ? "" : lXML.Declaration.ToString() + "\n") + lXML.ToString(SaveOptions.None);
+                XDocument document = XDocument.Parse(inputString);
+                stringFormatted = (document.Declaration == null ? "" : document.Declaration.ToString() + "\n") + document.ToString(SaveOptions.None);
             }
             catch (System.Xml.XmlException xmlExc)
             {
