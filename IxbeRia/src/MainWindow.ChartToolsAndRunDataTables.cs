@@ -558,7 +558,6 @@ namespace IxbeRia
 
             int numRowsReturned = 0;
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
             {
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_TRANSACTIONRESULTS_GROUPEDBYNAME,
                     currentlyHighlightedRunId,
@@ -569,15 +568,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable _table;
+                    DataTable resultsTable;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -602,7 +601,6 @@ namespace IxbeRia
             bool useIntervals = (bool)btnToggleUseIntervals.IsChecked;
             int numRowsReturned = 0;
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
             {
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_PAGERESULTS_GROUPEDBYNAME,
                                                         currentlyHighlightedRunId,
@@ -613,15 +611,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable _table;
+                    DataTable resultsTable;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -643,16 +641,16 @@ namespace IxbeRia
 
             // The procedure lists the counters whose name contains the name filter.
             string queryString = Sql_SUMMARY_PERFMONCOUNTERS;
-            DataTable _table = new DataTable();
+            DataTable countersTable = new DataTable();
             DateTime startProcessingTime = DateTime.Now;
             using (SqlConnection conn = new SqlConnection(re.sqlConn))
             {
                 conn.Open();
-                SqlCommand myCommand = new SqlCommand(queryString, conn);
-                myCommand.CommandTimeout = re.cmdTimeout;
-                myCommand.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
-                myCommand.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
-                _table.Load(myCommand.ExecuteReader());
+                SqlCommand command = new SqlCommand(queryString, conn);
+                command.CommandTimeout = re.cmdTimeout;
+                command.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
+                command.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
+                countersTable.Load(command.ExecuteReader());
             }
             System.TimeSpan pass = DateTime.Now - startProcessingTime;
 
@@ -660,11 +658,11 @@ namespace IxbeRia
 
             mostRecentSqlQuery = queryString;
 
-            dgRunResults.ItemsSource = _table.AsDataView();
+            dgRunResults.ItemsSource = countersTable.AsDataView();
 
             Cursor = oldCursor;
 
-            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, _table.Rows.Count);
+            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, countersTable.Rows.Count);
 
             CopyRunResultsTableToClipboard();
         }
@@ -672,7 +670,7 @@ namespace IxbeRia
         /// <summary>
         /// Execute the current Generate operation
         /// </summary>
-        void GenerateRunData(string sqlQuery, ref DataTable _table, bool addToReport, string columnName)
+        void GenerateRunData(string sqlQuery, ref DataTable resultsTable, bool addToReport, string columnName)
         {
             System.Windows.Input.Cursor oldCursor = Cursor;
 
@@ -698,7 +696,7 @@ namespace IxbeRia
                 {
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
                     // The ref table passed in is replaced by the new result, not filled.
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     AddDebugTimingInfo(pass, "--GenerateRunData  " + queryString);
 
@@ -707,9 +705,9 @@ namespace IxbeRia
                     // When adding to a report, the grid keeps its current contents and only the
                     // returned table changes.
                     if (!addToReport)
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -769,11 +767,11 @@ namespace IxbeRia
             else
                 re.GetConstantLoadIntervals(out intervalList, currentlyHighlightedRunId);
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
+            // Populate a new data table as we create a select cmd for each interval and join them in a new table.
             {
-                DataTable _table = new DataTable();
+                DataTable intervalTable = new DataTable();
                 {
-                    bool firstColumn = true;
+                    bool firstInterval = true;
 
                     for (int idx = 0; idx < intervalList.Count; idx++)
                     {
@@ -793,20 +791,20 @@ namespace IxbeRia
                             Properties.Settings.Default.numTopSlowest);
 
                         // Create and fill a data table
-                        DataTable addTable;
+                        DataTable intervalResults;
 
                         SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                        System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out addTable);
+                        System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out intervalResults);
 
                         mostRecentSqlQuery = queryString;
 
                         // The first interval's result defines the id and name rows; ids that only
                         // later intervals return are added by AddColumnsToExistingTable, so a first
                         // interval without rows (warm-up left out) still shows the later ones.
-                        if (firstColumn)
+                        if (firstInterval)
                         {
-                            AddNameColumnsToExistingTable(ref addTable, ref _table, "Name", columnName);
-                            firstColumn = false;
+                            AddNameColumnsToExistingTable(ref intervalResults, ref intervalTable, "Name", columnName);
+                            firstInterval = false;
                         }
 
                         {
@@ -819,15 +817,15 @@ namespace IxbeRia
                                 currInterval[2],
                                 currInterval[0],
                                 currInterval[1],
-                                (string)intervalColumnSelectedValue.SelectedValue.ToString());
+                                intervalColumnSelectedValue.SelectedValue.ToString());
 
-                            AddColumnsToExistingTable(ref addTable, ref _table, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
+                            AddColumnsToExistingTable(ref intervalResults, ref intervalTable, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
                         }
                     }
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = intervalTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = intervalTable.Rows.Count;
                 }
             }
 
@@ -835,7 +833,7 @@ namespace IxbeRia
 
             tsslMessage.Content = String.Format("{0} rows returned for {1} values",
                 numRowsReturned,
-                (string)intervalColumnSelectedValue.SelectedValue.ToString());
+                intervalColumnSelectedValue.SelectedValue.ToString());
 
             CopyRunResultsTableToClipboard();
 
@@ -894,13 +892,13 @@ namespace IxbeRia
             }
         }
 
-        int GetRowNumberForEntry(ref DataTable _table, int column, string comparator)
+        int GetRowNumberForEntry(ref DataTable table, int column, string value)
         {
             // Linear scan by string equality that returns the first match, or -1 when nothing
             // matches. Called once per source row, so the cost grows with rows times rows.
-            for (int i = 0; i < _table.Rows.Count; i++)
+            for (int i = 0; i < table.Rows.Count; i++)
             {
-                if (_table.Rows[i][column].ToString() == comparator)
+                if (table.Rows[i][column].ToString() == value)
                     return i;
             }
 
