@@ -340,7 +340,7 @@ namespace IxbeRia
         
         private void tvPerfmonCounters_Expanded(object sender, RoutedEventArgs e)  
         {
-            PerfmonNodeExpandedEventHndler((RoutedEventArgs)e);
+            PerfmonNodeExpandedEventHndler(e);
         }
         private void tvPerfmonCounters_Selected(object sender, RoutedEventArgs e)
         {
@@ -385,22 +385,22 @@ namespace IxbeRia
             defaultReportName = string.Format(Msg__FILENAMEFORDBINFO, Properties.Settings.Default.LoadTestDatabaseName);
         }
 
-        private void BuildListOfHighlightedRuns(RunsToRetrieve _runs)
+        private void BuildListOfHighlightedRuns(RunsToRetrieve runsToRetrieve)
         {
             string startDate = "";
             string endDate = "";
 
-            if (_runs == RunsToRetrieve.TodayOnly)
+            if (runsToRetrieve == RunsToRetrieve.TodayOnly)
             {
                 startDate = DateTime.Now.ToShortDateString() + " 00:00:00";
                 endDate = DateTime.Now.AddDays(1).ToShortDateString() + " 00:00:00";
             }
-            else if (_runs == RunsToRetrieve.SelectedDay)
+            else if (runsToRetrieve == RunsToRetrieve.SelectedDay)
             {
                 startDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 00:00:00";
                 endDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 23:59:59";
             }
-            else if (_runs == RunsToRetrieve.SelectedRange)
+            else if (runsToRetrieve == RunsToRetrieve.SelectedRange)
             {
                 startDate = selectedRuns.Min(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 00:00:00";
                 endDate = selectedRuns.Max(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 23:59:59";
