@@ -20,7 +20,7 @@ namespace IxbeRia
         /// </summary>
         private async void LoadCoreTables(bool loadRunList)
         {
-            Cursor crs = this.Cursor;
+            Cursor savedCursor = this.Cursor;
 
             tsslMessage.Content = "Updating the Core Info Table asynchronously.....";
 
@@ -46,7 +46,7 @@ namespace IxbeRia
             this.btnGetRuns.IsEnabled = true;
             this.btnGenerateFiltered.IsEnabled = true;
 
-            this.Cursor = crs;
+            this.Cursor = savedCursor;
         }
     }
 }
