@@ -1,5 +1,3 @@
-using Microsoft.Win32;
-using Xceed.Wpf.Toolkit;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -7,26 +5,20 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Windows;
-using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
-using System.Windows.Media;
 using System.Windows.Forms.DataVisualization.Charting;
-using System.Runtime.InteropServices;
-using System.Windows.Controls;
-using System.Windows.Forms;
 using SqlTools = NorvoTro.SqlTools;
 using ReportGenerator;
-using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
 
 namespace IxbeRia
 {
     public partial class MainWindow : Window
     {
-        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName, bool saveSettingsOnly)
+        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName, bool saveSettingsOnly)
         {
-            ChartSerializer chartSerializer = chart1.Serializer;
+            ChartSerializer chartSerializer = chart.Serializer;
             chartSerializer.IsTemplateMode = false;
 
             // The serializer belongs to the chart, so Content is set on every call; a full save
@@ -47,23 +39,23 @@ namespace IxbeRia
         {
             // The window must hold an element registered under this name; otherwise the cast gives
             // null.
-            System.Windows.Forms.DataVisualization.Charting.Chart chart1 = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            System.Windows.Forms.DataVisualization.Charting.Chart chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            using (MemoryStream mss = new MemoryStream())
+            using (MemoryStream imageStream = new MemoryStream())
             {
-                chart1.SaveImage(mss, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+                chart.SaveImage(imageStream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
                 // The image is read from the start of the stream
-                mss.Position = 0;
+                imageStream.Position = 0;
 
-                BitmapImage bmp = new BitmapImage();
+                BitmapImage bitmap = new BitmapImage();
 
-                bmp.BeginInit();
-                bmp.StreamSource = mss;
-                bmp.EndInit();
+                bitmap.BeginInit();
+                bitmap.StreamSource = imageStream;
+                bitmap.EndInit();
 
                 // The image is placed on the clipboard inside the using block so the stream is
                 // still open while the bitmap reads it.
-                System.Windows.Clipboard.SetImage(bmp);
+                System.Windows.Clipboard.SetImage(bitmap);
 
                 tsslMessage.Content = Msg_TSSL_CHARTCOPIEDTOCLIPBOARD;
             }
@@ -76,25 +68,22 @@ namespace IxbeRia
             listOfSeriesToGroup.Clear();
 
             int idx = 0;
-            String serName = chartObjects[idx].name;
-            String serName_old = serName;
+            String chartTitle = chartObjects[idx].name;
 
             // Groups consecutive entries that share a name into one chart, so chartObjects must be
             // ordered by name and hold at least one entry. For example, names A, A, B build chart
             // A from indexes 0 and 1, then chart B from index 2.
             do
             {
-                if (serName == chartObjects[idx].name)
+                if (chartTitle == chartObjects[idx].name)
                 {
                     listOfSeriesToGroup.Add(idx);
                 }
                 else
                 {
-                    serName_old = serName;
+                    BuildNewChartWithoutLegend(listOfSeriesToGroup, chartTitle, false);
 
-                    BuildNewChartWithoutLegend(listOfSeriesToGroup, serName_old, false);
-
-                    serName = chartObjects[idx].name;
+                    chartTitle = chartObjects[idx].name;
 
                     listOfSeriesToGroup.Clear();
 
@@ -107,49 +96,44 @@ namespace IxbeRia
 
             // The loop only flushes a group when the name changes, so the last group is built
             // here.
-            serName_old = serName;
-            BuildNewChartWithoutLegend(listOfSeriesToGroup, serName_old, false);
+            BuildNewChartWithoutLegend(listOfSeriesToGroup, chartTitle, false);
 
             return DateTime.Now - start;
         }
 
-        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string sConn, ReportingEngine.TSL_ChartingDataSeries obj)
+        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
             try
             { 
-                // Set the path for the database. 
-                string connString = sConn;
-
                 // Formulate the commands to run.
-                string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, obj.runId, obj.instanceId);
+                string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, dataSeries.runId, dataSeries.instanceId);
 
                 using (SqlConnection sqlConn = new SqlConnection(connString))
                 {
                     // Open the SqlConnection.
                     sqlConn.Open();
 
-                    // 4. Populate a new chart with the resulting rich dataset.
+                    // Populate a new chart with the resulting rich dataset.
                     using (SqlCommand command = new SqlCommand(cmdString, sqlConn))
                     {
                         SqlDataReader reader;
-                        DataTable dt = new DataTable();
 
                         reader = command.ExecuteReader();
 
-                        chart1.DataBindTable(reader, "Test Time");
+                        chart.DataBindTable(reader, "Test Time");
                     }
                 }
 
                 {
                     // DataBindTable appends the new series at the end, so the last index is the
                     // series just bound.
-                    int idx = chart1.Series.Count - 1;
+                    int idx = chart.Series.Count - 1;
 
-                    chart1.Series[idx].ChartType = SeriesChartType.Bar;
+                    chart.Series[idx].ChartType = SeriesChartType.Bar;
                     // The series is renamed before the histogram is built, because CreateHistogram
                     // looks the series up by this runId_name value, for example "12_CPU".
-                    chart1.Series[idx].Name = String.Format("{0}_{1}", obj.runId, obj.name);
-                    chart1.Series[idx].Color = obj.lineColor;
+                    chart.Series[idx].Name = String.Format("{0}_{1}", dataSeries.runId, dataSeries.name);
+                    chart.Series[idx].Color = dataSeries.lineColor;
 
                     {
                         HistogramChartHelper histHelp = new HistogramChartHelper();
@@ -157,7 +141,7 @@ namespace IxbeRia
                         histHelp.ShowPercentOnSecondaryYAxis = false;
                         histHelp.SegmentIntervalWidth = SegmentIntervalWidth;
 
-                        histHelp.CreateHistogram(chart1, chart1.Series[idx].Name, obj.name);
+                        histHelp.CreateHistogram(chart, chart.Series[idx].Name, dataSeries.name);
                     }
                 }
             }
@@ -167,45 +151,41 @@ namespace IxbeRia
             }
         }
 
-        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string sConn, ReportingEngine.TSL_ChartingDataSeries obj)
+        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
-            // Set the path for the database. 
-            string connString = sConn;
-
             // Formulate the commands to run.
-            string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, obj.runId, obj.instanceId);
+            string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, dataSeries.runId, dataSeries.instanceId);
 
             using (SqlConnection sqlConn = new SqlConnection(connString))
             {
                 // Open the SqlConnection.
                 sqlConn.Open();
 
-                // 4. Populate a new chart with the resulting rich dataset.
+                // Populate a new chart with the resulting rich dataset.
                 using (SqlCommand command = new SqlCommand(cmdString, sqlConn))
                 {
                     SqlDataReader reader;
-                    DataTable dt = new DataTable();
 
                     reader = command.ExecuteReader();
 
-                    chart1.DataBindTable(reader, "Test Time");
+                    chart.DataBindTable(reader, "Test Time");
                 }
             }
 
             {
-                int idx = chart1.Series.Count - 1;
+                int idx = chart.Series.Count - 1;
 
                 // BoxPlot draws the box and whiskers from the data of the series named in
                 // BoxPlotSeries.
-                chart1.Series[idx].ChartType = SeriesChartType.BoxPlot;
-                chart1.Series[idx]["BoxPlotSeries"] = chart1.Series[idx].Name;
+                chart.Series[idx].ChartType = SeriesChartType.BoxPlot;
+                chart.Series[idx]["BoxPlotSeries"] = chart.Series[idx].Name;
                 // Whiskers reach the 5th and 95th percentiles, and the box spans the 30th to 70th
                 // percentiles.
-                chart1.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
-                chart1.Series[idx]["BoxPlotPercentile"] = "30";
-                chart1.Series[idx]["BoxPlotShowAverage"] = "true";
-                chart1.Series[idx]["BoxPlotShowMedian"] = "true";
-                chart1.Series[idx]["BoxPlotShowUnusualValues"] = "true";
+                chart.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
+                chart.Series[idx]["BoxPlotPercentile"] = "30";
+                chart.Series[idx]["BoxPlotShowAverage"] = "true";
+                chart.Series[idx]["BoxPlotShowMedian"] = "true";
+                chart.Series[idx]["BoxPlotShowUnusualValues"] = "true";
             }
         }
 
@@ -217,23 +197,23 @@ namespace IxbeRia
         /// <summary>
         /// The ribbon tabs and the database information button are switched together.
         /// </summary>
-        void SetTabAvailability(bool IsEnabled)
+        void SetTabAvailability(bool isEnabled)
         {
-            this.RibbonTabHome.IsEnabled = IsEnabled;
-            this.RibbonTabTables.IsEnabled = IsEnabled;
-            this.RibbonTabCharts.IsEnabled = IsEnabled;
-            this.btnDatabaseInformation.IsEnabled = IsEnabled;
+            this.RibbonTabHome.IsEnabled = isEnabled;
+            this.RibbonTabTables.IsEnabled = isEnabled;
+            this.RibbonTabCharts.IsEnabled = isEnabled;
+            this.btnDatabaseInformation.IsEnabled = isEnabled;
         }
 
         void InstallSqlCodeOnDatabase()
         {
             String dbNameUsed;
-            TimeSpan dur = re.UpdateReportingEngine(out dbNameUsed);
+            TimeSpan duration = re.UpdateReportingEngine(out dbNameUsed);
 
             // The range spans the whole document, so the completion message replaces all earlier
             // results.
             TextRange tr = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
-            tr.Text = String.Format(Msg_DATABASEUPDATE_COMPLETED, dbNameUsed, dur.TotalSeconds);
+            tr.Text = String.Format(Msg_DATABASEUPDATE_COMPLETED, dbNameUsed, duration.TotalSeconds);
         }
 
         void LoadSampleTemplate()
@@ -273,11 +253,11 @@ namespace IxbeRia
 
         void SaveSampleTemplate()
         {
-            String fileToOpen = tbFileNameForTemplate.Text;
+            String fileToSave = tbFileNameForTemplate.Text;
 
             try
             {
-                File.Delete(fileToOpen);
+                File.Delete(fileToSave);
             }
             catch (IOException ioExc)
             {
@@ -287,7 +267,7 @@ namespace IxbeRia
             // File.OpenWrite does not truncate, so the old file is deleted first; otherwise a
             // shorter save would leave the tail of the previous content after the new text.
             // Deleting a file that does not exist does not throw.
-            using (FileStream fs = File.OpenWrite(fileToOpen))
+            using (FileStream fs = File.OpenWrite(fileToSave))
             {
                 TextRange tr = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
                 if ((String)cbTemplateFileType.SelectionBoxItem == ".rtf")
@@ -301,7 +281,7 @@ namespace IxbeRia
                 }
             }
 
-            tsslMessage.Content = String.Format(Msg_FILESAVED, fileToOpen);
+            tsslMessage.Content = String.Format(Msg_FILESAVED, fileToSave);
         }
 
         String BuildTopTablesDisplayString(String topTablesTemplate)
@@ -320,33 +300,33 @@ namespace IxbeRia
             {
                 String query = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_BIGGESTTABLESBYROWS);
 
-                DataTable dt;
-                System.TimeSpan pass = tts.ExecuteReaderTable(query, out dt);
+                DataTable biggestTables;
+                System.TimeSpan pass = tts.ExecuteReaderTable(query, out biggestTables);
                 AddDebugTimingInfo(pass, "--BuildTopTablesDisplayString  " + query);
 
                 mostRecentSqlQuery = query;
 
                 // Needs at least five rows, with the name in column 0 and the row count in column
                 // 1. Fewer rows throw IndexOutOfRangeException.
-                sb = sb.Replace("{{Table1}}", dt.Rows[0][0].ToString());
-                sb = sb.Replace("{{Table2}}", dt.Rows[1][0].ToString());
-                sb = sb.Replace("{{Table3}}", dt.Rows[2][0].ToString());
-                sb = sb.Replace("{{Table4}}", dt.Rows[3][0].ToString());
-                sb = sb.Replace("{{Table5}}", dt.Rows[4][0].ToString());
+                sb = sb.Replace("{{Table1}}", biggestTables.Rows[0][0].ToString());
+                sb = sb.Replace("{{Table2}}", biggestTables.Rows[1][0].ToString());
+                sb = sb.Replace("{{Table3}}", biggestTables.Rows[2][0].ToString());
+                sb = sb.Replace("{{Table4}}", biggestTables.Rows[3][0].ToString());
+                sb = sb.Replace("{{Table5}}", biggestTables.Rows[4][0].ToString());
 
                 // N0 adds group separators and no decimals, for example 1234567 becomes
                 // "1,234,567", with separators taken from the current culture.
-                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", dt.Rows[0][1]));
-                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", dt.Rows[1][1]));
-                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", dt.Rows[2][1]));
-                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", dt.Rows[3][1]));
-                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", dt.Rows[4][1]));
+                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", biggestTables.Rows[0][1]));
+                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", biggestTables.Rows[1][1]));
+                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", biggestTables.Rows[2][1]));
+                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", biggestTables.Rows[3][1]));
+                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", biggestTables.Rows[4][1]));
 
                 return sb.ToString();
             }
         }
 
-        void BuildDatabaseInfoDisplayString(DataSet dataSet, String mainTemplateString, String fileRowTemplateString, String topTablesText)
+        void BuildDatabaseInfoDisplayString(DataSet dataSet, String mainTemplatePath, String fileRowTemplatePath, String topTablesText)
         {
             // Expects exactly six result sets in this order: 0 server info, 1 drive free space, 2
             // database properties, 3 database files, 4 tempdb properties, 5 tempdb files. Any
@@ -357,7 +337,7 @@ namespace IxbeRia
                 StringBuilder statusBuilder = new StringBuilder();
 
                 // Read the entire main template file
-                using (StreamReader streamReader = new StreamReader(mainTemplateString))
+                using (StreamReader streamReader = new StreamReader(mainTemplatePath))
                 {
                     sb = new StringBuilder(streamReader.ReadToEnd());
                 }
@@ -401,10 +381,10 @@ namespace IxbeRia
                 sb = sb.Replace("{{TempDBInfoStatus}}", dataSet.Tables[4].Rows[0][5].ToString().Replace(",", "\r\n"));
 
                 {
-                    string fileEntryString = "";
-                    using (StreamReader streamReader = new StreamReader(fileRowTemplateString))
+                    string fileEntryTemplate = "";
+                    using (StreamReader streamReader = new StreamReader(fileRowTemplatePath))
                     {
-                        fileEntryString = streamReader.ReadToEnd();
+                        fileEntryTemplate = streamReader.ReadToEnd();
                     }
 
                     // Database file entries
@@ -415,7 +395,7 @@ namespace IxbeRia
 
                         for (int i = 0; i < dataSet.Tables[3].Rows.Count; i++)
                         {
-                            StringBuilder newFileEntry = new StringBuilder(fileEntryString);
+                            StringBuilder newFileEntry = new StringBuilder(fileEntryTemplate);
 
                             newFileEntry = newFileEntry.Replace("{{DBInfoFileName}}", dataSet.Tables[3].Rows[i][0].ToString());
                             newFileEntry = newFileEntry.Replace("{{DBIfileId}}", dataSet.Tables[3].Rows[i][1].ToString());
@@ -438,7 +418,7 @@ namespace IxbeRia
 
                         for (int i = 0; i < dataSet.Tables[5].Rows.Count; i++)
                         {
-                            StringBuilder newFileEntry = new StringBuilder(fileEntryString);
+                            StringBuilder newFileEntry = new StringBuilder(fileEntryTemplate);
 
                             newFileEntry = newFileEntry.Replace("{{DBInfoFileName}}", dataSet.Tables[5].Rows[i][0].ToString());
                             newFileEntry = newFileEntry.Replace("{{DBIfileId}}", dataSet.Tables[5].Rows[i][1].ToString());
@@ -570,7 +550,6 @@ namespace IxbeRia
 
             int numRowsReturned = 0;
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
             {
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_TRANSACTIONRESULTS_GROUPEDBYNAME,
                     currentlyHighlightedRunId,
@@ -581,15 +560,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable _table;
+                    DataTable resultsTable;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -614,7 +593,6 @@ namespace IxbeRia
             bool useIntervals = (bool)btnToggleUseIntervals.IsChecked;
             int numRowsReturned = 0;
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
             {
                 string queryString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_PAGERESULTS_GROUPEDBYNAME,
                                                         currentlyHighlightedRunId,
@@ -625,15 +603,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable _table;
+                    DataTable resultsTable;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -655,16 +633,16 @@ namespace IxbeRia
 
             // The procedure lists the counters whose name contains the name filter.
             string queryString = Sql_SUMMARY_PERFMONCOUNTERS;
-            DataTable _table = new DataTable();
+            DataTable countersTable = new DataTable();
             DateTime startProcessingTime = DateTime.Now;
             using (SqlConnection conn = new SqlConnection(re.sqlConn))
             {
                 conn.Open();
-                SqlCommand myCommand = new SqlCommand(queryString, conn);
-                myCommand.CommandTimeout = re.cmdTimeout;
-                myCommand.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
-                myCommand.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
-                _table.Load(myCommand.ExecuteReader());
+                SqlCommand command = new SqlCommand(queryString, conn);
+                command.CommandTimeout = re.cmdTimeout;
+                command.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
+                command.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
+                countersTable.Load(command.ExecuteReader());
             }
             System.TimeSpan pass = DateTime.Now - startProcessingTime;
 
@@ -672,11 +650,11 @@ namespace IxbeRia
 
             mostRecentSqlQuery = queryString;
 
-            dgRunResults.ItemsSource = _table.AsDataView();
+            dgRunResults.ItemsSource = countersTable.AsDataView();
 
             Cursor = oldCursor;
 
-            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, _table.Rows.Count);
+            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, countersTable.Rows.Count);
 
             CopyRunResultsTableToClipboard();
         }
@@ -684,7 +662,7 @@ namespace IxbeRia
         /// <summary>
         /// Execute the current Generate operation
         /// </summary>
-        void GenerateRunData(string sqlQuery, ref DataTable _table, bool addToReport, string columnName)
+        void GenerateRunData(string sqlQuery, ref DataTable resultsTable, bool addToReport, string columnName)
         {
             System.Windows.Input.Cursor oldCursor = Cursor;
 
@@ -710,7 +688,7 @@ namespace IxbeRia
                 {
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
                     // The ref table passed in is replaced by the new result, not filled.
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
 
                     AddDebugTimingInfo(pass, "--GenerateRunData  " + queryString);
 
@@ -719,9 +697,9 @@ namespace IxbeRia
                     // When adding to a report, the grid keeps its current contents and only the
                     // returned table changes.
                     if (!addToReport)
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = resultsTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = resultsTable.Rows.Count;
                 }
             }
 
@@ -781,11 +759,11 @@ namespace IxbeRia
             else
                 re.GetConstantLoadIntervals(out intervalList, currentlyHighlightedRunId);
 
-            // 4. Populate a new data table as we create a select cmd for each instance and join them in a new table.
+            // Populate a new data table as we create a select cmd for each interval and join them in a new table.
             {
-                DataTable _table = new DataTable();
+                DataTable intervalTable = new DataTable();
                 {
-                    bool firstColumn = true;
+                    bool firstInterval = true;
 
                     for (int idx = 0; idx < intervalList.Count; idx++)
                     {
@@ -805,20 +783,20 @@ namespace IxbeRia
                             Properties.Settings.Default.numTopSlowest);
 
                         // Create and fill a data table
-                        DataTable addTable;
+                        DataTable intervalResults;
 
                         SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                        System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out addTable);
+                        System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out intervalResults);
 
                         mostRecentSqlQuery = queryString;
 
                         // The first interval's result defines the id and name rows; ids that only
                         // later intervals return are added by AddColumnsToExistingTable, so a first
                         // interval without rows (warm-up left out) still shows the later ones.
-                        if (firstColumn)
+                        if (firstInterval)
                         {
-                            AddNameColumnsToExistingTable(ref addTable, ref _table, "Name", columnName);
-                            firstColumn = false;
+                            AddNameColumnsToExistingTable(ref intervalResults, ref intervalTable, "Name", columnName);
+                            firstInterval = false;
                         }
 
                         {
@@ -831,15 +809,15 @@ namespace IxbeRia
                                 currInterval[2],
                                 currInterval[0],
                                 currInterval[1],
-                                (string)intervalColumnSelectedValue.SelectedValue.ToString());
+                                intervalColumnSelectedValue.SelectedValue.ToString());
 
-                            AddColumnsToExistingTable(ref addTable, ref _table, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
+                            AddColumnsToExistingTable(ref intervalResults, ref intervalTable, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
                         }
                     }
 
-                    dgRunResults.ItemsSource = _table.AsDataView();
+                    dgRunResults.ItemsSource = intervalTable.AsDataView();
 
-                    numRowsReturned = _table.Rows.Count;
+                    numRowsReturned = intervalTable.Rows.Count;
                 }
             }
 
@@ -847,7 +825,7 @@ namespace IxbeRia
 
             tsslMessage.Content = String.Format("{0} rows returned for {1} values",
                 numRowsReturned,
-                (string)intervalColumnSelectedValue.SelectedValue.ToString());
+                intervalColumnSelectedValue.SelectedValue.ToString());
 
             CopyRunResultsTableToClipboard();
 
@@ -906,13 +884,13 @@ namespace IxbeRia
             }
         }
 
-        int GetRowNumberForEntry(ref DataTable _table, int column, string comparator)
+        int GetRowNumberForEntry(ref DataTable table, int column, string value)
         {
             // Linear scan by string equality that returns the first match, or -1 when nothing
             // matches. Called once per source row, so the cost grows with rows times rows.
-            for (int i = 0; i < _table.Rows.Count; i++)
+            for (int i = 0; i < table.Rows.Count; i++)
             {
-                if (_table.Rows[i][column].ToString() == comparator)
+                if (table.Rows[i][column].ToString() == value)
                     return i;
             }
 
@@ -950,8 +928,8 @@ namespace IxbeRia
                 // XDocument.ToString leaves out the XML declaration, so it is written back
                 // separately on its own line. On a parse error the message is shown and an empty
                 // string is returned.
-                XDocument lXML = XDocument.Parse(inputString);
-                stringFormatted = (lXML.Declaration == null ? "" : lXML.Declaration.ToString() + "\n") + lXML.ToString(SaveOptions.None);
+                XDocument document = XDocument.Parse(inputString);
+                stringFormatted = (document.Declaration == null ? "" : document.Declaration.ToString() + "\n") + document.ToString(SaveOptions.None);
             }
             catch (System.Xml.XmlException xmlExc)
             {

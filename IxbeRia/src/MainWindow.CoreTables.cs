@@ -1,14 +1,5 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
-using System.Data.SqlClient;
-using System.Windows.Interop;
-using WPF = System.Windows.Controls;
-using System.Security.Cryptography;
-using System.Windows.Threading;
-using Microsoft.Win32;
 
 namespace IxbeRia
 {
@@ -20,7 +11,7 @@ namespace IxbeRia
         /// </summary>
         private async void LoadCoreTables(bool loadRunList)
         {
-            Cursor crs = this.Cursor;
+            Cursor savedCursor = this.Cursor;
 
             tsslMessage.Content = "Updating the Core Info Table asynchronously.....";
 
@@ -46,7 +37,7 @@ namespace IxbeRia
             this.btnGetRuns.IsEnabled = true;
             this.btnGenerateFiltered.IsEnabled = true;
 
-            this.Cursor = crs;
+            this.Cursor = savedCursor;
         }
     }
 }

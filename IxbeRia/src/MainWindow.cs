@@ -4,28 +4,13 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
-using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Printing;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Ribbon;
 using System.Windows.Documents;
-using System.Windows.Forms.DataVisualization.Charting;
-using System.Windows.Media;
-using NorvoTro;
-using NorvoTro.SqlTools;
-using IxbeRia.Properties;
-using System.Xml.XPath;
-using Xceed.Wpf.Toolkit.PropertyGrid;
 using ReportingEngine;
-
-using System.Windows.Xps;
-
-using ReportGenerator;
-using System.Windows.Xps.Packaging;
 
 namespace IxbeRia
 {
@@ -340,7 +325,7 @@ namespace IxbeRia
         
         private void tvPerfmonCounters_Expanded(object sender, RoutedEventArgs e)  
         {
-            PerfmonNodeExpandedEventHndler((RoutedEventArgs)e);
+            PerfmonNodeExpandedEventHndler(e);
         }
         private void tvPerfmonCounters_Selected(object sender, RoutedEventArgs e)
         {
@@ -385,22 +370,22 @@ namespace IxbeRia
             defaultReportName = string.Format(Msg__FILENAMEFORDBINFO, Properties.Settings.Default.LoadTestDatabaseName);
         }
 
-        private void BuildListOfHighlightedRuns(RunsToRetrieve _runs)
+        private void BuildListOfHighlightedRuns(RunsToRetrieve runsToRetrieve)
         {
             string startDate = "";
             string endDate = "";
 
-            if (_runs == RunsToRetrieve.TodayOnly)
+            if (runsToRetrieve == RunsToRetrieve.TodayOnly)
             {
                 startDate = DateTime.Now.ToShortDateString() + " 00:00:00";
                 endDate = DateTime.Now.AddDays(1).ToShortDateString() + " 00:00:00";
             }
-            else if (_runs == RunsToRetrieve.SelectedDay)
+            else if (runsToRetrieve == RunsToRetrieve.SelectedDay)
             {
                 startDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 00:00:00";
                 endDate = re.listOfRuns[currentlyHighlightedRunId].startTime.ToShortDateString() + " 23:59:59";
             }
-            else if (_runs == RunsToRetrieve.SelectedRange)
+            else if (runsToRetrieve == RunsToRetrieve.SelectedRange)
             {
                 startDate = selectedRuns.Min(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 00:00:00";
                 endDate = selectedRuns.Max(runId => re.listOfRuns[runId].startTime).ToShortDateString() + " 23:59:59";
