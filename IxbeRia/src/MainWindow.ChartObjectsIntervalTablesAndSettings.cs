@@ -231,7 +231,6 @@ namespace IxbeRia
 
 
             DataTable currCounterObjs;
-            var sCn = Properties.Settings.Default.sqlConn;
 
             // Uses the shared tts field, unlike the interval methods, which open their own
             // TalkToSql on re.sqlConn.
@@ -254,7 +253,6 @@ namespace IxbeRia
                 , EscapeSqlLiteral(categoryName), EscapeSqlLiteral(counterName), EscapeSqlLiteral(instanceName));
 
             DataTable currCounterObjs;
-            var sCn = Properties.Settings.Default.sqlConn;
             tts.ExecuteReaderTable(sql, out currCounterObjs);
             mostRecentSqlQuery = sql;
             _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjs table
@@ -272,7 +270,6 @@ namespace IxbeRia
                 , EscapeSqlLiteral(categoryName), EscapeSqlLiteral(counterName), EscapeSqlLiteral(instanceName));
 
             DataTable currCounterObjs;
-            var sCn = Properties.Settings.Default.sqlConn;
             tts.ExecuteReaderTable(sql, out currCounterObjs);
             mostRecentSqlQuery = sql;
             _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjs table
@@ -320,7 +317,7 @@ namespace IxbeRia
                 // Only the text "false" (any case) gives scale 0; every other value, including
                 // empty, gives 100.
                 currChartObject.chartObjectScale =
-                    _chartObjectsTable.Rows[x][9].ToString().ToLower() == "false" ? 0 : 100;
+                    _chartObjectsTable.Rows[x][9].ToString().ToLower() == "false" ? ChartObjectScale.Absolute : ChartObjectScale.Percent;
 
                 // The sample rate comes from the run this row belongs to, not the highlighted run,
                 // so rows from other runs need their own entry in listOfRuns.
