@@ -49,7 +49,7 @@ namespace IxbeRia
         /// </summary>
         private void GetChartObjectsFromXmlFile()
         {
-            var startTime = System.DateTime.Now; // Used to track effeciency of this proc
+            var startTime = System.DateTime.Now; // Used to track efficiency of this proc
             var machineAliasSwitcher = new Dictionary<string, string>();
 
             // A new table, not a cleared one, so rows from a previous run or file never survive
@@ -238,7 +238,7 @@ namespace IxbeRia
             mostRecentSqlQuery = sqlMnfow;
             // Merge appends the rows. Any result column the table lacks is added under DataTable's
             // default schema handling.
-            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjs table
+            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjectsTable
         }
 
         #endregion
@@ -255,7 +255,7 @@ namespace IxbeRia
             DataTable currCounterObjs;
             tts.ExecuteReaderTable(sql, out currCounterObjs);
             mostRecentSqlQuery = sql;
-            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjs table
+            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjectsTable
         }
 
         #endregion
@@ -272,7 +272,7 @@ namespace IxbeRia
             DataTable currCounterObjs;
             tts.ExecuteReaderTable(sql, out currCounterObjs);
             mostRecentSqlQuery = sql;
-            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjs table
+            _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjectsTable
         }
 
         #endregion
@@ -285,7 +285,7 @@ namespace IxbeRia
         /// </summary>
         private TimeSpan AddChartObjectsToSeriesSets()
         {
-            var startTime = System.DateTime.Now; // Used to track effeciency of this proc
+            var startTime = System.DateTime.Now; // Used to track efficiency of this proc
 
             ClearChartObjectList(); // Get rid of any existing chart objects
 
@@ -569,7 +569,7 @@ namespace IxbeRia
                 rtbResults.Document.Blocks.Add(spacerParagraph);
             }
 
-            // Add the line to show transactions are done
+            // Add the line to show pages are done
             rtbResults.Document.Blocks.Add(TSL_ReportGenerator.AddSeparatorLineToReport().Blocks.FirstBlock);
             rtbResults.UpdateLayout();
         }
@@ -641,7 +641,7 @@ namespace IxbeRia
                 rtbResults.Document.Blocks.Add(xamlTable.Blocks.FirstBlock);
             }
 
-            // Add the line to show transactions are done
+            // Add the line to show perfmon counters are done
             rtbResults.Document.Blocks.Add(TSL_ReportGenerator.AddSeparatorLineToReport().Blocks.FirstBlock);
             rtbResults.UpdateLayout();
         }
