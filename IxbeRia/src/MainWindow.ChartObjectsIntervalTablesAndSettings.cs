@@ -50,7 +50,7 @@ namespace IxbeRia
         private void GetChartObjectsFromXmlFile()
         {
             var startTime = System.DateTime.Now; // Used to track efficiency of this proc
-            var machineAliasSwitcher = new Dictionary<string, string>();
+            var machineListByAlias = new Dictionary<string, string>();
 
             // A new table, not a cleared one, so rows from a previous run or file never survive
             // into this one.
@@ -92,7 +92,7 @@ namespace IxbeRia
                     // name may appear once in the chosen alias set.
                     foreach (XmlNode machineAlias in machineAliasNode.ChildNodes)
                         if (machineAlias.Attributes != null)
-                            machineAliasSwitcher.Add(machineAlias.Attributes["name"].Value,
+                            machineListByAlias.Add(machineAlias.Attributes["name"].Value,
                                 machineAlias.Attributes["machineList"].Value);
                 }
 
@@ -122,8 +122,8 @@ namespace IxbeRia
                             // KeyNotFoundException. Either way the result goes straight into SQL
                             // IN (...), so it must already be quoted and comma-separated, e.g.
                             // 'WEB01','WEB02'.
-                            var computerlist = counterNode.Attributes["machineList"].Value.Contains("__")
-                                ? machineAliasSwitcher[counterNode.Attributes["machineList"].Value]
+                            var machineList = counterNode.Attributes["machineList"].Value.Contains("__")
+                                ? machineListByAlias[counterNode.Attributes["machineList"].Value]
                                 : counterNode.Attributes["machineList"].Value;
 
                             AddMachineChartObjectsToTable(
@@ -131,18 +131,18 @@ namespace IxbeRia
                                 , counterNode.Attributes["category"].Value
                                 , counterNode.Attributes["counter"].Value
                                 , counterNode.Attributes["instance"].Value
-                                , computerlist
+                                , machineList
                                 , counterNode.Attributes["fixedscale"].Value
                                 , ChartCategory.SutMachine);
                         }
                 }
-                foreach (XmlNode trcNode in chartObjectFile.GetElementsByTagName("TestRigCounters"))
+                foreach (XmlNode rigCountersNode in chartObjectFile.GetElementsByTagName("TestRigCounters"))
                 {
-                    foreach (XmlNode counterNode in trcNode.ChildNodes)
+                    foreach (XmlNode counterNode in rigCountersNode.ChildNodes)
                         if (counterNode.Attributes != null && counterNode.Attributes["enabled"].Value.ToLower() == "true")
                         {
-                            var computerlist = counterNode.Attributes["machineList"].Value.Contains("__")
-                                ? machineAliasSwitcher[counterNode.Attributes["machineList"].Value]
+                            var machineList = counterNode.Attributes["machineList"].Value.Contains("__")
+                                ? machineListByAlias[counterNode.Attributes["machineList"].Value]
                                 : counterNode.Attributes["machineList"].Value;
 
                             AddMachineChartObjectsToTable(
@@ -150,7 +150,7 @@ namespace IxbeRia
                                 , counterNode.Attributes["category"].Value
                                 , counterNode.Attributes["counter"].Value
                                 , counterNode.Attributes["instance"].Value
-                                , computerlist
+                                , machineList
                                 , counterNode.Attributes["fixedscale"].Value
                                 , ChartCategory.RigMachine);
                         }
@@ -158,16 +158,16 @@ namespace IxbeRia
                 // A combo set adds rows only when both the set and the individual counter are
                 // enabled. Every counter in a set gets the set's name as its display name, which
                 // puts them all on one chart.
-                foreach (XmlNode cmbNode in chartObjectFile.GetElementsByTagName("ComboChartSets"))
+                foreach (XmlNode comboSetsNode in chartObjectFile.GetElementsByTagName("ComboChartSets"))
                 {
-                    foreach (XmlNode cmbSet in cmbNode.ChildNodes)
-                        if (cmbSet.Attributes != null && cmbSet.Attributes["enabled"].Value.ToLower() == "true")
+                    foreach (XmlNode comboSet in comboSetsNode.ChildNodes)
+                        if (comboSet.Attributes != null && comboSet.Attributes["enabled"].Value.ToLower() == "true")
                         {
-                            var cmbSetName = cmbSet.Attributes["name"].Value;
-                            foreach (XmlNode counterNode in cmbSet.ChildNodes)
+                            var comboSetName = comboSet.Attributes["name"].Value;
+                            foreach (XmlNode counterNode in comboSet.ChildNodes)
                                 if (counterNode.Attributes != null && counterNode.Attributes["enabled"].Value.ToLower() == "true")
                                     AddComboChartObjectsToTable(
-                                        cmbSetName
+                                        comboSetName
                                         , counterNode.Attributes["category"].Value
                                         , counterNode.Attributes["counter"].Value
                                         , counterNode.Attributes["instance"].Value
@@ -201,16 +201,16 @@ namespace IxbeRia
         private void AddMachineChartObjectsToTable(string displayName, string categoryName, string counterName
         , string instanceName, string rigMachineNames, string scale, ChartCategory chartCategory)
         {
-            var sql = @"SELECT '{0} - Rig' AS [ChartName], 'Rig' AS [ChartType], LoadTestRunId ,InstanceId
+            var rigSqlFormat = @"SELECT '{0} - Rig' AS [ChartName], 'Rig' AS [ChartType], LoadTestRunId ,InstanceId
 	            ,CategoryName AS [Category]	,CounterName AS [Counter] ,Instance, MachineName AS [Machine]
 	            ,InstanceName AS [SeriesName], '{1}' AS [fixedScale] FROM MTSL_View_PerfmonInstanceNamesAndIds
                 WHERE LoadTestRunId = {2} AND CategoryName = '{3}' AND CounterName = '{4}' AND Instance LIKE '{5}' AND MachineName IN ({6})";
-            var sqlOrderBy = @"SELECT '{0} - SUT' AS [ChartName], 'Sut' AS [ChartType], LoadTestRunId ,InstanceId
+            var sutSqlFormat = @"SELECT '{0} - SUT' AS [ChartName], 'Sut' AS [ChartType], LoadTestRunId ,InstanceId
                     ,CategoryName AS [Category]	,CounterName AS [Counter] ,Instance, MachineName AS [Machine]
                     ,InstanceName AS [SeriesName], '{1}' AS [fixedScale] FROM MTSL_View_PerfmonInstanceNamesAndIds
                 WHERE LoadTestRunId = {2} AND CategoryName = '{3}' AND CounterName = '{4}' AND Instance LIKE '{5}' AND MachineName IN ({6})
                 ORDER BY [SeriesName] ASC";
-            string sqlMnfow;
+            string sql;
 
             // Escaping has to happen before string.Format puts the values inside quotes. The
             // machine list is left out because it already carries its own quotes.
@@ -221,12 +221,12 @@ namespace IxbeRia
             instanceName = EscapeSqlLiteral(instanceName);
 
             if (chartCategory == ChartCategory.RigMachine)
-                sqlMnfow = string.Format(
-                    sql, displayName, scale, currentlyHighlightedRunId, categoryName, counterName, instanceName,
+                sql = string.Format(
+                    rigSqlFormat, displayName, scale, currentlyHighlightedRunId, categoryName, counterName, instanceName,
                     rigMachineNames);
             else
-                sqlMnfow = string.Format(
-                    sqlOrderBy, displayName, scale, currentlyHighlightedRunId, categoryName, counterName, instanceName,
+                sql = string.Format(
+                    sutSqlFormat, displayName, scale, currentlyHighlightedRunId, categoryName, counterName, instanceName,
                     rigMachineNames);
 
 
@@ -234,8 +234,8 @@ namespace IxbeRia
 
             // Uses the shared tts field, unlike the interval methods, which open their own
             // TalkToSql on re.sqlConn.
-            tts.ExecuteReaderTable(sqlMnfow, out currCounterObjs);
-            mostRecentSqlQuery = sqlMnfow;
+            tts.ExecuteReaderTable(sql, out currCounterObjs);
+            mostRecentSqlQuery = sql;
             // Merge appends the rows. Any result column the table lacks is added under DataTable's
             // default schema handling.
             _chartObjectsTable.Merge(currCounterObjs); // Add the results of this object query to the growing _chartObjectsTable
@@ -290,10 +290,10 @@ namespace IxbeRia
             ClearChartObjectList(); // Get rid of any existing chart objects
 
             var prevChartName = "";
-            for (var x = 0; x < _chartObjectsTable.Rows.Count; x++)
+            for (var rowIndex = 0; rowIndex < _chartObjectsTable.Rows.Count; rowIndex++)
             {
                 var currChartObject = new TSL_ChartingDataSeries();
-                currChartObject.name = _chartObjectsTable.Rows[x][0].ToString();
+                currChartObject.name = _chartObjectsTable.Rows[rowIndex][0].ToString();
 
                 // Reset the plotColor so it will match up with the same color for any charts with the same name
                 // i.e. so Response Time comparison charts have the same color for each run
@@ -303,25 +303,25 @@ namespace IxbeRia
                     currentPlotColor = 0;
                 }
 
-                currChartObject.runId = (int) _chartObjectsTable.Rows[x][2];
-                currChartObject.instanceId = (int) _chartObjectsTable.Rows[x][3];
-                currChartObject.fullCounterName = _chartObjectsTable.Rows[x][8].ToString();
-                currChartObject.name = _chartObjectsTable.Rows[x][0].ToString();
-                currChartObject.machineName = _chartObjectsTable.Rows[x][7].ToString();
-                currChartObject.categoryName = _chartObjectsTable.Rows[x][4].ToString();
-                currChartObject.counterName = _chartObjectsTable.Rows[x][5].ToString();
-                currChartObject.instanceName = _chartObjectsTable.Rows[x][6].ToString();
+                currChartObject.runId = (int) _chartObjectsTable.Rows[rowIndex][2];
+                currChartObject.instanceId = (int) _chartObjectsTable.Rows[rowIndex][3];
+                currChartObject.fullCounterName = _chartObjectsTable.Rows[rowIndex][8].ToString();
+                currChartObject.name = _chartObjectsTable.Rows[rowIndex][0].ToString();
+                currChartObject.machineName = _chartObjectsTable.Rows[rowIndex][7].ToString();
+                currChartObject.categoryName = _chartObjectsTable.Rows[rowIndex][4].ToString();
+                currChartObject.counterName = _chartObjectsTable.Rows[rowIndex][5].ToString();
+                currChartObject.instanceName = _chartObjectsTable.Rows[rowIndex][6].ToString();
                 // The index wraps around. With 5 colors, the seventh series of a chart uses index
                 // 6 % 5 = 1.
                 currChartObject.lineColor = plotColors[currentPlotColor % plotColors.Count];
                 // Only the text "false" (any case) gives scale 0; every other value, including
                 // empty, gives 100.
                 currChartObject.chartObjectScale =
-                    _chartObjectsTable.Rows[x][9].ToString().ToLower() == "false" ? ChartObjectScale.Absolute : ChartObjectScale.Percent;
+                    _chartObjectsTable.Rows[rowIndex][9].ToString().ToLower() == "false" ? ChartObjectScale.Absolute : ChartObjectScale.Percent;
 
                 // The sample rate comes from the run this row belongs to, not the highlighted run,
                 // so rows from other runs need their own entry in listOfRuns.
-                currChartObject.intervalSpan = re.listOfRuns[(int) _chartObjectsTable.Rows[x][2]].sampleRate;
+                currChartObject.intervalSpan = re.listOfRuns[(int) _chartObjectsTable.Rows[rowIndex][2]].sampleRate;
 
                 currentPlotColor++;
 
@@ -401,14 +401,14 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add("Test Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlOutput =
+            var sqlFormat =
                 "EXEC VSLT_prc_Interval_TestResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
                 // The filter box text is escaped because it is placed inside quotes. numTopSlowest
                 // caps the rows each interval returns.
-                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -473,12 +473,12 @@ namespace IxbeRia
             rtbResults.Document.Blocks.Add(
                 "Transaction Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlOutput =
+            var sqlFormat =
                 "EXEC VSLT_prc_Interval_TransactionResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
-                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -540,12 +540,12 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add("Page Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlOutput =
+            var sqlFormat =
                 "EXEC VSLT_prc_Interval_PageResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
-                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -607,14 +607,14 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add(sectionTitle.AddSectionTitleToReport());
 
-            string sqlOutput;
+            string sqlFormat;
 
             if (machineFilter == "")
-                sqlOutput = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
+                sqlFormat = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
                             "\r\n                    , @Category = '{1}', @Counter = '{2}', @Instance = '{3}'" +
                             "\r\n                    , @StartOffset = {4}, @EndOffset = {5}";
             else
-                sqlOutput = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
+                sqlFormat = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
                             "\r\n                    , @Category = '{1}', @Counter = '{2}', @Instance = '{3}'" +
                             "\r\n                    , @StartOffset = {4}, @EndOffset = {5}, @Machine = '{6}'";
 
@@ -622,7 +622,7 @@ namespace IxbeRia
             {
                 // All seven values are always passed. With the shorter template, string.Format
                 // ignores the unused seventh one.
-                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(category),
+                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(category),
                     EscapeSqlLiteral(counter), EscapeSqlLiteral(instance),
                     interval[0], interval[1], EscapeSqlLiteral(machineFilter));
 
@@ -743,8 +743,8 @@ namespace IxbeRia
                     re.UpdateReportingEngine(out returnMessages);
                     // Setting Text on a range spanning the whole document replaces everything
                     // already in the results box.
-                    var wheretoputit = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
-                    wheretoputit.Text = returnMessages;
+                    var resultsRange = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
+                    resultsRange.Text = returnMessages;
                 }
 
                 cantConnectToSql = false;
