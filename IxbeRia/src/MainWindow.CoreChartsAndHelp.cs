@@ -270,8 +270,6 @@ namespace IxbeRia
 
         private void AddCoreTestCaseTableAndChartToReport()
         {
-            DateTime tts_start_time = DateTime.Now;
-
             // Build a temp data table to store LoadTest General information
             DataTable testItems = new DataTable();
             GenerateRunData(TSL_ReportingEngine.Sql_SUMMARY_TESTRESULTS, ref testItems, true, "Test Name");
@@ -321,7 +319,6 @@ namespace IxbeRia
         private TimeSpan GetCoreTestChartObjects(ref DataTable testItems)
         {
             DateTime startTime = DateTime.Now;
-            string connectionString = Properties.Settings.Default.sqlConn;
 
             // Resetting here makes every chart start from the first configured color.
             currentPlotColor = 0;
@@ -383,8 +380,6 @@ namespace IxbeRia
             //only performs a perfmon export if the transaction type exists within the run
             if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsTransactions) == true)
             {
-                DateTime tts_start_time = DateTime.Now;
-
                 GenerateRunData(TSL_ReportingEngine.Sql_SUMMARY_TRANSACTIONRESULTS, ref transactionItems, true, "Transaction Name");
 
                 // Id is dropped before charting because the transaction query keys on
@@ -432,7 +427,6 @@ namespace IxbeRia
         private TimeSpan GetCoreTransactionChartObjects(ref DataTable transactionItems)
         {
             DateTime tts_start_time = DateTime.Now;
-            string connectionString = Properties.Settings.Default.sqlConn;
 
             currentPlotColor = 0;
             for (int transactionsData = 0; transactionsData < transactionItems.Rows.Count; transactionsData++)
@@ -471,7 +465,6 @@ namespace IxbeRia
             //only performs a perfmon export if the page details type exists within the run
             if (re.listOfRuns[currentlyHighlightedRunId].resultTypes.HasFlag(ResultTypesStoredInLoadTest.ContainsPages))
             {
-                DateTime tts_start_time = DateTime.Now;
                 DataTable pageItems = new DataTable();
 
                 GenerateRunData(TSL_ReportingEngine.Sql_SUMMARY_PAGERESULTS, ref pageItems, true, "Page Name");
@@ -511,7 +504,6 @@ namespace IxbeRia
         private TimeSpan GetCorePageChartObjects(ref DataTable pageItems)
         {
             DateTime tts_start_time = DateTime.Now;
-            string connectionString = Properties.Settings.Default.sqlConn;
 
             currentPlotColor = 0;
             for (int pages = 0; pages < pageItems.Rows.Count; pages++)
@@ -556,8 +548,6 @@ namespace IxbeRia
 
         private void AddPerfmonTableAndChartToReport(string chartTitle, int instanceId, int runId)
         {
-            DateTime tts_start_time = DateTime.Now;
-
             DataTable perfmonItems = new DataTable();
             BuildPerfmonTimingChart(ref perfmonItems, chartTitle);
 
@@ -587,7 +577,6 @@ namespace IxbeRia
         private TimeSpan GetCorePerfmonChartObjects(ref DataTable perfmonItems)
         {
             DateTime tts_start_time = DateTime.Now;
-            string connectionString = Properties.Settings.Default.sqlConn;
 
             currentPlotColor = 0;
             for (int perfmonCounter = 0; perfmonCounter < perfmonItems.Rows.Count; perfmonCounter++)
@@ -638,10 +627,9 @@ namespace IxbeRia
         /// </summary>
         private void LoadHelpFile(string helpFileName, string helpFileType)
         {
-            string fileLocation = helpFileName;
             string utfString = "";
 
-            using (StreamReader tr = new StreamReader(fileLocation))
+            using (StreamReader tr = new StreamReader(helpFileName))
             {
                 utfString = tr.ReadToEnd();
             }
