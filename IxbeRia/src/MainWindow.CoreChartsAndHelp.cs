@@ -49,27 +49,27 @@ namespace IxbeRia
                 xmlDoc.Load(Properties.Settings.Default.ExtendedSettingsFileName);
 
                 // retrieve the RibbonBarItemDefaultValues from the XML file
-                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
+                foreach (XmlNode node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
                 {
-                    switch (Node.Attributes["Name"].Value)
+                    switch (node.Attributes["Name"].Value)
                     {
                         case "cbNameFilterSelectedValue":
-                            cbNameFilterSelectedValue.SelectedValue = Node.InnerText;
+                            cbNameFilterSelectedValue.SelectedValue = node.InnerText;
                             break;
                         case "cbComparisonAdjectiveSelectedValue":
-                            cbComparisonAdjectiveSelectedValue.SelectedValue = Node.InnerText;
+                            cbComparisonAdjectiveSelectedValue.SelectedValue = node.InnerText;
                             break;
                         case "tbComparisonPhrase":
-                            tbComparisonPhrase.Text = Node.InnerText;
+                            tbComparisonPhrase.Text = node.InnerText;
                             break;
                         case "tbTableFilterString":
-                            tbTableFilterString.Text = Node.InnerText;
+                            tbTableFilterString.Text = node.InnerText;
                             break;
                         case "intervalColumnSelectedValue":
-                            intervalColumnSelectedValue.SelectedValue = Node.InnerText;
+                            intervalColumnSelectedValue.SelectedValue = node.InnerText;
                             break;
                         case "tbIntervalValue":
-                            tbIntervalValue.Text = Node.InnerText;
+                            tbIntervalValue.Text = node.InnerText;
                             break;
                         default:
                             break;
@@ -78,27 +78,27 @@ namespace IxbeRia
 
                 // retrieve the ScoreCardItems from the XML file
                 scoreCardFields.Clear();
-                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("ScoreCardItem"))
+                foreach (XmlNode node in xmlDoc.GetElementsByTagName("ScoreCardItem"))
                 {
-                    ScoreCardItem tScoreCardItem = new ScoreCardItem();
+                    ScoreCardItem scoreCardItem = new ScoreCardItem();
                     // Every ScoreCardItem element must carry all ten attributes. A missing one
                     // gives a null XmlAttribute and a NullReferenceException, which the
                     // XmlException handler does not catch.
-                    tScoreCardItem.Name = Node.Attributes["Name"].Value;
-                    tScoreCardItem.DataType = Node.Attributes["DataType"].Value;
+                    scoreCardItem.Name = node.Attributes["Name"].Value;
+                    scoreCardItem.DataType = node.Attributes["DataType"].Value;
                     // The comparison ignores case, so only "true" counts as true. Values such as
                     // "1" or "yes" become false.
-                    tScoreCardItem.UseInReport = (Node.Attributes["UseInReport"].Value.ToLower() == "true") ? (true) : false;
-                    tScoreCardItem.ShowGraph = (Node.Attributes["ShowGraph"].Value.ToLower() == "true") ? (true) : false;
-                    tScoreCardItem.ShowGoal = (Node.Attributes["ShowGoal"].Value.ToLower() == "true") ? (true) : false;
-                    tScoreCardItem.Goal = Node.Attributes["Goal"].Value != "" ? Convert.ToDouble(Node.Attributes["Goal"].Value) : 0.0;
-                    tScoreCardItem.HigherIsBetter = (Node.Attributes["HigherIsBetter"].Value.ToLower() == "true") ? (true) : false;
+                    scoreCardItem.UseInReport = (node.Attributes["UseInReport"].Value.ToLower() == "true") ? (true) : false;
+                    scoreCardItem.ShowGraph = (node.Attributes["ShowGraph"].Value.ToLower() == "true") ? (true) : false;
+                    scoreCardItem.ShowGoal = (node.Attributes["ShowGoal"].Value.ToLower() == "true") ? (true) : false;
+                    scoreCardItem.Goal = node.Attributes["Goal"].Value != "" ? Convert.ToDouble(node.Attributes["Goal"].Value) : 0.0;
+                    scoreCardItem.HigherIsBetter = (node.Attributes["HigherIsBetter"].Value.ToLower() == "true") ? (true) : false;
                     // An empty YAxisMax becomes 0. The text must be a whole number, because
                     // "100.5" throws FormatException.
-                    tScoreCardItem.YAxisMax = Node.Attributes["YAxisMax"].Value != "" ? Convert.ToInt32(Node.Attributes["YAxisMax"].Value) : 0;
-                    tScoreCardItem.Title = Node.Attributes["Title"].Value;
-                    tScoreCardItem.Description = Node.Attributes["Description"].Value;
-                    scoreCardFields.Add(tScoreCardItem);
+                    scoreCardItem.YAxisMax = node.Attributes["YAxisMax"].Value != "" ? Convert.ToInt32(node.Attributes["YAxisMax"].Value) : 0;
+                    scoreCardItem.Title = node.Attributes["Title"].Value;
+                    scoreCardItem.Description = node.Attributes["Description"].Value;
+                    scoreCardFields.Add(scoreCardItem);
                 }
             }
             catch (XmlException e)
@@ -121,29 +121,29 @@ namespace IxbeRia
                 xmlDoc.Load(Properties.Settings.Default.ExtendedSettingsFileName);
 
                 // update the original xml document to record 
-                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
+                foreach (XmlNode node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
                 {
-                    switch (Node.Attributes["Name"].Value)
+                    switch (node.Attributes["Name"].Value)
                     {
                         case "cbNameFilterSelectedValue":
                             // Each combo box needs a selection when saving. A null SelectedValue
                             // throws here.
-                            Node.InnerText = cbNameFilterSelectedValue.SelectedValue.ToString();
+                            node.InnerText = cbNameFilterSelectedValue.SelectedValue.ToString();
                             break;
                         case "cbComparisonAdjectiveSelectedValue":
-                            Node.InnerText = cbComparisonAdjectiveSelectedValue.SelectedValue.ToString();
+                            node.InnerText = cbComparisonAdjectiveSelectedValue.SelectedValue.ToString();
                             break;
                         case "tbComparisonPhrase":
-                            Node.InnerText = tbComparisonPhrase.Text;
+                            node.InnerText = tbComparisonPhrase.Text;
                             break;
                         case "tbTableFilterString":
-                            Node.InnerText = tbTableFilterString.Text;
+                            node.InnerText = tbTableFilterString.Text;
                             break;
                         case "intervalColumnSelectedValue":
-                            Node.InnerText = intervalColumnSelectedValue.SelectedValue.ToString();
+                            node.InnerText = intervalColumnSelectedValue.SelectedValue.ToString();
                             break;
                         case "tbIntervalValue":
-                            Node.InnerText = tbIntervalValue.Text;
+                            node.InnerText = tbIntervalValue.Text;
                             break;
                         default:
                             break;
@@ -168,18 +168,18 @@ namespace IxbeRia
                 xmlDoc.Load(Properties.Settings.Default.ChartObjectFileName);
 
                 // retrieve the colors in order test-1, test-2 from the XML file
-                foreach (XmlNode colorList in xmlDoc.GetElementsByTagName("PlotColors"))
+                foreach (XmlNode plotColorsNode in xmlDoc.GetElementsByTagName("PlotColors"))
                 {
                     // Every element of PlotColors must have a color attribute. A child without
                     // attributes, such as an XML comment, is skipped.
-                    foreach (XmlNode color in colorList.ChildNodes)
+                    foreach (XmlNode colorNode in plotColorsNode.ChildNodes)
                     {
-                        if (color.Attributes == null)
+                        if (colorNode.Attributes == null)
                             continue;
                         // The attribute text must be a form that the System.Drawing Color
                         // converter can parse.
-                        var tColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(color.Attributes["color"].Value);
-                        plotColors.Add(tColor);
+                        var plotColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(colorNode.Attributes["color"].Value);
+                        plotColors.Add(plotColor);
                     }
                 }
             }
@@ -218,25 +218,25 @@ namespace IxbeRia
 
         void AddChartSeriesItems(TSL_ChartingDataSeries chartingDataSeries, string seriesName)
         {
-            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            MyWinformChart.BackColor = Color.White;
-            MyWinformChart.BackSecondaryColor = Color.SkyBlue;
-            MyWinformChart.BackGradientStyle = System.Windows.Forms.DataVisualization.Charting.GradientStyle.TopBottom;
-            MyWinformChart.BorderColor = Color.Black;
-            MyWinformChart.BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
-            MyWinformChart.BorderWidth = 1;
+            chart.BackColor = Color.White;
+            chart.BackSecondaryColor = Color.SkyBlue;
+            chart.BackGradientStyle = System.Windows.Forms.DataVisualization.Charting.GradientStyle.TopBottom;
+            chart.BorderColor = Color.Black;
+            chart.BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
+            chart.BorderWidth = 1;
 
-            MyWinformChart.ChartAreas[0].BackColor = Color.White;
-            MyWinformChart.ChartAreas[0].BorderColor = Color.Black;
-            MyWinformChart.ChartAreas[0].BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
-            MyWinformChart.ChartAreas[0].BorderWidth = 1;
-            MyWinformChart.ChartAreas[0].ShadowOffset = 3;
+            chart.ChartAreas[0].BackColor = Color.White;
+            chart.ChartAreas[0].BorderColor = Color.Black;
+            chart.ChartAreas[0].BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
+            chart.ChartAreas[0].BorderWidth = 1;
+            chart.ChartAreas[0].ShadowOffset = 3;
 
             // Only Percent series set a ceiling of 100. Absolute series leave the Y maximum as the
             // template or earlier series left it.
             if (chartingDataSeries.chartObjectScale == ChartObjectScale.Percent)
-                MyWinformChart.ChartAreas[0].AxisY.Maximum = 100;
+                chart.ChartAreas[0].AxisY.Maximum = 100;
 
             ///////////////////////////////////////////////////
             // define the Series
@@ -244,26 +244,26 @@ namespace IxbeRia
             series.ChartType = System.Windows.Forms.DataVisualization.Charting.SeriesChartType.Line;
             series.MarkerStyle = System.Windows.Forms.DataVisualization.Charting.MarkerStyle.Square;
             series.MarkerSize = 3;
-            System.Drawing.Font ChartFont = new System.Drawing.Font("Microsoft Sans Serif", (float)36, System.Drawing.FontStyle.Regular, GraphicsUnit.Point);
-            series.Font = ChartFont;
+            System.Drawing.Font seriesFont = new System.Drawing.Font("Microsoft Sans Serif", (float)36, System.Drawing.FontStyle.Regular, GraphicsUnit.Point);
+            series.Font = seriesFont;
 
-            MyWinformChart.Series.Add(series);
+            chart.Series.Add(series);
             // The series just added is always last in the collection.
-            int seriesIndex = (MyWinformChart.Series.Count - 1);
-            MyWinformChart.Series[seriesIndex].XValueMember = "Test Time";
-            MyWinformChart.Series[seriesIndex].YValueMembers = "ComputedValue";
+            int seriesIndex = (chart.Series.Count - 1);
+            chart.Series[seriesIndex].XValueMember = "Test Time";
+            chart.Series[seriesIndex].YValueMembers = "ComputedValue";
 
-            System.Windows.Forms.DataVisualization.Charting.DataPointCollection seriesCollection = MyWinformChart.Series[seriesIndex].Points;
+            System.Windows.Forms.DataVisualization.Charting.DataPointCollection seriesPoints = chart.Series[seriesIndex].Points;
             // The key and value sequences are paired by position, so they must have the same
             // length.
-            seriesCollection.DataBindXY(chartingDataSeries.GetTestIntervalKeysForCharting(), chartingDataSeries.GetTestIntervalValuesForCharting());
+            seriesPoints.DataBindXY(chartingDataSeries.GetTestIntervalKeysForCharting(), chartingDataSeries.GetTestIntervalValuesForCharting());
 
             // this code will insert "spaces" in the data where it is not continuous
-            MyWinformChart.DataManipulator.InsertEmptyPoints(chartingDataSeries.intervalSpan,
+            chart.DataManipulator.InsertEmptyPoints(chartingDataSeries.intervalSpan,
                 System.Windows.Forms.DataVisualization.Charting.IntervalType.Number,
-                MyWinformChart.Series[seriesIndex]
+                chart.Series[seriesIndex]
                 );
-            MyWinformChart.Series[seriesIndex].Color = chartingDataSeries.lineColor;
+            chart.Series[seriesIndex].Color = chartingDataSeries.lineColor;
         }
         #endregion
 
@@ -303,12 +303,12 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Test Timing Chart");
 
-            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
             // The template is loaded before the object list is cleared and series are added, so
             // the new series land on a freshly loaded chart.
-            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
-            MyWinformChart.Titles[0].Text = Msg_CHART_TESTTIMETITLE;
+            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
+            chart.Titles[0].Text = Msg_CHART_TESTTIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCoreTestChartObjects(ref testItems), " -- GetCoreTestChartObjects Total Time");
@@ -322,24 +322,24 @@ namespace IxbeRia
 
             // Resetting here makes every chart start from the first configured color.
             currentPlotColor = 0;
-            for (int testCaseData = 0; testCaseData < testItems.Rows.Count; testCaseData++)
+            for (int rowIndex = 0; rowIndex < testItems.Rows.Count; rowIndex++)
             {
-                string Sql_GETPERFMON_TESTCASESAMPLES = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_TESTCASESAMPLES, currentlyHighlightedRunId, testItems.Rows[testCaseData]["TestNameWithId"].ToString());
-                DataTable tmp_DataTable = null;
+                string sql = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_TESTCASESAMPLES, currentlyHighlightedRunId, testItems.Rows[rowIndex]["TestNameWithId"].ToString());
+                DataTable sampleTable = null;
                 // ExecuteReaderTable returns its own elapsed time, which is logged separately from
                 // the loop total.
-                TimeSpan incrementalTime = tts.ExecuteReaderTable(Sql_GETPERFMON_TESTCASESAMPLES, out tmp_DataTable);
-                AddDebugTimingInfo(incrementalTime, " --\tCoreTestChartObjects " + Sql_GETPERFMON_TESTCASESAMPLES);
+                TimeSpan incrementalTime = tts.ExecuteReaderTable(sql, out sampleTable);
+                AddDebugTimingInfo(incrementalTime, " --\tCoreTestChartObjects " + sql);
                 // Only the last query of the loop stays here. It is what btnQueryDebug copies to
                 // the clipboard.
-                mostRecentSqlQuery = Sql_GETPERFMON_TESTCASESAMPLES;
+                mostRecentSqlQuery = sql;
 
                 TSL_ChartingDataSeries chartingDataSeries = new TSL_ChartingDataSeries();
                 chartingDataSeries.runId = currentlyHighlightedRunId;
                 // The row index suffix keeps series names distinct when two rows share a Name,
                 // because chart series names must be unique. For example, Name "Login" in rows 0
                 // and 3 gives "Login_0" and "Login_3".
-                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", testItems.Rows[testCaseData]["Name"], testCaseData);
+                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", testItems.Rows[rowIndex]["Name"], rowIndex);
                 chartingDataSeries.name = "Avg. Test Time";
                 chartingDataSeries.machineName = re.listOfRuns[currentlyHighlightedRunId].controllerName;
                 chartingDataSeries.categoryName = "LoadTest:Test";
@@ -356,16 +356,16 @@ namespace IxbeRia
 
                 // These columns must hold non-null decimal values. DBNull or another numeric type
                 // makes the unboxing cast throw InvalidCastException.
-                chartingDataSeries.minValue = (decimal)testItems.Rows[testCaseData]["Min"];
-                chartingDataSeries.averageValue = (decimal)testItems.Rows[testCaseData]["Avg"];
-                chartingDataSeries.maxValue = (decimal)testItems.Rows[testCaseData]["Max"];
-                chartingDataSeries.stdDev = (decimal)testItems.Rows[testCaseData]["StdDev"];
-                chartingDataSeries.ninetyPct = (decimal)testItems.Rows[testCaseData]["90%"];
-                chartingDataSeries.ninetyFivePct = (decimal)testItems.Rows[testCaseData]["95%"];
+                chartingDataSeries.minValue = (decimal)testItems.Rows[rowIndex]["Min"];
+                chartingDataSeries.averageValue = (decimal)testItems.Rows[rowIndex]["Avg"];
+                chartingDataSeries.maxValue = (decimal)testItems.Rows[rowIndex]["Max"];
+                chartingDataSeries.stdDev = (decimal)testItems.Rows[rowIndex]["StdDev"];
+                chartingDataSeries.ninetyPct = (decimal)testItems.Rows[rowIndex]["90%"];
+                chartingDataSeries.ninetyFivePct = (decimal)testItems.Rows[rowIndex]["95%"];
 
                 // The series keeps its own copy of the samples, independent of the per-iteration
                 // table.
-                chartingDataSeries.testIntervalValues = tmp_DataTable.Copy();
+                chartingDataSeries.testIntervalValues = sampleTable.Copy();
 
                 AddChartSeriesItems(chartingDataSeries);
             }
@@ -414,34 +414,34 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Transaction Timing Chart");
 
-            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
-            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
-            MyWinformChart.Titles[0].Text = Msg_CHART_TRANSACTIONTIMETITLE;
+            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
+            chart.Titles[0].Text = Msg_CHART_TRANSACTIONTIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCoreTransactionChartObjects(ref transactionItems), " -- GetCoreTransactionChartObjects Total Time");
             AddCurrentChartToReport();
         }
 
-        // iterates through the datatransactionItems and adds a chart series with each name and the data from the LoadTestPerformanceCounterSample
+        // iterates through the datatable and adds a chart series with each name and the data from the LoadTestPerformanceCounterSample
         private TimeSpan GetCoreTransactionChartObjects(ref DataTable transactionItems)
         {
-            DateTime tts_start_time = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             currentPlotColor = 0;
-            for (int transactionsData = 0; transactionsData < transactionItems.Rows.Count; transactionsData++)
+            for (int rowIndex = 0; rowIndex < transactionItems.Rows.Count; rowIndex++)
             {
-                string Sql_GETPERFMON_TRANSACTIONSAMPLES = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_TRANSACTIONSAMPLES,
-                    currentlyHighlightedRunId, transactionItems.Rows[transactionsData]["TransactionNameWithId"].ToString()
+                string sql = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_TRANSACTIONSAMPLES,
+                    currentlyHighlightedRunId, transactionItems.Rows[rowIndex]["TransactionNameWithId"].ToString()
                     );
-                DataTable tmp_DataTable = null;
-                TimeSpan incrementalTime = tts.ExecuteReaderTable(Sql_GETPERFMON_TRANSACTIONSAMPLES, out tmp_DataTable);
-                AddDebugTimingInfo(incrementalTime, " --\tCoreTransactionChartObjects " + Sql_GETPERFMON_TRANSACTIONSAMPLES);
-                mostRecentSqlQuery = Sql_GETPERFMON_TRANSACTIONSAMPLES;
+                DataTable sampleTable = null;
+                TimeSpan incrementalTime = tts.ExecuteReaderTable(sql, out sampleTable);
+                AddDebugTimingInfo(incrementalTime, " --\tCoreTransactionChartObjects " + sql);
+                mostRecentSqlQuery = sql;
 
                 TSL_ChartingDataSeries chartingDataSeries = new TSL_ChartingDataSeries();
                 chartingDataSeries.runId = currentlyHighlightedRunId;
-                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", transactionItems.Rows[transactionsData]["Name"], transactionsData);
+                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", transactionItems.Rows[rowIndex]["Name"], rowIndex);
                 chartingDataSeries.name = "Avg. Transaction Time";
                 chartingDataSeries.machineName = re.listOfRuns[currentlyHighlightedRunId].controllerName;
                 chartingDataSeries.categoryName = "LoadTest:Transaction";
@@ -452,11 +452,11 @@ namespace IxbeRia
                 chartingDataSeries.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
                 currentPlotColor++;
 
-                chartingDataSeries.testIntervalValues = tmp_DataTable.Copy();
+                chartingDataSeries.testIntervalValues = sampleTable.Copy();
 
                 AddChartSeriesItems(chartingDataSeries);
             }
-            return DateTime.Now - tts_start_time;
+            return DateTime.Now - startTime;
         }
 
 
@@ -490,10 +490,10 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Page Timing Chart");
 
-            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
-            MyWinformChart.Titles[0].Text = Msg_CHART_PAGETIMETITLE;
+            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
+            chart.Titles[0].Text = Msg_CHART_PAGETIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCorePageChartObjects(ref pageItems), " -- GetCorePageChartObjects Total Time");
@@ -503,24 +503,24 @@ namespace IxbeRia
         // iterates through the datatable and adds a chart series with each name and the data from the LoadTestPerformanceCounterSample
         private TimeSpan GetCorePageChartObjects(ref DataTable pageItems)
         {
-            DateTime tts_start_time = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             currentPlotColor = 0;
-            for (int pages = 0; pages < pageItems.Rows.Count; pages++)
+            for (int rowIndex = 0; rowIndex < pageItems.Rows.Count; rowIndex++)
             {
-                string Sql_GETPERFMON_PAGESAMPLES = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_PAGESAMPLES,
-                    currentlyHighlightedRunId, pageItems.Rows[pages]["Name"].ToString(), pageItems.Rows[pages]["Id"].ToString()
+                string sql = string.Format(TSL_ReportingEngine.Sql_GETPERFMON_PAGESAMPLES,
+                    currentlyHighlightedRunId, pageItems.Rows[rowIndex]["Name"].ToString(), pageItems.Rows[rowIndex]["Id"].ToString()
                     );
-                DataTable tmp_DataTable = null;
-                TimeSpan incrementalTime = tts.ExecuteReaderTable(Sql_GETPERFMON_PAGESAMPLES, out tmp_DataTable);
-                AddDebugTimingInfo(incrementalTime, " --\tCorePageChartObjects " + Sql_GETPERFMON_PAGESAMPLES);
-                mostRecentSqlQuery = Sql_GETPERFMON_PAGESAMPLES;
+                DataTable sampleTable = null;
+                TimeSpan incrementalTime = tts.ExecuteReaderTable(sql, out sampleTable);
+                AddDebugTimingInfo(incrementalTime, " --\tCorePageChartObjects " + sql);
+                mostRecentSqlQuery = sql;
 
                 TSL_ChartingDataSeries chartingDataSeries = new TSL_ChartingDataSeries();
                 chartingDataSeries.runId = currentlyHighlightedRunId;
                 // The series name takes the row's second column by position, not by the column
                 // name.
-                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", pageItems.Rows[pages][1], pages);
+                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", pageItems.Rows[rowIndex][1], rowIndex);
                 chartingDataSeries.name = "Avg. Page Time";
                 chartingDataSeries.machineName = re.listOfRuns[currentlyHighlightedRunId].controllerName;
                 chartingDataSeries.categoryName = "LoadTest:Page";
@@ -531,11 +531,11 @@ namespace IxbeRia
                 chartingDataSeries.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
                 currentPlotColor++;
 
-                chartingDataSeries.testIntervalValues = tmp_DataTable.Copy();
+                chartingDataSeries.testIntervalValues = sampleTable.Copy();
 
                 AddChartSeriesItems(chartingDataSeries);
             }
-            return DateTime.Now - tts_start_time;
+            return DateTime.Now - startTime;
         }
 
 
@@ -560,63 +560,63 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Perfmon Timing Chart");
 
-            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
-            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
-            MyWinformChart.Titles[0].Text = chartTitle;
+            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
+            chart.Titles[0].Text = chartTitle;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCorePerfmonChartObjects(ref perfmonItems), " -- GetCorePerfmonChartObjects Total Time");
-            int numberOfRows = MyWinformChart.Series.Count;
+            int numberOfRows = chart.Series.Count;
             // The chart grows one legend row per series. For example, 4 series with a row height
             // of 20 add 80 to the height.
-            MyWinformChart.Height += (numberOfRows * Properties.Settings.Default.Charting_LegendRowHeight);
+            chart.Height += (numberOfRows * Properties.Settings.Default.Charting_LegendRowHeight);
             AddCurrentChartToReport();
         }
 
         // iterates through the datatable and adds a chart series with each name and the data from the LoadTestPerformanceCounterSample
         private TimeSpan GetCorePerfmonChartObjects(ref DataTable perfmonItems)
         {
-            DateTime tts_start_time = DateTime.Now;
+            DateTime startTime = DateTime.Now;
 
             currentPlotColor = 0;
-            for (int perfmonCounter = 0; perfmonCounter < perfmonItems.Rows.Count; perfmonCounter++)
+            for (int rowIndex = 0; rowIndex < perfmonItems.Rows.Count; rowIndex++)
             {
                 // The timestamp is offset by @offset, divided by 10,000,000 and cast to INT, so X
                 // values are whole numbers. For example, a difference of 152,000,000 becomes 15.
                 // Rows come back ordered by that value, which is the order the chart binds them
                 // in.
                 string sqlTemplate = "\r\nSELECT ComputedValue, CAST((SampleTimeStamp - @offset) / 10000000 AS INT) AS [Page Time]  \r\nFROM LoadTestPerformanceCounterSample WHERE LoadTestRunId = {0}\r\nAND InstanceId = {1} ORDER BY [Page Time] ASC\r\n";
-                string Sql = string.Format(sqlTemplate, currentlyHighlightedRunId, perfmonItems.Rows[perfmonCounter]["instanceId"].ToString());
-                DataTable tmp_DataTable = null;
-                TimeSpan incrementalTime = tts.ExecuteReaderTable(Sql, out tmp_DataTable);
-                AddDebugTimingInfo(incrementalTime, " --\tCorePerfmonChartObjects " + Sql);
-                mostRecentSqlQuery = Sql;
+                string sql = string.Format(sqlTemplate, currentlyHighlightedRunId, perfmonItems.Rows[rowIndex]["instanceId"].ToString());
+                DataTable sampleTable = null;
+                TimeSpan incrementalTime = tts.ExecuteReaderTable(sql, out sampleTable);
+                AddDebugTimingInfo(incrementalTime, " --\tCorePerfmonChartObjects " + sql);
+                mostRecentSqlQuery = sql;
 
                 TSL_ChartingDataSeries chartingDataSeries = new TSL_ChartingDataSeries();
                 chartingDataSeries.runId = currentlyHighlightedRunId;
-                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", perfmonItems.Rows[perfmonCounter]["Name"], perfmonCounter);
-                chartingDataSeries.name = perfmonItems.Rows[perfmonCounter]["Name"].ToString();
-                chartingDataSeries.machineName = perfmonItems.Rows[perfmonCounter]["machineName"].ToString();
-                chartingDataSeries.categoryName = perfmonItems.Rows[perfmonCounter]["categoryName"].ToString();
-                chartingDataSeries.counterName = perfmonItems.Rows[perfmonCounter]["counterName"].ToString();
-                chartingDataSeries.instanceName = perfmonItems.Rows[perfmonCounter]["instanceName"].ToString();
+                chartingDataSeries.fullCounterName = string.Format("{0}_{1}", perfmonItems.Rows[rowIndex]["Name"], rowIndex);
+                chartingDataSeries.name = perfmonItems.Rows[rowIndex]["Name"].ToString();
+                chartingDataSeries.machineName = perfmonItems.Rows[rowIndex]["machineName"].ToString();
+                chartingDataSeries.categoryName = perfmonItems.Rows[rowIndex]["categoryName"].ToString();
+                chartingDataSeries.counterName = perfmonItems.Rows[rowIndex]["counterName"].ToString();
+                chartingDataSeries.instanceName = perfmonItems.Rows[rowIndex]["instanceName"].ToString();
                 chartingDataSeries.lineColor = plotColors[currentPlotColor % plotColors.Count];
                 chartingDataSeries.chartObjectScale = ChartObjectScale.Absolute;
                 chartingDataSeries.intervalSpan = re.listOfRuns[currentlyHighlightedRunId].sampleRate;
                 currentPlotColor++;
 
-                chartingDataSeries.minValue = (decimal)perfmonItems.Rows[perfmonCounter]["Min"];
-                chartingDataSeries.averageValue = (decimal)perfmonItems.Rows[perfmonCounter]["Avg"];
-                chartingDataSeries.maxValue = (decimal)perfmonItems.Rows[perfmonCounter]["Max"];
-                chartingDataSeries.stdDev = (decimal)perfmonItems.Rows[perfmonCounter]["StdDev"];
-                chartingDataSeries.ninetyPct = (decimal)perfmonItems.Rows[perfmonCounter]["90%"];
-                chartingDataSeries.ninetyFivePct = (decimal)perfmonItems.Rows[perfmonCounter]["95%"];
+                chartingDataSeries.minValue = (decimal)perfmonItems.Rows[rowIndex]["Min"];
+                chartingDataSeries.averageValue = (decimal)perfmonItems.Rows[rowIndex]["Avg"];
+                chartingDataSeries.maxValue = (decimal)perfmonItems.Rows[rowIndex]["Max"];
+                chartingDataSeries.stdDev = (decimal)perfmonItems.Rows[rowIndex]["StdDev"];
+                chartingDataSeries.ninetyPct = (decimal)perfmonItems.Rows[rowIndex]["90%"];
+                chartingDataSeries.ninetyFivePct = (decimal)perfmonItems.Rows[rowIndex]["95%"];
 
-                chartingDataSeries.testIntervalValues = tmp_DataTable.Copy();
+                chartingDataSeries.testIntervalValues = sampleTable.Copy();
 
                 AddChartSeriesItems(chartingDataSeries);
             }
-            return DateTime.Now - tts_start_time;
+            return DateTime.Now - startTime;
         }
 
 
@@ -627,22 +627,22 @@ namespace IxbeRia
         /// </summary>
         private void LoadHelpFile(string helpFileName, string helpFileType)
         {
-            string utfString = "";
+            string helpText = "";
 
-            using (StreamReader tr = new StreamReader(helpFileName))
+            using (StreamReader reader = new StreamReader(helpFileName))
             {
-                utfString = tr.ReadToEnd();
+                helpText = reader.ReadToEnd();
             }
             UTF8Encoding enc = new UTF8Encoding();
-            MemoryStream fileStream = new MemoryStream(enc.GetBytes(utfString));
+            MemoryStream helpStream = new MemoryStream(enc.GetBytes(helpText));
 
             TextRange range = new TextRange(rtbResults.Document.ContentStart, rtbResults.Document.ContentEnd);
 
             // An unrecognised type only shows a message and leaves the document as it was.
             if (helpFileType == ".rtf")
-                range.Load(fileStream, DataFormats.Rtf);
+                range.Load(helpStream, DataFormats.Rtf);
             else if (helpFileType == ".xaml")
-                range.Load(fileStream, DataFormats.Xaml);
+                range.Load(helpStream, DataFormats.Xaml);
             else MessageBox.Show(Msg_TSSL_ERROR_DATAFORMAT);
 
             tabRichTextBox.IsSelected = true;
@@ -734,14 +734,14 @@ namespace IxbeRia
         /// example, "SELECT a\r\n  FROM b" is logged as "SELECT aFROM b". The result is one line
         /// with seconds to two decimals.
         /// </summary>
-        private void AddDebugTimingInfo(TimeSpan ts, string message)
+        private void AddDebugTimingInfo(TimeSpan elapsed, string message)
         {
             // gets rid of line breaks in the message
-            var sNoWhitespace = new StringBuilder();
+            var singleLineMessage = new StringBuilder();
             foreach (var piece in message.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
-                sNoWhitespace.Append(piece.Trim());
+                singleLineMessage.Append(piece.Trim());
 
-            debugTimingInfo.AppendLine(String.Format("{0} seconds: \t{1}", ts.TotalSeconds.ToString("N2"), sNoWhitespace.ToString()));
+            debugTimingInfo.AppendLine(String.Format("{0} seconds: \t{1}", elapsed.TotalSeconds.ToString("N2"), singleLineMessage.ToString()));
         }
 
 
@@ -795,16 +795,16 @@ namespace IxbeRia
         /// Reloading the template gives each chart the same starting layout. The template must
         /// define at least one title, because callers write Titles[0] right after loading it.
         /// </summary>
-        private void LoadChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName)
+        private void LoadChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName)
         {
-            var chartSerializer = chart1.Serializer;
+            var chartSerializer = chart.Serializer;
             chartSerializer.Load(fileName);
         }
 
 
-        private void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName)
+        private void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName)
         {
-            SaveChartTemplate(ref chart1, fileName, true);
+            SaveChartTemplate(ref chart, fileName, true);
         }
     }
 }
