@@ -59,7 +59,7 @@ namespace IxbeRia
         }
         #endregion
 
-        #region PerfmonStuff
+        #region Perfmon
         /// <summary>
         /// Looks up the machines recorded for the highlighted run and hands them to the importer.
         /// The report tab is then replaced by the importer's result text. Cancelling the dialog
@@ -172,7 +172,7 @@ namespace IxbeRia
         }
 
 
-        private void PerfmonNodeExpandedEventHndler(RoutedEventArgs e)
+        private void PerfmonNodeExpandedEventHandler(RoutedEventArgs e)
         {
             // Expanded is a bubbling routed event, so OriginalSource is the node that was actually
             // expanded. A nested node expanding also arrives here.
@@ -317,7 +317,7 @@ namespace IxbeRia
         #endregion
 
 
-        private void getPerfmonCountsForRun()
+        private void GetPerfmonCountsForRun()
         {
             string sqlCmd = string.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTSFORRUN, currentlyHighlightedRunId);
 

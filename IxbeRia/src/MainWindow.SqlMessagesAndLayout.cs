@@ -176,7 +176,7 @@ ORDER BY LoadTestRunId ASC
         internal RowDefinition gridMainAppRow;
         internal RowDefinition gridStatusBarRow;
         internal ColumnDefinition gridMainWindowLeftSide;
-        internal ColumnDefinition GridSplitter;
+        internal ColumnDefinition gridSplitterColumn;
         internal ColumnDefinition gridMainWindowRightSide;
 
         internal Ribbon RibbonWin;
@@ -200,7 +200,7 @@ ORDER BY LoadTestRunId ASC
         internal RibbonComboBox cbTemplateFileType;
         internal RibbonButton btnLoadRunResults;
         internal RibbonButton btnSaveRunResults;
-        internal RibbonGroup ApplicationStuff;
+        internal RibbonGroup DatabaseGroup;
         internal RibbonButton btnDatabaseInformation;
 
         internal RibbonTab RibbonTabHome;
@@ -341,10 +341,10 @@ ORDER BY LoadTestRunId ASC
             mainGrid.RowDefinitions.Add(gridMainAppRow);
             mainGrid.RowDefinitions.Add(gridStatusBarRow);
             gridMainWindowLeftSide = new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) };
-            GridSplitter = new ColumnDefinition { Width = GridLength.Auto };
+            gridSplitterColumn = new ColumnDefinition { Width = GridLength.Auto };
             gridMainWindowRightSide = new ColumnDefinition { Width = new GridLength(3, GridUnitType.Star) };
             mainGrid.ColumnDefinitions.Add(gridMainWindowLeftSide);
-            mainGrid.ColumnDefinitions.Add(GridSplitter);
+            mainGrid.ColumnDefinitions.Add(gridSplitterColumn);
             mainGrid.ColumnDefinitions.Add(gridMainWindowRightSide);
 
             // Ribbon
@@ -379,10 +379,10 @@ ORDER BY LoadTestRunId ASC
             btnLoadRunResults = NewRibbonButton("Load Template", btnLoadRunResults_Click);
             btnSaveRunResults = NewRibbonButton("Save Template", btnSaveRunResults_Click);
             AddItems(SaveAndFormatGroup, tltFileNameForTemplate, tbFileNameForTemplate, cbTemplateFileType, btnLoadRunResults, btnSaveRunResults);
-            ApplicationStuff = new RibbonGroup { Header = "Database" };
+            DatabaseGroup = new RibbonGroup { Header = "Database" };
             btnDatabaseInformation = NewRibbonButton("Database Information", btnDatabaseInformation_Click);
-            AddItems(ApplicationStuff, btnDatabaseInformation);
-            AddItems(RibbonTabOptions, Configuration, Debugging, SaveAndFormatGroup, ApplicationStuff);
+            AddItems(DatabaseGroup, btnDatabaseInformation);
+            AddItems(RibbonTabOptions, Configuration, Debugging, SaveAndFormatGroup, DatabaseGroup);
 
             // Home tab
             RibbonTabHome = new RibbonTab { Header = "Home" };

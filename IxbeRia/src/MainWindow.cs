@@ -47,7 +47,7 @@ namespace IxbeRia
 
         #endregion
 
-        #region Global Stuff
+        #region Window
 
         public MainWindow()
         {
@@ -170,7 +170,7 @@ namespace IxbeRia
         }
         private void btnShowLoadTest_Click(object sender, RoutedEventArgs e) // show loadtest
         {
-            showLoadTestForHighlightedRun();
+            ShowLoadTestForHighlightedRun();
         }
         private void btnShowAnalysisNotes_Click(object sender, RoutedEventArgs e) // show analysis notes
         {
@@ -325,7 +325,7 @@ namespace IxbeRia
         
         private void tvPerfmonCounters_Expanded(object sender, RoutedEventArgs e)  
         {
-            PerfmonNodeExpandedEventHndler(e);
+            PerfmonNodeExpandedEventHandler(e);
         }
         private void tvPerfmonCounters_Selected(object sender, RoutedEventArgs e)
         {
@@ -349,7 +349,7 @@ namespace IxbeRia
         }
         private void btnPerfmonCountsForRun_Click(object sender, RoutedEventArgs e) // get perfmon content for a particular run
         {
-            getPerfmonCountsForRun();
+            GetPerfmonCountsForRun();
         }
         #endregion
 
@@ -359,7 +359,7 @@ namespace IxbeRia
         {
             string sqlCommand = string.Format(TSL_ReportingEngine.Sql_GETDATABASEINFO, Properties.Settings.Default.LoadTestDatabaseName);
             DataSet databaseInfo;
-            tts.ExecuterReaderMultiTable(sqlCommand, out databaseInfo);
+            tts.ExecuteReaderMultiTable(sqlCommand, out databaseInfo);
             mostRecentSqlQuery = sqlCommand;
 
             BuildDatabaseInfoDisplayString(databaseInfo
@@ -439,7 +439,7 @@ namespace IxbeRia
             }
         }
 
-        private void showLoadTestForHighlightedRun()
+        private void ShowLoadTestForHighlightedRun()
         {
             int runId = selectedRuns.Max();
             GetLoadTestInfoForHighlightedRun(runId);

@@ -36,7 +36,7 @@ namespace ReportingEngine
         /// </summary>
         private int startingCounterCategoryId, startingCounterId, startingInstanceId;
         private int sampleIntervalSize, numberOfSamplesInDB, numberOfCountersInFile;
-        private int iTemp;      //utility integer 
+        private int slashIndex;      //position of the backslash that ends a part of the entry
 
 
         public PerfmonImportClass(int runId, string sqlConnection, int connTimeout, int cmdTimeout)
@@ -354,26 +354,26 @@ namespace ReportingEngine
             }
 
             //Get machineName and advance to next string     e.g. Catalog or Process
-            iTemp = csvEntry.IndexOf(@"\", 2);
-            if (iTemp == -1)
+            slashIndex = csvEntry.IndexOf(@"\", 2);
+            if (slashIndex == -1)
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }
-            perfmonObject.machineName = csvEntry.Substring(2, iTemp - 2);
-            categoryStart = iTemp + 1;
+            perfmonObject.machineName = csvEntry.Substring(2, slashIndex - 2);
+            categoryStart = slashIndex + 1;
 
             //Get categoryName and advance to next string   e.g. Process(_Total)
-            iTemp = csvEntry.IndexOf(@"\", categoryStart);
-            if (iTemp == -1)
+            slashIndex = csvEntry.IndexOf(@"\", categoryStart);
+            if (slashIndex == -1)
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }
-            perfmonObject.categoryName = csvEntry.Substring(categoryStart, iTemp - categoryStart);
-            counterStart = iTemp + 1;
+            perfmonObject.categoryName = csvEntry.Substring(categoryStart, slashIndex - categoryStart);
+            counterStart = slashIndex + 1;
 
             //Get counterName and advance to next string    e.g. % Process Time or SQLRequestHandleSqlStats
-            iTemp = csvEntry.IndexOf(@"\", counterStart);
-            if (iTemp != -1)
+            slashIndex = csvEntry.IndexOf(@"\", counterStart);
+            if (slashIndex != -1)
             {
                 throw new Exception(String.Format("Invalid csv file entry for Perfmon Import used. {0}", csvEntry));
             }

@@ -17,7 +17,7 @@ namespace IxbeRia.Tests
         {
             var re = ReportingDatabase.Create("Perfmon.sql");
             DataSet ds;
-            new TalkToSql(re.sqlConn).ExecuterReaderMultiTable(string.Format(TSL_ReportingEngine.Sql_GETDATABASEINFO, "LoadTest2010"), out ds);
+            new TalkToSql(re.sqlConn).ExecuteReaderMultiTable(string.Format(TSL_ReportingEngine.Sql_GETDATABASEINFO, "LoadTest2010"), out ds);
 
             // Server, drives, database and its files, tempdb and its files
             Assert.Equal(new[] { 4, 2, 7, 8, 7, 8 }, ds.Tables.Cast<DataTable>().Select(t => t.Columns.Count));

@@ -54,7 +54,7 @@ INSERT INTO LoadTestRunAgent (LoadTestRunId, AgentId, AgentName) VALUES (7, 1, '
             var tts = HostWithOneRun();
 
             tts.ExecuteAndReturnRowCount("UPDATE LoadTestRunAgent SET AgentName = LOWER(AgentName) WHERE LoadTestRunId = 7", out int updated);
-            tts.ExecuterReaderMultiTable("SELECT AgentName FROM LoadTestRunAgent ORDER BY AgentId; SELECT COUNT(*) AS Runs FROM LoadTestRun", out DataSet set);
+            tts.ExecuteReaderMultiTable("SELECT AgentName FROM LoadTestRunAgent ORDER BY AgentId; SELECT COUNT(*) AS Runs FROM LoadTestRun", out DataSet set);
 
             Assert.Equal(2, updated);
             Assert.Equal(2, set.Tables.Count);

@@ -76,7 +76,7 @@ namespace NorvoTro.SqlTools
             return elapsed;
         }
 
-        public TimeSpan ExecuterReaderMultiTable(string sqlQuery, out DataSet dataSet)
+        public TimeSpan ExecuteReaderMultiTable(string sqlQuery, out DataSet dataSet)
         {
             DataSet set = new DataSet();
             TimeSpan elapsed = Run(sqlQuery, cmd =>
