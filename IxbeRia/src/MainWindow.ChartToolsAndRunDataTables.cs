@@ -16,9 +16,9 @@ namespace IxbeRia
 {
     public partial class MainWindow : Window
     {
-        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName, bool saveSettingsOnly)
+        void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName, bool saveSettingsOnly)
         {
-            ChartSerializer chartSerializer = chart.Serializer;
+            ChartSerializer chartSerializer = chart1.Serializer;
             chartSerializer.IsTemplateMode = false;
 
             // The serializer belongs to the chart, so Content is set on every call; a full save
@@ -39,23 +39,23 @@ namespace IxbeRia
         {
             // The window must hold an element registered under this name; otherwise the cast gives
             // null.
-            System.Windows.Forms.DataVisualization.Charting.Chart chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            System.Windows.Forms.DataVisualization.Charting.Chart chart1 = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
             using (MemoryStream imageStream = new MemoryStream())
             {
-                chart.SaveImage(imageStream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
+                chart1.SaveImage(imageStream, System.Windows.Forms.DataVisualization.Charting.ChartImageFormat.Png);
                 // The image is read from the start of the stream
                 imageStream.Position = 0;
 
-                BitmapImage bitmap = new BitmapImage();
+                BitmapImage bmp = new BitmapImage();
 
-                bitmap.BeginInit();
-                bitmap.StreamSource = imageStream;
-                bitmap.EndInit();
+                bmp.BeginInit();
+                bmp.StreamSource = imageStream;
+                bmp.EndInit();
 
                 // The image is placed on the clipboard inside the using block so the stream is
                 // still open while the bitmap reads it.
-                System.Windows.Clipboard.SetImage(bitmap);
+                System.Windows.Clipboard.SetImage(bmp);
 
                 tsslMessage.Content = Msg_TSSL_CHARTCOPIEDTOCLIPBOARD;
             }
@@ -101,7 +101,7 @@ namespace IxbeRia
             return DateTime.Now - start;
         }
 
-        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
+        public void AddHistogramChartSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
             try
             { 
@@ -120,20 +120,20 @@ namespace IxbeRia
 
                         reader = command.ExecuteReader();
 
-                        chart.DataBindTable(reader, "Test Time");
+                        chart1.DataBindTable(reader, "Test Time");
                     }
                 }
 
                 {
                     // DataBindTable appends the new series at the end, so the last index is the
                     // series just bound.
-                    int idx = chart.Series.Count - 1;
+                    int idx = chart1.Series.Count - 1;
 
-                    chart.Series[idx].ChartType = SeriesChartType.Bar;
+                    chart1.Series[idx].ChartType = SeriesChartType.Bar;
                     // The series is renamed before the histogram is built, because CreateHistogram
                     // looks the series up by this runId_name value, for example "12_CPU".
-                    chart.Series[idx].Name = String.Format("{0}_{1}", dataSeries.runId, dataSeries.name);
-                    chart.Series[idx].Color = dataSeries.lineColor;
+                    chart1.Series[idx].Name = String.Format("{0}_{1}", dataSeries.runId, dataSeries.name);
+                    chart1.Series[idx].Color = dataSeries.lineColor;
 
                     {
                         HistogramChartHelper histHelp = new HistogramChartHelper();
@@ -141,7 +141,7 @@ namespace IxbeRia
                         histHelp.ShowPercentOnSecondaryYAxis = false;
                         histHelp.SegmentIntervalWidth = SegmentIntervalWidth;
 
-                        histHelp.CreateHistogram(chart, chart.Series[idx].Name, dataSeries.name);
+                        histHelp.CreateHistogram(chart1, chart1.Series[idx].Name, dataSeries.name);
                     }
                 }
             }
@@ -151,7 +151,7 @@ namespace IxbeRia
             }
         }
 
-        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
+        public void AddBoxPlotSeries(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string connString, ReportingEngine.TSL_ChartingDataSeries dataSeries)
         {
             // Formulate the commands to run.
             string cmdString = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_GETPERFMONCOUNTERSERIES, dataSeries.runId, dataSeries.instanceId);
@@ -168,24 +168,24 @@ namespace IxbeRia
 
                     reader = command.ExecuteReader();
 
-                    chart.DataBindTable(reader, "Test Time");
+                    chart1.DataBindTable(reader, "Test Time");
                 }
             }
 
             {
-                int idx = chart.Series.Count - 1;
+                int idx = chart1.Series.Count - 1;
 
                 // BoxPlot draws the box and whiskers from the data of the series named in
                 // BoxPlotSeries.
-                chart.Series[idx].ChartType = SeriesChartType.BoxPlot;
-                chart.Series[idx]["BoxPlotSeries"] = chart.Series[idx].Name;
+                chart1.Series[idx].ChartType = SeriesChartType.BoxPlot;
+                chart1.Series[idx]["BoxPlotSeries"] = chart1.Series[idx].Name;
                 // Whiskers reach the 5th and 95th percentiles, and the box spans the 30th to 70th
                 // percentiles.
-                chart.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
-                chart.Series[idx]["BoxPlotPercentile"] = "30";
-                chart.Series[idx]["BoxPlotShowAverage"] = "true";
-                chart.Series[idx]["BoxPlotShowMedian"] = "true";
-                chart.Series[idx]["BoxPlotShowUnusualValues"] = "true";
+                chart1.Series[idx]["BoxPlotWhiskerPercentile"] = "5";
+                chart1.Series[idx]["BoxPlotPercentile"] = "30";
+                chart1.Series[idx]["BoxPlotShowAverage"] = "true";
+                chart1.Series[idx]["BoxPlotShowMedian"] = "true";
+                chart1.Series[idx]["BoxPlotShowUnusualValues"] = "true";
             }
         }
 
@@ -300,27 +300,27 @@ namespace IxbeRia
             {
                 String query = String.Format(ReportingEngine.TSL_ReportingEngine.Sql_BIGGESTTABLESBYROWS);
 
-                DataTable biggestTables;
-                System.TimeSpan pass = tts.ExecuteReaderTable(query, out biggestTables);
+                DataTable dt;
+                System.TimeSpan pass = tts.ExecuteReaderTable(query, out dt);
                 AddDebugTimingInfo(pass, "--BuildTopTablesDisplayString  " + query);
 
                 mostRecentSqlQuery = query;
 
                 // Needs at least five rows, with the name in column 0 and the row count in column
                 // 1. Fewer rows throw IndexOutOfRangeException.
-                sb = sb.Replace("{{Table1}}", biggestTables.Rows[0][0].ToString());
-                sb = sb.Replace("{{Table2}}", biggestTables.Rows[1][0].ToString());
-                sb = sb.Replace("{{Table3}}", biggestTables.Rows[2][0].ToString());
-                sb = sb.Replace("{{Table4}}", biggestTables.Rows[3][0].ToString());
-                sb = sb.Replace("{{Table5}}", biggestTables.Rows[4][0].ToString());
+                sb = sb.Replace("{{Table1}}", dt.Rows[0][0].ToString());
+                sb = sb.Replace("{{Table2}}", dt.Rows[1][0].ToString());
+                sb = sb.Replace("{{Table3}}", dt.Rows[2][0].ToString());
+                sb = sb.Replace("{{Table4}}", dt.Rows[3][0].ToString());
+                sb = sb.Replace("{{Table5}}", dt.Rows[4][0].ToString());
 
                 // N0 adds group separators and no decimals, for example 1234567 becomes
                 // "1,234,567", with separators taken from the current culture.
-                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", biggestTables.Rows[0][1]));
-                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", biggestTables.Rows[1][1]));
-                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", biggestTables.Rows[2][1]));
-                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", biggestTables.Rows[3][1]));
-                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", biggestTables.Rows[4][1]));
+                sb = sb.Replace("{{Rowcount1}}", String.Format("{0:N0}", dt.Rows[0][1]));
+                sb = sb.Replace("{{Rowcount2}}", String.Format("{0:N0}", dt.Rows[1][1]));
+                sb = sb.Replace("{{Rowcount3}}", String.Format("{0:N0}", dt.Rows[2][1]));
+                sb = sb.Replace("{{Rowcount4}}", String.Format("{0:N0}", dt.Rows[3][1]));
+                sb = sb.Replace("{{Rowcount5}}", String.Format("{0:N0}", dt.Rows[4][1]));
 
                 return sb.ToString();
             }
@@ -560,15 +560,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable resultsTable;
+                    DataTable _table;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = resultsTable.AsDataView();
+                    dgRunResults.ItemsSource = _table.AsDataView();
 
-                    numRowsReturned = resultsTable.Rows.Count;
+                    numRowsReturned = _table.Rows.Count;
                 }
             }
 
@@ -603,15 +603,15 @@ namespace IxbeRia
 
                 // Create and fill a data table
                 {
-                    DataTable resultsTable;
+                    DataTable _table;
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
-                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
+                    TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
 
                     mostRecentSqlQuery = queryString;
 
-                    dgRunResults.ItemsSource = resultsTable.AsDataView();
+                    dgRunResults.ItemsSource = _table.AsDataView();
 
-                    numRowsReturned = resultsTable.Rows.Count;
+                    numRowsReturned = _table.Rows.Count;
                 }
             }
 
@@ -633,16 +633,16 @@ namespace IxbeRia
 
             // The procedure lists the counters whose name contains the name filter.
             string queryString = Sql_SUMMARY_PERFMONCOUNTERS;
-            DataTable countersTable = new DataTable();
+            DataTable _table = new DataTable();
             DateTime startProcessingTime = DateTime.Now;
             using (SqlConnection conn = new SqlConnection(re.sqlConn))
             {
                 conn.Open();
-                SqlCommand command = new SqlCommand(queryString, conn);
-                command.CommandTimeout = re.cmdTimeout;
-                command.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
-                command.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
-                countersTable.Load(command.ExecuteReader());
+                SqlCommand myCommand = new SqlCommand(queryString, conn);
+                myCommand.CommandTimeout = re.cmdTimeout;
+                myCommand.Parameters.AddWithValue("@RunId", currentlyHighlightedRunId);
+                myCommand.Parameters.AddWithValue("@NameFilter", tbTableFilterString.Text);
+                _table.Load(myCommand.ExecuteReader());
             }
             System.TimeSpan pass = DateTime.Now - startProcessingTime;
 
@@ -650,11 +650,11 @@ namespace IxbeRia
 
             mostRecentSqlQuery = queryString;
 
-            dgRunResults.ItemsSource = countersTable.AsDataView();
+            dgRunResults.ItemsSource = _table.AsDataView();
 
             Cursor = oldCursor;
 
-            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, countersTable.Rows.Count);
+            tsslMessage.Content = String.Format(Msg_ROWSRETURNED, _table.Rows.Count);
 
             CopyRunResultsTableToClipboard();
         }
@@ -662,7 +662,7 @@ namespace IxbeRia
         /// <summary>
         /// Execute the current Generate operation
         /// </summary>
-        void GenerateRunData(string sqlQuery, ref DataTable resultsTable, bool addToReport, string columnName)
+        void GenerateRunData(string sqlQuery, ref DataTable _table, bool addToReport, string columnName)
         {
             System.Windows.Input.Cursor oldCursor = Cursor;
 
@@ -688,7 +688,7 @@ namespace IxbeRia
                 {
                     SqlTools.TalkToSql tts = new SqlTools.TalkToSql(re.sqlConn);
                     // The ref table passed in is replaced by the new result, not filled.
-                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out resultsTable);
+                    System.TimeSpan pass = tts.ExecuteReaderTable(queryString, out _table);
 
                     AddDebugTimingInfo(pass, "--GenerateRunData  " + queryString);
 
@@ -697,9 +697,9 @@ namespace IxbeRia
                     // When adding to a report, the grid keeps its current contents and only the
                     // returned table changes.
                     if (!addToReport)
-                    dgRunResults.ItemsSource = resultsTable.AsDataView();
+                    dgRunResults.ItemsSource = _table.AsDataView();
 
-                    numRowsReturned = resultsTable.Rows.Count;
+                    numRowsReturned = _table.Rows.Count;
                 }
             }
 
@@ -761,7 +761,7 @@ namespace IxbeRia
 
             // Populate a new data table as we create a select cmd for each interval and join them in a new table.
             {
-                DataTable intervalTable = new DataTable();
+                DataTable _table = new DataTable();
                 {
                     bool firstInterval = true;
 
@@ -795,7 +795,7 @@ namespace IxbeRia
                         // interval without rows (warm-up left out) still shows the later ones.
                         if (firstInterval)
                         {
-                            AddNameColumnsToExistingTable(ref intervalResults, ref intervalTable, "Name", columnName);
+                            AddNameColumnsToExistingTable(ref intervalResults, ref _table, "Name", columnName);
                             firstInterval = false;
                         }
 
@@ -811,13 +811,13 @@ namespace IxbeRia
                                 currInterval[1],
                                 intervalColumnSelectedValue.SelectedValue.ToString());
 
-                            AddColumnsToExistingTable(ref intervalResults, ref intervalTable, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
+                            AddColumnsToExistingTable(ref intervalResults, ref _table, intervalColumnSelectedValue.SelectedValue.ToString(), newColumnString);
                         }
                     }
 
-                    dgRunResults.ItemsSource = intervalTable.AsDataView();
+                    dgRunResults.ItemsSource = _table.AsDataView();
 
-                    numRowsReturned = intervalTable.Rows.Count;
+                    numRowsReturned = _table.Rows.Count;
                 }
             }
 
@@ -884,13 +884,13 @@ namespace IxbeRia
             }
         }
 
-        int GetRowNumberForEntry(ref DataTable table, int column, string value)
+        int GetRowNumberForEntry(ref DataTable _table, int column, string value)
         {
             // Linear scan by string equality that returns the first match, or -1 when nothing
             // matches. Called once per source row, so the cost grows with rows times rows.
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 0; i < _table.Rows.Count; i++)
             {
-                if (table.Rows[i][column].ToString() == value)
+                if (_table.Rows[i][column].ToString() == value)
                     return i;
             }
 

@@ -49,27 +49,27 @@ namespace IxbeRia
                 xmlDoc.Load(Properties.Settings.Default.ExtendedSettingsFileName);
 
                 // retrieve the RibbonBarItemDefaultValues from the XML file
-                foreach (XmlNode node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
+                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
                 {
-                    switch (node.Attributes["Name"].Value)
+                    switch (Node.Attributes["Name"].Value)
                     {
                         case "cbNameFilterSelectedValue":
-                            cbNameFilterSelectedValue.SelectedValue = node.InnerText;
+                            cbNameFilterSelectedValue.SelectedValue = Node.InnerText;
                             break;
                         case "cbComparisonAdjectiveSelectedValue":
-                            cbComparisonAdjectiveSelectedValue.SelectedValue = node.InnerText;
+                            cbComparisonAdjectiveSelectedValue.SelectedValue = Node.InnerText;
                             break;
                         case "tbComparisonPhrase":
-                            tbComparisonPhrase.Text = node.InnerText;
+                            tbComparisonPhrase.Text = Node.InnerText;
                             break;
                         case "tbTableFilterString":
-                            tbTableFilterString.Text = node.InnerText;
+                            tbTableFilterString.Text = Node.InnerText;
                             break;
                         case "intervalColumnSelectedValue":
-                            intervalColumnSelectedValue.SelectedValue = node.InnerText;
+                            intervalColumnSelectedValue.SelectedValue = Node.InnerText;
                             break;
                         case "tbIntervalValue":
-                            tbIntervalValue.Text = node.InnerText;
+                            tbIntervalValue.Text = Node.InnerText;
                             break;
                         default:
                             break;
@@ -78,27 +78,27 @@ namespace IxbeRia
 
                 // retrieve the ScoreCardItems from the XML file
                 scoreCardFields.Clear();
-                foreach (XmlNode node in xmlDoc.GetElementsByTagName("ScoreCardItem"))
+                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("ScoreCardItem"))
                 {
-                    ScoreCardItem scoreCardItem = new ScoreCardItem();
+                    ScoreCardItem tScoreCardItem = new ScoreCardItem();
                     // Every ScoreCardItem element must carry all ten attributes. A missing one
                     // gives a null XmlAttribute and a NullReferenceException, which the
                     // XmlException handler does not catch.
-                    scoreCardItem.Name = node.Attributes["Name"].Value;
-                    scoreCardItem.DataType = node.Attributes["DataType"].Value;
+                    tScoreCardItem.Name = Node.Attributes["Name"].Value;
+                    tScoreCardItem.DataType = Node.Attributes["DataType"].Value;
                     // The comparison ignores case, so only "true" counts as true. Values such as
                     // "1" or "yes" become false.
-                    scoreCardItem.UseInReport = (node.Attributes["UseInReport"].Value.ToLower() == "true") ? (true) : false;
-                    scoreCardItem.ShowGraph = (node.Attributes["ShowGraph"].Value.ToLower() == "true") ? (true) : false;
-                    scoreCardItem.ShowGoal = (node.Attributes["ShowGoal"].Value.ToLower() == "true") ? (true) : false;
-                    scoreCardItem.Goal = node.Attributes["Goal"].Value != "" ? Convert.ToDouble(node.Attributes["Goal"].Value) : 0.0;
-                    scoreCardItem.HigherIsBetter = (node.Attributes["HigherIsBetter"].Value.ToLower() == "true") ? (true) : false;
+                    tScoreCardItem.UseInReport = (Node.Attributes["UseInReport"].Value.ToLower() == "true") ? (true) : false;
+                    tScoreCardItem.ShowGraph = (Node.Attributes["ShowGraph"].Value.ToLower() == "true") ? (true) : false;
+                    tScoreCardItem.ShowGoal = (Node.Attributes["ShowGoal"].Value.ToLower() == "true") ? (true) : false;
+                    tScoreCardItem.Goal = Node.Attributes["Goal"].Value != "" ? Convert.ToDouble(Node.Attributes["Goal"].Value) : 0.0;
+                    tScoreCardItem.HigherIsBetter = (Node.Attributes["HigherIsBetter"].Value.ToLower() == "true") ? (true) : false;
                     // An empty YAxisMax becomes 0. The text must be a whole number, because
                     // "100.5" throws FormatException.
-                    scoreCardItem.YAxisMax = node.Attributes["YAxisMax"].Value != "" ? Convert.ToInt32(node.Attributes["YAxisMax"].Value) : 0;
-                    scoreCardItem.Title = node.Attributes["Title"].Value;
-                    scoreCardItem.Description = node.Attributes["Description"].Value;
-                    scoreCardFields.Add(scoreCardItem);
+                    tScoreCardItem.YAxisMax = Node.Attributes["YAxisMax"].Value != "" ? Convert.ToInt32(Node.Attributes["YAxisMax"].Value) : 0;
+                    tScoreCardItem.Title = Node.Attributes["Title"].Value;
+                    tScoreCardItem.Description = Node.Attributes["Description"].Value;
+                    scoreCardFields.Add(tScoreCardItem);
                 }
             }
             catch (XmlException e)
@@ -121,29 +121,29 @@ namespace IxbeRia
                 xmlDoc.Load(Properties.Settings.Default.ExtendedSettingsFileName);
 
                 // update the original xml document to record 
-                foreach (XmlNode node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
+                foreach (XmlNode Node in xmlDoc.GetElementsByTagName("RibbonBarItemDefaultValue"))
                 {
-                    switch (node.Attributes["Name"].Value)
+                    switch (Node.Attributes["Name"].Value)
                     {
                         case "cbNameFilterSelectedValue":
                             // Each combo box needs a selection when saving. A null SelectedValue
                             // throws here.
-                            node.InnerText = cbNameFilterSelectedValue.SelectedValue.ToString();
+                            Node.InnerText = cbNameFilterSelectedValue.SelectedValue.ToString();
                             break;
                         case "cbComparisonAdjectiveSelectedValue":
-                            node.InnerText = cbComparisonAdjectiveSelectedValue.SelectedValue.ToString();
+                            Node.InnerText = cbComparisonAdjectiveSelectedValue.SelectedValue.ToString();
                             break;
                         case "tbComparisonPhrase":
-                            node.InnerText = tbComparisonPhrase.Text;
+                            Node.InnerText = tbComparisonPhrase.Text;
                             break;
                         case "tbTableFilterString":
-                            node.InnerText = tbTableFilterString.Text;
+                            Node.InnerText = tbTableFilterString.Text;
                             break;
                         case "intervalColumnSelectedValue":
-                            node.InnerText = intervalColumnSelectedValue.SelectedValue.ToString();
+                            Node.InnerText = intervalColumnSelectedValue.SelectedValue.ToString();
                             break;
                         case "tbIntervalValue":
-                            node.InnerText = tbIntervalValue.Text;
+                            Node.InnerText = tbIntervalValue.Text;
                             break;
                         default:
                             break;
@@ -218,25 +218,25 @@ namespace IxbeRia
 
         void AddChartSeriesItems(TSL_ChartingDataSeries chartingDataSeries, string seriesName)
         {
-            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            chart.BackColor = Color.White;
-            chart.BackSecondaryColor = Color.SkyBlue;
-            chart.BackGradientStyle = System.Windows.Forms.DataVisualization.Charting.GradientStyle.TopBottom;
-            chart.BorderColor = Color.Black;
-            chart.BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
-            chart.BorderWidth = 1;
+            MyWinformChart.BackColor = Color.White;
+            MyWinformChart.BackSecondaryColor = Color.SkyBlue;
+            MyWinformChart.BackGradientStyle = System.Windows.Forms.DataVisualization.Charting.GradientStyle.TopBottom;
+            MyWinformChart.BorderColor = Color.Black;
+            MyWinformChart.BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
+            MyWinformChart.BorderWidth = 1;
 
-            chart.ChartAreas[0].BackColor = Color.White;
-            chart.ChartAreas[0].BorderColor = Color.Black;
-            chart.ChartAreas[0].BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
-            chart.ChartAreas[0].BorderWidth = 1;
-            chart.ChartAreas[0].ShadowOffset = 3;
+            MyWinformChart.ChartAreas[0].BackColor = Color.White;
+            MyWinformChart.ChartAreas[0].BorderColor = Color.Black;
+            MyWinformChart.ChartAreas[0].BorderDashStyle = System.Windows.Forms.DataVisualization.Charting.ChartDashStyle.Solid;
+            MyWinformChart.ChartAreas[0].BorderWidth = 1;
+            MyWinformChart.ChartAreas[0].ShadowOffset = 3;
 
             // Only Percent series set a ceiling of 100. Absolute series leave the Y maximum as the
             // template or earlier series left it.
             if (chartingDataSeries.chartObjectScale == ChartObjectScale.Percent)
-                chart.ChartAreas[0].AxisY.Maximum = 100;
+                MyWinformChart.ChartAreas[0].AxisY.Maximum = 100;
 
             ///////////////////////////////////////////////////
             // define the Series
@@ -247,23 +247,23 @@ namespace IxbeRia
             System.Drawing.Font seriesFont = new System.Drawing.Font("Microsoft Sans Serif", (float)36, System.Drawing.FontStyle.Regular, GraphicsUnit.Point);
             series.Font = seriesFont;
 
-            chart.Series.Add(series);
+            MyWinformChart.Series.Add(series);
             // The series just added is always last in the collection.
-            int seriesIndex = (chart.Series.Count - 1);
-            chart.Series[seriesIndex].XValueMember = "Test Time";
-            chart.Series[seriesIndex].YValueMembers = "ComputedValue";
+            int seriesIndex = (MyWinformChart.Series.Count - 1);
+            MyWinformChart.Series[seriesIndex].XValueMember = "Test Time";
+            MyWinformChart.Series[seriesIndex].YValueMembers = "ComputedValue";
 
-            System.Windows.Forms.DataVisualization.Charting.DataPointCollection seriesPoints = chart.Series[seriesIndex].Points;
+            System.Windows.Forms.DataVisualization.Charting.DataPointCollection seriesPoints = MyWinformChart.Series[seriesIndex].Points;
             // The key and value sequences are paired by position, so they must have the same
             // length.
             seriesPoints.DataBindXY(chartingDataSeries.GetTestIntervalKeysForCharting(), chartingDataSeries.GetTestIntervalValuesForCharting());
 
             // this code will insert "spaces" in the data where it is not continuous
-            chart.DataManipulator.InsertEmptyPoints(chartingDataSeries.intervalSpan,
+            MyWinformChart.DataManipulator.InsertEmptyPoints(chartingDataSeries.intervalSpan,
                 System.Windows.Forms.DataVisualization.Charting.IntervalType.Number,
-                chart.Series[seriesIndex]
+                MyWinformChart.Series[seriesIndex]
                 );
-            chart.Series[seriesIndex].Color = chartingDataSeries.lineColor;
+            MyWinformChart.Series[seriesIndex].Color = chartingDataSeries.lineColor;
         }
         #endregion
 
@@ -303,12 +303,12 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Test Timing Chart");
 
-            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
             // The template is loaded before the object list is cleared and series are added, so
             // the new series land on a freshly loaded chart.
-            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
-            chart.Titles[0].Text = Msg_CHART_TESTTIMETITLE;
+            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
+            MyWinformChart.Titles[0].Text = Msg_CHART_TESTTIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCoreTestChartObjects(ref testItems), " -- GetCoreTestChartObjects Total Time");
@@ -414,9 +414,9 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Transaction Timing Chart");
 
-            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
-            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
-            chart.Titles[0].Text = Msg_CHART_TRANSACTIONTIMETITLE;
+            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
+            MyWinformChart.Titles[0].Text = Msg_CHART_TRANSACTIONTIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCoreTransactionChartObjects(ref transactionItems), " -- GetCoreTransactionChartObjects Total Time");
@@ -490,10 +490,10 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Page Timing Chart");
 
-            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
 
-            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
-            chart.Titles[0].Text = Msg_CHART_PAGETIMETITLE;
+            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
+            MyWinformChart.Titles[0].Text = Msg_CHART_PAGETIMETITLE;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCorePageChartObjects(ref pageItems), " -- GetCorePageChartObjects Total Time");
@@ -560,16 +560,16 @@ namespace IxbeRia
         {
             tsslMessage.Content = string.Format("Building Perfmon Timing Chart");
 
-            var chart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
-            LoadChartTemplate(ref chart, Properties.Settings.Default.ChartTemplateName);
-            chart.Titles[0].Text = chartTitle;
+            var MyWinformChart = FindName("MyWinformChart") as System.Windows.Forms.DataVisualization.Charting.Chart;
+            LoadChartTemplate(ref MyWinformChart, Properties.Settings.Default.ChartTemplateName);
+            MyWinformChart.Titles[0].Text = chartTitle;
             ClearChartObjectList();
 
             AddDebugTimingInfo(GetCorePerfmonChartObjects(ref perfmonItems), " -- GetCorePerfmonChartObjects Total Time");
-            int numberOfRows = chart.Series.Count;
+            int numberOfRows = MyWinformChart.Series.Count;
             // The chart grows one legend row per series. For example, 4 series with a row height
             // of 20 add 80 to the height.
-            chart.Height += (numberOfRows * Properties.Settings.Default.Charting_LegendRowHeight);
+            MyWinformChart.Height += (numberOfRows * Properties.Settings.Default.Charting_LegendRowHeight);
             AddCurrentChartToReport();
         }
 
@@ -795,16 +795,16 @@ namespace IxbeRia
         /// Reloading the template gives each chart the same starting layout. The template must
         /// define at least one title, because callers write Titles[0] right after loading it.
         /// </summary>
-        private void LoadChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName)
+        private void LoadChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName)
         {
-            var chartSerializer = chart.Serializer;
+            var chartSerializer = chart1.Serializer;
             chartSerializer.Load(fileName);
         }
 
 
-        private void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart, string fileName)
+        private void SaveChartTemplate(ref System.Windows.Forms.DataVisualization.Charting.Chart chart1, string fileName)
         {
-            SaveChartTemplate(ref chart, fileName, true);
+            SaveChartTemplate(ref chart1, fileName, true);
         }
     }
 }

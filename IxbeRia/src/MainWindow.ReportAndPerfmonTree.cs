@@ -97,15 +97,15 @@ namespace IxbeRia
 
         public void ExportPerfmonCounters(string machine)
         {
-            Cursor previousCursor;
-            previousCursor = Cursor;
+            Cursor _cursor;
+            _cursor = Cursor;
             // The previous cursor is kept so it can be put back after the export.
             Cursor = Cursors.Wait;
 
             PerfmonExportClass perfmonExporter = new PerfmonExportClass(re.sqlConn, re.connTimeout, re.cmdTimeout);
             string fileName = perfmonExporter.ExportPerfmonCounters(machine, currentlyHighlightedRunId, Properties.Settings.Default.FolderToStoreResults, Properties.Settings.Default.sqlConn);
             
-            Cursor = previousCursor;
+            Cursor = _cursor;
             tsslMessage.Content = string.Format("File Created: {0}", fileName);
         }
 
@@ -340,8 +340,8 @@ namespace IxbeRia
         // ***************************************************************************************
         private void GenerateTheReport()
         {
-            Cursor previousCursor;
-            previousCursor = Cursor;
+            Cursor _cursor;
+            _cursor = Cursor;
             Cursor = Cursors.Wait;
 
             // The colours are read before any table or chart below is built.
@@ -395,7 +395,7 @@ namespace IxbeRia
                 rtbResults.Document.Blocks.Add(TSL_ReportGenerator.AddSeparatorLineToReport().Blocks.FirstBlock);
             }
 
-            Cursor = previousCursor;
+            Cursor = _cursor;
 
             // listOfRuns is looked up by run id, so the highlighted run must be present in it.
             defaultReportName = string.Format(Msg__FILENAMEFORREPORT, re.listOfRuns[currentlyHighlightedRunId].LoadTestName, currentlyHighlightedRunId);
@@ -633,7 +633,7 @@ namespace IxbeRia
         /// the closing tags. The template paths are relative, so they resolve against the current
         /// working directory.
         /// </summary>
-        string BuildRunDataWithChartTableForReport(ref DataTable table, string tableType)
+        string BuildRunDataWithChartTableForReport(ref DataTable _table, string tableType)
         {
             //Build the report from the XAML template
             StringBuilder reportString = new StringBuilder();
@@ -664,7 +664,7 @@ namespace IxbeRia
             // to colour 0 through the modulo.
             currentPlotColor = 0;
             // cycle through the data in the datasource
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 0; i < _table.Rows.Count; i++)
             {
                 // apply the template to the datasource
                 StringBuilder rowString = new StringBuilder();
@@ -679,11 +679,11 @@ namespace IxbeRia
                 rowString.Replace("{{CellColor}}", System.Drawing.Color.FromArgb(plotColors[currentPlotColor % plotColors.Count].ToArgb()).Name.ToString());
                 currentPlotColor++;
 
-                for (int k = 0; k < table.Columns.Count; k++)
+                for (int k = 0; k < _table.Columns.Count; k++)
                 {
                     // Placeholders here are numbered from 1: column 0 fills {{1}} and column 1
                     // fills {{2}}. The closing braces keep {{1}} from matching inside {{10}}.
-                    rowString.Replace("{{" + (k + 1).ToString() + "}}", table.Rows[i][k].ToString());
+                    rowString.Replace("{{" + (k + 1).ToString() + "}}", _table.Rows[i][k].ToString());
                 }
 
                 // concatenate the string
@@ -698,7 +698,7 @@ namespace IxbeRia
             return (CleanUpExtraContextsInReportString(reportString.ToString()));
         }
 
-        string BuildRunDataWithoutChartTableForReport(ref DataTable table, string tableType)
+        string BuildRunDataWithoutChartTableForReport(ref DataTable _table, string tableType)
         {
             //Build the report from the XAML template
             StringBuilder reportString = new StringBuilder();
@@ -725,7 +725,7 @@ namespace IxbeRia
 
             currentPlotColor = 0;
             // cycle through the data in the datasource
-            for (int i = 0; i < table.Rows.Count; i++)
+            for (int i = 0; i < _table.Rows.Count; i++)
             {
                 // apply the template to the datasource
                 StringBuilder rowString = new StringBuilder();
@@ -734,10 +734,10 @@ namespace IxbeRia
                 else
                     rowString.Append(passLightRow);
 
-                for (int k = 0; k < table.Columns.Count; k++)
+                for (int k = 0; k < _table.Columns.Count; k++)
                 {
                     // Unlike the chart table, these placeholders start at 0: column 0 fills {{0}}.
-                    rowString.Replace("{{" + k.ToString() + "}}", table.Rows[i][k].ToString());
+                    rowString.Replace("{{" + k.ToString() + "}}", _table.Rows[i][k].ToString());
                 }
 
                 // concatenate the string

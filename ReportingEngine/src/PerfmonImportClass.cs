@@ -230,19 +230,19 @@ namespace ReportingEngine
         private string WriteCounterInfoDataToDatabase()
         {
             string sqlError = "";
-            DataTable counterInfoTable = new DataTable();
-            counterInfoTable.Columns.Add("instanceId", Type.GetType("System.Int32"));
-            counterInfoTable.Columns.Add("machineName", Type.GetType("System.String"));
-            counterInfoTable.Columns.Add("categoryName", Type.GetType("System.String"));
-            counterInfoTable.Columns.Add("counterName", Type.GetType("System.String"));
-            counterInfoTable.Columns.Add("instanceName", Type.GetType("System.String"));
-            counterInfoTable.Columns.Add("cumulativeValue", Type.GetType("System.Single"));
+            DataTable dt = new DataTable();
+            dt.Columns.Add("instanceId", Type.GetType("System.Int32"));
+            dt.Columns.Add("machineName", Type.GetType("System.String"));
+            dt.Columns.Add("categoryName", Type.GetType("System.String"));
+            dt.Columns.Add("counterName", Type.GetType("System.String"));
+            dt.Columns.Add("instanceName", Type.GetType("System.String"));
+            dt.Columns.Add("cumulativeValue", Type.GetType("System.Single"));
             for (int i = 0; i < perfmonObjects.Count; i++)
             {
-                counterInfoTable.Rows.Add(perfmonObjects[i].ReturnItemsAsArray());
+                dt.Rows.Add(perfmonObjects[i].ReturnItemsAsArray());
             }
             // On a bulk copy error the update is not run and the error goes back to the caller.
-            tts.ExecuteSqlBulkCopy("TSL_StagingTableForPerfmonImports", counterInfoTable, out sqlError);
+            tts.ExecuteSqlBulkCopy("TSL_StagingTableForPerfmonImports", dt, out sqlError);
             if (sqlError != "")
                 return sqlError;
             int rowCount;
@@ -285,7 +285,7 @@ namespace ReportingEngine
             return PivotTable(table, "InstanceId");
         }
 
-        private void AddFirstDataRowFromCsvLine(ref DataTable table, string headerLine, int startingIdForColumn)
+        private void AddFirstDataRowFromCsvLine(ref DataTable _table, string headerLine, int startingIdForColumn)
         {
             int columnId = startingIdForColumn;
 
@@ -293,11 +293,11 @@ namespace ReportingEngine
             //since an instance name such as (0,_Total) holds a comma
             foreach (string s in headerLine.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries))
             {
-                table.Columns.Add(columnId.ToString());
+                _table.Columns.Add(columnId.ToString());
                 columnId++;
             }
 
-            table.Rows.Add(headerLine.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries));
+            _table.Rows.Add(headerLine.Split(new string[] { "\",\"" }, StringSplitOptions.RemoveEmptyEntries));
         }
 
         DataTable PivotTable(DataTable source, string colZeroName)

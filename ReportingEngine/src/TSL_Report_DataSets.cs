@@ -173,58 +173,58 @@ namespace ReportingEngine
         /// <summary>
         /// Builds one chart of the given category with a series for each enabled child.
         /// </summary>
-        private TSL_ChartingDataSingleChart AddChart(XmlNode chartNode, string chartCategory)
+        private TSL_ChartingDataSingleChart AddChart(XmlNode xNode, string chartCategory)
         {
-            TSL_ChartingDataSingleChart chart = new TSL_ChartingDataSingleChart();
-            chart.chartCategory = chartCategory;
-            foreach (XmlNode machine in chartNode.ChildNodes)
+            TSL_ChartingDataSingleChart retChart = new TSL_ChartingDataSingleChart();
+            retChart.chartCategory = chartCategory;
+            foreach (XmlNode machine in xNode.ChildNodes)
             {
                 // Disabled or attribute-less children are skipped; an element child with no
                 // enabled attribute throws.
-                if (machine.Attributes != null && machine.Attributes["enabled"].Value.ToLower() == "true") chart.SingleChartDataCollection.Add(AddSeriesItem(machine));
+                if (machine.Attributes != null && machine.Attributes["enabled"].Value.ToLower() == "true") retChart.SingleChartDataCollection.Add(AddSeriesItem(machine));
             }
-            return chart;
+            return retChart;
         }
         /// <summary>
         /// Absent text attributes become empty strings and absent numbers become -1, so -1 means
         /// "not set" for fixedScale and lineWidth.
         /// </summary>
-        private TSL_ChartingDataSeries AddSeriesItem(XmlNode seriesNode)
+        private TSL_ChartingDataSeries AddSeriesItem(XmlNode xNode)
         {
             TSL_ChartingDataSeries newSeriesItem = new TSL_ChartingDataSeries();
-            if (seriesNode.Attributes["category"] == null)
+            if (xNode.Attributes["category"] == null)
             {
                 newSeriesItem.categoryName = "";
             }
             else
             {
-                newSeriesItem.categoryName = seriesNode.Attributes["category"].Value.Trim();
+                newSeriesItem.categoryName = xNode.Attributes["category"].Value.Trim();
             }
-            if (seriesNode.Attributes["counter"] == null)
+            if (xNode.Attributes["counter"] == null)
             {
                 newSeriesItem.counterName = "";
             }
             else
             {
-                newSeriesItem.counterName = seriesNode.Attributes["counter"].Value.Trim();
+                newSeriesItem.counterName = xNode.Attributes["counter"].Value.Trim();
             }
-            if (seriesNode.Attributes["instance"] == null)
+            if (xNode.Attributes["instance"] == null)
             {
                 newSeriesItem.instanceName = "";
             }
             else
             {
-                newSeriesItem.instanceName = seriesNode.Attributes["instance"].Value.Trim();
+                newSeriesItem.instanceName = xNode.Attributes["instance"].Value.Trim();
             }
-            if (seriesNode.Attributes["machineName"] == null)
+            if (xNode.Attributes["machineName"] == null)
             {
                 newSeriesItem.machineName = "";
             }
             else
             {
-                newSeriesItem.machineName = seriesNode.Attributes["machineName"].Value.Trim();
+                newSeriesItem.machineName = xNode.Attributes["machineName"].Value.Trim();
             }
-            if (seriesNode.Attributes["fixedscale"] == null)
+            if (xNode.Attributes["fixedscale"] == null)
             {
                 newSeriesItem.fixedScale = -1;
             }
@@ -232,31 +232,31 @@ namespace ReportingEngine
             {
                 // A value that is not an integer throws FormatException, which the caller's
                 // XmlException handler does not catch.
-                newSeriesItem.fixedScale = Convert.ToInt32(seriesNode.Attributes["fixedscale"].Value.ToString());
+                newSeriesItem.fixedScale = Convert.ToInt32(xNode.Attributes["fixedscale"].Value.ToString());
             }
-            if (seriesNode.Attributes["lineWidth"] == null)
+            if (xNode.Attributes["lineWidth"] == null)
             {
                 newSeriesItem.lineWidth = -1;
             }
             else
             {
-                newSeriesItem.lineWidth = Convert.ToInt32(seriesNode.Attributes["lineWidth"].Value.ToString());
+                newSeriesItem.lineWidth = Convert.ToInt32(xNode.Attributes["lineWidth"].Value.ToString());
             }
             // Without lineColor the series keeps Color.Empty, its default.
-            if (seriesNode.Attributes["lineColor"] != null)
+            if (xNode.Attributes["lineColor"] != null)
             {
-                Color lineColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(seriesNode.Attributes["lineColor"].Value);
+                Color lineColor = (Color)TypeDescriptor.GetConverter(typeof(Color)).ConvertFromString(xNode.Attributes["lineColor"].Value);
                 newSeriesItem.lineColor = lineColor;
             }
             // A missing or unrecognised chartSeriesDataType, including a case mismatch, falls back
             // to Perfmon.
-            if (seriesNode.Attributes["chartSeriesDataType"] == null)
+            if (xNode.Attributes["chartSeriesDataType"] == null)
             {
                 newSeriesItem.seriesDataType = chartSeriesDataType.Perfmon;
             }
             else
             {
-                switch (seriesNode.Attributes["chartSeriesDataType"].Value.Trim())
+                switch (xNode.Attributes["chartSeriesDataType"].Value.Trim())
                 {
                     case "TestCase":
                         newSeriesItem.seriesDataType = chartSeriesDataType.TestCase;

@@ -41,10 +41,10 @@ namespace NorvoTro.SqlTools
         {
             DateTime startProcessingTime = DateTime.Now;
             using (SqlConnection conn = OpenConnection())
-            using (SqlCommand command = new SqlCommand(sqlQuery, conn))
+            using (SqlCommand myCommand = new SqlCommand(sqlQuery, conn))
             {
-                command.CommandTimeout = cmdTimeout;
-                action(command);
+                myCommand.CommandTimeout = cmdTimeout;
+                action(myCommand);
             }
             return (DateTime.Now - startProcessingTime);
         }
