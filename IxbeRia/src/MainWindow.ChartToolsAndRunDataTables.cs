@@ -1,3 +1,5 @@
+using Microsoft.Win32;
+using Xceed.Wpf.Toolkit;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -5,11 +7,17 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Text;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
+using System.Windows.Media;
 using System.Windows.Forms.DataVisualization.Charting;
+using System.Runtime.InteropServices;
+using System.Windows.Controls;
+using System.Windows.Forms;
 using SqlTools = NorvoTro.SqlTools;
 using ReportGenerator;
+using System.Windows.Xps.Packaging;
 using System.Xml.Linq;
 
 namespace IxbeRia

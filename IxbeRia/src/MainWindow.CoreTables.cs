@@ -1,5 +1,14 @@
 using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
+using System.Data.SqlClient;
+using System.Windows.Interop;
+using WPF = System.Windows.Controls;
+using System.Security.Cryptography;
+using System.Windows.Threading;
+using Microsoft.Win32;
 
 namespace IxbeRia
 {

@@ -4,13 +4,28 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
 using System.Data.SqlClient;
+using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Printing;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Documents;
+using System.Windows.Forms.DataVisualization.Charting;
+using System.Windows.Media;
+using NorvoTro;
+using NorvoTro.SqlTools;
+using IxbeRia.Properties;
+using System.Xml.XPath;
+using Xceed.Wpf.Toolkit.PropertyGrid;
 using ReportingEngine;
+
+using System.Windows.Xps;
+
+using ReportGenerator;
+using System.Windows.Xps.Packaging;
 
 namespace IxbeRia
 {
