@@ -290,10 +290,10 @@ namespace IxbeRia
             ClearChartObjectList(); // Get rid of any existing chart objects
 
             var prevChartName = "";
-            for (var rowIndex = 0; rowIndex < _chartObjectsTable.Rows.Count; rowIndex++)
+            for (var x = 0; x < _chartObjectsTable.Rows.Count; x++)
             {
                 var currChartObject = new TSL_ChartingDataSeries();
-                currChartObject.name = _chartObjectsTable.Rows[rowIndex][0].ToString();
+                currChartObject.name = _chartObjectsTable.Rows[x][0].ToString();
 
                 // Reset the plotColor so it will match up with the same color for any charts with the same name
                 // i.e. so Response Time comparison charts have the same color for each run
@@ -303,25 +303,25 @@ namespace IxbeRia
                     currentPlotColor = 0;
                 }
 
-                currChartObject.runId = (int) _chartObjectsTable.Rows[rowIndex][2];
-                currChartObject.instanceId = (int) _chartObjectsTable.Rows[rowIndex][3];
-                currChartObject.fullCounterName = _chartObjectsTable.Rows[rowIndex][8].ToString();
-                currChartObject.name = _chartObjectsTable.Rows[rowIndex][0].ToString();
-                currChartObject.machineName = _chartObjectsTable.Rows[rowIndex][7].ToString();
-                currChartObject.categoryName = _chartObjectsTable.Rows[rowIndex][4].ToString();
-                currChartObject.counterName = _chartObjectsTable.Rows[rowIndex][5].ToString();
-                currChartObject.instanceName = _chartObjectsTable.Rows[rowIndex][6].ToString();
+                currChartObject.runId = (int) _chartObjectsTable.Rows[x][2];
+                currChartObject.instanceId = (int) _chartObjectsTable.Rows[x][3];
+                currChartObject.fullCounterName = _chartObjectsTable.Rows[x][8].ToString();
+                currChartObject.name = _chartObjectsTable.Rows[x][0].ToString();
+                currChartObject.machineName = _chartObjectsTable.Rows[x][7].ToString();
+                currChartObject.categoryName = _chartObjectsTable.Rows[x][4].ToString();
+                currChartObject.counterName = _chartObjectsTable.Rows[x][5].ToString();
+                currChartObject.instanceName = _chartObjectsTable.Rows[x][6].ToString();
                 // The index wraps around. With 5 colors, the seventh series of a chart uses index
                 // 6 % 5 = 1.
                 currChartObject.lineColor = plotColors[currentPlotColor % plotColors.Count];
                 // Only the text "false" (any case) gives scale 0; every other value, including
                 // empty, gives 100.
                 currChartObject.chartObjectScale =
-                    _chartObjectsTable.Rows[rowIndex][9].ToString().ToLower() == "false" ? ChartObjectScale.Absolute : ChartObjectScale.Percent;
+                    _chartObjectsTable.Rows[x][9].ToString().ToLower() == "false" ? ChartObjectScale.Absolute : ChartObjectScale.Percent;
 
                 // The sample rate comes from the run this row belongs to, not the highlighted run,
                 // so rows from other runs need their own entry in listOfRuns.
-                currChartObject.intervalSpan = re.listOfRuns[(int) _chartObjectsTable.Rows[rowIndex][2]].sampleRate;
+                currChartObject.intervalSpan = re.listOfRuns[(int) _chartObjectsTable.Rows[x][2]].sampleRate;
 
                 currentPlotColor++;
 
@@ -401,14 +401,14 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add("Test Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlFormat =
+            var sqlOutput =
                 "EXEC VSLT_prc_Interval_TestResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
                 // The filter box text is escaped because it is placed inside quotes. numTopSlowest
                 // caps the rows each interval returns.
-                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -473,12 +473,12 @@ namespace IxbeRia
             rtbResults.Document.Blocks.Add(
                 "Transaction Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlFormat =
+            var sqlOutput =
                 "EXEC VSLT_prc_Interval_TransactionResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
-                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -540,12 +540,12 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add("Page Timings Split Into Constant Intervals".AddSectionTitleToReport());
 
-            var sqlFormat =
+            var sqlOutput =
                 "EXEC VSLT_prc_Interval_PageResults @RunId = {0}, @NameFilter = '{1}', @StartOffset = {2}, @EndOffset = {3}, @NumberOfRows = {4}";
 
             foreach (var interval in listOfIntervals)
             {
-                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
+                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(tbTableFilterString.Text),
                     interval[0],
                     interval[1], Properties.Settings.Default.numTopSlowest);
 
@@ -607,14 +607,14 @@ namespace IxbeRia
 
             rtbResults.Document.Blocks.Add(sectionTitle.AddSectionTitleToReport());
 
-            string sqlFormat;
+            string sqlOutput;
 
             if (machineFilter == "")
-                sqlFormat = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
+                sqlOutput = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
                             "\r\n                    , @Category = '{1}', @Counter = '{2}', @Instance = '{3}'" +
                             "\r\n                    , @StartOffset = {4}, @EndOffset = {5}";
             else
-                sqlFormat = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
+                sqlOutput = "EXEC VSLT_prc_Interval_PerfmonCounters @RunId = {0}" +
                             "\r\n                    , @Category = '{1}', @Counter = '{2}', @Instance = '{3}'" +
                             "\r\n                    , @StartOffset = {4}, @EndOffset = {5}, @Machine = '{6}'";
 
@@ -622,7 +622,7 @@ namespace IxbeRia
             {
                 // All seven values are always passed. With the shorter template, string.Format
                 // ignores the unused seventh one.
-                var sql = string.Format(sqlFormat, currentlyHighlightedRunId, EscapeSqlLiteral(category),
+                var sql = string.Format(sqlOutput, currentlyHighlightedRunId, EscapeSqlLiteral(category),
                     EscapeSqlLiteral(counter), EscapeSqlLiteral(instance),
                     interval[0], interval[1], EscapeSqlLiteral(machineFilter));
 

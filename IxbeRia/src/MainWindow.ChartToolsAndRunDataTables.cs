@@ -205,12 +205,12 @@ namespace IxbeRia
         /// <summary>
         /// The ribbon tabs and the database information button are switched together.
         /// </summary>
-        void SetTabAvailability(bool isEnabled)
+        void SetTabAvailability(bool IsEnabled)
         {
-            this.RibbonTabHome.IsEnabled = isEnabled;
-            this.RibbonTabTables.IsEnabled = isEnabled;
-            this.RibbonTabCharts.IsEnabled = isEnabled;
-            this.btnDatabaseInformation.IsEnabled = isEnabled;
+            this.RibbonTabHome.IsEnabled = IsEnabled;
+            this.RibbonTabTables.IsEnabled = IsEnabled;
+            this.RibbonTabCharts.IsEnabled = IsEnabled;
+            this.btnDatabaseInformation.IsEnabled = IsEnabled;
         }
 
         void InstallSqlCodeOnDatabase()

@@ -313,14 +313,14 @@ namespace IxbeRia
 
             using (var sr = new StreamReader(Properties.Settings.Default.LoadTestPropertiesTemplateLocation))
             {
-                var templateText = sr.ReadToEnd();
-                fullString = AddRunSettings(templateText, runId);
+                var sIn = sr.ReadToEnd();
+                fullString = AddRunSettings(sIn, runId);
             }
 
             using (var sr = new StreamReader(Properties.Settings.Default.ScenarioTemplateLocation))
             {
-                var templateText = sr.ReadToEnd();
-                fullString += AddScenarios(templateText, runId);
+                var sIn = sr.ReadToEnd();
+                fullString += AddScenarios(sIn, runId);
             }
 
             // fullString has all the information, with all the places to replace injected. Now we 
@@ -355,10 +355,10 @@ namespace IxbeRia
         /// inside the same Section. AddScenarios adds the single closing tag, so these two must
         /// always be used as a pair.
         /// </summary>
-        private string AddRunSettings(string templateText, int runId)
+        private string AddRunSettings(string sIn, int runId)
         {
             // strip out the </Section>
-            var retVal = templateText.Substring(0, templateText.Length - "</Section>".Length);
+            var retVal = sIn.Substring(0, sIn.Length - "</Section>".Length);
             var config = re.listOfRuns[runId].runConfiguration;
 
             foreach (var item in config)
@@ -371,15 +371,15 @@ namespace IxbeRia
             return retVal;
         }
 
-        private string AddScenarios(string templateText, int runId)
+        private string AddScenarios(string sIn, int runId)
         {
             
             // Only the text after the first '>' is kept, dropping the template's opening Section
             // tag, and the trailing "</Section>" is cut by length, so the template must end
             // exactly with that tag. The body is repeated once per scenario inside the Section
             // opened by the run settings.
-            var endOfOpeningTag = templateText.IndexOf(">");
-            string scenarioSection = templateText.Substring(endOfOpeningTag + 1);
+            var endOfOpeningTag = sIn.IndexOf(">");
+            string scenarioSection = sIn.Substring(endOfOpeningTag + 1);
             scenarioSection = scenarioSection.Substring(0, scenarioSection.Length - "</Section>".Length);
 
             var finalOutputString = new StringBuilder();

@@ -1069,20 +1069,20 @@ ORDER BY LoadTestRunId, Quantity DESC
         /// <summary>
         /// Parses the XML for Test run configuration and Agent Counter sets
         /// </summary>
-        /// <param name="runConfig"></param>
+        /// <param name="xElement"></param>
         /// <param name="info"></param>
-        private static void GetTheRunSettings(XmlElement runConfig, ref LoadTestCoreInfo info)
+        private static void GetTheRunSettings(XmlElement xElement, ref LoadTestCoreInfo info)
         {
-            foreach (XmlAttribute att in runConfig.Attributes)
+            foreach (XmlAttribute att in xElement.Attributes)
             {
                 info.runConfiguration.Add(att.Name, att.Value);
             }
             //Getting the Defined Counter Sets
-            foreach (XmlElement child in runConfig.ChildNodes)
+            foreach (XmlElement data in xElement.ChildNodes)
             {
-                if (child.Name == "CounterSetMappings")
+                if (data.Name == "CounterSetMappings")
                 {
-                    foreach (XmlElement counterSetMapping in child.ChildNodes)
+                    foreach (XmlElement counterSetMapping in data.ChildNodes)
                     {
                         if (!counterSetMapping.GetAttribute("ComputerName").StartsWith("["))
                         {
@@ -1098,53 +1098,53 @@ ORDER BY LoadTestRunId, Quantity DESC
         /// <summary>
         /// Parses the xml for the scenario settings
         /// </summary>
-        /// <param name="scenarioElement"></param>
+        /// <param name="xElement"></param>
         /// <param name="info"></param>
-        private static void ProcessScenario(XmlElement scenarioElement, ref LoadTestCoreInfo info)
+        private static void ProcessScenario(XmlElement xElement, ref LoadTestCoreInfo info)
         {
             try
             {
                 Dictionary<string, string> scenario = new Dictionary<string, string>();
-                string name = scenarioElement.Attributes["Name"].Value;
-                foreach (XmlAttribute att in scenarioElement.Attributes)
+                string name = xElement.Attributes["Name"].Value;
+                foreach (XmlAttribute att in xElement.Attributes)
                 {
                     scenario.Add(att.Name, att.Value);
                 }
                 //Add the ThinkTimePattern
-                scenario.Add("ThinkPattern", scenarioElement.ChildNodes[0].Attributes["Pattern"].Value);
+                scenario.Add("ThinkPattern", xElement.ChildNodes[0].Attributes["Pattern"].Value);
                 //Add the Load profile info to the dictionary
                 string loadProfile = "";
-                foreach (XmlAttribute loadProfileData in scenarioElement.ChildNodes[1].Attributes)
+                foreach (XmlAttribute loadProfileData in xElement.ChildNodes[1].Attributes)
                 {
                     loadProfile = loadProfile + String.Format("\"{0}\"=\"{1}\", ", loadProfileData.Name, loadProfileData.Value);
                 }
                 scenario.Add("LoadProfile", loadProfile);
                 //Get the test mix for each scenario
                 string testMix = "";
-                for (int i = 0; i < scenarioElement.ChildNodes.Count; i++)
+                for (int i = 0; i < xElement.ChildNodes.Count; i++)
                 {
 
-                    if (scenarioElement.ChildNodes[i].Name == "TestMix")
+                    if (xElement.ChildNodes[i].Name == "TestMix")
                     {
-                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
                         {
-                            testMix = testMix + String.Format("[{1}%]\t{0};", test.Attributes["Name"].Value, test.Attributes["Percentage"].Value);
+                            testMix = testMix + String.Format("[{1}%]\t{0};", data.Attributes["Name"].Value, data.Attributes["Percentage"].Value);
                         }
                         continue;
                     }
-                    if (scenarioElement.ChildNodes[i].Name == "TerminateTest")
+                    if (xElement.ChildNodes[i].Name == "TerminateTest")
                     {
-                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
                         {
-                            testMix = testMix + String.Format("{1}\t{0};", test.Attributes["Name"].Value, "Terminate Test");
+                            testMix = testMix + String.Format("{1}\t{0};", data.Attributes["Name"].Value, "Terminate Test");
                         }
                         continue;
                     }
-                    if (scenarioElement.ChildNodes[i].Name == "InitializeTest")
+                    if (xElement.ChildNodes[i].Name == "InitializeTest")
                     {
-                        foreach (XmlElement test in scenarioElement.ChildNodes[i].ChildNodes)
+                        foreach (XmlElement data in xElement.ChildNodes[i].ChildNodes)
                         {
-                            testMix = testMix + String.Format("{1}\t{0};", test.Attributes["Name"].Value, "Initialize Test");
+                            testMix = testMix + String.Format("{1}\t{0};", data.Attributes["Name"].Value, "Initialize Test");
                         }
                         continue;
                     }
